@@ -1,0 +1,29 @@
+using System.Windows;
+
+// Customized
+using DXMTool.DXM;
+using DXMTool.Serial;
+using System.IO.Ports;
+using DXMTool.ViewModels;
+using static DXMTool.DXM.CUSTOM;
+using DXMTool.DataModels;
+using System.Reflection.Emit;
+using DXMXml;
+
+namespace DXMTool.TabControlViews
+{
+    /// <summary>
+    /// Interaction logic for DXMR904K_Bootload.xaml
+    /// </summary>
+    public partial class DXMR904K_Bootload : Window
+    {
+        /// <summary>
+        /// Takes no arguments and sets no DataContext; its only content is the empty Grid from
+        /// XAML.
+        /// </summary>
+        public DXMR904K_Bootload()
+        {
+            InitializeComponent();
+        }
+    }
+}

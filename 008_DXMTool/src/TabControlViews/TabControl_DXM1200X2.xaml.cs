@@ -1,0 +1,39 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using DevExpress.Xpf.Editors;
+
+namespace DXMTool.TabControlViews
+{
+    /// <summary>
+    /// Interaction logic for TabControl_DXM1200X2.xaml
+    /// </summary>
+    public partial class TabControl_DXM1200X2 : UserControl
+    {
+        /// <summary>
+        /// The last second of a day is the upper bound, so 24:00:00 is refused.
+        /// </summary>
+        TimeSpan TimeSpanMax = new TimeSpan(23, 59, 59);
+        /// <summary>
+        /// Any negative span is refused.
+        /// </summary>
+        TimeSpan TimeSpanMin = new TimeSpan(0, 0, 0);
+        public TabControl_DXM1200X2()
+        {
+            InitializeComponent();
+        }
+
+        /*If the sensor tree view time entry exceeds 1 day cancel input*/
+        private void EditValueChgd_TreeViewOnOffTime(object sender, DevExpress.Xpf.Editors.EditValueChangingEventArgs e)
+        {
+            /*If on or off time is greater then the max day or earlier then midnight retain the last entered time*/
+            if (((System.TimeSpan)e.NewValue > TimeSpanMax) || ((System.TimeSpan)e.NewValue < TimeSpanMin))
+            {
+                // Cancelling keeps the editor's previous value, and marking it handled stops the
+                // change from going further.
+                e.IsCancel = true;
+                e.Handled = true;
+            }
+        }
+    }
+}

@@ -1,0 +1,118 @@
+using Comms;
+using DXM;
+using DXM.UI.Schedule;
+using DXM.UI.ThresholdsUI;
+using DXM.UI.TrackerRules;
+using DXMComms;
+using DXMRMConfigWndView;
+using DXMRMConfigWndViewModel;
+using DXMScheduleModels;
+using DXMTool.Misc;
+using DXMTool.Schedule_UI;
+using DXMTrackerModels;
+using DXMXml;
+using DXMXml.Schedule;
+using LiquidXmlObjects.NGGatewayConfigSchema.Schedule;
+using Protocols;
+using Protocols.CIP;
+using Protocols.LightweightM2M;
+using Protocols.LightweightM2M.Enums;
+using Protocols.LightweightM2M.Rest;
+using Protocols.LightweightM2M.TLV;
+using Protocols.Modbus;
+using Protocols.Profinet;
+using Sentry;
+using System;
+using System.IO.Packaging;
+using System.Net.Http;
+using System.Net.NetworkInformation;
+using System.Net.Sockets;
+using System.Timers;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Interop;
+using DXMComms.Messages;
+using Banner.BootLoaderLibrary;
+using x86UCT;
+using DX80MH;
+
+namespace DXMTool.TabControlViews
+{
+    /// <summary>
+    /// Interaction logic for TabControl_DXMR50.xaml
+    /// </summary>
+    public partial class TabControl_DXMR50 : UserControl
+    {
+        /// <summary>
+        /// Upper bound shared by the day-range handlers. It is inclusive, so 23:59:59 passes and
+        /// 24:00:00 is cancelled.
+        /// </summary>
+        private TimeSpan TimeSpanMax = new TimeSpan(23, 59, 59);
+        private TimeSpan TimeSpan10Min = new TimeSpan(00, 10, 00);
+        /// <summary>
+        /// One-second floor used only by ButtonEdit_EditValueChanging, so that handler rejects a
+        /// zero duration the others accept.
+        /// </summary>
+        private TimeSpan TimeSpanMin1 = new TimeSpan(00, 00, 01);
+        private TimeSpan TimeSpanMin0 = new TimeSpan(00, 00, 00);
+        
+        public TabControl_DXMR50()
+        {
+            InitializeComponent();
+        }
+
+        #region Helper functions
+
+        /// <summary>
+        /// Accepts 00:00:00 through 00:10:00 inclusive. 00:10:01 or a negative span is cancelled,
+        /// and the editor keeps its previous value.
+        /// </summary>
+        private void ButtonEdit_Limit_0_10Min(object sender, DevExpress.Xpf.Editors.EditValueChangingEventArgs e)
+        {
+            // NewValue is unboxed, so the editor must supply a TimeSpan. Null or another type
+            // throws here.
+            if (((TimeSpan)e.NewValue) > TimeSpan10Min || ((TimeSpan)e.NewValue) < TimeSpanMin0)
+            {
+                e.IsCancel = true;
+                e.Handled = true;
+            }
+        }
+
+        private void ButtonEdit_EditValueChanging(object sender, DevExpress.Xpf.Editors.EditValueChangingEventArgs e)
+        {
+            // Same range as the day limit but starting at one second, so 00:00:00 is cancelled.
+            if (((TimeSpan)e.NewValue) > TimeSpanMax || ((TimeSpan)e.NewValue) < TimeSpanMin1)
+            {
+                e.IsCancel = true;
+                e.Handled = true;
+            }
+        }
+
+        private void ButtonEdit_Limit_0_235959(object sender, DevExpress.Xpf.Editors.EditValueChangingEventArgs e)
+        {
+            if (((TimeSpan)e.NewValue) > TimeSpanMax || ((TimeSpan)e.NewValue) < TimeSpanMin0)
+            {
+                e.IsCancel = true;
+                e.Handled = true;
+            }
+        }
+
+        private void EditValueChgd_TreeViewOnOffTime(object sender, DevExpress.Xpf.Editors.EditValueChangingEventArgs e)
+        {
+            if (((TimeSpan)e.NewValue) > TimeSpanMax || ((TimeSpan)e.NewValue) < TimeSpanMin0)
+            {
+                e.IsCancel = true;
+                e.Handled = true;
+            }
+        }
+
+        private void TabItem_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
+        {
+            
+        }
+    }
+    #endregion // Helper functions
+
+
+}

@@ -1,0 +1,75 @@
+using System.Collections.Generic;
+using System.Runtime.CompilerServices;
+using DX80_MH;
+using System.IO.Ports;
+using System.Timers;
+using System.Windows.Controls;
+using System.Windows;
+using CommsLibNetX;
+using Microsoft.Win32;
+using DXMWrapperLib;
+using DXMXML;
+using DXMComms;
+using LiquidXmlObjects.NGGatewayConfigSchema;
+using LiquidXmlObjects.NGGatewayConfigSchema.DNP3;
+using DX80_MH.ExtendedInputRegister;
+using DXM_Library;
+using MQTTnet;
+using DXMTool.ViewModels.BellAlarmWrappers;
+using DXMTool.ViewModels.DiagnosticsViewModels;
+using DXMTool.ViewModels.BACnetWrappers;
+using System.Net.NetworkInformation;
+using static DXMTool.ViewModels.DNP3WrapperVM;
+using System.Windows.Threading;
+using Sentry;
+using Banner.BootLoaderLibrary;
+using Microsoft.Win32.SafeHandles;
+using System.Runtime.InteropServices.ComTypes;
+using System.Windows.Media.Effects;
+
+namespace DXMTool.ViewModels
+{
+    /// <summary>
+    /// DXM1000 model: 115200 baud serial, display, cloud settings and MQTT.
+    /// </summary>
+    class DXM1000VM : DeviceVM
+    {
+        public DXM1000VM()
+        {
+            DeviceModelName = "DXM1000";
+
+            SerialConnectionBaudRate = 115200;
+
+            HasDisplay = true;
+            SupportsCloudSettings = true;
+            SupportsMQTT = true;
+        }
+
+        /// <summary>
+        /// The device type is written to the config file before the register collections are set
+        /// up. Supported I/O boards are MicroDXM 900 and its RX-only variant.
+        /// </summary>
+        public override void SetAsSelectedDeviceModel(bool firstSelection = false)
+        {
+            //Set current device prefix in the config file...
+            BaseVM.ConfigFile.CurrentDeviceType = FirmwareNotification.DXMPrefix.DXM1000;
+
+            //Setup Header Registers
+            SetUpRegisterCollections();
+
+            // Only the first selection jumps to the Config tab. Later selections keep whichever
+            // tab is open.
+            if (firstSelection)
+            {
+                MainTabIndex = (int)MainTabPages.Config;
+            }
+
+            //IO Boards... load radio types to search for onCommand
+            SupportedIOBoards = new List<MHRadioType>()
+                                        {
+                                            MHRadioType.MicroDXM_900,
+                                            MHRadioType.MicroDXM_900_RXOnly,
+                                        };
+        }
+    }
+}
