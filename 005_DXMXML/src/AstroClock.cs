@@ -54,7 +54,7 @@ namespace DXMXML
                 if (!string.IsNullOrWhiteSpace(value))
                 {
                     double d = 0;
-                    if (double.TryParse(value, NumberStyles.Float, DXMConfigUtilities.ApplicationOutputCutlture.NumberFormat, out d))
+                    if (double.TryParse(value, NumberStyles.Float, DXMConfigUtilities.ApplicationOutputCulture.NumberFormat, out d))
                     {
                         LatDouble = d;
                     }
@@ -93,7 +93,7 @@ namespace DXMXML
                 if (!string.IsNullOrWhiteSpace(value))
                 {
                     double d = 0;
-                    if (double.TryParse(value, NumberStyles.Float, DXMConfigUtilities.ApplicationOutputCutlture.NumberFormat, out d))
+                    if (double.TryParse(value, NumberStyles.Float, DXMConfigUtilities.ApplicationOutputCulture.NumberFormat, out d))
                     {
                         LonDouble = d;
                     }
@@ -135,7 +135,7 @@ namespace DXMXML
                     // The text is read as an integer first and then converted to the enum from its
                     // invariant digits. If either step fails, the zone is unchanged. Unlike Lat
                     // and Lon, Zone is notified even when nothing was stored.
-                    if (int.TryParse(value, NumberStyles.Integer, DXMConfigUtilities.ApplicationOutputCutlture.NumberFormat, out i))
+                    if (int.TryParse(value, NumberStyles.Integer, DXMConfigUtilities.ApplicationOutputCulture.NumberFormat, out i))
                     {
                         if (Enum.TryParse<UTCOffset>(i.ToString(CultureInfo.InvariantCulture.NumberFormat), out UTCOffset u))
                         {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using DXMParser;
 using System.ComponentModel;
 
 namespace DXMXML
@@ -109,7 +108,7 @@ namespace DXMXML
                 // Zero, negative and Illegal values fall back to register 1 rather than keeping
                 // the old value. That can make the result equal to an input, which the presenter
                 // reports.
-                if (value <= 0 || RegFile.InRange(value) == RegisterFile.RegisterGroup.Illegal)
+                if (value <= 0 || RegFile.InRange(value) == RegisterFile.RegisterGroup.None)
                 {
                     _resultreg = 1;
                     return;
@@ -124,7 +123,7 @@ namespace DXMXML
             {
                 // Unlike ResultRegister, zero passes this first test and is kept unless InRange
                 // calls it Illegal.
-                if (value < 0 || RegFile.InRange(value) == RegisterFile.RegisterGroup.Illegal)
+                if (value < 0 || RegFile.InRange(value) == RegisterFile.RegisterGroup.None)
                 {
                     _firstRegister = 1;
                     return;
@@ -146,7 +145,7 @@ namespace DXMXML
             {
                 // Invalid values are ignored and the previous value stays. A valid value also
                 // switches the rule back to And.
-                if (value <= 0 || RegFile.InRange(value) == RegisterFile.RegisterGroup.Illegal)
+                if (value <= 0 || RegFile.InRange(value) == RegisterFile.RegisterGroup.None)
                     return;
 
                 _secondRegister = value;
@@ -184,7 +183,7 @@ namespace DXMXML
             get
             {
                 // Only the two inputs are checked here, not the result register.
-                return ((RegFile.InRange(_firstRegister, false, true) != RegisterFile.RegisterGroup.Illegal) && (RegFile.InRange(_secondRegister, false, true) != RegisterFile.RegisterGroup.Illegal));
+                return ((RegFile.InRange(_firstRegister, false, true) != RegisterFile.RegisterGroup.None) && (RegFile.InRange(_secondRegister, false, true) != RegisterFile.RegisterGroup.None));
             }
         }
         /// <summary>

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using DXMParser;
 
 namespace DXMXML
 {
@@ -57,7 +56,7 @@ namespace DXMXML
                 }
                 // Checked with InRange(value, false, true), as Calculate checks its inputs.
                 // DestReg and LastReg use the one-argument form.
-                if(RegFile.InRange(value, false, true) != RegisterFile.RegisterGroup.Illegal)
+                if(RegFile.InRange(value, false, true) != RegisterFile.RegisterGroup.None)
                     _sourcereg = value;
             }
         }
@@ -72,7 +71,7 @@ namespace DXMXML
                     _destreg = 1;
                     return;
                 }
-                if(RegFile.InRange(value) != RegisterFile.RegisterGroup.Illegal)
+                if(RegFile.InRange(value) != RegisterFile.RegisterGroup.None)
                     _destreg = value;
             }
         }
@@ -86,7 +85,7 @@ namespace DXMXML
                     _thru = 1;
                     return;
                 }
-                if(RegFile.InRange(value) != RegisterFile.RegisterGroup.Illegal)
+                if(RegFile.InRange(value) != RegisterFile.RegisterGroup.None)
                     _thru = value;
             }
         }
@@ -98,10 +97,10 @@ namespace DXMXML
                 // For example, dest 10 through 20 rejects source 15 and accepts source 5 or 25.
                 // Dest 20 through 10 is rejected.
                 return 
-                        (RegFile.InRange(_destreg) != RegisterFile.RegisterGroup.Illegal) 
-                        && (RegFile.InRange(_sourcereg, false, true) != RegisterFile.RegisterGroup.Illegal)
+                        (RegFile.InRange(_destreg) != RegisterFile.RegisterGroup.None) 
+                        && (RegFile.InRange(_sourcereg, false, true) != RegisterFile.RegisterGroup.None)
                         && (RegFile.InRange(_destreg) == RegFile.InRange(_thru))  // if different types can't copy
-                        && (RegFile.InRange(_thru) != RegisterFile.RegisterGroup.Illegal)
+                        && (RegFile.InRange(_thru) != RegisterFile.RegisterGroup.None)
                         && 
                         (
                             !((_destreg <= _sourcereg) && (_sourcereg <= _thru)) && (_destreg <= _thru)

@@ -1,5 +1,4 @@
-using DXMXML.Presenters;
-using FirmwareNotification;
+using static DXMXML.FirmwareNotification;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -1,4 +1,3 @@
-using LiquidTechnologies.XmlObjects.Runtime;
 using System.Linq;
 using System;
 using System.Collections.Generic;

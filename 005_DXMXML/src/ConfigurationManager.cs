@@ -827,7 +827,7 @@ namespace DXMXML
                     }
                     if (xmlScriptFile.Baud.HasValue)
                     {
-                        ScriptFile.Baud = (int)xmlScriptFile.Baud.GetValueOrDefault();
+                        ScriptFile.Baud = (uint)xmlScriptFile.Baud.GetValueOrDefault();
                     }
                     if (xmlScriptFile.Data.HasValue)
                     {
@@ -963,7 +963,7 @@ namespace DXMXML
                         {
                             if (newBus.Baud.HasValue)
                             {
-                                AllUARTBuses[dictPosition].Baud = (int)newBus.Baud.GetValueOrDefault();
+                                AllUARTBuses[dictPosition].Baud = (uint)newBus.Baud.GetValueOrDefault();
                             }
                             if (newBus.Data.HasValue)
                             {
@@ -1000,7 +1000,7 @@ namespace DXMXML
                     this.AddToAppWatcherAction?.Report("Parsing RTU client based on RTU bus for Port 0");
                     if (port0Settings.Baud.HasValue)
                     {
-                        RS485Bus.Baud = (int)port0Settings.Baud.GetValueOrDefault();
+                        RS485Bus.Baud = (uint)port0Settings.Baud.GetValueOrDefault();
                     }
                     if (port0Settings.Data.HasValue)
                     {
@@ -1026,7 +1026,7 @@ namespace DXMXML
                     this.AddToAppWatcherAction?.Report("Parsing RTU server based on RTU bus for Port 0");
                     if (port0Settings.Baud.HasValue)
                     {
-                        ModbusSlave.Baud = (int)port0Settings.Baud.GetValueOrDefault();
+                        ModbusSlave.Baud = (uint)port0Settings.Baud.GetValueOrDefault();
                     }
                     if (port0Settings.Data.HasValue)
                     {
@@ -1057,7 +1057,7 @@ namespace DXMXML
 
                         if (xmlRTUDevice.Baud.HasValue)
                         {
-                            RS485Bus.Baud = (int)xmlRTUDevice.Baud.GetValueOrDefault();
+                            RS485Bus.Baud = (uint)xmlRTUDevice.Baud.GetValueOrDefault();
                         }
                         if (xmlRTUDevice.Data.HasValue)
                         {
@@ -1097,7 +1097,7 @@ namespace DXMXML
 
                             if (xmlRTUServer.Baud.HasValue)
                             {
-                                ModbusSlave.Baud = (int)xmlRTUServer.Baud.GetValueOrDefault();
+                                ModbusSlave.Baud = (uint)xmlRTUServer.Baud.GetValueOrDefault();
                             }
                             if (xmlRTUServer.Data.HasValue)
                             {
@@ -1301,7 +1301,7 @@ namespace DXMXML
                     // != null on a nullable value is the same test as HasValue.
                     if (xmlScriptFile.Baud != null)
                     {
-                        ScriptFile.Baud = (int)xmlScriptFile.Baud.GetValueOrDefault();
+                        ScriptFile.Baud = (uint)xmlScriptFile.Baud.GetValueOrDefault();
                     }
                     if (xmlScriptFile.Data != null)
                     {
@@ -1385,7 +1385,7 @@ namespace DXMXML
 
                     if (xmlRTUServer.Baud.HasValue)
                     {
-                        ModbusSlave.Baud = (int)xmlRTUServer.Baud.GetValueOrDefault();
+                        ModbusSlave.Baud = (uint)xmlRTUServer.Baud.GetValueOrDefault();
                     }
                     if (xmlRTUServer.Data.HasValue)
                     {
@@ -1428,7 +1428,7 @@ namespace DXMXML
 
                     if (xmlRTUDevice.Baud.HasValue)
                     {
-                        RS485Bus.Baud = (int)xmlRTUDevice.Baud.GetValueOrDefault();
+                        RS485Bus.Baud = (uint)xmlRTUDevice.Baud.GetValueOrDefault();
                     }
                     if (xmlRTUDevice.Data.HasValue)
                     {
@@ -1469,7 +1469,7 @@ namespace DXMXML
                     }
                     if (xmlRTUDeviceBus.Baud.HasValue)
                     {
-                        AllUARTBuses[0].Baud = (int)xmlRTUDeviceBus.Baud.GetValueOrDefault();
+                        AllUARTBuses[0].Baud = (uint)xmlRTUDeviceBus.Baud.GetValueOrDefault();
                     }
                     if (xmlRTUDeviceBus.Data.HasValue)
                     {

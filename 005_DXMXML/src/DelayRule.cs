@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
-using static DXMXML.DXMSchemaClasses;
 
 namespace DXMXML
 {

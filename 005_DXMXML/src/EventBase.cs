@@ -363,12 +363,12 @@ namespace DXMXML
                         // The text must be at least five characters long, a keyword plus a sign.
                         // For "DUSK-90" the parsed part is "90". If no number parses, the offset
                         // stays 0. An offset of 1500 would roll into the next day and leave 01:00.
-                        if (Int32.TryParse(value.Substring(5), System.Globalization.NumberStyles.Integer, DXMConfigUtilities.ApplicationOutputCutlture.NumberFormat, out savedMinutes))
+                        if (Int32.TryParse(value.Substring(5), System.Globalization.NumberStyles.Integer, DXMConfigUtilities.ApplicationOutputCulture.NumberFormat, out savedMinutes))
                         {
                             StartDateTime = StartDateTime.AddMinutes(savedMinutes);
                         }
                     }
-                    else if (DateTime.TryParse(value, DXMConfigUtilities.ApplicationOutputCutlture.DateTimeFormat,
+                    else if (DateTime.TryParse(value, DXMConfigUtilities.ApplicationOutputCulture.DateTimeFormat,
                                                 System.Globalization.DateTimeStyles.NoCurrentDateDefault, out time))
                     {
                         OnType = SCHTrigger.Absolute;
@@ -456,7 +456,7 @@ namespace DXMXML
 
                         EndDateTime = EndDateTime.AddMinutes(-EndDateTime.Minute);
                         EndDateTime = EndDateTime.AddHours(-EndDateTime.Hour);
-                        if (Int32.TryParse(value.Substring(5), System.Globalization.NumberStyles.Integer, DXMConfigUtilities.ApplicationOutputCutlture.NumberFormat, out savedMinutes))
+                        if (Int32.TryParse(value.Substring(5), System.Globalization.NumberStyles.Integer, DXMConfigUtilities.ApplicationOutputCulture.NumberFormat, out savedMinutes))
                         {
                             EndDateTime = EndDateTime.AddMinutes(savedMinutes);
                         }
@@ -465,7 +465,7 @@ namespace DXMXML
                         // in place.
                         HasEndEvent = true;
                     }
-                    else if (DateTime.TryParse(value, DXMConfigUtilities.ApplicationOutputCutlture.DateTimeFormat,
+                    else if (DateTime.TryParse(value, DXMConfigUtilities.ApplicationOutputCulture.DateTimeFormat,
                                                 System.Globalization.DateTimeStyles.NoCurrentDateDefault, out time))
                     {
                         OffType = SCHTrigger.Absolute;
@@ -521,7 +521,7 @@ namespace DXMXML
             {
                 // Negative, unknown or virtual registers, and any not in LocalRegSet, fall back to
                 // 1 instead of throwing.
-                if (value < 0 || (RegFile.InRange(value) == RegisterFile.RegisterGroup.Unknown)
+                if (value < 0 || (RegFile.InRange(value) == RegisterFile.RegisterGroup.None)
                               || (RegFile.InRange(value) == RegisterFile.RegisterGroup.Virtual) ||
                                 !RegFile.LocalRegSet.ContainsKey(value))
                 {

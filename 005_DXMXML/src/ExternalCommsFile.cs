@@ -10,7 +10,6 @@ using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 using ConfigurationElm = LiquidXmlObjects.NGGatewayConfigSchema.Ns.ConfigurationElm;
 using ConfigurationElmR2 = LiquidXmlObjects.NGGatewayConfigSchemaR2.Ns.ConfigurationElm;
-using LiquidTechnologies.XmlObjects.Runtime;
 
 namespace DXMXML
 {
@@ -1295,7 +1294,7 @@ namespace DXMXML
                     // before IntervalTimeSpan is assigned, so listeners see the custom rate before
                     // it is selected. A missing or unparseable interval leaves the shared interval
                     // unchanged.
-                    if (!string.IsNullOrWhiteSpace(push.Interval) && TimeSpan.TryParse(push.Interval, DXMConfigUtilities.ApplicationOutputCutlture.DateTimeFormat, out intervalTimeSpan))
+                    if (!string.IsNullOrWhiteSpace(push.Interval) && TimeSpan.TryParse(push.Interval, DXMConfigUtilities.ApplicationOutputCulture.DateTimeFormat, out intervalTimeSpan))
                     {
                         HTTPPush.CustomPushRateHTTP = new TimeSpan(0, 0, 0);
                         if (!HTTPPush.AvailablePushRates.Cast<Tuple<TimeSpan, string>>().Select(x => x.Item1).Contains(intervalTimeSpan))
@@ -1409,7 +1408,7 @@ namespace DXMXML
                             thislog.New = (int)logElmIn.New_;
                         }
                         TimeSpan intRate = new TimeSpan(0);
-                        if (logElmIn.Rate != null && TimeSpan.TryParse(logElmIn.Rate, DXMConfigUtilities.ApplicationOutputCutlture.DateTimeFormat, out intRate))
+                        if (logElmIn.Rate != null && TimeSpan.TryParse(logElmIn.Rate, DXMConfigUtilities.ApplicationOutputCulture.DateTimeFormat, out intRate))
                         {
                             thislog.LogRateTimeSpan = intRate;
                         }
@@ -2217,7 +2216,7 @@ namespace DXMXML
                     TimeSpan intervalTime = new TimeSpan(0);
                     // A rate that is not in the predefined list becomes the custom rate. The list
                     // change is announced before the interval is assigned.
-                    if (!string.IsNullOrWhiteSpace(push.Interval) && TimeSpan.TryParse(push.Interval, DXMConfigUtilities.ApplicationOutputCutlture.DateTimeFormat, out intervalTime))
+                    if (!string.IsNullOrWhiteSpace(push.Interval) && TimeSpan.TryParse(push.Interval, DXMConfigUtilities.ApplicationOutputCulture.DateTimeFormat, out intervalTime))
                     {
                         HTTPPush.CustomPushRateHTTP = new TimeSpan(0, 0, 0);
                         if (!(HTTPPush.AvailablePushRates.Cast<Tuple<TimeSpan, string>>().Select(x => x.Item1).Contains(intervalTime)))
@@ -2325,7 +2324,7 @@ namespace DXMXML
                             thislog.New = (int)logElmIn.New_;
                         }
                         TimeSpan intRate = new TimeSpan(0);
-                        if (logElmIn.Rate != null && TimeSpan.TryParse(logElmIn.Rate, DXMConfigUtilities.ApplicationOutputCutlture.DateTimeFormat, out intRate))
+                        if (logElmIn.Rate != null && TimeSpan.TryParse(logElmIn.Rate, DXMConfigUtilities.ApplicationOutputCulture.DateTimeFormat, out intRate))
                         {
                             thislog.LogRateTimeSpan = intRate;
                         }

@@ -433,7 +433,7 @@ namespace DXMXML
         public string Guid
         {
             // "D" gives 32 hex digits in 8-4-4-4-12 groups with hyphens.
-            get { return _guid.ToString("D", DXMConfigUtilities.ApplicationOutputCutlture.NumberFormat); }
+            get { return _guid.ToString("D", DXMConfigUtilities.ApplicationOutputCulture.NumberFormat); }
             set {
                 Guid g = new Guid();
                 // Any other input is ignored and the current GUID is kept.
@@ -470,7 +470,7 @@ namespace DXMXML
                 DateTime d = new DateTime();
                 // Unparseable text keeps the previous time; strings without an offset are taken as
                 // local time.
-                if (DateTime.TryParse(value, DXMConfigUtilities.ApplicationOutputCutlture.DateTimeFormat, System.Globalization.DateTimeStyles.AssumeLocal, out d))
+                if (DateTime.TryParse(value, DXMConfigUtilities.ApplicationOutputCulture.DateTimeFormat, System.Globalization.DateTimeStyles.AssumeLocal, out d))
                 {
                     TimeStampDateTime = d;
                 }

@@ -15,7 +15,7 @@ namespace DXMXML
             R70ER,
             DXMR50, DXMR50_1M, DXMR50_2M, 
             DXMR904K, DXMR904M, DXMR90x,
-            DXMR1108K, Unknown
+            DXMR1108K, DXMR1210, DXMGW1220, DXMGW1210, Unknown
         }
 
         /// <summary>

@@ -108,7 +108,7 @@ namespace DXMXML
                 if (!string.IsNullOrWhiteSpace(value))
                 {
                     TimeSpan ts = new TimeSpan();
-                    if (TimeSpan.TryParse(value, DXMConfigUtilities.ApplicationOutputCutlture.DateTimeFormat, out ts))
+                    if (TimeSpan.TryParse(value, DXMConfigUtilities.ApplicationOutputCulture.DateTimeFormat, out ts))
                     {
                         LogRateTimeSpan = ts;
                     }
@@ -151,7 +151,7 @@ namespace DXMXML
                 TimeSpan ts = new TimeSpan();
                 // Null, blank or unparsable text fails TryParse and leaves the poll interval
                 // unchanged.
-                if (TimeSpan.TryParse(value, DXMConfigUtilities.ApplicationOutputCutlture.DateTimeFormat, out ts))
+                if (TimeSpan.TryParse(value, DXMConfigUtilities.ApplicationOutputCulture.DateTimeFormat, out ts))
                 {
                     PollTimeSpan = ts;
                 }

@@ -1100,7 +1100,7 @@ namespace DXMXML
         /// </summary>
         public string Vendor
         {
-            get => _vendor.ToString("d", DXMConfigUtilities.ApplicationOutputCutlture.NumberFormat);
+            get => _vendor.ToString("d", DXMConfigUtilities.ApplicationOutputCulture.NumberFormat);
             set
             {
                 // Unlike VendorAsEnum, this setter does not change the port.
@@ -1108,7 +1108,7 @@ namespace DXMXML
                 {
                     // int.Parse throws on text that is not a whole number or is out of range. Null
                     // or blank text leaves the vendor unchanged.
-                    switch (int.Parse(value, NumberStyles.Integer, DXMConfigUtilities.ApplicationOutputCutlture.NumberFormat))
+                    switch (int.Parse(value, NumberStyles.Integer, DXMConfigUtilities.ApplicationOutputCulture.NumberFormat))
                     {
                         // Only 2 (JSON) is kept. Any other number is stored as Default (0).
                         case (int)PushFormat.JSON:
@@ -1224,7 +1224,7 @@ namespace DXMXML
                 if (value < 0)
                     value = 0;
 
-                if (ushort.TryParse(value.ToString(), NumberStyles.Integer, DXMConfigUtilities.ApplicationOutputCutlture.NumberFormat, out ushort port))
+                if (ushort.TryParse(value.ToString(), NumberStyles.Integer, DXMConfigUtilities.ApplicationOutputCulture.NumberFormat, out ushort port))
                     _port = port == 0 ? (ushort)80 : port;
                 else
                     _port = 80;

@@ -61,7 +61,7 @@ namespace DXMXML
                     time = new DateTime();
 
                     // Blank or unparsable text is ignored here, whereas the base setter throws.
-                    if (DateTime.TryParse(value, DXMConfigUtilities.ApplicationOutputCutlture.DateTimeFormat, System.Globalization.DateTimeStyles.NoCurrentDateDefault, out time))
+                    if (DateTime.TryParse(value, DXMConfigUtilities.ApplicationOutputCulture.DateTimeFormat, System.Globalization.DateTimeStyles.NoCurrentDateDefault, out time))
                     {
                         // Resolves to the hiding StartDateTime below, so time.Second is removed
                         // again.
@@ -80,7 +80,7 @@ namespace DXMXML
                 {
                     DateTime time;
                     time = new DateTime();
-                    if (DateTime.TryParse(value, DXMConfigUtilities.ApplicationOutputCutlture.DateTimeFormat, System.Globalization.DateTimeStyles.NoCurrentDateDefault, out time))
+                    if (DateTime.TryParse(value, DXMConfigUtilities.ApplicationOutputCulture.DateTimeFormat, System.Globalization.DateTimeStyles.NoCurrentDateDefault, out time))
                     {
                         EndDateTime = new DateTime(_endDateTime.Year, _endDateTime.Month, _endDateTime.Day, time.Hour, time.Minute, time.Second);
                     }
@@ -97,7 +97,7 @@ namespace DXMXML
                 {
                     DateTime date;
                     date = new DateTime();
-                    if (DateTime.TryParse(value, DXMConfigUtilities.ApplicationOutputCutlture.DateTimeFormat, System.Globalization.DateTimeStyles.NoCurrentDateDefault, out date))
+                    if (DateTime.TryParse(value, DXMConfigUtilities.ApplicationOutputCulture.DateTimeFormat, System.Globalization.DateTimeStyles.NoCurrentDateDefault, out date))
                     {
                         // Replaces the date and keeps the time of day.
                         StartDateTime = new DateTime(date.Year, date.Month, date.Day, _startDateTime.Hour, _startDateTime.Minute, _startDateTime.Second);
@@ -115,7 +115,7 @@ namespace DXMXML
                 {
                     DateTime date;
                     date = new DateTime();
-                    if (DateTime.TryParse(value, DXMConfigUtilities.ApplicationOutputCutlture.DateTimeFormat, System.Globalization.DateTimeStyles.NoCurrentDateDefault, out date))
+                    if (DateTime.TryParse(value, DXMConfigUtilities.ApplicationOutputCulture.DateTimeFormat, System.Globalization.DateTimeStyles.NoCurrentDateDefault, out date))
                     {
                         EndDateTime = new DateTime(date.Year, date.Month, date.Day, _endDateTime.Hour, _endDateTime.Minute, _endDateTime.Second);
                     }

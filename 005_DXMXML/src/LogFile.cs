@@ -649,7 +649,7 @@ namespace DXMXML
                 {
                     _reg = 0;
                 }
-                else if (RegFile.InRange(value, zeroOK: false, allVarsOK: true) != RegisterEnumerations.ValidationErrors.Range)
+                else if (RegFile.InRange(value, false, true) != RegisterFile.RegisterGroup.None)
                 {
                     _reg = value;
 
@@ -685,7 +685,7 @@ namespace DXMXML
                 {
                     _SendReg = 1; // send register defaults to local const 1
                 }
-                else if (RegFile.InRange(value, zeroOK: false, allVarsOK: true) != RegisterEnumerations.ValidationErrors.Range)
+                else if (RegFile.InRange(value, false, true) != RegisterFile.RegisterGroup.None)
                 {
                     _SendReg = value;
                 }

@@ -1126,7 +1126,7 @@ namespace DXMXML
                     // Text that fails to parse leaves Timer unchanged and raises no notification.
                     // Parsed values still pass the Timer clamp, so "1.02:00:00" (one day, two
                     // hours) becomes 23:59:59.
-                    if(TimeSpan.TryParse(value,DXMConfigUtilities.ApplicationOutputCutlture.DateTimeFormat,out timer))
+                    if(TimeSpan.TryParse(value,DXMConfigUtilities.ApplicationOutputCulture.DateTimeFormat,out timer))
                     {
                         this.Timer = timer;
                     }

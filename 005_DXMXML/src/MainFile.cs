@@ -135,7 +135,7 @@ namespace DXMXML
                     {
                         //The model change is compatible, we can retain our current registers while updating
                         //the information used to manage default values of registers
-                        RegisterFile.ChangeRegisterFile(value);
+                        RegisterFile.ChangeRegisterFile(value, true);
                     }
                     else
                     {
@@ -940,7 +940,7 @@ namespace DXMXML
 
             //Get all the registers that need unique names
             //First, we create a list of all the registers that need unique names, then, filter that to non-unique.
-            var allUniqueNames = this.RegisterFile.LocalRegisters.Values.Cast<LocalRegisterPresenter>().Where(x => x.CloudSettings != HTTPPush.UploadSetting.DoNotUpload || x.PushMQTT == true).ToList();
+            var allUniqueNames = this.RegisterFile.LocalRegisters.Values.Cast<LocalRegisterPresenter>().Where(x => x.CloudSettings != LocalRegister.CyclicPushAndPerms.None || x.PushMQTT == true).ToList();
             Dictionary<string, int> nameCount = new Dictionary<string, int>();
 
             foreach (LocalRegisterPresenter p in allUniqueNames)
@@ -1146,7 +1146,7 @@ namespace DXMXML
                         // Keeps only local registers whose live register of the same number is
                         // non-volatile. An element without a number is looked up as register 0.
                         // Local_Regss and Thresholds must each hold at least one element.
-                        var loc_regsFiltered = toReturn.Local_Regss[0].Regs.Where(localRegElement => this.RegisterFile.LocalRegisters[(int)localRegElement.Num.GetValueOrDefault()].AbstractionType == RegisterFile.StorageAbstractionType.NonVolatile).ToList();
+                        var loc_regsFiltered = toReturn.Local_Regss[0].Regs.Where(localRegElement => this.RegisterFile.LocalRegisters[(int)localRegElement.Num.GetValueOrDefault()].AbstractionType == LocalRegisterPresenter.RegAbstractionType.Storage).ToList();
                         toReturn.Local_Regss[0].Regs.Clear();
                         toReturn.Local_Regss[0].Regs.AddRange(loc_regsFiltered);
                     }

@@ -11,7 +11,6 @@ using static System.Net.Mime.MediaTypeNames;
 
 namespace DXMXML
 {
-    using ModbusTCPDescriptionNS;
     /// <summary>
     /// Root of the Modbus TCP settings: socket clients, shared client options, read and write
     /// rules, and the server. The constructor sets static state on Client and ModbusTCPRule, so a

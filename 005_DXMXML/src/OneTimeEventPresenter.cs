@@ -274,7 +274,7 @@ namespace DXMXML
                 if (!String.IsNullOrWhiteSpace(value))
                 {
                     DateTime result = new DateTime();
-                    if (System.DateTime.TryParse(value, DXMConfigUtilities.ApplicationOutputCutlture.DateTimeFormat, System.Globalization.DateTimeStyles.NoCurrentDateDefault, out result))
+                    if (System.DateTime.TryParse(value, DXMConfigUtilities.ApplicationOutputCulture.DateTimeFormat, System.Globalization.DateTimeStyles.NoCurrentDateDefault, out result))
                         StartDateTime = new DateTime(result.Year, result.Month, result.Day, StartDateTime.Hour, StartDateTime.Minute, StartDateTime.Second);
                 }
             }
@@ -295,7 +295,7 @@ namespace DXMXML
                 if (!String.IsNullOrWhiteSpace(value))
                 {
                     DateTime result = new DateTime();
-                    if (System.DateTime.TryParse(value, DXMConfigUtilities.ApplicationOutputCutlture.DateTimeFormat, System.Globalization.DateTimeStyles.NoCurrentDateDefault, out result))
+                    if (System.DateTime.TryParse(value, DXMConfigUtilities.ApplicationOutputCulture.DateTimeFormat, System.Globalization.DateTimeStyles.NoCurrentDateDefault, out result))
                         EndDateTime = new DateTime(result.Year, result.Month, result.Day, EndDateTime.Hour, EndDateTime.Minute, EndDateTime.Second);
                 }
             }
@@ -316,8 +316,8 @@ namespace DXMXML
                     DateTime dtEnd = new DateTime();
                     // With a relative trigger only calendar dates are compared, so a start and end
                     // on the same day still count as used.
-                    if (System.DateTime.TryParse(StartDate, DXMConfigUtilities.ApplicationOutputCutlture.DateTimeFormat, System.Globalization.DateTimeStyles.NoCurrentDateDefault, out dtStart) &&
-                        System.DateTime.TryParse(EndDate, DXMConfigUtilities.ApplicationOutputCutlture.DateTimeFormat, System.Globalization.DateTimeStyles.NoCurrentDateDefault, out dtEnd))
+                    if (System.DateTime.TryParse(StartDate, DXMConfigUtilities.ApplicationOutputCulture.DateTimeFormat, System.Globalization.DateTimeStyles.NoCurrentDateDefault, out dtStart) &&
+                        System.DateTime.TryParse(EndDate, DXMConfigUtilities.ApplicationOutputCulture.DateTimeFormat, System.Globalization.DateTimeStyles.NoCurrentDateDefault, out dtEnd))
                         used = dtStart <= dtEnd;
                 }
                 else

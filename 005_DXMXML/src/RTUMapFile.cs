@@ -1032,7 +1032,7 @@ namespace DXMXML
                                 // A read whose local register is not in limits for RegFile is
                                 // skipped with no progress message, unlike rules that fail InUse.
                                 // This needs RegFile to be set before loading.
-                                if (RegFile.InRange(Convert.ToInt32(ruleElm.Localreg), false) == RegisterFile.RegisterLimits.InLimits) // Local AuxiliaryIO register only
+                                if (RegFile.InRange(Convert.ToInt32(ruleElm.Localreg), false) != RegisterFile.RegisterGroup.None) // Local AuxiliaryIO register only
                                 {
                                     RTURead newRead = new RTURead();
                                     newRead.LocalReg = Convert.ToInt32(ruleElm.Localreg);
@@ -1577,7 +1577,7 @@ namespace DXMXML
                         {
                             if (ruleElm.Remreg != null)
                             {
-                                if (RegFile.InRange(Convert.ToInt32(ruleElm.Localreg), false) == RegisterFile.RegisterLimits.InLimits) // Local AuxiliaryIO register only
+                                if (RegFile.InRange(Convert.ToInt32(ruleElm.Localreg), false) != RegisterFile.RegisterGroup.None) // Local AuxiliaryIO register only
                                 {
                                     RTURead newRead = new RTURead();
                                     newRead.LocalReg = Convert.ToInt32(ruleElm.Localreg);

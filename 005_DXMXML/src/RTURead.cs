@@ -168,7 +168,7 @@ namespace DXMXML
                 uint tempMask = 0;
                 // Empty or unparsable text sets the mask to 0. Input is parsed in the application
                 // output culture but shown in the invariant culture.
-                if (!string.IsNullOrWhiteSpace(value) && uint.TryParse(value, System.Globalization.NumberStyles.Integer, DXMConfigUtilities.ApplicationOutputCutlture.NumberFormat, out tempMask))
+                if (!string.IsNullOrWhiteSpace(value) && uint.TryParse(value, System.Globalization.NumberStyles.Integer, DXMConfigUtilities.ApplicationOutputCulture.NumberFormat, out tempMask))
                 {
                     _mask = tempMask;
                 }
@@ -882,7 +882,7 @@ namespace DXMXML
             {
                 // Unit 0 is accepted by the Unit setter, yet it marks the rule as not in use.
                 // InUse needs units 1 to 247 and remote registers 1 to 65535.
-                return (RegFile.InRange(_localReg, wholeRegOnly: false, strict: false) != 0) 
+                return (RegFile.InRange(_localReg, false, false) != 0) 
                     && (_remoteRegister > 0 && _remoteRegister <= 0xffff)  
                     && (_unit >= 1 && _unit <= 0xf7);
             }
@@ -1180,7 +1180,7 @@ namespace DXMXML
             int tempReg = 0;
             // The span is out of range when its last register is missing or the register addition
             // fails.
-            if (!RegFile.LocalRegSet.ContainsKey(UpperLocalRegister) || !RegFile.RegisterAddition(LocalReg, RegisterCount, out tempReg, wholeRegOnly: false))
+            if (!RegFile.LocalRegSet.ContainsKey(UpperLocalRegister) || !RegFile.RegisterAddition(LocalReg, RegisterCount, out tempReg, false))
             {
                 AddError("LocalReg", ERROROutOfLocalRegisterRange);
                 HasErrors = true;

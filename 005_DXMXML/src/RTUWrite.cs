@@ -281,7 +281,7 @@ namespace DXMXML
                 // The first and last local registers must fall in the same register group.
                 bool result = RTUBase.RegFile.InRange(LocalReg) == RTUBase.RegFile.InRange(UpperLocalRegister);
 
-                RegisterFile.RegisterGroup group = RegisterFile.RegisterGroup.Unknown;
+                RegisterFile.RegisterGroup group = RegisterFile.RegisterGroup.None;
                 group = RTUBase.RegFile.InRange(LocalReg);
                 bool tmpIO = (group == RegisterFile.RegisterGroup.IOLink);
                 bool tmpFloat = (group == RegisterFile.RegisterGroup.Float);
@@ -599,7 +599,7 @@ namespace DXMXML
                 OnPropertyChanged("LocalReg");
             }
 
-            else if (RTUBase.RegFile.InRange(UpperLocalRegister) == RegisterFile.RegisterGroup.External)
+            else if (RTUBase.RegFile.InRange(UpperLocalRegister) == RegisterFile.RegisterGroup.None)
             {
                 AddError("LocalReg", ERROROutOfLocalRegisterRange, false);
                 HasErrors = true;

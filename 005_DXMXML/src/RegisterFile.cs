@@ -695,7 +695,7 @@ namespace DXMXML
                     // list, Simple if it falls in the IO-Link range, and Normal otherwise. On
                     // devices without IO-Link bounds, the lifted comparison with null is false, so
                     // the kind falls to Normal.
-                    LocalRegisterPresenter newReg = new LocalRegisterPresenter(regID,"", LocalRegSet[Convert.ToInt32(reg.Num)].IsFloat, ResetRegisterOptions[currentDeviceType.ToString()].Contains(regID) ? LocalRegisterPresenter.RegisterIs.Reset : ((regID >= FirstIOLinkRegisterOptions[currentDeviceType.ToString()]) && (regID <= LastIOLinkRegisterOptions[currentDeviceType.ToString()])) ? LocalRegisterPresenter.RegisterIs.Simple : LocalRegisterPresenter.RegisterIs.Normal)
+                    LocalRegisterPresenter newReg = new LocalRegisterPresenter(regID,"", LocalRegSet[Convert.ToInt32(reg.Num)].IsFloat, ResetRegisterOptions[currentDeviceType.ToString()].Contains(regID) ? LocalRegisterPresenter.RegisterIs.Reset : ((regID >= FirstIOLinkRegisterOptions[currentDeviceType.ToString()]) && (regID <= LastIOLinkRegisterOptions[currentDeviceType.ToString()])) ? LocalRegisterPresenter.RegisterIs.IOLink : LocalRegisterPresenter.RegisterIs.Normal)
                     {
                         //Have to clear up so it doesn't cause a "Changed" event later
                         TagAttributePresent = false
@@ -953,7 +953,7 @@ namespace DXMXML
                 foreach (LiquidXmlObjects.NGGatewayConfigSchemaR2.Ns.ConfigurationElm.Local_RegsElm.RegElm reg in xmlSchema.Local_Regss[0].Regs.Where(reg => reg.Num.HasValue && LocalRegSet.ContainsKey(Convert.ToInt32(reg.Num))))
                 {
                     Int32 regID = Convert.ToInt32(reg.Num);
-                    LocalRegisterPresenter newReg = new LocalRegisterPresenter(regID,"", LocalRegSet[Convert.ToInt32(reg.Num)].IsFloat, ResetRegisterOptions[currentDeviceType.ToString()].Contains(regID) ? LocalRegisterPresenter.RegisterIs.Reset : ((regID >= FirstIOLinkRegisterOptions[currentDeviceType.ToString()]) && (regID <= LastIOLinkRegisterOptions[currentDeviceType.ToString()])) ? LocalRegisterPresenter.RegisterIs.Simple : LocalRegisterPresenter.RegisterIs.Normal)
+                    LocalRegisterPresenter newReg = new LocalRegisterPresenter(regID,"", LocalRegSet[Convert.ToInt32(reg.Num)].IsFloat, ResetRegisterOptions[currentDeviceType.ToString()].Contains(regID) ? LocalRegisterPresenter.RegisterIs.Reset : ((regID >= FirstIOLinkRegisterOptions[currentDeviceType.ToString()]) && (regID <= LastIOLinkRegisterOptions[currentDeviceType.ToString()])) ? LocalRegisterPresenter.RegisterIs.IOLink : LocalRegisterPresenter.RegisterIs.Normal)
                     {
                         //Have to clear up so it doesn't cause a "Changed" event later
                         TagAttributePresent = false
@@ -1305,7 +1305,7 @@ namespace DXMXML
             // Distinct keeps the first slot that holds a given register, and the list is capped at
             // MaxNumberOfLCDRegisters. If nothing qualifies, any existing lcd_params element in
             // xmlSchema is left as it is.
-            var orderedRegisterCollection = DisplayRegisterCollection.Where(x => (x.LocalRegister > 0) && (x.CurrentRegisterPresenter.LCDPermsEnum != FirmwareNotification.RegisterPrivateKeyInfo.OutputPermissions.Readable)).Select(x => x.LocalRegister).Distinct().Take(MaxNumberOfLCDRegisters).ToList();
+            var orderedRegisterCollection = DisplayRegisterCollection.Where(x => (x.LocalRegister > 0) && (x.CurrentRegisterPresenter.LCDPermsEnum != LocalRegister.Perms.None)).Select(x => x.LocalRegister).Distinct().Take(MaxNumberOfLCDRegisters).ToList();
            if (orderedRegisterCollection.Count > 0)
             {
                 if (xmlSchema.Lcd_Paramss.Count == 0)
@@ -1539,7 +1539,7 @@ namespace DXMXML
                             // are Normal. With the default of 0 buses, only 1..1000 are Simple.
                             // The load path marks every ID in the IO-Link range Simple.
                             Boolean onBoard = (i <= (1000 * (ioLinkBusCount + 1))) || (i >= 10001);
-                            LocalRegSet.Add(i, new LocalRegisterPresenter(i, "", false, onBoard? LocalRegisterPresenter.RegisterIs.Simple : LocalRegisterPresenter.RegisterIs.Normal));
+                            LocalRegSet.Add(i, new LocalRegisterPresenter(i, "", false, onBoard? LocalRegisterPresenter.RegisterIs.IOLink : LocalRegisterPresenter.RegisterIs.Normal));
                         }
                     }
                 }
@@ -1662,7 +1662,7 @@ namespace DXMXML
         {
             get
             {
-                return DisplayRegisterCollection.Where(x => (x.LocalRegister > 0) && (x.CurrentRegisterPresenter.LCDPermsEnum != FirmwareNotification.RegisterPrivateKeyInfo.OutputPermissions.Readable)).Count() > 0;
+                return DisplayRegisterCollection.Where(x => (x.LocalRegister > 0) && (x.CurrentRegisterPresenter.LCDPermsEnum != LocalRegister.Perms.None)).Count() > 0;
             }
         }
 

@@ -2,8 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
-using DXMXML.Base_Files;
-using FirmwareNotification;
+using static DXMXML.FirmwareNotification;
 
 namespace DXMXML
 {

@@ -3,10 +3,9 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Net;
-using FirmwareNotification;
+using static DXMXML.FirmwareNotification;
 using System.Runtime.CompilerServices;
 using System.Diagnostics.CodeAnalysis;
-using DXMXML.Base_Files;
 
 namespace DXMXML
 {

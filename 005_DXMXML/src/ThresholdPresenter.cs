@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using DXMRegisterFunctions;
 using System.Collections;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
@@ -1059,7 +1058,7 @@ namespace DXMXML
                 // Integer, Integer2 and virtual test registers accept 0 to 4294967295. The cast
                 // and round trip truncate fractions before storing, so 12.7 is saved as 12. A
                 // negative value fails the range check before any cast.
-                if ((this.CondVal < 0) || (this.CondVal > 4294967295) || (!uint.TryParse(((uint)CondVal).ToString(), NumberStyles.Integer, DXMConfigUtilities.ApplicationOutputCutlture.NumberFormat, out testRes)))
+                if ((this.CondVal < 0) || (this.CondVal > 4294967295) || (!uint.TryParse(((uint)CondVal).ToString(), NumberStyles.Integer, DXMConfigUtilities.ApplicationOutputCulture.NumberFormat, out testRes)))
                 {
                     AddError("CondVal", ValueOutOfRange);
                     goodValues = false;
@@ -1085,7 +1084,7 @@ namespace DXMXML
             {
                 // IOLink test registers accept 0 to 65535, and fractions are truncated the same
                 // way. For example, 70000 fails here but would pass for an integer register.
-                if ((this.CondVal < 0) || (this.CondVal > 65535) || (!ushort.TryParse(((ushort)CondVal).ToString(), NumberStyles.Integer, DXMConfigUtilities.ApplicationOutputCutlture.NumberFormat, out testResI)))
+                if ((this.CondVal < 0) || (this.CondVal > 65535) || (!ushort.TryParse(((ushort)CondVal).ToString(), NumberStyles.Integer, DXMConfigUtilities.ApplicationOutputCulture.NumberFormat, out testResI)))
                 {
                     AddError("CondVal", ValueOutOfRange);
                     goodValues = false;
@@ -1119,7 +1118,7 @@ namespace DXMXML
                     // bits.
                     if (RegFile.InRange(TestReg) != RegisterFile.RegisterGroup.IOLink)
                     {
-                        if ((value < 0) || (value > 4294967295) || (!uint.TryParse(((uint)value).ToString(), NumberStyles.Integer, DXMConfigUtilities.ApplicationOutputCutlture.NumberFormat, out testRes)))
+                        if ((value < 0) || (value > 4294967295) || (!uint.TryParse(((uint)value).ToString(), NumberStyles.Integer, DXMConfigUtilities.ApplicationOutputCulture.NumberFormat, out testRes)))
                         {
                             goodValues = false;
                         }
@@ -1131,7 +1130,7 @@ namespace DXMXML
                     }
                     else
                     {
-                        if ((value < 0) || (value > 65535) || (!ushort.TryParse(((ushort)value).ToString(), NumberStyles.Integer, DXMConfigUtilities.ApplicationOutputCutlture.NumberFormat, out testResI)))
+                        if ((value < 0) || (value > 65535) || (!ushort.TryParse(((ushort)value).ToString(), NumberStyles.Integer, DXMConfigUtilities.ApplicationOutputCulture.NumberFormat, out testResI)))
                         {
                             goodValues = false;
                         }
@@ -1391,7 +1390,7 @@ namespace DXMXML
                 }
                 else
                 {
-                    return DXMRegisterFunctions.RegisterFile.NullRegister;
+                    return RegisterFile.NullRegister;
                 }
             }
         }
@@ -1406,7 +1405,7 @@ namespace DXMXML
                 }
                 else
                 {
-                    return DXMRegisterFunctions.RegisterFile.NullRegister;
+                    return RegisterFile.NullRegister;
                 }
             }
         }

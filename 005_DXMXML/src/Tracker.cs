@@ -2,8 +2,6 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using System.ComponentModel;
-using DXMXML.LiquidTechnologies.Xml;
-using LiquidTechnologies.XmlObjects.Runtime;
 
 
 namespace DXMXML
@@ -97,7 +95,7 @@ namespace DXMXML
 
             if(!HasErrors && theProp == PropertyToValidate.TrackRegister)
             {
-                if(RegFile.InRange(_TrackRegister, isInput: false, mandatory: true) != InRangeResult.Passed)
+                if(RegFile.InRange(_TrackRegister) == RegisterFile.RegisterGroup.None)
                 {
                     HasErrors = true;
                     AddError(theProp.ToString("g"), InvalidRegister, false);
@@ -106,7 +104,7 @@ namespace DXMXML
 
             if (!HasErrors && theProp == PropertyToValidate.ResultRegister)
             {
-                if (RegFile.InRange(_ResultRegister, isInput: false, mandatory: false) != InRangeResult.Passed)
+                if (RegFile.InRange(_ResultRegister) == RegisterFile.RegisterGroup.None)
                 {
                     HasErrors = true;
                     AddError(theProp.ToString("g"), InvalidRegister, false);
@@ -264,7 +262,7 @@ namespace DXMXML
 
                 // An out-of-range value is dropped and the previous register stays. Validation and
                 // the notifications still run.
-                if (RegFile.InRange(value, isInput: false, mandatory: true) == InRangeResult.Passed)
+                if (RegFile.InRange(value) != RegisterFile.RegisterGroup.None)
                 {
                     _TrackRegister = value;
 
@@ -307,7 +305,7 @@ namespace DXMXML
                 // clear any usage lists that might be obsolete
                 ClearRegisterUsageLists();
 
-                if (RegFile.InRange(value, isInput: false, mandatory: false) == InRangeResult.Passed)
+                if (RegFile.InRange(value) != RegisterFile.RegisterGroup.None)
                 {
                     _ResultRegister = value;
                 }

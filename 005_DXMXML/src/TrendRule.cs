@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using System.ComponentModel;
-using DXMXML.LiquidTechnologies.Xml;
 
 namespace DXMXML
 {
@@ -76,7 +75,7 @@ namespace DXMXML
             {
                 // Zero is always accepted. Any other value must pass the mandatory range check, or
                 // it is dropped silently.
-                if( value == 0 || RegFile.InRange(value, isInput: false, mandatory: true) == InRangeResult.Passed)
+                if( value == 0 || RegFile.InRange(value) != RegisterFile.RegisterGroup.None)
                 {
                     _SwitchReg = value;
                 }
@@ -112,7 +111,7 @@ namespace DXMXML
             {
                 // Zero gets no exception here, so Track always holds a register that passed
                 // InRange.
-                if (RegFile.InRange(value, isInput: false, mandatory: true) == InRangeResult.Passed)
+                if (RegFile.InRange(value) != RegisterFile.RegisterGroup.None)
                 {
                     _Track = value;
                 }
@@ -124,7 +123,7 @@ namespace DXMXML
             get => _FilterReg;
             set
             {
-                if (value == 0 || RegFile.InRange(value, isInput: false, mandatory: false) == InRangeResult.Passed)
+                if (value == 0 || RegFile.InRange(value) != RegisterFile.RegisterGroup.None)
                 {
                     _FilterReg = value;
                 }
@@ -137,7 +136,7 @@ namespace DXMXML
             get => _Avg;
             set
             {
-                if (value == 0 || RegFile.InRange(value, isInput: false, mandatory: false) == InRangeResult.Passed)
+                if (value == 0 || RegFile.InRange(value) != RegisterFile.RegisterGroup.None)
                 {
                     _Avg = value;
                 }
@@ -149,7 +148,7 @@ namespace DXMXML
             get => _Min;
             set
             {
-                if (value == 0 || RegFile.InRange(value, isInput: false, mandatory: false) == InRangeResult.Passed)
+                if (value == 0 || RegFile.InRange(value) != RegisterFile.RegisterGroup.None)
                 {
                     _Min = value;
                 }
@@ -161,7 +160,7 @@ namespace DXMXML
             get => _Max;
             set
             {
-                if (value == 0 || RegFile.InRange(value, isInput: false, mandatory: false) == InRangeResult.Passed)
+                if (value == 0 || RegFile.InRange(value) != RegisterFile.RegisterGroup.None)
                 {
                     _Max = value;
                 }
@@ -204,7 +203,7 @@ namespace DXMXML
                 TimeSpan TS = new TimeSpan();
 
                 // An unparsable string leaves the period unchanged.
-                if(TimeSpan.TryParse(value, DXMConfigUtilities.ApplicationOutputCutlture.NumberFormat, out TS))
+                if(TimeSpan.TryParse(value, DXMConfigUtilities.ApplicationOutputCulture.NumberFormat, out TS))
                 {
                     PeriodTimeSpan = TS;
                 }

@@ -1,5 +1,3 @@
-using DXMConfigurationValidatorForNode8.Validator;
-using DXMConfigUtilities;
 using DXMXML;
 using System;
 using System.ComponentModel;
@@ -165,7 +163,7 @@ namespace DXMXML
                 // Zero clears the switch; any other value must give a RegFile.InRange result other
                 // than FailureMode.None, or it is ignored without notice. Unlike the recording
                 // registers, the switch may resolve to a virtual register.
-                if (value == 0 || RegFile.InRange(value) != FailureMode.None)
+                if (value == 0 || RegFile.InRange(value, false, true) != RegisterFile.RegisterGroup.None)
                 {
                     if (!ValidateRegisters(value, RegToValidate.Switch))
                     {
@@ -210,7 +208,7 @@ namespace DXMXML
             {
                 // Track has no zero exemption here; only the RegFile.InRange result decides, and a
                 // value that fails it is dropped silently.
-                if (RegFile.InRange(value) != FailureMode.None)
+                if (RegFile.InRange(value) != RegisterFile.RegisterGroup.None)
                 {
                     if (!ValidateRegisters(value, RegToValidate.Track))
                     {
@@ -436,10 +434,10 @@ namespace DXMXML
             set
             {
                 TimeSpan tempPeriod = new();
-                // A string that doesn't parse with ApplicationOutputCutlture leaves the period
+                // A string that doesn't parse with ApplicationOutputCulture leaves the period
                 // unchanged, and a parsed value still has to pass the PeriodTimeSpan check. The
                 // event below fires either way, so listeners re-read the stored value.
-                if (TimeSpan.TryParse(value, DXMConfigUtilities.ApplicationOutputCutlture.NumberFormat, out tempPeriod))
+                if (TimeSpan.TryParse(value, DXMConfigUtilities.ApplicationOutputCulture.NumberFormat, out tempPeriod))
                 {
                     PeriodTimeSpan = tempPeriod;
                 }

@@ -363,7 +363,7 @@ namespace DXMXML
                 {
                     int i = 0;
                     // A negative value is treated as 0, which means no exclusions.
-                    if (int.TryParse(value, NumberStyles.Integer, DXMConfigUtilities.ApplicationOutputCutlture.NumberFormat, out i))
+                    if (int.TryParse(value, NumberStyles.Integer, DXMConfigUtilities.ApplicationOutputCulture.NumberFormat, out i))
                     {
                         int exclusion = (i < 0) ? 0 : i;
                         // If no holidays are loaded, the value is ignored and HolidaysInUse stays
