@@ -4,6 +4,8 @@ using System.Linq;
 
 using System.Text;
 using System.Collections.Generic;
+using CommsLibNetX;
+using static CommsLibNetX.Comms;
 
 namespace Protocols
 {

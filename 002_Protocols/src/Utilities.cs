@@ -4,7 +4,7 @@ using System.ComponentModel;
 
 namespace Protocols
 {
-    internal static class Utilities
+    public static class Utilities
     {
         /// <summary>
         /// A value that is not a single named member makes GetField return null, and the call then

@@ -13,12 +13,12 @@ using System.Net.Sockets;
 namespace CommsLibNetX
 {
     /// <summary>
-    /// Sends lists of IMessage over one serial port or one TCP link, with retries per message, and
+    /// Sends lists of ISynchronousComms over one serial port or one TCP link, with retries per message, and
     /// logs traffic to CommsBuffer. _PropLock is static, so every Comms instance shares one lock. A
     /// slow setter on one instance, such as the 150 ms close in PersistentComms, holds up property
     /// access on all of them.
     /// </summary>
-    public class Comms : ISyncComms
+    public class Comms : IBaseComms, ISerialMedia
     {
         //Class Constants
         #region Constants
@@ -26,7 +26,7 @@ namespace CommsLibNetX
         private const int DXMBaseboardSLID = 200;
         private const int DXMLCDSLID = 201;
         public enum ConnectionAction { None = 0, Proceed = 1, Stop = 2, Repeat = 3 };
-        public enum ConnectionType { None = 0, Serial = 1, TCP = 2 };
+        public enum ConnectionType { None = 0, Serial = 1, TCP = 2, Auto = 3, TCPOverVPN = 4, USB = 5, RS485 = 6 };
         public enum DXMErrors
         {
             [Description("QFULL")]
@@ -70,10 +70,10 @@ namespace CommsLibNetX
             [Description("IPC_TIMEOUT")]
             IPC_TIME = 19,
         };
-        public enum Errors { None, BadData, Timeout, TXFail, FailedToOpenPort, InvalidOperation, NoResponse, QFull, Success };
+        public enum Errors { None, BadData, Timeout, TXFail, FailedToOpenPort, InvalidOperation, NoResponse, QFull, Success, FlashSaveFail, WirelessConfigError };
 
         public enum PacketFormat { Binary, ASCII };
-        public enum TimeoutPolicy { LinearBackOff, None };
+        public enum TimeoutPolicy { LinearBackOff, None, DoubleTimeoutPolicy, TimeoutPerCommunication, TimeoutPerMessage };
 
         #endregion
 
@@ -257,6 +257,7 @@ namespace CommsLibNetX
                         case (ConnectionType.None):
                         case (ConnectionType.Serial):
                         case (ConnectionType.TCP):
+                        case (ConnectionType.TCPOverVPN):
                             _isConnected = value;
                             break;
                         default:
@@ -376,7 +377,7 @@ namespace CommsLibNetX
         }
         public TimeoutPolicy HandleTimeouts { get; set; }
 
-        public ObservableCollection<string> CommsBuffer { get; set; }
+        public AsyncObservableCollection<string> CommsBuffer { get; set; }
 
         /// <summary>
         /// Entry 0 is the first reply wait in SerialDXM_RX2, and entry 1 is the wait once bytes
@@ -391,6 +392,39 @@ namespace CommsLibNetX
             set 
             {
                 _rxTimeouts = value;
+            }
+        }
+
+        uint ISerialMedia.BaudRate
+        {
+            get { return (uint)BaudRate; }
+            set { BaudRate = (int)value; }
+        }
+
+        /// <summary>
+        /// MultiDrop is the ninth-bit addressing of a multi-drop line, sent as mark parity.
+        /// Unknown leaves the parity as it is.
+        /// </summary>
+        ParityWrapper ISerialMedia.Parity
+        {
+            get
+            {
+                switch (Parity)
+                {
+                    case Parity.None: return ParityWrapper.None;
+                    case Parity.Even: return ParityWrapper.EvenParity;
+                    case Parity.Mark: return ParityWrapper.MultiDrop;
+                    default: return ParityWrapper.Unknown;
+                }
+            }
+            set
+            {
+                if (value == ParityWrapper.None)
+                    Parity = Parity.None;
+                else if (value == ParityWrapper.EvenParity)
+                    Parity = Parity.Even;
+                else if (value == ParityWrapper.MultiDrop)
+                    Parity = Parity.Mark;
             }
         }
 
@@ -495,8 +529,8 @@ namespace CommsLibNetX
         #endregion
 
         #region COMMS FUNCTIONS
-        private delegate void TransmitFunction(IMessage themessage);
-        private delegate void RecieveFunction(IMessage themessage);
+        private delegate void TransmitFunction(ISynchronousComms themessage);
+        private delegate void RecieveFunction(ISynchronousComms themessage);
 
         /// <summary>
         /// On serial, CommPort must be listed by GetPortNames and the port must already be open;
@@ -505,13 +539,13 @@ namespace CommsLibNetX
         /// and SetupConnection(TCP) must have run first. A cancellation ends the current message's
         /// tries, and each remaining message then stops at its first check.
         /// </summary>
-        public void DXMTransmitRecSync(IEnumerable<IMessage> messageList, int delayTime)
+        public void DXMTransmitRecSync(IEnumerable<ISynchronousComms> messageList, int delayTime)
         {
             if ((_isConnected == ConnectionType.Serial) && (SerialPort.GetPortNames().Contains(_commPort)))
             {
                 if (_thePort != null && _thePort.IsOpen)
                 {
-                    foreach (IMessage message in messageList)
+                    foreach (ISynchronousComms message in messageList)
                     {
                         Boolean messageOK = false;
 
@@ -548,7 +582,7 @@ namespace CommsLibNetX
             {
                 if (_tcpClient.Connected)
                 {
-                    foreach (IMessage message in messageList)
+                    foreach (ISynchronousComms message in messageList)
                     {
                         if (!IgnoreCancellation)
                         {
@@ -571,11 +605,11 @@ namespace CommsLibNetX
             }
         }
 
-        public void SyncTXRX(IEnumerable<IMessage> messageList)
+        public void SyncTXRX(IEnumerable<ISynchronousComms> messageList)
         {
             SynchronousTXRX(messageList);
         }
-        public void SyncTXRX_DXM(IEnumerable<IMessage> messageList)
+        public void SyncTXRX_DXM(IEnumerable<ISynchronousComms> messageList)
         {
             // 5 ms poll interval. Three equal samples are needed, so a reply is taken about 10 ms
             // after its last byte arrives.
@@ -587,8 +621,10 @@ namespace CommsLibNetX
         /// afterwards. With persistence, the port opened by PersistentComms is reused and not
         /// opened here.
         /// </summary>
-        void SynchronousTXRX(IEnumerable<IMessage> messageList)
+        public void SynchronousTXRX(IEnumerable<ISynchronousComms> messageList, CancellationToken? ct = null)
         {
+            if (ct.HasValue)
+                StopTraffic = ct.Value;
             if ((_isConnected == ConnectionType.Serial) && (SerialPort.GetPortNames().Contains(_commPort)))
             {
                 _SendData = SerialTX;
@@ -618,9 +654,16 @@ namespace CommsLibNetX
                     }
                 }
             }
-            else if (_isConnected == ConnectionType.TCP)
+            else if (_isConnected == ConnectionType.TCP || _isConnected == ConnectionType.TCPOverVPN)
             {
-                return;
+                // Opened for this call and closed afterwards; TCP never becomes persistent.
+                _SendData = TcpTX;
+                _ReceiveData = TcpRX;
+                if (SetupConnection(_isConnected))
+                    TXRX(messageList);
+                else
+                    AddToCommsBuffer(String.Format("Failed to connect to {0} on port {1}", IPAddress, IPPort));
+                DisposeTcpConn();
             }
             else if (_isConnected == ConnectionType.None)
             {
@@ -650,7 +693,7 @@ namespace CommsLibNetX
             Connection = curType;
             if (curType == ConnectionType.Serial)
                 SetupSerialPort();
-            else if (curType == ConnectionType.TCP)
+            else if (curType == ConnectionType.TCP || curType == ConnectionType.TCPOverVPN)
                 connectionStatus = SetupTCPConn();
             else { }
             return connectionStatus;
@@ -741,12 +784,12 @@ namespace CommsLibNetX
 
         #region Algorithms to handle the actual transactions
 
-        void TXRX(IEnumerable<IMessage> messageList)
+        void TXRX(IEnumerable<ISynchronousComms> messageList)
         {
             Boolean exitCondition = false;
             int linBackOff_C;
 
-            foreach (IMessage currentMessage in messageList)
+            foreach (ISynchronousComms currentMessage in messageList)
             {
                 linBackOff_C = 0;
                 ConnectionAction currentAction = ConnectionAction.None;
@@ -952,7 +995,7 @@ namespace CommsLibNetX
 
         // Sleeps thread 'If necessary' - comms may be supended until previous
         // tranmsissions are disacknowledged.
-        void SleepIfNecessary(IMessage currentMessage)
+        void SleepIfNecessary(ISynchronousComms currentMessage)
         {
             // Only a serial connection with a successful send waits here. TCP never waits.
             _RXProcesingTimer.Stop();
@@ -982,7 +1025,7 @@ namespace CommsLibNetX
             }
         }
 
-        void SerialTX(IMessage theMessage)
+        void SerialTX(ISynchronousComms theMessage)
         {
             #region TX
             Errors txError = Errors.None;
@@ -1062,7 +1105,7 @@ namespace CommsLibNetX
             theMessage.TXStatus = txError;
         }
 
-        void SerialRX(IMessage theMessage)
+        void SerialRX(ISynchronousComms theMessage)
         {
 
             theMessage.RXStatus = Errors.None;
@@ -1197,7 +1240,7 @@ namespace CommsLibNetX
             }
         }
 
-        void SerialDXM_RX(IMessage theMessage, int delayTime)
+        void SerialDXM_RX(ISynchronousComms theMessage, int delayTime)
         {
             theMessage.RXStatus = Errors.None;
             if (_thePort.IsOpen && !StopTraffic.IsCancellationRequested)
@@ -1308,7 +1351,7 @@ namespace CommsLibNetX
                 }
             }
         }
-        void SerialDXM_RX2(IMessage theMessage, int delayTime)
+        void SerialDXM_RX2(ISynchronousComms theMessage, int delayTime)
         {
             theMessage.RXStatus = Errors.None;
             if (_thePort.IsOpen && !StopTraffic.IsCancellationRequested)
@@ -1437,7 +1480,7 @@ namespace CommsLibNetX
             }
         }
 
-        void TcpTX(IMessage theMessage)
+        void TcpTX(ISynchronousComms theMessage)
         {
             #region TX
             Errors txError = Errors.None;
@@ -1489,7 +1532,7 @@ namespace CommsLibNetX
             theMessage.TXStatus = txError;
         }
 
-        void TcpDXM_RX(IMessage theMessage)
+        void TcpDXM_RX(ISynchronousComms theMessage)
         {
             // Status starts as Success, and the catch blocks set None. A NetworkStream read
             // timeout surfaces as IOException, which becomes the four-character reply "TIME".
@@ -1531,9 +1574,19 @@ namespace CommsLibNetX
         }
 
         /// <summary>
+        /// TcpDXM_RX reports a reply as Success and a read timeout as None, while TXRX takes None
+        /// as a framed reply and Timeout as a try to repeat.
+        /// </summary>
+        void TcpRX(ISynchronousComms theMessage)
+        {
+            TcpDXM_RX(theMessage);
+            theMessage.RXStatus = theMessage.RXStatus == Errors.Success ? Errors.None : Errors.Timeout;
+        }
+
+        /// <summary>
         /// Only ASCII messages get the status word in RXMessage. Binary messages keep their bytes.
         /// </summary>
-        void RXMessageUpdate(IMessage Message, string statusString)
+        void RXMessageUpdate(ISynchronousComms Message, string statusString)
         {
             if (Message.MessageFormat == PacketFormat.ASCII)
             {

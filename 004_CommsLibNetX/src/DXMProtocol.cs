@@ -14,7 +14,7 @@ namespace CommsLibNetX
     /// Text-command message. Each entry sent is framed as "CMD", the command number as four digits,
     /// the body and a carriage return.
     /// </summary>
-    public class DXMProtocol : IMessage
+    public class DXMProtocol : ISynchronousComms
     {
         /// <summary>
         /// Static, so every DXMProtocol instance shares the Comms object given to the most recently
@@ -132,10 +132,10 @@ namespace CommsLibNetX
         /// of 2. Always disposes the connection afterwards. Returns only whether setup worked, not
         /// the per-message status.
         /// </summary>
-        public bool Send(List<IMessage> msgs)
+        public bool Send(List<ISynchronousComms> msgs)
         {
             bool isSuccessful = false;
-            List<IMessage> myList = new List<IMessage>();
+            List<ISynchronousComms> myList = new List<ISynchronousComms>();
 
             try
             {
@@ -187,10 +187,10 @@ namespace CommsLibNetX
         /// <summary>
         /// Same as Send, except the caller sets the delay instead of the fixed 2.
         /// </summary>
-        public bool Send_wDelay(List<IMessage> msgs, int delay)
+        public bool Send_wDelay(List<ISynchronousComms> msgs, int delay)
         {
             bool isSuccessful = false;
-            List<IMessage> myList = new List<IMessage>();
+            List<ISynchronousComms> myList = new List<ISynchronousComms>();
 
             try
             {

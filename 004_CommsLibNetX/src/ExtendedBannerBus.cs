@@ -12,7 +12,7 @@ namespace CommsLibNetX
     /// Binary bus message held as raw bytes: header 0xF4, address, command, length, data. The
     /// two-byte checksum is added only to the copy returned by TXMessageBin.
     /// </summary>
-    public class ExtendedBannerBus : IMessage
+    public class ExtendedBannerBus : ISynchronousComms
     {
         /// <summary>
         /// Byte offsets in the extended frame. The 16-bit length is stored low byte first.
@@ -404,7 +404,7 @@ namespace CommsLibNetX
         public bool Send(int delayTime = 25, int numMatches = 3)
         {
             bool isSuccessful = false;
-            List<IMessage> myList = new List<IMessage>();
+            List<ISynchronousComms> myList = new List<ISynchronousComms>();
             myList.Add(this);
 
             if (Transport.Contains("Ethernet"))
@@ -419,7 +419,7 @@ namespace CommsLibNetX
             return isSuccessful;
         }
 
-        public bool Send(List<IMessage> msgs)
+        public bool Send(List<ISynchronousComms> msgs)
         {
             bool isSuccessful = false;
 
@@ -438,7 +438,7 @@ namespace CommsLibNetX
             return isSuccessful;
         }
 
-        public bool Send(List<IMessage> msgs, int delayTime, int numMatches = 3)
+        public bool Send(List<ISynchronousComms> msgs, int delayTime, int numMatches = 3)
         {
             bool isSuccessful = false;
 

@@ -10,7 +10,7 @@ namespace CommsLibNetX
     /// <summary>
     /// Four-byte message (command code, data code, Data1, Data0) followed by one XOR check byte.
     /// </summary>
-    public class GregBusProto : IMessage
+    public class GregBusProto : ISynchronousComms
     {
         /// <summary>
         /// Static, so all instances share the Comms object from the latest constructor call.
@@ -222,10 +222,10 @@ namespace CommsLibNetX
         /// Sends each message on its own with a delay of 5. Returns false if any message failed
         /// either TX or RX, but still sends the rest, then disposes the connection.
         /// </summary>
-        public bool Send(List<IMessage> msgs)
+        public bool Send(List<ISynchronousComms> msgs)
         {
             bool isSuccessful = false;
-            List<IMessage> myList = new List<IMessage>();
+            List<ISynchronousComms> myList = new List<ISynchronousComms>();
 
             if (Transport.Contains("Ethernet"))
                 isSuccessful = _commsIfc.SetupConnection(Comms.ConnectionType.TCP);

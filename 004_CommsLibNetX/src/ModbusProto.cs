@@ -14,7 +14,7 @@ namespace CommsLibNetX
     /// <summary>
     /// Modbus RTU frame: slave ID, function code, payload, then the CRC-16 with its low byte first.
     /// </summary>
-    public class ModbusProto : IMessage
+    public class ModbusProto : ISynchronousComms
     {
         /// <summary>
         /// Static, so all instances share the Comms object from the latest constructor call.
@@ -201,11 +201,11 @@ namespace CommsLibNetX
         /// Assumes Start has already run. A message that expects no response counts as successful
         /// on TX status alone.
         /// </summary>
-        public bool Send_NoOpenDispose(List<IMessage> msgs)
+        public bool Send_NoOpenDispose(List<ISynchronousComms> msgs)
         {
             Stopwatch stopwatch = new Stopwatch();
             stopwatch.Start();
-            List<IMessage> myList = new List<IMessage>();
+            List<ISynchronousComms> myList = new List<ISynchronousComms>();
             bool response = true;
             for (int i = 0; i < msgs.Count; i++)
             {
@@ -256,12 +256,12 @@ namespace CommsLibNetX
         /// Opens, sends and disposes in one call. Unlike Send_NoOpenDispose, it requires RX success
         /// even for messages that expect no response.
         /// </summary>
-        public bool Send(List<IMessage> msgs)
+        public bool Send(List<ISynchronousComms> msgs)
         {
             Stopwatch stopwatch = new Stopwatch();
             stopwatch.Start();
             bool isSuccessful = false;
-            List<IMessage> myList = new List<IMessage>();
+            List<ISynchronousComms> myList = new List<ISynchronousComms>();
 
             if (Transport.Contains("Ethernet"))
                 isSuccessful = _commsIfc.SetupConnection(Comms.ConnectionType.TCP);

@@ -12,7 +12,7 @@ namespace CommsLibNetX
     public class ReadWriteState
     {
         private SerialPort thePort;
-        private IMessage theMessage;
+        private ISynchronousComms theMessage;
         private byte[] writeArray; //data to be transmitted
         private byte[] readArray; //array to store read data
         private ManualResetEvent manEvent;
@@ -21,7 +21,7 @@ namespace CommsLibNetX
         /// The bytes to send are copied once here, so later changes to the message do not alter
         /// this write.
         /// </summary>
-        public ReadWriteState(SerialPort port, IMessage msg, ManualResetEvent evt)
+        public ReadWriteState(SerialPort port, ISynchronousComms msg, ManualResetEvent evt)
         {
             thePort = port;
             theMessage = msg;
@@ -41,7 +41,7 @@ namespace CommsLibNetX
             get { return thePort; }
         }
 
-        public IMessage Message
+        public ISynchronousComms Message
         {
             get { return theMessage; }
         }

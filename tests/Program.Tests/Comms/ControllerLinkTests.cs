@@ -1,0 +1,77 @@
+using System.IO.Ports;
+using System.Net;
+using System.Net.Sockets;
+using CommsLibNetX;
+using DeviceStandIn;
+
+namespace Program.Tests.Comms
+{
+    /// <summary>
+    /// The text commands the tool sends over TCP (ConnectGrVM / DXM700VM: ConfigureCommsWEth, then
+    /// DXMProtocol.Send), against the device stand-in.
+    /// </summary>
+    public class ControllerLinkTests
+    {
+        static CommsLibNetX.Comms LinkTo(int port)
+        {
+            var comms = new CommsLibNetX.Comms();
+            comms.ConfigureCommsWEth(CommsLibNetX.Comms.TimeoutPolicy.None, 20, "COM2", CommsLibNetX.Comms.ConnectionType.TCP, 0, 19200,
+                new List<int> { 500 }, Parity.None, CancellationToken.None, "127.0.0.1", port);
+            return comms;
+        }
+
+        static DXMProtocol Send(CommsLibNetX.Comms comms, int command)
+        {
+            var proto = new DXMProtocol(comms) { MessageFormat = CommsLibNetX.Comms.PacketFormat.ASCII, TXCommand = command };
+            Assert.True(proto.Send(new List<ISynchronousComms> { proto }));
+            Assert.Equal(CommsLibNetX.Comms.Errors.Success, proto.TXStatus);
+            Assert.Equal(CommsLibNetX.Comms.Errors.Success, proto.RXStatus);
+            return proto;
+        }
+
+        [Fact]
+        public void IdentifyReadsVersionModelAndSerialFromTheController()
+        {
+            using var device = new StandIn { FirmwareVersion = "03.14.15", Model = "817958", SerialNumber = "4242" }.Start();
+            var comms = LinkTo(device.Port);
+
+            string version = Send(comms, 103).RXMessage;
+            string model = Send(comms, 113).RXMessage;
+            string serial = Send(comms, 114).RXMessage;
+
+            // Sliced as ConnectGrVM slices the replies.
+            Assert.Equal("03.14.15", version.Substring(version.IndexOf("RSP")).Substring(7, 8));
+            Assert.Equal("817958", model.Substring(model.IndexOf("RSP")).Substring(7).TrimEnd('\r'));
+            Assert.Equal("4242", serial.Substring(serial.IndexOf("RSP")).Substring(7).TrimEnd('\r'));
+        }
+
+        [Fact]
+        public void RebootIsAnsweredAndRestartsTheController()
+        {
+            using var device = new StandIn().Start();
+
+            var reply = Send(LinkTo(device.Port), (int)DXMProtocol.Commands.Reboot);
+
+            Assert.StartsWith("RSP0200", reply.RXMessage);
+            Assert.Equal(1, device.RebootCount);
+        }
+
+        [Fact]
+        public void NothingListeningLeavesTheStatusUnsentWithoutThrowing()
+        {
+            var free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            int port = ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            var comms = LinkTo(port);
+            var proto = new DXMProtocol(comms) { MessageFormat = CommsLibNetX.Comms.PacketFormat.ASCII, TXCommand = 103 };
+
+            bool sent = proto.Send(new List<ISynchronousComms> { proto });
+
+            Assert.False(sent);
+            Assert.Equal(CommsLibNetX.Comms.Errors.None, proto.TXStatus);
+            Assert.Equal(CommsLibNetX.Comms.Errors.None, proto.RXStatus);
+            Assert.NotEmpty(comms.CommsBuffer);
+        }
+    }
+}
