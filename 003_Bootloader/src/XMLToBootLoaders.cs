@@ -248,6 +248,11 @@ namespace Bootloader
                 // case.
                 chip.Add(new XElement(hex_ver_format, VersionFormat.ascii));
                 chip.Add(new XElement(ee_ver_format, VersionFormat.ascii));
+                // The old layout holds none of these, and the loader requires them, so the
+                // defaults of BootLoaderInformation are written.
+                chip.Add(new XElement(ee_part_num_bytes, 0));
+                chip.Add(new XElement(bootloading_timeout, 0));
+                chip.Add(new XElement(is_framework_software, false));
                 //add the chip to the chips element.
                 chips.Add(chip);
             }
