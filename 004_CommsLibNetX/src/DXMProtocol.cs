@@ -153,19 +153,9 @@ namespace CommsLibNetX
                         // Every entry must be a DXMProtocol. Any other type throws here, the catch
                         // logs it and the remaining messages are not sent.
                         DXMProtocol tmpMsg = (DXMProtocol)msgs[i];
-                        StringBuilder msgStr = new StringBuilder();
-                        // Example: command 103 with an empty body gives "CMD0103\r", which is 8
-                        // characters.
-                        msgStr.AppendFormat("CMD{0:D4}{1}\r", tmpMsg.TXCommand, tmpMsg.TXMessage);
-                        // A framed length of 63, 127 and so on gets a second carriage return,
-                        // which makes it 64, 128 and so on.
-                        if (msgStr.Length % 64 == 63)
-                        {
-                            msgStr.Append("\r");
-                        }
                         // Replaces the caller's text with the framed text, so sending the same
                         // object again frames it a second time.
-                        tmpMsg.TXMessage = msgStr.ToString();
+                        tmpMsg.TXMessage = Frame(tmpMsg.TXCommand, tmpMsg.TXMessage);
                         myList.Add(tmpMsg);
 
                         _commsIfc.DXMTransmitRecSync(myList, 2);
@@ -206,13 +196,7 @@ namespace CommsLibNetX
                     {
                         myList.Clear();
                         DXMProtocol tmpMsg = (DXMProtocol)msgs[i];
-                        StringBuilder msgStr = new StringBuilder();
-                        msgStr.AppendFormat("CMD{0:D4}{1}\r", tmpMsg.TXCommand, tmpMsg.TXMessage);
-                        if (msgStr.Length % 64 == 63)
-                        {
-                            msgStr.Append("\r");
-                        }
-                        tmpMsg.TXMessage = msgStr.ToString();
+                        tmpMsg.TXMessage = Frame(tmpMsg.TXCommand, tmpMsg.TXMessage);
                         myList.Add(tmpMsg);
 
                         _commsIfc.DXMTransmitRecSync(myList, delay);
@@ -226,6 +210,25 @@ namespace CommsLibNetX
             _commsIfc.DisposeConnection();
 
             return isSuccessful;
+        }
+
+        /// <summary>
+        /// The request text of one command: "CMD", the command number as four digits, the body
+        /// and a carriage return.
+        /// </summary>
+        public static string Frame(int command, string body)
+        {
+            StringBuilder msgStr = new StringBuilder();
+            // Example: command 103 with an empty body gives "CMD0103\r", which is 8
+            // characters.
+            msgStr.AppendFormat("CMD{0:D4}{1}\r", command, body);
+            // A framed length of 63, 127 and so on gets a second carriage return,
+            // which makes it 64, 128 and so on.
+            if (msgStr.Length % 64 == 63)
+            {
+                msgStr.Append("\r");
+            }
+            return msgStr.ToString();
         }
 
         private int GetCRCForString(string curSubStr)
