@@ -313,14 +313,16 @@ namespace Protocols
                             ushort dup = 0;
                             // Placeholder 7 (channel) sits between 4 and 5, so mux 1, channel 2
                             // and PTL 42 print as "01020042", the same layout the setter splits.
-                            bld.AppendFormat("{0},{1},{2},{3},{4}{7}{5},{6}", SequenceNumber.ToString(CultureInfo.InvariantCulture.NumberFormat), 
+                            // Field order as the setter reads it: action, job, dup, address, serial.
+                            bld.AppendFormat("{0},{1},{3},{8},{2},{4}{7}{5},{6}", SequenceNumber.ToString(CultureInfo.InvariantCulture.NumberFormat), 
                                                                         ((int)this.RXCommand).ToString(CultureInfo.InvariantCulture.NumberFormat), 
                                                                         dup.ToString(CultureInfo.InvariantCulture.NumberFormat), 
                                                                         ((int)this.RXUnsolictedAction).ToString(CultureInfo.InvariantCulture.NumberFormat), 
                                                                         MuxBoardAddress.ToString("D2", CultureInfo.InvariantCulture.NumberFormat), 
                                                                         PTLAddress.ToString("D4", CultureInfo.InvariantCulture.NumberFormat),
                                                                         this.RXSerialNumber.ToString(CultureInfo.InvariantCulture.NumberFormat),
-                                                                        ChannelAddress.ToString("D2", CultureInfo.InvariantCulture.NumberFormat));
+                                                                        ChannelAddress.ToString("D2", CultureInfo.InvariantCulture.NumberFormat),
+                                                                        JobNumber.ToString(CultureInfo.InvariantCulture.NumberFormat));
                             break;
                         case Command.NetworkHealth:
                             if (this.networkHealth != null && this.networkHealth.Count > 0)
@@ -467,9 +469,9 @@ namespace Protocols
                                 // success, whatever the rest holds.
                                 this.RXStatus = Errors.Success;
                                 this.RXCommand = command;
-                                // The sequence number is taken from the third field here, not the
-                                // first. A non-numeric value becomes 0.
-                                if (!ushort.TryParse(parsed[2].ToString(CultureInfo.InvariantCulture.NumberFormat), out seqNumber))
+                                // The sequence number is the first field, as in every frame. A
+                                // non-numeric value becomes 0.
+                                if (!ushort.TryParse(parsed[0].ToString(CultureInfo.InvariantCulture.NumberFormat), out seqNumber))
                                 {
                                     seqNumber = 0;
                                 }

@@ -438,6 +438,7 @@ namespace CommsLibNetX
             // Defaults: Serial connection (not None), 19200 baud, no parity, 5000 ms timeout, 4
             // retries, 55 ms line silence, not persistent.
             CommsBuffer = new();
+            UDPBuffer = new();
             _commPort = "";
             _baudRate = 19200;
             _parity = Parity.None;
@@ -659,7 +660,17 @@ namespace CommsLibNetX
                 // Opened for this call and closed afterwards; TCP never becomes persistent.
                 _SendData = TcpTX;
                 _ReceiveData = TcpRX;
-                if (SetupConnection(_isConnected))
+                bool connected = false;
+                try
+                {
+                    connected = SetupConnection(_isConnected);
+                }
+                catch (Exception ex)
+                {
+                    // A refused connection comes out of SetupTCPConn as an exception.
+                    AddToCommsBuffer((ex.InnerException ?? ex).Message);
+                }
+                if (connected)
                     TXRX(messageList);
                 else
                     AddToCommsBuffer(String.Format("Failed to connect to {0} on port {1}", IPAddress, IPPort));
@@ -753,6 +764,9 @@ namespace CommsLibNetX
                 _thePort.Parity = Parity;
                 _thePort.ReadTimeout = Timeout;
                 _thePort.WriteTimeout = Timeout;
+                // The listener gives the port up to the exchange; the caller reopens it after.
+                if (PassThruRunning && _listenerPort.PortName == CommPort)
+                    CloseSerialListener();
                 _thePort.Open();
                 AddToCommsBuffer(String.Format("Opened " + CommPort));
             }
@@ -778,6 +792,124 @@ namespace CommsLibNetX
                 _tcpClient.Close();
                 _tcpClient = null;
                 AddToCommsBuffer(String.Format("Closed IP: " + IPAddress + ":" +  IPPort.ToString()));
+            }
+        }
+        #endregion
+
+        #region Listener (pass-through)
+        private SerialPort _listenerPort;
+        private string _listenerPortName = "";
+
+        /// <summary>
+        /// Status lines of the UDP side (discovery, factory reset over UDP).
+        /// </summary>
+        public AsyncObservableCollection<string> UDPBuffer { get; set; }
+
+        /// <summary>
+        /// True while the listener holds its serial port open and passes its traffic into
+        /// CommsBuffer.
+        /// </summary>
+        public bool PassThruRunning
+        {
+            get { return _listenerPort != null && _listenerPort.IsOpen; }
+        }
+
+        /// <summary>
+        /// Typed text can go out now: over the open listener, or over the serial link, which
+        /// SendListenerTraffic then opens as the listener.
+        /// </summary>
+        public bool ListenerOpenForArbitraryComms
+        {
+            get { return PassThruRunning || Connection == ConnectionType.Serial; }
+        }
+
+        /// <summary>
+        /// Setting it opens that serial port as the listener, with the link's baud rate and
+        /// parity; what arrives on it goes to CommsBuffer. A port the system does not list is
+        /// not opened.
+        /// </summary>
+        public string SerialListenerPort
+        {
+            get { return _listenerPortName; }
+            set
+            {
+                CloseSerialListener();
+                _listenerPortName = value ?? "";
+                if (!SerialPort.GetPortNames().Contains(_listenerPortName))
+                {
+                    AddToCommsBuffer("Listener: no port " + _listenerPortName);
+                    return;
+                }
+                try
+                {
+                    // The link's own port is given up to the listener.
+                    if (_thePort != null && _thePort.IsOpen && _thePort.PortName == _listenerPortName)
+                        PersistentComms = false;
+                    _listenerPort = new SerialPort(_listenerPortName, BaudRate, Parity);
+                    _listenerPort.DataReceived += ListenerDataReceived;
+                    _listenerPort.Open();
+                    AddToCommsBuffer("Listening on " + _listenerPortName);
+                }
+                catch (Exception ex)
+                {
+                    AddToCommsBuffer(ex.Message);
+                    CloseSerialListener();
+                }
+            }
+        }
+
+        public void CloseSerialListener()
+        {
+            if (_listenerPort != null)
+            {
+                _listenerPort.DataReceived -= ListenerDataReceived;
+                if (_listenerPort.IsOpen)
+                {
+                    _listenerPort.Close();
+                    AddToCommsBuffer("Listener closed " + _listenerPort.PortName);
+                }
+                _listenerPort.Dispose();
+                _listenerPort = null;
+            }
+        }
+
+        /// <summary>
+        /// Sends typed text, with a carriage return, to the device over the listener. On a serial
+        /// link with no listener open, the link's port is opened as the listener first, so the
+        /// answer shows in CommsBuffer.
+        /// </summary>
+        public void SendListenerTraffic(string text)
+        {
+            if (!PassThruRunning && Connection == ConnectionType.Serial)
+                SerialListenerPort = CommPort;
+            if (!PassThruRunning)
+            {
+                AddToCommsBuffer("Listener not open, not sent: " + text);
+                return;
+            }
+            try
+            {
+                _listenerPort.Write(text + "\r");
+                AddToCommsBuffer(DateTime.Now.ToString("HH:mm:ss.fff") + " TX: " + text);
+            }
+            catch (Exception ex)
+            {
+                AddToCommsBuffer(ex.Message);
+            }
+        }
+
+        private void ListenerDataReceived(object sender, SerialDataReceivedEventArgs e)
+        {
+            var port = (SerialPort)sender;
+            try
+            {
+                string text = port.ReadExisting();
+                if (text.Length > 0)
+                    AddToCommsBuffer(DateTime.Now.ToString("HH:mm:ss.fff") + " RX: " + text);
+            }
+            catch (Exception ex)
+            {
+                AddToCommsBuffer(ex.Message);
             }
         }
         #endregion
@@ -1550,7 +1682,7 @@ namespace CommsLibNetX
             }
             catch(System.Net.Sockets.SocketException ex)
             {
-                if(ex.InnerException.ToString().Contains("timeout"))
+                if((ex.InnerException ?? ex).ToString().Contains("timeout"))
                 {
                     //this is ok output TIME so the stub knows how to respond
                     string stubRespForTimeout = "TIME";
@@ -1575,12 +1707,16 @@ namespace CommsLibNetX
 
         /// <summary>
         /// TcpDXM_RX reports a reply as Success and a read timeout as None, while TXRX takes None
-        /// as a framed reply and Timeout as a try to repeat.
+        /// as a framed reply and Timeout as a try to repeat. A status the message set from its
+        /// reply (QFull...) stays.
         /// </summary>
         void TcpRX(ISynchronousComms theMessage)
         {
             TcpDXM_RX(theMessage);
-            theMessage.RXStatus = theMessage.RXStatus == Errors.Success ? Errors.None : Errors.Timeout;
+            if (theMessage.RXStatus == Errors.Success)
+                theMessage.RXStatus = Errors.None;
+            else if (theMessage.RXStatus == Errors.None)
+                theMessage.RXStatus = Errors.Timeout;
         }
 
         /// <summary>

@@ -211,9 +211,11 @@ namespace CommsLibNetX
                 TXDataLength = 0;
                 if (value != null)
                 {
-                    if (_TXbinaryCommand.Count > Convert.ToInt32(CommandIndex.DataStart))
+                    // Earlier data is dropped: the header is kept up to the layout's data start.
+                    int start = !LegacyCommand ? Convert.ToInt32(CommandIndex.DataStart) : Convert.ToInt32(LegacyCommandIndex.DataStart);
+                    if (_TXbinaryCommand.Count > start)
                     {
-                        _TXbinaryCommand = _TXbinaryCommand.Take(Convert.ToInt32(CommandIndex.DataStart) + 1).ToList();
+                        _TXbinaryCommand = _TXbinaryCommand.Take(start).ToList();
                     }
 
                     // Capped so the count fits the 16-bit length field; a larger count would

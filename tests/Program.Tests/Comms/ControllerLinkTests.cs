@@ -57,6 +57,22 @@ namespace Program.Tests.Comms
         }
 
         [Fact]
+        public void SynchronousTXRXOverTcpAnswersEveryMessageOfTheList()
+        {
+            using var device = new StandIn { FirmwareVersion = "03.14.15", SerialNumber = "4242" }.Start();
+            IBaseComms comms = LinkTo(device.Port);
+            var version = new Protocols.DXMMessage { TXCommandEnum = Protocols.DXMMessage.APICommand.Comms_Get_FW_Version };
+            var serial = new Protocols.DXMMessage { TXCommandEnum = Protocols.DXMMessage.APICommand.Comms_Get_SN };
+
+            comms.SynchronousTXRX(new List<ISynchronousComms> { version, serial });
+
+            Assert.Equal(CommsLibNetX.Comms.Errors.Success, version.RXStatus);
+            Assert.Equal(new List<string> { "03.14.15" }, version.RXPayload);
+            Assert.Equal(CommsLibNetX.Comms.Errors.Success, serial.RXStatus);
+            Assert.Equal(new List<string> { "4242" }, serial.RXPayload);
+        }
+
+        [Fact]
         public void NothingListeningLeavesTheStatusUnsentWithoutThrowing()
         {
             var free = new TcpListener(IPAddress.Loopback, 0);
