@@ -1,6 +1,5 @@
 using DX80;
 using DXM;
-using DXMComms;
 using DXMXML;
 
 namespace DXMTool

@@ -2,8 +2,7 @@ using System;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
-using Comms;
-using DXMComms;
+using CommsLibNetX;
 using DXMTool.CustomControlViews;
 using DXMTool.CustomControlViewModels;
 using DXMTool.ViewModels;
@@ -46,9 +45,9 @@ namespace DXMTool
         public Action<string> PassThruCommand { get; set; }
         public Func<bool> TrafficWatcherCanExecute { get; set; }
 
-        protected DXMComms.Comms Comms { get; set; }
+        protected CommsLibNetX.Comms Comms { get; set; }
 
-        public LaunchListenerSetupWindow(DXMComms.Comms commsIn)
+        public LaunchListenerSetupWindow(CommsLibNetX.Comms commsIn)
         {
             this.Comms = commsIn;
             // Defaults to the comms object's sender. It can be replaced through the public setter

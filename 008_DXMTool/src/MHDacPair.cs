@@ -1,4 +1,4 @@
-using DX80_MH.Output;
+using static DX80_MH.Output;
 
 namespace DXMTool
 {

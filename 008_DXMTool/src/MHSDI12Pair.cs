@@ -1,7 +1,6 @@
 using DXM;
-using DXMComms;
 using DXMXML;
-using DX80_MH.Input;
+using static DX80_MH.Input;
 
 namespace DXMTool
 {

@@ -1,4 +1,4 @@
-using DX80_MH.Input;
+using static DX80_MH.Input;
 
 namespace DXMTool
 {

@@ -1,5 +1,4 @@
 using DevExpress.Xpf.Core;
-using DXMComms;
 using DXMTool;
 using DXMTool.ViewModels;
 using DXMXML;
@@ -31,6 +30,57 @@ public partial class MainWindow : Window
             this.Language = System.Windows.Markup.XmlLanguage.GetLanguage(System.Globalization.CultureInfo.GetCultureInfo("en-us").IetfLanguageTag);
 
             InitializeComponent();
+        }
+
+        // Set while the edit-register command runs, so the spinner value it writes back doesn't start it again.
+        private bool _editRegisterUpdating;
+
+        /// <summary>
+        /// The window's Loaded and Closing events reach the view model's commands.
+        /// </summary>
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            (DataContext as MainWindowVM)?.Window_LoadedCommand?.Execute(null);
+        }
+
+        private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
+        {
+            (DataContext as MainWindowVM)?.Window_ClosingCommand?.Execute(null);
+        }
+
+        /// <summary>
+        /// A model chosen in the model selector reaches the current device view model.
+        /// </summary>
+        private void DeviceModel_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (e.AddedItems.Count > 0)
+                BaseVM.CurrentDeviceVM?.DeviceModelChangedCmd?.Execute(null);
+        }
+
+        /// <summary>
+        /// A new register ID in the edit-register spinner selects that register.
+        /// </summary>
+        private void EditRegister_Updated(object sender, System.Windows.Data.DataTransferEventArgs e)
+        {
+            if (_editRegisterUpdating)
+                return;
+            _editRegisterUpdating = true;
+            try
+            {
+                (DataContext as MainWindowVM)?.EditRegisterSelectionChangedCommand?.Execute(null);
+            }
+            finally
+            {
+                _editRegisterUpdating = false;
+            }
+        }
+
+        /// <summary>
+        /// A new bound in the modify-multiple spinners selects that range.
+        /// </summary>
+        private void ModifyMultipleRange_Updated(object sender, System.Windows.Data.DataTransferEventArgs e)
+        {
+            (DataContext as MainWindowVM)?.ModifyMultipleRangeChangedCommand?.Execute(null);
         }
     }
 }

@@ -13,6 +13,10 @@ namespace DXMTool
     {
         protected Func<Task> _Delegate { get; set; }
         /// <summary>
+        /// Used instead of _Delegate when set; it receives the command parameter.
+        /// </summary>
+        protected Func<object, Task> _ParamDelegate { get; set; }
+        /// <summary>
         /// Only derived classes can set this. When it is null, a repeated Execute does nothing.
         /// </summary>
         public Action CancellationAction { get; protected set; }
@@ -23,6 +27,17 @@ namespace DXMTool
         public TestListenerConnection(Func<Task> executDelegate)
         {
             this._Delegate = executDelegate;
+            this.CustomExecuteDelegate = null;
+        }
+
+        /// <summary>
+        /// A command whose delegate receives the command parameter, and whose repeated Execute while the
+        /// delegate is still awaited runs cancellationAction.
+        /// </summary>
+        public TestListenerConnection(Func<object, Task> executDelegate, Action cancellationAction)
+        {
+            this._ParamDelegate = executDelegate;
+            this.CancellationAction = cancellationAction;
             this.CustomExecuteDelegate = null;
         }
         public bool CanExecute(object parameter)
@@ -56,7 +71,10 @@ namespace DXMTool
                     tcast.Content = "Acquiring resources";
                 }
 
-                await this._Delegate();
+                if (null != this._ParamDelegate)
+                    await this._ParamDelegate(parameter);
+                else
+                    await this._Delegate();
 
                 if( null != tcast )
                     tcast.Content = prevContent;

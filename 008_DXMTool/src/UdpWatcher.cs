@@ -1,5 +1,4 @@
-using Comms;
-using DXMComms;
+using CommsLibNetX;
 using DXMTool.CustomControlViews;
 using DXMTool.CustomControlViewModels;
 using DXMTool.ViewModels;
@@ -14,7 +13,7 @@ namespace DXMTool
     /// </summary>
     public class UdpWatcher : LaunchListenerSetupWindow
     {
-        public UdpWatcher(DXMComms.Comms commsIn) : base(commsIn) { }
+        public UdpWatcher(CommsLibNetX.Comms commsIn) : base(commsIn) { }
 
         public override void Execute(object parameter)
         {

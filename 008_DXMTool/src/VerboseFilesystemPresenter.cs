@@ -1,5 +1,5 @@
-using Comms;
-using DXM.Device;
+using CommsLibNetX;
+using static DXM.Device;
 using Protocols.DXMMessage;
 
 namespace DXMTool

@@ -9,7 +9,6 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Media.Converters;
 using System.Numerics;
-using Xceed.Wpf.Toolkit.Zoombox;
 using Microsoft.VisualBasic;
 using DevExpress.Xpf.Core;
 using System.Windows.Controls;

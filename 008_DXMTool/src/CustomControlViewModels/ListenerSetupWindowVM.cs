@@ -16,7 +16,6 @@ using System.Net;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using System.Xml.Linq;
-using DFCommsBaseXX;
 
 namespace DXMTool.CustomControlViewModels
 {
@@ -274,7 +273,8 @@ namespace DXMTool.CustomControlViewModels
             ListenerIPString = "0.0.0.0";
 
             // Register the command.
-            ConnectCommand = new ActionCommand(Connect);
+            // Executing it again while a connection is in progress, or closing the window, cancels the wait.
+            ConnectCommand = new TestListenerConnection(Connect, CancelConnect);
             RefreshConsoleCommPortsCommand = new ActionCommand(RefreshConsoleCommPorts);
 
             // Add serial ports
@@ -293,7 +293,7 @@ namespace DXMTool.CustomControlViewModels
         /// Connects to the reference Dxm and closes the window.
         /// </summary>
         /// <param name="listenerSetupWindow">The parent listener setup window.</param>
-        private async void Connect(object listenerSetupWindow)
+        private async Task Connect(object listenerSetupWindow)
         {
             // The window closes after the attempt finishes, whether or not it succeeded. Callers
             // read the result from Connected.
@@ -324,24 +324,41 @@ namespace DXMTool.CustomControlViewModels
             }
             // Connecting is true only while an attempt is running, and WindowClosed reads it.
             Connecting = false;
-            if (ConnectFunction is not null)
+            _connectCancel = new CancellationTokenSource();
+            try
             {
-                Connecting = true;
-                // Runs the blocking connect off the UI thread so the window keeps responding.
-                Connected = await Task.Run(() =>
+                if (ConnectFunction is not null)
                 {
-                    return ConnectFunction(prm);
-                });
-                Connecting = false;
+                    Connecting = true;
+                    // Runs the blocking connect off the UI thread so the window keeps responding.
+                    Connected = await Task.Run(() =>
+                    {
+                        return ConnectFunction(prm);
+                    }).WaitAsync(_connectCancel.Token);
+                    Connecting = false;
+                }
+                else
+                {
+                    Connecting = true;
+                    // When ConnectFunction is null, AsyncConnectFunction must be set, or this throws
+                    // NullReferenceException.
+                    Connected = await AsyncConnectFunction(prm, PortToConnect).WaitAsync(_connectCancel.Token);
+                    Connecting = false;
+                }
             }
-            else
+            catch (OperationCanceledException)
             {
-                Connecting = true;
-                // When ConnectFunction is null, AsyncConnectFunction must be set, or this throws
-                // NullReferenceException.
-                Connected = await AsyncConnectFunction(prm, PortToConnect);
+                // A cancelled attempt counts as not connected.
+                Connected = false;
                 Connecting = false;
             }
+        }
+
+        // Cancels the wait for the connection in progress.
+        private CancellationTokenSource _connectCancel;
+        private void CancelConnect()
+        {
+            _connectCancel?.Cancel();
         }
 
         /// <summary>

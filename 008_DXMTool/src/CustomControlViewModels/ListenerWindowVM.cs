@@ -1,5 +1,3 @@
-using DXMComms;
-using DXMTool.Helpers;
 using Sentry;
 using System;
 using System.Collections.Generic;
@@ -15,7 +13,7 @@ using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
-using Comms;
+using CommsLibNetX;
 
 namespace DXMTool.CustomControlViewModels
 {
@@ -142,8 +140,8 @@ namespace DXMTool.CustomControlViewModels
         }
         #endregion
 
-        private DXMComms.Comms Comms { get; set; }
-        public ListenerWindowVM(Action unsubscribe = null, Action<string> passthru = null, DXMComms.Comms comms = null, Func<Task> asyncUnsubScribe = null)
+        private CommsLibNetX.Comms Comms { get; set; }
+        public ListenerWindowVM(Action unsubscribe = null, Action<string> passthru = null, CommsLibNetX.Comms comms = null, Func<Task> asyncUnsubScribe = null)
         {
             Comms = comms;
             SendButtonText = "SEND";

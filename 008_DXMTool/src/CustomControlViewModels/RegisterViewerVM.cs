@@ -1,5 +1,4 @@
 using DXM;
-using DXMComms;
 using DXMTool.ViewModels;
 using DXMXML;
 using System;
