@@ -291,8 +291,7 @@ namespace CommsLibNetX
                                     {
                                         // A fresh SerialPort is created so the settings are
                                         // applied to a closed object. _Persistent becomes true
-                                        // only if the port opened. For TCP the flag never becomes
-                                        // true.
+                                        // only if the port opened.
                                         _thePort = new();
                                         // if the init fails, don't change value of _Persistent, and don't alter comms
                                         SetupSerialPort();
@@ -304,6 +303,9 @@ namespace CommsLibNetX
                                     }
                                 case (ConnectionType.TCP): 
                                     {
+                                        // Kept as asked: the device models read it back before a
+                                        // file transfer. The link still opens for each exchange.
+                                        _Persistent = value;
                                         break;
                                     }
                                 default:
@@ -331,6 +333,7 @@ namespace CommsLibNetX
                                     }
                                 case (ConnectionType.TCP):
                                     {
+                                        _Persistent = value;
                                         break;
                                     }
                                 default:

@@ -239,7 +239,16 @@ namespace DeviceStandIn
             Log.Add("RX " + frame);
             if (frame.Length < 7 || !int.TryParse(frame.Substring(3, 4), out int number) || !Commands.ContainsKey(number))
                 return "";
-            string payload = Commands[number](frame.Substring(7));
+            string payload;
+            try
+            {
+                payload = Commands[number](frame.Substring(7));
+            }
+            catch (Refused refused)
+            {
+                Log.Add("TX ERR " + refused.Message);
+                return String.Format("ERR{0:D4}{1}\r", number, refused.Message);
+            }
             if (payload == null)
                 return "";
             string reply = String.Format("RSP{0:D4}{1}\r", number, payload);
