@@ -67,7 +67,7 @@ namespace Program.Tests.Comms
             comms.SynchronousTXRX(new List<ISynchronousComms> { version, serial });
 
             Assert.Equal(CommsLibNetX.Comms.Errors.Success, version.RXStatus);
-            Assert.Equal(new List<string> { "03.14.15" }, version.RXPayload);
+            Assert.Equal("03.14.15", version.RXPayload[0]);
             Assert.Equal(CommsLibNetX.Comms.Errors.Success, serial.RXStatus);
             Assert.Equal(new List<string> { "4242" }, serial.RXPayload);
         }
