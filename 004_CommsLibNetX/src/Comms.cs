@@ -401,7 +401,13 @@ namespace CommsLibNetX
         uint ISerialMedia.BaudRate
         {
             get { return (uint)BaudRate; }
-            set { BaudRate = (int)value; }
+            set
+            {
+                BaudRate = (int)value;
+                // An open port takes the new rate at once, as Timeout does.
+                if (_thePort != null && _thePort.IsOpen)
+                    _thePort.BaudRate = BaudRate;
+            }
         }
 
         /// <summary>
@@ -428,6 +434,8 @@ namespace CommsLibNetX
                     Parity = Parity.Even;
                 else if (value == ParityWrapper.MultiDrop)
                     Parity = Parity.Mark;
+                if (_thePort != null && _thePort.IsOpen)
+                    _thePort.Parity = Parity;
             }
         }
 
