@@ -640,7 +640,7 @@ namespace CommsLibNetX
             if ((_isConnected == ConnectionType.Serial) && (SerialPort.GetPortNames().Contains(_commPort)))
             {
                 _SendData = SerialTX;
-                _ReceiveData = SerialRX;
+                _ReceiveData = SerialReceive;
                 if (PersistentComms != true)
                 {
                     using (_thePort = new() )
@@ -1714,6 +1714,25 @@ namespace CommsLibNetX
             AddToCommsBuffer(String.Format("{0}:{1}:{2} Received: {3}", DateTime.Now.Minute, DateTime.Now.Second, DateTime.Now.Millisecond, resp));
             theMessage.RXMessage = resp;
             #endregion
+        }
+
+        /// <summary>
+        /// SerialRX frames a reply by the bus header's length field, so it takes the bus frames.
+        /// Text and Modbus replies carry no such field: they are taken once the line stops
+        /// growing (SerialDXM_RX2), whose Success is TXRX's None (a framed reply).
+        /// </summary>
+        void SerialReceive(ISynchronousComms theMessage)
+        {
+            if (theMessage is ExtendedBannerBus)
+            {
+                SerialRX(theMessage);
+            }
+            else
+            {
+                SerialDXM_RX2(theMessage, 5);
+                if (theMessage.RXStatus == Errors.Success)
+                    theMessage.RXStatus = Errors.None;
+            }
         }
 
         /// <summary>
