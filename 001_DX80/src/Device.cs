@@ -1,4 +1,5 @@
-using Comms;
+using CommsLibNetX;
+using static CommsLibNetX.Comms;
 using Protocols;
 using System;
 using System.Collections;
@@ -705,7 +706,7 @@ namespace DX80
 			DXMMessage msg = new DXMMessage() { TXCommandEnum = DXMMessage.APICommand.FirmwareVersion };
 			commsList.Add(msg);
 			_commsInterface.SynchronousTXRX(commsList, ct);
-			if (commsList != null && commsList.Count >= 1 && commsList[0].TXStatus == Protocols.Errors.Success && commsList[0].RXStatus == Protocols.Errors.Success && msg.RXPayload != null && msg.RXPayload.Count >= 1)
+			if (commsList != null && commsList.Count >= 1 && commsList[0].TXStatus == Errors.Success && commsList[0].RXStatus == Errors.Success && msg.RXPayload != null && msg.RXPayload.Count >= 1)
 			{
 				//Remove leading v if there is a v
 				string temp = msg.RXPayload[0];
@@ -725,7 +726,7 @@ namespace DX80
 			commsList.Add(msg);
 			UInt32 value = 0;
 			_commsInterface.SynchronousTXRX(commsList, ct);
-			if (commsList != null && commsList.Count >= 1 && commsList[0].TXStatus == Protocols.Errors.Success && commsList[0].RXStatus == Protocols.Errors.Success && msg.RXPayload != null && msg.RXPayload.Count >= 1 && UInt32.TryParse(msg.RXPayload[0], out value))
+			if (commsList != null && commsList.Count >= 1 && commsList[0].TXStatus == Errors.Success && commsList[0].RXStatus == Errors.Success && msg.RXPayload != null && msg.RXPayload.Count >= 1 && UInt32.TryParse(msg.RXPayload[0], out value))
 			{
 				// Values 0–2 are used as they are. Larger values keep only their low two bits, and
 				// a resulting 3 becomes 2. Examples: 4 gives 0, 5 gives 1, 6 gives 2, and 7 gives
@@ -753,7 +754,7 @@ namespace DX80
 			DXMMessage msg = new DXMMessage() { TXCommandEnum = DXMMessage.APICommand.RebootDevice, ExpectsResponse = false };
 			commsList.Add(msg);
 			_commsInterface.SynchronousTXRX(commsList, ct);
-			bool pass = commsList != null && commsList.Count >= 1 && commsList[0].TXStatus == Protocols.Errors.Success;
+			bool pass = commsList != null && commsList.Count >= 1 && commsList[0].TXStatus == Errors.Success;
 			if (pass)
 			{
 				CommsBuffer.Add("Device rebooted");
@@ -794,7 +795,7 @@ namespace DX80
 					DXMMessage getMsg = new DXMMessage() { TXCommandEnum = DXMMessage.APICommand.GetSLID };
 					commsList.Add(getMsg);
 					_commsInterface.SynchronousTXRX(commsList, ct);
-					if (commsList != null && commsList.Count >= 1 && commsList[0].TXStatus == Protocols.Errors.Success && commsList[0].RXStatus == Protocols.Errors.Success && getMsg.RXPayload != null && getMsg.RXPayload.Count >= 1)
+					if (commsList != null && commsList.Count >= 1 && commsList[0].TXStatus == Errors.Success && commsList[0].RXStatus == Errors.Success && getMsg.RXPayload != null && getMsg.RXPayload.Count >= 1)
 					{
 						// A failed parse leaves SLID at 0, so -1 here means the device itself
 						// returned -1, which is reported as unset. Every other failure is set to
@@ -857,7 +858,7 @@ namespace DX80
 						_commsInterface.SynchronousTXRX(commsList, ct);
 						// The reboot is sent only after the set succeeded (short-circuit &&), and
 						// success requires both.
-						retVal = (commsList != null && commsList.Count >= 1 && commsList[0].TXStatus == Protocols.Errors.Success && commsList[0].RXStatus == Protocols.Errors.Success && DXM_RebootDevice(ct));
+						retVal = (commsList != null && commsList.Count >= 1 && commsList[0].TXStatus == Errors.Success && commsList[0].RXStatus == Errors.Success && DXM_RebootDevice(ct));
 					}
 				}
 				else
@@ -971,7 +972,7 @@ namespace DX80
 					uint oldBaud = 0;
 					// Only a local RS-232 serial port is switched to the new rate; other
 					// connection types keep their settings.
-					bool resetInterface = _commsInterface is ISerialMedia && _commsInterface.Connection == ConnectionType.RS232;
+					bool resetInterface = _commsInterface is ISerialMedia && _commsInterface.Connection == ConnectionType.Serial;
 					if (resetInterface) //reset our serialport baudrate
 					{
 						oldBaud = (_commsInterface as ISerialMedia).BaudRate;
@@ -1120,7 +1121,7 @@ namespace DX80
 						if (writtenAndVerified)
 						{
 							progress?.Report(1);
-							bool resetInterface = _commsInterface is ISerialMedia && _commsInterface.Connection == ConnectionType.RS232;
+							bool resetInterface = _commsInterface is ISerialMedia && _commsInterface.Connection == ConnectionType.Serial;
 							ParityWrapper oldParity = newParity;
 							if (resetInterface) //reset our serialport parity
 							{
@@ -1374,7 +1375,7 @@ namespace DX80
 					commsList.Add(commsMessage);
 					_commsInterface.SynchronousTXRX(commsList, ct);
 					// The reply must be at least 8 bytes so that bytes 4 and 5 can be read.
-					if (commsList[0].RXStatus == Protocols.Errors.Success && commsList[0].RXMessage != null && commsList[0].RXMessage.Length >= 8)
+					if (commsList[0].RXStatus == Errors.Success && commsList[0].RXMessage != null && commsList[0].RXMessage.Length >= 8)
 					{
 						if (progress != null)
 							progress.Report(1);
@@ -1453,7 +1454,7 @@ namespace DX80
 					_commsInterface.SynchronousTXRX(commsList, ct);
 					// A written link has its WriteIOLink cleared. The first failed link stops the
 					// loop and returns false, leaving the remaining flags as they were.
-					if (commsList[0].RXStatus == Protocols.Errors.Success)
+					if (commsList[0].RXStatus == Errors.Success)
 					{
 						if (progress != null)
 							progress.Report(1);
@@ -1511,7 +1512,7 @@ namespace DX80
 					msg.TXPayload16Bit = new List<ushort>() { Convert.ToUInt16(start + regStart), Convert.ToUInt16(count) };
 					qty -= count;
 					regStart += count;
-					msg.MessageFormat = PacketFormat.RTU;
+					msg.MessageFormat = PacketFormat.Binary;
 					if (extendedcontrol)
 						msg.ExtendedControlAck = ack;
 					commsList.Add(msg);
@@ -1523,7 +1524,7 @@ namespace DX80
 				if (timeout != null)
 					_commsInterface.Timeout = timeout.GetValueOrDefault() * 1000;
 				_commsInterface.SynchronousTXRX(commsList, ct);
-				if (commsList != null && commsList.Cast<ISynchronousComms>().Where(x => x.RXStatus != Protocols.Errors.Success && x.TXStatus != Protocols.Errors.Success).Count() == 0)
+				if (commsList != null && commsList.Cast<ISynchronousComms>().Where(x => x.RXStatus != Errors.Success || x.TXStatus != Errors.Success).Count() == 0)
 				{
 					// A Modbus RTU read reply is address, function and byte count, then data, then
 					// a 2-byte CRC. The loop walks only the data bytes, as big-endian register
@@ -1595,7 +1596,7 @@ namespace DX80
 				_commsInterface.SynchronousTXRX(commsList, ct);
 				// Success is judged on the first request only. A function 16 reply is address,
 				// function, start (2), quantity (2) and CRC (2), so it is exactly 8 bytes.
-				if (commsList != null && commsList.Count >= 1 && commsList[0].TXStatus == Protocols.Errors.Success && commsList[0].RXStatus == Protocols.Errors.Success && commsList[0].RXMessageBin.Count == 8)
+				if (commsList != null && commsList.Count >= 1 && commsList[0].TXStatus == Errors.Success && commsList[0].RXStatus == Errors.Success && commsList[0].RXMessageBin.Count == 8)
 				{
 					valueReturned = true;
 				}
@@ -1640,7 +1641,7 @@ namespace DX80
 					commsList.Add(commsMessage);
 					_commsInterface.SynchronousTXRX(commsList, ct);
 					// Success means a reply arrived; its content is not checked.
-					if (commsList[0].RXStatus == Protocols.Errors.Success && commsList[0].RXMessage != null)
+					if (commsList[0].RXStatus == Errors.Success && commsList[0].RXMessage != null)
 					{
 						successfulComm = true;
 					}
@@ -1771,11 +1772,11 @@ namespace DX80
 				commsMessage.TXPayload = data;
 				commsList.Add(commsMessage);
 				_commsInterface.SynchronousTXRX(commsList, ct);
-				if (expectsresponse && commsList[0].RXStatus == Protocols.Errors.Success && commsList[0].RXMessage != null)
+				if (expectsresponse && commsList[0].RXStatus == Errors.Success && commsList[0].RXMessage != null)
 				{
 					successfulComm = true;
 				}
-				else if (!expectsresponse && commsList[0].TXStatus == Protocols.Errors.Success)
+				else if (!expectsresponse && commsList[0].TXStatus == Errors.Success)
 				{
 					successfulComm = true;
 				}
@@ -1925,7 +1926,7 @@ namespace DX80
 				commsMessage.TXPayload.Add((byte)100);
 				commsList.Add(commsMessage);
 				_commsInterface.SynchronousTXRX(commsList, ct);
-				if (commsList[0].RXStatus == Protocols.Errors.Success && commsList[0].RXMessageBin != null)
+				if (commsList[0].RXStatus == Errors.Success && commsList[0].RXMessageBin != null)
 				{
 					regs.AddRange(commsList[0].RXMessageBin);
 				}

@@ -382,7 +382,7 @@ public class Gateway : Radio
             DeviceParametersToWrite[value] = false;
         }
 
-        foreach (GatewayLCDParameters value in Enum.GetValues(typeof(GatewayLCDParameters)))
+        foreach (GatewayLCDParameters value in SystemParameters.Keys.ToList())
         {
             SystemParameters[value] = null;
             SystemParametersToWrite[value] = false;
@@ -419,7 +419,7 @@ public class Gateway : Radio
     /// </summary>
     private string NiceTimeRepresentation(ushort missCount)
     {
-        var pollingSeconds = double.Parse(Device.Utilities.GetDescriptionFromEnumValue(PollingInterval));
+        var pollingSeconds = double.Parse(Protocols.Utilities.GetDescriptionFromEnumValue(PollingInterval));
 
         var timespanVal = new TimeSpan(Convert.ToInt64((pollingSeconds * missCount) * TimeSpan.TicksPerSecond));
         
@@ -436,7 +436,7 @@ public class Gateway : Radio
 
         ushort factor = 0;
 
-        if (GatewayHeartbeat >= 80)
+        if (NodeHeartbeat >= 80)
             factor = 16;
         else
             factor = 0;

@@ -66,6 +66,23 @@ namespace DX80
         #endregion
 
         /// <summary>
+        /// Whether the point is connected.
+        /// </summary>
+        public bool Connected
+        {
+            get
+            {
+                return _Connected;
+            }
+
+            set
+            {
+                _Connected = value;
+                OnPropertyChanged("Connected");
+            }
+        }
+
+        /// <summary>
         /// Sequential IOPoint identifier.
         /// </summary>
         public int ID

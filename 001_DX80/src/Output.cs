@@ -49,8 +49,8 @@ namespace DX80
                 // were rejected.
                 OnPropertyChanged("Units");
                 OnPropertyChanged("DefaultValue");
-                OnPropertyChanged("StartScale");
-                OnPropertyChanged("FullScale");
+                OnPropertyChanged("Zero");
+                OnPropertyChanged("Span");
             } 
         }
 
