@@ -703,7 +703,7 @@ namespace DX80
 		{
 			Version ver = new Version("0.0.0");
 			List<ISynchronousComms> commsList = new List<ISynchronousComms>();
-			DXMMessage msg = new DXMMessage() { TXCommandEnum = DXMMessage.APICommand.FirmwareVersion };
+			DXMMessage msg = new DXMMessage() { TXCommandEnum = DXMMessage.APICommand.Comms_Get_FW_Version };
 			commsList.Add(msg);
 			_commsInterface.SynchronousTXRX(commsList, ct);
 			if (commsList != null && commsList.Count >= 1 && commsList[0].TXStatus == Errors.Success && commsList[0].RXStatus == Errors.Success && msg.RXPayload != null && msg.RXPayload.Count >= 1)
@@ -751,7 +751,7 @@ namespace DX80
 		public bool DXM_RebootDevice(CancellationToken? ct = null)
 		{
 			List<ISynchronousComms> commsList = new List<ISynchronousComms>();
-			DXMMessage msg = new DXMMessage() { TXCommandEnum = DXMMessage.APICommand.RebootDevice, ExpectsResponse = false };
+			DXMMessage msg = new DXMMessage() { TXCommandEnum = DXMMessage.APICommand.Local_Send_Boot_Command, ExpectsResponse = false };
 			commsList.Add(msg);
 			_commsInterface.SynchronousTXRX(commsList, ct);
 			bool pass = commsList != null && commsList.Count >= 1 && commsList[0].TXStatus == Errors.Success;

@@ -1,9 +1,10 @@
 // DeviceStandIn: a DX80 gateway behind the controller, reached with Modbus RTU frames (slave ID
-// from its LCD EEPROM block 1 column 0, 1 at start). Not the gateway: it keeps its holding
+// from its LCD EEPROM block 1 column 0, 1 at start), as bytes or, the way the code sends them over
+// TCP, as hex digits (answered in hex digits). Not the gateway: it keeps its holding
 // registers (16 a radio), the radios in its system, the parameters and I/O settings that extended
 // control commands write and read, its EEPROM, its link table and site survey counts in memory,
 // and answers only from them. Command and parameter numbers come from the DX80 enums.
-using CommsLibNetX;
+using System.Text;
 using DX80;
 using Protocols;
 using Command = Protocols.DX80ModbusMessage.Command;
@@ -12,7 +13,11 @@ namespace DeviceStandIn
 {
     public partial class StandIn
     {
-        static readonly bool _gatewayPlugged = Plug(s => s.ModbusHandlers.Add(s.Gateway.Answer));
+        static readonly bool _gatewayPlugged = Plug(s =>
+        {
+            s.ModbusHandlers.Add(s.Gateway.Answer);
+            s.BinaryHandlers.Add(s.Gateway.AnswerHex);
+        });
 
         public DX80Gateway Gateway { get; } = new DX80Gateway();
     }
@@ -72,6 +77,19 @@ namespace DeviceStandIn
             if (!_eeprom.TryGetValue((radio, micro, block), out byte[] columns))
                 _eeprom[(radio, micro, block)] = columns = new byte[32];
             return columns;
+        }
+
+        /// <summary>
+        /// A frame written as hex digits: the whole buffer once it decodes to a CRC-good frame for
+        /// this gateway, answered in hex digits.
+        /// </summary>
+        public Tuple<int, byte[]> AnswerHex(byte[] buffer)
+        {
+            if (buffer.Length < 8 || buffer.Length % 2 != 0 || !buffer.All(b => Uri.IsHexDigit((char)b)))
+                return null;
+            byte[] frame = Convert.FromHexString(Encoding.ASCII.GetString(buffer));
+            byte[] reply = StandIn.CrcOk(frame) ? Answer(frame) : null;
+            return reply == null ? null : Tuple.Create(buffer.Length, Encoding.ASCII.GetBytes(Convert.ToHexString(reply)));
         }
 
         public byte[] Answer(byte[] frame)
