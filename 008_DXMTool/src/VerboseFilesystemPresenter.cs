@@ -1,6 +1,6 @@
 using CommsLibNetX;
 using static DXM.Device;
-using Protocols.DXMMessage;
+using static Protocols.DXMMessage;
 
 namespace DXMTool
 {
