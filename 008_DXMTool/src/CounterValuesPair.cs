@@ -10,7 +10,7 @@ namespace DXMTool
         public CounterValuesPair()
         {
             Item1 = "100 ms";
-            Item2 = LocalRegister.CounterValues.Val100ms;
+            Item2 = LocalRegister.CounterValues.onehundredms;
         }
 
         public string Item1 { get; set; }          // String

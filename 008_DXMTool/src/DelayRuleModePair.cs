@@ -10,7 +10,7 @@ namespace DXMTool
         public DelayRuleModePair()
         {
             Item1 = "Rule Disabled";
-            Item2 = DelayRule.DelayRuleMode.RuleDisabled;
+            Item2 = DelayRule.DelayRuleMode.Disabled;
         }
 
         public string Item1 { get; set; }          // Description

@@ -12,7 +12,7 @@ namespace DXMTool
 
         public EventSunStatePair()
         {
-            Item2 = EventBase.SCHSunState.Sunrise;
+            Item2 = EventBase.SCHSunState.Dawn;
             Item1 = "Sunrise";
         }
     }

@@ -13,7 +13,7 @@ namespace DXMTool
         public EventTriggerPair()
         {
             Item1 = "Specific Time";
-            Item2 = EventBase.SCHTrigger.SpecificTime;
+            Item2 = EventBase.SCHTrigger.Absolute;
         }
     }
 }

@@ -13,7 +13,7 @@ namespace DXMTool
         public FilterPair()
         {
             Item1 = "No filter";
-            Item2 = TrendRule.Filter.FILTER_NONE;
+            Item2 = TrendRule.Filter.NoFilter;
         }
     }
 }

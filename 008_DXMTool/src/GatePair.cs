@@ -13,7 +13,7 @@ namespace DXMTool
         public GatePair()
         {
             Item1 = "AND";
-            Item2 = ControlGate.Gate.CGATE_AND;
+            Item2 = ControlGate.Gate.And;
         }
     }
 }

@@ -10,7 +10,7 @@ namespace DXMTool
         public LogValuePair()
         {
             Item1 = "None";
-            Item2 = LocalRegister.LogValue.eNone;
+            Item2 = LocalRegister.LogValue.None;
         }
 
         public string Item1 { get; set; }          // String

@@ -12,7 +12,7 @@ namespace DXMTool
 
         public MHDacPair()
         {
-            Item1 = DACOutputType.Current0_20mA;
+            Item1 = DACOutputType.Current0To20;
             Item2 = "Current 0 - 20mA";
         }
     }

@@ -14,7 +14,7 @@ namespace DXMTool
 
         public MHSDI12Pair()
         {
-            Item1 = DX80_MH.Input.SDI12Commands.secondaryIdentification;
+            Item1 = DX80_MH.Input.SDI12Commands.M;
             Item2 = "xM!";
         }
     }

@@ -12,7 +12,7 @@ namespace DXMTool
 
         public MHThermocouplePair()
         {
-            Item1 = ThermocoupleType.TypeB;
+            Item1 = ThermocoupleType.B;
             Item2 = "B";
         }
     }

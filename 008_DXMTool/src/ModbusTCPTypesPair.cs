@@ -10,7 +10,7 @@ namespace DXMTool
         public ModbusTCPTypesPair()
         {
             Item1 = "Holding register";
-            Item2 = ModbusTCP.ModbusTCPRule.ModbusTCPRemoteTypes.HoldingRegister;
+            Item2 = ModbusTCP.ModbusTCPRule.ModbusTCPRemoteTypes.hold_reg;
         }
 
         public string Item1 { get; set; }          // Description

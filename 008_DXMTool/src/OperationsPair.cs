@@ -10,7 +10,7 @@ namespace DXMTool
         public OperationsPair()
         {
             Item1 = "Add";
-            Item2 = Calculate.Operation.Addition;
+            Item2 = Calculate.Operation.add;
         }
 
         public string Item1 { get; set; }          // Description

@@ -10,7 +10,7 @@ namespace DXMTool
         public RTUTypesPair()
         {
             Item1 = "Holding register";
-            Item2 = RTUBase.RemoteTypes.HoldingRegister;
+            Item2 = RTUBase.RemoteTypes.hold_reg;
         }
 
         public string Item1 { get; set; }          // Description

@@ -10,7 +10,7 @@ namespace DXMTool
         public RTUWriteCompactPair()
         {
             Item1 = "Coil";
-            Item2 = RTUWrite.CompactRemoteType.Coil;
+            Item2 = RTUWrite.CompactRemoteType.coil;
         }
 
         public string Item1 { get; set; }          // Description

@@ -10,7 +10,7 @@ namespace DXMTool
         public RTUWriteRuleTypePair()
         {
             Item1 = "Cyclical";
-            Item2 = RTUWrite.RTUWriteRuleType.Cyclical;
+            Item2 = RTUWrite.RTUWriteRuleType.Polling;
         }
 
         public string Item1 { get; set; }          // Description

@@ -13,7 +13,7 @@ namespace DXMTool
         public TrendResetPair()
         {
             Item1 = "None";
-            Item2 = ResetEnum.None;
+            Item2 = ResetEnum.Never;
         }
     }
 }

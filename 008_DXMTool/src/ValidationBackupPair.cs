@@ -13,7 +13,7 @@ namespace DXMTool
         public ValidationBackupPair()
         {
             Item1 = "No Device Check";
-            Item2 = IOLinkBus.IOLinkValidationBackup.NoDeviceCheck;
+            Item2 = IOLinkBus.IOLinkValidationBackup.NoCheck;
         }
     }
 }
