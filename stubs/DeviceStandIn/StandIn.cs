@@ -22,7 +22,8 @@ namespace DeviceStandIn
 {
     public partial class StandIn : IDisposable
     {
-        static readonly List<Action<StandIn>> _devices = new List<Action<StandIn>>();
+        // Set by the first Plug: device files' static initializers may run before this file's.
+        static List<Action<StandIn>> _devices;
 
         // Makes the static field initializers of every device file run before the first instance.
         static StandIn()
@@ -34,7 +35,7 @@ namespace DeviceStandIn
         /// </summary>
         protected static bool Plug(Action<StandIn> addDevice)
         {
-            _devices.Add(addDevice);
+            (_devices ??= new List<Action<StandIn>>()).Add(addDevice);
             return true;
         }
 
@@ -69,7 +70,7 @@ namespace DeviceStandIn
             Folder = folder ?? Path.Combine(Path.GetTempPath(), "DeviceStandIn");
             Directory.CreateDirectory(Folder);
             InitController();
-            foreach (var addDevice in _devices)
+            foreach (var addDevice in _devices ?? new List<Action<StandIn>>())
                 addDevice(this);
         }
 
@@ -239,7 +240,16 @@ namespace DeviceStandIn
             Log.Add("RX " + frame);
             if (frame.Length < 7 || !int.TryParse(frame.Substring(3, 4), out int number) || !Commands.ContainsKey(number))
                 return "";
-            string payload = Commands[number](frame.Substring(7));
+            string payload;
+            try
+            {
+                payload = Commands[number](frame.Substring(7));
+            }
+            catch (Refused refused)
+            {
+                Log.Add("TX ERR " + refused.Message);
+                return String.Format("ERR{0:D4}{1}\r", number, refused.Message);
+            }
             if (payload == null)
                 return "";
             string reply = String.Format("RSP{0:D4}{1}\r", number, payload);
