@@ -1,7 +1,6 @@
 using DXM;
-using DXMComms;
 using DXMXML;
-using DX80_MH.Input;
+using static DX80_MH.Input;
 
 namespace DXMTool
 {
@@ -15,7 +14,7 @@ namespace DXMTool
 
         public MHSDI12Pair()
         {
-            Item1 = DX80_MH.Input.SDI12Commands.secondaryIdentification;
+            Item1 = DX80_MH.Input.SDI12Commands.M;
             Item2 = "xM!";
         }
     }

@@ -1,4 +1,4 @@
-using DX80_MH.Input;
+using static DX80_MH.Input;
 
 namespace DXMTool
 {
@@ -12,7 +12,7 @@ namespace DXMTool
 
         public MHThermocouplePair()
         {
-            Item1 = ThermocoupleType.TypeB;
+            Item1 = ThermocoupleType.B;
             Item2 = "B";
         }
     }

@@ -1,6 +1,6 @@
-using Comms;
-using DXM.Device;
-using Protocols.DXMMessage;
+using CommsLibNetX;
+using static DXM.Device;
+using static Protocols.DXMMessage;
 
 namespace DXMTool
 {
