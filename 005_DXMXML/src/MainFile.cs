@@ -896,7 +896,7 @@ namespace DXMXML
                 IsChanged = FileStatus.Unchanged;
             }
             //refire file changed events now that the save is done.
-            SetFileChanged(FileChanged);
+            SetFileChanged(FileChangedHandler);
 
             return saveResult;
         }
@@ -968,7 +968,7 @@ namespace DXMXML
 
         public void UpdateLoggingSupport(FirmwareNotification.DXMPrefix deviceModel)
         {
-            ThresholdPresenter.SupportsNotifications = LoggingSupportedDeviceModels.Contains(deviceModel);
+            ThresholdPresenter.SupportsLogging = LoggingSupportedDeviceModels.Contains(deviceModel);
         }
 
         public void UpdateSMSSupport(FirmwareNotification.DXMPrefix deviceModel)
@@ -1010,7 +1010,7 @@ namespace DXMXML
                 ExternalCommsFile.MainUDPConsole.UDPConsoleEnabled = true;
             }
             IsChanged = FileStatus.Unchanged;
-            SetFileChanged(FileChanged);
+            SetFileChanged(FileChangedHandler);
         }
 
         #region file change handling

@@ -1,33 +1,193 @@
 using DXMXML;
+using LiquidTechnologies.XmlObjects;
+using Ns = LiquidXmlObjects.NGGatewayConfigSchema.Ns;
 
 namespace Program.Tests.DXMXML
 {
+    /// <summary>
+    /// The configuration file jobs as the tool's view models call them: build a configuration, save it, load it into a
+    /// new configuration. The configuration classes keep shared (static) state, so these tests run one at a time.
+    /// </summary>
+    [Collection("DXMXML configuration")]
     public class ConfigurationFileTests : IDisposable
     {
         private readonly string dir = Directory.CreateTempSubdirectory("dxmxml").FullName;
+        private readonly List<string> progress = new List<string>();
 
         public void Dispose() => Directory.Delete(dir, true);
 
-        [Fact]
-        public void EmptyConfigurationSavesAndLoads()
+        private string PathOf(string name) => Path.Combine(dir, name);
+
+        private static MainFile NewConfiguration(FirmwareNotification.DXMPrefix model)
         {
             var file = new MainFile();
-            file.CurrentDeviceType = FirmwareNotification.DXMPrefix.DXM700;
-            string path = Path.Combine(dir, "a.xml");
+            file.CurrentDeviceType = model;
+            return file;
+        }
+
+        private XMLSaveLoadResult Load(MainFile file, string path, out List<string> removed)
+        {
+            removed = new List<string>();
+            return file.LoadXML(path, ref removed, new ListProgress(progress));
+        }
+
+        [Fact]
+        public void ConfigurationRoundTripsThroughSaveAndLoad()
+        {
+            var file = NewConfiguration(FirmwareNotification.DXMPrefix.DXM700);
+            file.Notes = "Pump house\nnorth tank";
+
+            var regs = file.RegisterFile.LocalRegisters;
+            regs[5].Name = "Tank level";
+            regs[5].Units = "cm";
+            regs[5].ServerTimeOut = 60;
+            regs[5].DefaultValue = 12;
+            regs[6].Name = "Pump";
+
+            var rules = file.ActionRuleFile;
+            Assert.True(rules.CopyRules.ConstrainedAddNewElement(rules.MAX_NUM_COPY_OPS));
+            rules.CopyRules[0].Name = "Copy level";
+            rules.CopyRules[0].SourceReg = 5;
+            rules.CopyRules[0].DestReg = 10;
+            rules.CopyRules[0].LastReg = 10;
+
+            Assert.True(rules.MathLogicRules.ConstrainedAddNewElement(rules.MAX_NUM_MATHLOGIC_OPS));
+            rules.MathLogicRules[0].Name = "Sum";
+            rules.MathLogicRules[0].OpCode = "multiply";
+            rules.MathLogicRules[0].FirstRegister = 5;
+            rules.MathLogicRules[0].SecondRegister = 6;
+            rules.MathLogicRules[0].ResultRegister = 11;
+
+            Assert.True(rules.ThresholdRules.ConstrainedAddNewElement(rules.MAX_NUM_THRESH_OPS));
+            var threshold = rules.ThresholdRules[0];
+            threshold.Name = "High level";
+            threshold.CurrentOperation = Threshold.ThresholdOperations.gt;
+            threshold.TestReg = 5;
+            threshold.CondVal = 80;
+            threshold.UseResult = true;
+            threshold.ResultReg = 12;
+            threshold.TrueVal = 1;
+            threshold.Hyst = 2;
+            threshold.OnTimeSpan = TimeSpan.FromSeconds(30);
+            threshold.SaveToEventLog = true;
+
+            Assert.True(rules.TrendRules.ConstrainedAddNewElement(rules.MAX_NUM_TRENDRULES));
+            rules.TrendRules[0].Name = "Level trend";
+            rules.TrendRules[0].Track = 5;
+            rules.TrendRules[0].Avg = 20;
+            rules.TrendRules[0].Period = "01:00:00";
+
+            Assert.True(rules.TrackerRules.ConstrainedAddNewElement(rules.MAX_NUM_TRACKERS));
+            rules.TrackerRules[0].Name = "Pump runs";
+            rules.TrackerRules[0].TrackRegister = 6;
+            rules.TrackerRules[0].ResultRegister = 21;
+
+            Assert.True(rules.ControlRules.ConstrainedAddNewElement(rules.MAX_NUM_CONTROL_RULES));
+            rules.ControlRules[0].Name = "Gate";
+            rules.ControlRules[0].Mode = ControlGate.Gate.SRFlipFlop;
+            rules.ControlRules[0].Input1 = 6;
+            rules.ControlRules[0].Input2 = 7;
+            rules.ControlRules[0].Q = 22;
+
+            Assert.True(rules.DecoderRules.ConstrainedAddNewElement(rules.MAX_NUM_DECODER_RULES));
+            rules.DecoderRules[0].Name = "Bits";
+            rules.DecoderRules[0].SourceRegister = 5;
+            rules.DecoderRules[0].DestinationRegister = 23;
+            rules.DecoderRules[0].Mask = "00FF";
+
+            Assert.True(rules.ScalerRules.ConstrainedAddNewElement(rules.MAX_NUM_SCALER_RULES));
+            rules.ScalerRules[0].Name = "Scale";
+            rules.ScalerRules[0].SourceRegNum = 5;
+            rules.ScalerRules[0].SourceMaxValue = 4000;
+            rules.ScalerRules[0].DestinationRegNum = 24;
+            rules.ScalerRules[0].DestinationMaxValue = 100;
+
+            Assert.True(rules.DelayRules.ConstrainedAddNewElement(rules.MAX_NUM_DELAY_RULES));
+            rules.DelayRules[0].Name = "Delay";
+            rules.DelayRules[0].SourceRegNum = 6;
+            rules.DelayRules[0].DestinationRegNum = 25;
+            rules.DelayRules[0].OnTime = 15;
+
+            var schedule = file.ScheduleFile;
+            Assert.True(schedule.WeeklyEvents.ConstrainedAddNewElement(schedule.MAX_NUM_WEEKLY));
+            schedule.WeeklyEvents[0].Name = "Weekdays";
+            schedule.WeeklyEvents[0].Reg = 6;
+            schedule.WeeklyEvents[0].Monday = true;
+            schedule.WeeklyEvents[0].Friday = true;
+            schedule.WeeklyEvents[0].On = 1;
+            schedule.WeeklyEvents[0].Off = 0;
+            Assert.True(schedule.OneTimeEvents.ConstrainedAddNewElement(schedule.MAX_NUM_ONETIME));
+            schedule.OneTimeEvents[0].Name = "Service";
+            schedule.OneTimeEvents[0].Reg = 7;
+            schedule.OneTimeEvents[0].On = 3;
+
+            Assert.True(file.RTUMapFile.ReadMaps.ConstrainedAddNewElement(file.RTUMapFile.MaxReadMapCount));
+            var read = file.RTUMapFile.ReadMaps[0];
+            read.Name = "Remote level";
+            read.Unit = 4;
+            read.RemoteRegister = 100;
+            read.LocalReg = 30;
+            read.Count = 2;
+
+            var comms = file.ExternalCommsFile;
+            comms.MainEmailServer.SMTPString = "smtp.example.com";
+            comms.MainEmailServer.Port = 2525;
+            comms.MainEmailServer.POP3Password = "s3cret";
+            comms.MainMQTT.Mqtt.Enabled = 1;
+            comms.MainMQTT.Mqtt.Host = "broker.example.com";
+            comms.MainMQTT.Mqtt.Port = 1884;
+
+            string path = PathOf("WLConfig.xml");
             Assert.Equal(XMLSaveLoadResult.Success, file.SaveXML(path));
-            var removed = new List<string>();
-            var progress = new List<string>();
-            var loaded = new MainFile();
-            loaded.CurrentDeviceType = FirmwareNotification.DXMPrefix.DXM700;
-            var result = loaded.LoadXML(path, ref removed, new SyncProgress(progress));
-            Assert.True(result == XMLSaveLoadResult.Success, string.Join("\n", progress) + "\n" + File.ReadAllText(path));
+
+            var loaded = NewConfiguration(FirmwareNotification.DXMPrefix.DXM700);
+            var result = Load(loaded, path, out var removed);
+            Assert.True(result == XMLSaveLoadResult.Success, string.Join("\n", progress));
+
+            Assert.Equal("Pump house\nnorth tank", loaded.Notes);
+            Assert.Equal("Tank level", loaded.RegisterFile.LocalRegisters[5].Name);
+            Assert.Equal("cm", loaded.RegisterFile.LocalRegisters[5].Units);
+            Assert.Equal((60.0, 12.0), (loaded.RegisterFile.LocalRegisters[5].ServerTimeOut, loaded.RegisterFile.LocalRegisters[5].DefaultValue));
+            Assert.Equal("Pump", loaded.RegisterFile.LocalRegisters[6].Name);
+
+            var lr = loaded.ActionRuleFile;
+            Assert.Equal(("Copy level", 5, 10, 10), (lr.CopyRules.Single().Name, lr.CopyRules[0].SourceReg, lr.CopyRules[0].DestReg, lr.CopyRules[0].LastReg));
+            Assert.Equal(("Sum", "multiply", 5, 6, 11), (lr.MathLogicRules.Single().Name, lr.MathLogicRules[0].OpCode, lr.MathLogicRules[0].FirstRegister, lr.MathLogicRules[0].SecondRegister, lr.MathLogicRules[0].ResultRegister));
+            var lt = lr.ThresholdRules.Single();
+            Assert.Equal(("High level", Threshold.ThresholdOperations.gt, 5, 80.0, 12, 1.0, 2f), (lt.Name, lt.CurrentOperation, lt.TestReg, lt.CondVal, lt.ResultReg, lt.TrueVal, lt.Hyst));
+            Assert.Equal(TimeSpan.FromSeconds(30), lt.OnTimeSpan);
+            Assert.True(lt.SaveToEventLog);
+            Assert.Equal(("Level trend", 5, 20, "01:00:00"), (lr.TrendRules.Single().Name, lr.TrendRules[0].Track, lr.TrendRules[0].Avg, lr.TrendRules[0].Period));
+            Assert.Equal(("Pump runs", 6, 21), (lr.TrackerRules.Single().Name, lr.TrackerRules[0].TrackRegister, lr.TrackerRules[0].ResultRegister));
+            Assert.Equal(("Gate", ControlGate.Gate.SRFlipFlop, 6, 7, 22), (lr.ControlRules.Single().Name, lr.ControlRules[0].Mode, lr.ControlRules[0].Input1, lr.ControlRules[0].Input2, lr.ControlRules[0].Q));
+            Assert.Equal(("Bits", 5, 23, rules.DecoderRules[0].Mask, rules.DecoderRules[0].BitCount), (lr.DecoderRules.Single().Name, lr.DecoderRules[0].SourceRegister, lr.DecoderRules[0].DestinationRegister, lr.DecoderRules[0].Mask, lr.DecoderRules[0].BitCount));
+            Assert.Equal(("Scale", 5, 4000.0, 24, 100.0), (lr.ScalerRules.Single().Name, lr.ScalerRules[0].SourceRegNum, lr.ScalerRules[0].SourceMaxValue, lr.ScalerRules[0].DestinationRegNum, lr.ScalerRules[0].DestinationMaxValue));
+            Assert.Equal(("Delay", (int?)6, (int?)25, 15u), (lr.DelayRules.Single().Name, lr.DelayRules[0].SourceRegNum, lr.DelayRules[0].DestinationRegNum, lr.DelayRules[0].OnTime));
+
+            var weekly = loaded.ScheduleFile.WeeklyEvents.Single();
+            Assert.Equal(("Weekdays", 6, true, true, false, 1.0), (weekly.Name, weekly.Reg, weekly.Monday, weekly.Friday, weekly.Sunday, weekly.On));
+            var once = loaded.ScheduleFile.OneTimeEvents.Single();
+            Assert.Equal(("Service", 7, 3.0), (once.Name, once.Reg, once.On));
+
+            var lread = loaded.RTUMapFile.ReadMaps.Single();
+            Assert.Equal(("Remote level", 4, 100, 30, 2), (lread.Name, lread.Unit, lread.RemoteRegister, lread.LocalReg, lread.Count));
+
+            var lcomms = loaded.ExternalCommsFile;
+            Assert.Equal(2525, lcomms.MainEmailServer.Port);
+            Assert.Equal("s3cret", lcomms.MainEmailServer.POP3Password);
+            // The mail server itself is a retired feature: every load removes it and says so.
+            Assert.Equal("", lcomms.MainEmailServer.SMTPString);
+            Assert.Contains("Notifications - Mail Server Settings", removed);
+            Assert.Equal((byte)1, lcomms.MainMQTT.Mqtt.Enabled);
+            Assert.Equal(("broker.example.com", (ushort)1884), (lcomms.MainMQTT.Mqtt.Host, lcomms.MainMQTT.Mqtt.Port));
+            Assert.Equal(FileStatus.Unchanged, loaded.IsChanged);
         }
     }
 
-    internal class SyncProgress : IProgress<string>
+    internal class ListProgress : IProgress<string>
     {
         private readonly List<string> lines;
-        public SyncProgress(List<string> lines) { this.lines = lines; }
+        public ListProgress(List<string> lines) { this.lines = lines; }
         public void Report(string value) => lines.Add(value);
     }
 }
