@@ -4,12 +4,8 @@ using System.Security.RightsManagement;
 using System.Linq.Expressions;
 
 // Customized
-using DXMTool.DXM;
-using DXMTool.Serial;
 using System.IO.Ports;
 using DXMTool.ViewModels;
-using static DXMTool.DXM.CUSTOM;
-using DXMTool.DataModels;
 
 namespace DXMTool.TabControlViews
 {
@@ -19,11 +15,24 @@ namespace DXMTool.TabControlViews
     public partial class DXM1200_Bootload : Window
     {
         /// <summary>
-        /// Sets no DataContext, so the window shows only the empty Grid declared in its XAML.
+        /// The opener sets the DataContext to its view model before ShowDialog.
         /// </summary>
         public DXM1200_Bootload()
         {
             InitializeComponent();
+        }
+
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            // Opened by DXM1200VM, DXM1200X2VM and DXM1200B2VM, which hold these members under one name.
+            // The upload starts in the loaded command, which keeps this window to close it.
+            ((dynamic)DataContext).DXM1200BLWindowLoadedCMD.Execute(this);
+        }
+
+        private void Window_Closed(object sender, EventArgs e)
+        {
+            // Stops the view model's countdown timer.
+            ((dynamic)DataContext).DXM1200BLWindowClosedCMD.Execute(null);
         }
     }
 }

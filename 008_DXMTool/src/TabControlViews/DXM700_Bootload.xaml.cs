@@ -4,12 +4,8 @@ using System.Security.RightsManagement;
 using System.Linq.Expressions;
 
 // Customized
-using DXMTool.DXM;
-using DXMTool.Serial;
 using System.IO.Ports;
 using DXMTool.ViewModels;
-using static DXMTool.DXM.CUSTOM;
-using DXMTool.DataModels;
 
 namespace DXMTool.TabControlViews
 {
@@ -19,11 +15,23 @@ namespace DXMTool.TabControlViews
     public partial class DXM700_Bootload : Window
     {
         /// <summary>
-        /// The XAML declares only an empty Grid, and no DataContext is assigned here.
+        /// The opener sets the DataContext to its view model before ShowDialog.
         /// </summary>
         public DXM700_Bootload()
         {
             InitializeComponent();
+        }
+
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            // The upload starts in the view model's loaded command, which keeps this window to close it.
+            (DataContext as DXM700VM)?.DXM700BLWindowLoadedCMD.Execute(this);
+        }
+
+        private void Window_Closed(object sender, EventArgs e)
+        {
+            // Stops the view model's countdown timer.
+            (DataContext as DXM700VM)?.DXM700BLWindowClosedCMD.Execute(null);
         }
     }
 }

@@ -2,12 +2,8 @@ using System.Windows;
 
 // Customized
 using DXMTool;
-using DXMTool.DXM;
-using DXMTool.Serial;
 using System.IO.Ports;
 using DXMTool.ViewModels;
-using static DXMTool.DXM.CUSTOM;
-using DXMTool.DataModels;
 
 
 namespace DXMTool.TabControlViews
@@ -18,11 +14,23 @@ namespace DXMTool.TabControlViews
     public partial class DXMR50_Bootload : Window
     {
         /// <summary>
-        /// No DataContext is set; the XAML holds only an empty Grid.
+        /// The opener sets the DataContext to its view model before ShowDialog.
         /// </summary>
         public DXMR50_Bootload()
         {
             InitializeComponent();
+        }
+
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            // The upload starts in the view model's loaded command, which keeps this window to close it.
+            (DataContext as DXMR50VM)?.DXMR50BLWindowLoadedCMD.Execute(this);
+        }
+
+        private void Window_Closed(object sender, EventArgs e)
+        {
+            // Stops the view model's countdown timer.
+            (DataContext as DXMR50VM)?.DXMR50BLWindowClosedCMD.Execute(null);
         }
     }
 }

@@ -1,14 +1,9 @@
 using System.Windows;
 
 // Customized
-using DXMTool.DXM;
-using DXMTool.Serial;
 using System.IO.Ports;
 using DXMTool.ViewModels;
-using static DXMTool.DXM.CUSTOM;
-using DXMTool.DataModels;
 using System.Reflection.Emit;
-using DXMXml;
 
 namespace DXMTool.TabControlViews
 {
@@ -18,12 +13,23 @@ namespace DXMTool.TabControlViews
     public partial class DXMR904M_Bootload : Window
     {
         /// <summary>
-        /// Takes no arguments and sets no DataContext; its only content is the empty Grid from
-        /// XAML.
+        /// The opener sets the DataContext to its view model before ShowDialog.
         /// </summary>
         public DXMR904M_Bootload()
         {
             InitializeComponent();
+        }
+
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            // The upload starts in the view model's loaded command, which keeps this window to close it.
+            (DataContext as DXMR904MVM)?.DXMR904MBLWindowLoadedCMD.Execute(this);
+        }
+
+        private void Window_Closed(object sender, EventArgs e)
+        {
+            // Stops the view model's countdown timer.
+            (DataContext as DXMR904MVM)?.DXMR904MBLWindowClosedCMD.Execute(null);
         }
     }
 }

@@ -1,12 +1,8 @@
 using System.Windows;
 
 // Customized
-using DXMTool.DXM;
-using DXMTool.Serial;
 using System.IO.Ports;
 using DXMTool.ViewModels;
-using static DXMTool.DXM.CUSTOM;
-using DXMTool.DataModels;
 
 
 namespace DXMTool.TabControlViews
@@ -17,11 +13,23 @@ namespace DXMTool.TabControlViews
     public partial class DXMR90x_Bootload : Window
     {
         /// <summary>
-        /// No DataContext is set; the XAML holds only an empty Grid.
+        /// The opener sets the DataContext to its view model before ShowDialog.
         /// </summary>
         public DXMR90x_Bootload()
         {
             InitializeComponent();
+        }
+
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            // The upload starts in the view model's loaded command, which keeps this window to close it.
+            (DataContext as DXMR90xVM)?.DXM90xBLWindowLoadedCMD.Execute(this);
+        }
+
+        private void Window_Closed(object sender, EventArgs e)
+        {
+            // Stops the view model's countdown timer.
+            (DataContext as DXMR90xVM)?.DXM90xBLWindowClosedCMD.Execute(null);
         }
     }
 }

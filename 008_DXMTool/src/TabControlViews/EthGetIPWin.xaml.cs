@@ -2,10 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using DXMTool.ViewModels;
 
-using DXMTool.Resources;
-using DXMTool.DXM;
-using DXMTool.DataModels;
-using DXMTool.Serial;
 
 using System.Net.NetworkInformation;
 using Ping = System.Net.NetworkInformation.Ping;
@@ -24,6 +20,12 @@ namespace DXMTool.TabControlViews
             // Any bindings in this window resolve against vm; a null vm leaves them with no
             // source.
             DataContext = vm;
+        }
+
+        private void lbConnectionOptions_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            // Takes the chosen device's address as the connection address.
+            BaseVM.UpdateIPSelectionCommand.Execute(null);
         }
     }
 }

@@ -2,8 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using DXMTool.ViewModels;
 
-using DXMTool.DataModels;
-using static DXMTool.DXM.CUSTOM;
 
 using System.Net.NetworkInformation;
 using Ping = System.Net.NetworkInformation.Ping;
@@ -21,6 +19,16 @@ namespace DXMTool.TabControlViews
             InitializeComponent();
             // Any bindings here resolve against vm; a null vm leaves them with no source.
             DataContext = vm;
+        }
+
+        private void lbSerialPortsFound_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            // ConnectGrVM and DXMR50OnOrOfflineVM open this window; both hold UpdateCommPortSelCMD,
+            // which takes the selected port as the connection's port.
+            if (lbSerialPortsFound.SelectedItem != null)
+            {
+                ((dynamic)DataContext).UpdateCommPortSelCMD.Execute(null);
+            }
         }
     }
 }

@@ -8,12 +8,6 @@ using Ping = System.Net.NetworkInformation.Ping;
 using DXMTool.ViewModels;
 using System.Windows.Controls.Primitives;
 
-using DXMTool.Resources;
-using DXMTool.DXM;
-using DXMTool.DataModels;
-using DXMTool.Serial;
-using static DataTables.DT_DXM1200;
-using static DXMTool.DXM.CUSTOM;
 
 namespace DXMTool.TabControlViews
 {
