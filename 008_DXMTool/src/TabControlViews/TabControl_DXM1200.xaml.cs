@@ -1,3 +1,4 @@
+using DXMTool.ViewModels;
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -28,6 +29,33 @@ namespace DXMTool.TabControlViews
                 e.IsCancel = true;
                 e.Handled = true;
             }
+        }
+
+        private void MainTabControl_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            // Sub-tab changes bubble up here as well and count as tab changes; the selection
+            // changes of the grids, lists and combo boxes inside the tabs do not.
+            if (e.OriginalSource is TabControl && DataContext is DeviceVM vm)
+            {
+                vm.TabChangedCommand.Execute(null);
+            }
+        }
+
+        private void cbPushMethod_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            // The view model reads the method from the selected item's Content.
+            (DataContext as DeviceVM)?.SetPushMethodCommand.Execute(((ComboBox)sender).SelectedItem);
+        }
+
+        private void lbSetScriptFileSelect_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            (DataContext as DeviceVM)?.ScriptFileSelect_ChangedCommand.Execute(null);
+        }
+
+        private void tvSetLogging_SelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
+        {
+            // The view model takes the selected entry from the tree it is handed.
+            (DataContext as DeviceVM)?.SetLogging_SelectedItemChangedCommand.Execute(sender);
         }
     }
 }

@@ -1,17 +1,16 @@
+using DXMTool.ViewModels;
 using System;
 using System.Windows;
 using System.Windows.Controls;
 using DevExpress.Xpf.Editors;
 using Xceed.Wpf.Toolkit;
-using DXM700Family;
-using Comms.Comms;
+using static CommsLibNetX.Comms;
 using Protocols;
 using CommsLibNetX;
-using DXMXml;
+using DXMXML;
 using System.Collections.Concurrent;
 using System.ComponentModel.DataAnnotations;
 using System.Security.Policy;
-using ClickOnceOnlineHelper;
 
 namespace DXMTool.TabControlViews
 {
@@ -87,6 +86,33 @@ namespace DXMTool.TabControlViews
                     e.Handled = true;
                 }
             }
+        }
+
+        private void MainTabControl_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            // Sub-tab changes bubble up here as well and count as tab changes; the selection
+            // changes of the grids, lists and combo boxes inside the tabs do not.
+            if (e.OriginalSource is TabControl && DataContext is DeviceVM vm)
+            {
+                vm.TabChangedCommand.Execute(null);
+            }
+        }
+
+        private void cbPushMethod_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            // The view model reads the method from the selected item's Content.
+            (DataContext as DeviceVM)?.SetPushMethodCommand.Execute(((ComboBox)sender).SelectedItem);
+        }
+
+        private void lbSetScriptFileSelect_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            (DataContext as DeviceVM)?.ScriptFileSelect_ChangedCommand.Execute(null);
+        }
+
+        private void tvSetLogging_SelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
+        {
+            // The view model takes the selected entry from the tree it is handed.
+            (DataContext as DeviceVM)?.SetLogging_SelectedItemChangedCommand.Execute(sender);
         }
     }
 }

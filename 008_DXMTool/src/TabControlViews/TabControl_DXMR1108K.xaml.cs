@@ -1,17 +1,16 @@
+using DXMTool.ViewModels;
 using System;
 using System.Windows;
 using System.Windows.Controls;
 using DevExpress.Xpf.Editors;
 using Xceed.Wpf.Toolkit;
-using DX80MH200Series;
-using Comms.Comms;
+using static CommsLibNetX.Comms;
 using Protocols;
 using CommsLibNetX;
-using DXMXml;
+using DXMXML;
 using System.Collections.Concurrent;
 using System.ComponentModel.DataAnnotations;
 using System.Security.Policy;
-using ClickOnceOnlineHelper;
 
 namespace DXMTool.TabControlViews
 {
@@ -40,6 +39,27 @@ namespace DXMTool.TabControlViews
                 e.IsCancel = true;
                 e.Handled = true;
             }
+        }
+
+        private void MainTabControl_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            // Sub-tab changes bubble up here as well and count as tab changes; the selection
+            // changes of the grids, lists and combo boxes inside the tabs do not.
+            if (e.OriginalSource is TabControl && DataContext is DeviceVM vm)
+            {
+                vm.TabChangedCommand.Execute(null);
+            }
+        }
+
+        private void cbPushMethod_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            // The view model reads the method from the selected item's Content.
+            (DataContext as DeviceVM)?.SetPushMethodCommand.Execute(((ComboBox)sender).SelectedItem);
+        }
+
+        private void lbSetScriptFileSelect_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            (DataContext as DeviceVM)?.ScriptFileSelect_ChangedCommand.Execute(null);
         }
     }
 }

@@ -1,26 +1,8 @@
-using Comms;
+using DXMTool.ViewModels;
 using DXM;
-using DXM.UI.Schedule;
-using DXM.UI.ThresholdsUI;
-using DXM.UI.TrackerRules;
-using DXMComms;
-using DXMRMConfigWndView;
-using DXMRMConfigWndViewModel;
-using DXMScheduleModels;
-using DXMTool.Misc;
-using DXMTool.Schedule_UI;
-using DXMTrackerModels;
-using DXMXml;
-using DXMXml.Schedule;
-using LiquidXmlObjects.NGGatewayConfigSchema.Schedule;
+using CommsLibNetX;
+using DXMXML;
 using Protocols;
-using Protocols.CIP;
-using Protocols.LightweightM2M;
-using Protocols.LightweightM2M.Enums;
-using Protocols.LightweightM2M.Rest;
-using Protocols.LightweightM2M.TLV;
-using Protocols.Modbus;
-using Protocols.Profinet;
 using Sentry;
 using System;
 using System.IO.Packaging;
@@ -32,10 +14,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Interop;
-using DXMComms.Messages;
-using Banner.BootLoaderLibrary;
-using x86UCT;
-using DX80MH;
+using DX80_MH;
 
 namespace DXMTool.TabControlViews
 {
@@ -110,6 +89,21 @@ namespace DXMTool.TabControlViews
         private void TabItem_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             
+        }
+
+        private void MainTabControl_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            // Sub-tab changes bubble up here as well and count as tab changes; the selection
+            // changes of the grids, lists and combo boxes inside the tabs do not.
+            if (e.OriginalSource is TabControl && DataContext is DeviceVM vm)
+            {
+                vm.TabChangedCommand.Execute(null);
+            }
+        }
+
+        private void lbSetScriptFileSelect_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            (DataContext as DeviceVM)?.ScriptFileSelect_ChangedCommand.Execute(null);
         }
     }
     #endregion // Helper functions
