@@ -1035,7 +1035,7 @@ namespace DX80
 				_commsInterface.PersistentComms = true;
 
 			progress?.Report(1);
-			CommsBuffer.Add("Read gateway baude rate");
+			CommsBuffer.Add("Read gateway parity");
 			ushort? tempvalue = ExtendedIORead(0, (ExtendedControlCodes)180, 36, GatewayID, false, ct, progress);
 			_commsInterface.PersistentComms = persistentCommsPreviousValue;
 			if (tempvalue != null)

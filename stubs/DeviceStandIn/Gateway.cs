@@ -92,7 +92,16 @@ namespace DeviceStandIn
             return reply == null ? null : Tuple.Create(buffer.Length, Encoding.ASCII.GetBytes(Convert.ToHexString(reply)));
         }
 
+        /// <summary>
+        /// One frame at a time: each connection is served on its own task.
+        /// </summary>
         public byte[] Answer(byte[] frame)
+        {
+            lock (_registers)
+                return AnswerFrame(frame);
+        }
+
+        private byte[] AnswerFrame(byte[] frame)
         {
             if (frame[0] != SlaveID)
                 return null;

@@ -1,5 +1,5 @@
 // DeviceStandIn: command line start of the stand-in (see StandIn.cs).
-//   dotnet run --project stubs/DeviceStandIn -- --port N --folder DIR [--udp N] [--fw X] [--model X] [--serial X]
+//   dotnet run --project stubs/DeviceStandIn -- --port N --folder DIR [--udp N] [--fw X] [--model X] [--serial X] [--dx80-radios 1,5,..]
 namespace DeviceStandIn
 {
     public static class Program
@@ -25,6 +25,8 @@ namespace DeviceStandIn
                 standIn.Model = settings["--model"];
             if (settings.ContainsKey("--serial"))
                 standIn.SerialNumber = settings["--serial"];
+            if (settings.ContainsKey("--dx80-radios"))
+                standIn.Gateway.Radios.UnionWith(settings["--dx80-radios"].Split(',').Select(int.Parse));
             standIn.Start();
             Console.WriteLine("Device stand-in on 127.0.0.1:{0} (TCP){1}, folder {2}. Ctrl+C stops it.",
                 standIn.Port, standIn.UdpPort > 0 ? ", UDP " + standIn.UdpPort : "", standIn.Folder);
