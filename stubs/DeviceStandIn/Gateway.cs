@@ -64,10 +64,13 @@ namespace DeviceStandIn
         /// <summary>
         /// Holding register by its 1-based number.
         /// </summary>
-        public ushort Register(int number) => number == (int)GatewaySpecialRegisters.BitPackedStatusBegin
-            || number == (int)GatewaySpecialRegisters.BitPackedStatusBegin + 1 || number == (int)GatewaySpecialRegisters.BitPackedStatusBegin + 2
-            ? (ushort)Radios.Where(id => id / 16 == number - (int)GatewaySpecialRegisters.BitPackedStatusBegin).Sum(id => 1 << (id % 16))
-            : _registers[number - 1];
+        public ushort Register(int number)
+        {
+            int bitmap = number - (int)GatewaySpecialRegisters.BitPackedStatusBegin;
+            if (bitmap >= 0 && bitmap < 3)
+                return (ushort)Radios.Where(id => id / 16 == bitmap).Sum(id => 1 << (id % 16));
+            return _registers[number - 1];
+        }
 
         /// <summary>
         /// The 32 columns of an EEPROM block of a radio (0 the gateway, 100 on the wire).
