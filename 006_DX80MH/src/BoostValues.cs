@@ -27,7 +27,7 @@ namespace DX80_MH
                 { 9, 0x52  },
                 { 10, 0x45 } ,
                 { 11, 0x3B },
-                { 12, 0x29 },
+                { 12, 0x37 },
                 { 13, 0x2C },
                 { 14, 0x26 },
                 { 15  ,0x20 },
@@ -98,7 +98,8 @@ namespace DX80_MH
             Max_Voltage = VoltageToRegisterValue.Keys.ToList().Max();
 
             Off_RegisterValue = VoltageToRegisterValue[Off_Voltage];
-            Max_RegisterValue = First_On_RegisterValue = VoltageToRegisterValue[Max_Voltage];
+            Max_RegisterValue = VoltageToRegisterValue[Max_Voltage];
+            First_On_RegisterValue = VoltageToRegisterValue[First_On];
         }
 
         /// <summary>

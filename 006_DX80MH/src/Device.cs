@@ -714,7 +714,7 @@ namespace DX80_MH
                                 // discarded and the list stays empty.
                                 if (!(ct != null ? ((CancellationToken)ct).IsCancellationRequested : false)) //Explicitly false if null
                                 {
-                                    if (msgs.Cast<ISynchronousComms>().Where(x => (x as ISynchronousComms).RXStatus != Errors.ReceiveOK && (x as ISynchronousComms).TXStatus != Errors.ReceiveOK).Count() == 0) //Any erred TXes or RXes shoudld trip this flag
+                                    if (msgs.Cast<ISynchronousComms>().Where(x => (x as ISynchronousComms).RXStatus != Errors.ReceiveOK || (x as ISynchronousComms).TXStatus != Errors.ReceiveOK).Count() == 0) //Any erred TXes or RXes shoudld trip this flag
                                     {
                                         //Fetch the payload back from each one
                                         int startPos = 3; //By default the original 3: address,FC code and count https://www.modbusdriver.com/modbus-protocol.html
@@ -851,7 +851,7 @@ namespace DX80_MH
                                     // 8 bytes is the length of a standard Modbus
                                     // write-multiple-registers reply: address, function code,
                                     // 2-byte start, 2-byte count and 2-byte CRC.
-                                    ret = msgs.Cast<ISynchronousComms>().Where(x => (x as ISynchronousComms).RXStatus != Errors.ReceiveOK && (x as ISynchronousComms).TXStatus != Errors.ReceiveOK && (x as ISynchronousComms).RXMessageBin.Count != 8).Count() == 0; //Any erred TXes or RXes shoudld trip this flag
+                                    ret = msgs.Cast<ISynchronousComms>().Where(x => (x as ISynchronousComms).RXStatus != Errors.ReceiveOK || (x as ISynchronousComms).TXStatus != Errors.ReceiveOK || (x as ISynchronousComms).RXMessageBin.Count != 8).Count() == 0; //Any erred TXes or RXes shoudld trip this flag
                                 }
                             }
                         }
@@ -1757,7 +1757,7 @@ namespace DX80_MH
             bool ok = false;
 
             CommsBuffer.Add(DateTime.Now.ToString("HH:mm:ss.fff") + " Start site survey device " + (MHDeviceAddress == null ? slid : MHDeviceAddress));
-            ok = Modbus_WriteRegisters(slid, 6451, new List<ushort>() { 1 }, MHDeviceAddress, ok, ct, progress);
+            ok = Modbus_WriteRegisters(slid, 6451, new List<ushort>() { 1 }, MHDeviceAddress, true, ct, progress);
 
 
             return ok;

@@ -24,8 +24,8 @@ public class FirmwareInformation : INotifyPropertyChanged
     /// </summary>
     public FirmwareInformation()
     {
-        RF_EEPROM_Version = "0";
-        RF_EEPROM_PN = "0.0";
+        RF_EEPROM_Version = "0.0";
+        RF_EEPROM_PN = "0";
         RF_Firmware_PN = "0";
         RF_Firmware_Version = "0.0";
 

@@ -1611,7 +1611,7 @@ public class Input : InputBase, IMultihopParameters
                 {
                     if (_CounterParameters[val] != null)
                     {
-                        if ((val != CounterOffset.CounterPresetHigh) || (val != CounterOffset.CoutnerPresetLow) || (val != CounterOffset.SetPresetValue))
+                        if ((val != CounterOffset.CounterPresetHigh) && (val != CounterOffset.CoutnerPresetLow) && (val != CounterOffset.SetPresetValue))
                         {
                             returnValue.Add((ushort)(startAddress + (ushort)val), _CounterParameters[val].GetValueOrDefault());
                         }
@@ -1757,7 +1757,7 @@ public class Input : InputBase, IMultihopParameters
             startAddress = _TypeToRegisterStart[_InType];
             foreach (CounterOffset counOff in Enum.GetValues(typeof(CounterOffset)))
             {
-                if ((counOff != CounterOffset.CounterPresetHigh) || (counOff != CounterOffset.CoutnerPresetLow) || (counOff != CounterOffset.SetPresetValue))
+                if ((counOff != CounterOffset.CounterPresetHigh) && (counOff != CounterOffset.CoutnerPresetLow) && (counOff != CounterOffset.SetPresetValue))
                 {
                     returnValue.Add((ushort)(startAddress + (ushort)counOff));
                 }
@@ -1939,7 +1939,7 @@ public class Input : InputBase, IMultihopParameters
             startAddress = _TypeToRegisterStart[_InType];
             foreach (CounterOffset couOff in Enum.GetValues(typeof(CounterOffset)))
             {
-                if ((couOff != CounterOffset.SetPresetValue) || (couOff != CounterOffset.CoutnerPresetLow) || (couOff != CounterOffset.CounterPresetHigh))
+                if ((couOff != CounterOffset.SetPresetValue) && (couOff != CounterOffset.CoutnerPresetLow) && (couOff != CounterOffset.CounterPresetHigh))
                 {
                     data = (ushort)(startAddress + (ushort)couOff);
                     if (_CounterParameters.ContainsKey(couOff) && configData.ContainsKey(data))
@@ -1981,7 +1981,7 @@ public class Input : InputBase, IMultihopParameters
             startAddress = _TypeToRegisterStart[_InType];
             foreach (UniversalOffset val in Enum.GetValues(typeof(UniversalOffset)))
             {
-                if ((val != UniversalOffset.LowRegForCounter) || (val != UniversalOffset.HighRegForCounter))
+                if ((val != UniversalOffset.LowRegForCounter) && (val != UniversalOffset.HighRegForCounter))
                 {
                     data = (ushort)(startAddress + (ushort)val);
                     if (_UniversalParameters.ContainsKey(val) && configData.ContainsKey(data))

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
-using Radio;
+using static DX80_MH.Radio;
 
 namespace DX80_MH
 {
@@ -54,7 +54,7 @@ namespace DX80_MH
         /// This is shared by every input. IsDXM100x1, and so the switch power properties, read it,
         /// so it must be set before they are used.
         /// </summary>
-        public static Radio.Radio InputOwner { get; set; }
+        public static Radio InputOwner { get; set; }
 
         public int IONumber { get; set; } // the input number: i.e the internal port number assigned to the input
         public bool Enabled
@@ -176,7 +176,7 @@ namespace DX80_MH
         {
             get 
             {
-                return ( InputOwner.RadioType == Radio.Radio.MHRadioType.DXM100x1.ToString());     
+                return ( InputOwner.RadioType == Radio.MHRadioType.DXM100x1.ToString());     
             }
         }
         #region Switch Power

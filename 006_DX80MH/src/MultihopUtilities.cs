@@ -3,7 +3,7 @@ using System.ComponentModel;
 using System.Text;
 using System.Linq;
 using System.Collections.Generic;
-using Radio;
+using static DX80_MH.Radio;
 
 namespace DX80_MH
 {

@@ -1049,7 +1049,7 @@ namespace DX80_MH
         }
         #region Relay
 
-        public bool IsRelay => OutType == OutputType.Relay1 || OutType == OutputType.Relay2 || OutType == OutputType.Relay3 || OutType == OutputType.Relay4 || OutType == OutputType.Relay5 || OutType == OutputType.Relay6 || OutType == OutputType.Relay7 || OutType == OutputType.Relay8 || OutType == OutputType.Relay9 || OutType == OutputType.Relay10 || OutType == OutputType.Relay11 || OutType == OutputType.Relay12;
+        public bool IsRelay => OutType == OutputType.Relay1 || OutType == OutputType.Relay2 || OutType == OutputType.Relay3 || OutType == OutputType.Relay4 || OutType == OutputType.Relay5 || OutType == OutputType.Relay6 || OutType == OutputType.Relay7 || OutType == OutputType.Relay8 || OutType == OutputType.Relay9 || OutType == OutputType.Relay10 || OutType == OutputType.Relay11 || OutType == OutputType.Relay12 || OutType == OutputType.Relay13 || OutType == OutputType.Relay14 || OutType == OutputType.Relay15 || OutType == OutputType.Relay16;
 
 
         protected void ClearRelay()
@@ -1083,7 +1083,7 @@ namespace DX80_MH
                 {
                     foreach (SwitchPowerEnable mode in Enum.GetValues(typeof(SwitchPowerEnable)))
                     {
-                        if (value.HasFlag(mode))
+                        if (mode != SwitchPowerEnable.None && value.HasFlag(mode))
                         {
                             _SwitchPower = mode;
                             OnPropertyChanged("SwitchPower");
@@ -1216,7 +1216,7 @@ namespace DX80_MH
         {
             OnPropertyChanged("SwitchPower");
             OnPropertyChanged("SwitchPowerHoldLastState");
-            OnPropertyChanged("ContinuousVoltageSetting");
+            OnPropertyChanged("SwitchPowerContinuousVoltageSetting");
             OnPropertyChanged("SwitchPowerDefaultOutput");
         }
         /// <summary>

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
-using Radio;
+using static DX80_MH.Radio;
 
 namespace DX80_MH
 {
