@@ -1,5 +1,6 @@
-using Comms;
+using CommsLibNetX;
 using Protocols;
+using static CommsLibNetX.Comms;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -70,7 +71,7 @@ namespace DX80_MH
                             {
                                 if (sc.Count >= 1)
                                 {
-                                    ret = sc.First().RXStatus == Errors.ReceiveOK;
+                                    ret = sc.First().RXStatus == Errors.Success;
 
                                     IsInATMode = ret;
                                 }
@@ -116,7 +117,7 @@ namespace DX80_MH
                         {
                             if (sc.Count >= 1)
                             {
-                                ret = sc.First().RXStatus == Errors.ReceiveOK;
+                                ret = sc.First().RXStatus == Errors.Success;
                             }
                         }
                         // The flag is only cleared when the exit command got a ReceiveOK reply.
@@ -679,7 +680,7 @@ namespace DX80_MH
                             qty -= fetchNow;
                             registersFetched += fetchNow;
 
-                            msg.MessageFormat = PacketFormat.ModbusCRC;
+                            msg.MessageFormat = PacketFormat.Binary;
 
                             msgs.Add(msg);
                         }
@@ -714,7 +715,7 @@ namespace DX80_MH
                                 // discarded and the list stays empty.
                                 if (!(ct != null ? ((CancellationToken)ct).IsCancellationRequested : false)) //Explicitly false if null
                                 {
-                                    if (msgs.Cast<ISynchronousComms>().Where(x => (x as ISynchronousComms).RXStatus != Errors.ReceiveOK || (x as ISynchronousComms).TXStatus != Errors.ReceiveOK).Count() == 0) //Any erred TXes or RXes shoudld trip this flag
+                                    if (msgs.Cast<ISynchronousComms>().Where(x => (x as ISynchronousComms).RXStatus != Errors.Success || (x as ISynchronousComms).TXStatus != Errors.Success).Count() == 0) //Any erred TXes or RXes shoudld trip this flag
                                     {
                                         //Fetch the payload back from each one
                                         int startPos = 3; //By default the original 3: address,FC code and count https://www.modbusdriver.com/modbus-protocol.html
@@ -851,7 +852,7 @@ namespace DX80_MH
                                     // 8 bytes is the length of a standard Modbus
                                     // write-multiple-registers reply: address, function code,
                                     // 2-byte start, 2-byte count and 2-byte CRC.
-                                    ret = msgs.Cast<ISynchronousComms>().Where(x => (x as ISynchronousComms).RXStatus != Errors.ReceiveOK || (x as ISynchronousComms).TXStatus != Errors.ReceiveOK || (x as ISynchronousComms).RXMessageBin.Count != 8).Count() == 0; //Any erred TXes or RXes shoudld trip this flag
+                                    ret = msgs.Cast<ISynchronousComms>().Where(x => (x as ISynchronousComms).RXStatus != Errors.Success || (x as ISynchronousComms).TXStatus != Errors.Success || (x as ISynchronousComms).RXMessageBin.Count != 8).Count() == 0; //Any erred TXes or RXes shoudld trip this flag
                                 }
                             }
                         }
@@ -1129,7 +1130,7 @@ namespace DX80_MH
             List<ISynchronousComms> sc = new List<ISynchronousComms>();
             DXMMessage msg = new DXMMessage();
 
-            msg.TXCommandEnum = DXMMessage.APICommand.GetVersion;
+            msg.TXCommandEnum = DXMMessage.APICommand.Comms_Get_FW_Version;
             sc.Add(msg);
 
             _commsInterface.SynchronousTXRX(sc, ct);
@@ -1139,7 +1140,7 @@ namespace DX80_MH
             {
                 if (sc.Count >= 1)
                 {
-                    if (sc[0].TXStatus == Errors.ReceiveOK && sc[0].RXStatus == Errors.ReceiveOK)
+                    if (sc[0].TXStatus == Errors.Success && sc[0].RXStatus == Errors.Success)
                     {
                         if (msg.RXPayload != null)
                         {
@@ -1173,12 +1174,12 @@ namespace DX80_MH
         /// <returns></returns>
         private DXMMessage.RFType DXM_GetInternalRadioType(CancellationToken? ct = null)
         {
-            DXMMessage.RFType ret = DXMMessage.RFType.Unavailable;
+            DXMMessage.RFType ret = DXMMessage.RFType.None;
 
             List<ISynchronousComms> sc = new List<ISynchronousComms>();
             DXMMessage msg = new DXMMessage();
 
-            msg.TXCommandEnum = DXMMessage.APICommand.RequestRFType;
+            msg.TXCommandEnum = DXMMessage.APICommand.ModuleType;
             sc.Add(msg);
 
             uint radioType = 0;
@@ -1189,7 +1190,7 @@ namespace DX80_MH
             {
                 if (sc.Count >= 1)
                 {
-                    if (sc[0].TXStatus == Errors.ReceiveOK && sc[0].RXStatus == Errors.ReceiveOK)
+                    if (sc[0].TXStatus == Errors.Success && sc[0].RXStatus == Errors.Success)
                     {
                         if (msg.RXPayload != null)
                         {
@@ -1232,14 +1233,14 @@ namespace DX80_MH
             List<ISynchronousComms> sc = new List<ISynchronousComms>();
 
             DXMMessage msg = new DXMMessage();
-            msg.TXCommandEnum = DXMMessage.APICommand.Reboot;
+            msg.TXCommandEnum = DXMMessage.APICommand.Local_Send_Boot_Command;
             // No reply is expected, so success is judged on the transmit status alone.
             msg.ExpectsResponse = false; //Don't wait, we just need this message to send it won't be received.
             sc.Add(msg);
 
             _commsInterface.SynchronousTXRX(sc, ct);
 
-            bool ret = (sc != null && sc.Count >= 1 ? sc[0].TXStatus == Errors.ReceiveOK : false);
+            bool ret = (sc != null && sc.Count >= 1 ? sc[0].TXStatus == Errors.Success : false);
 
             if (ret)
             {
@@ -1276,7 +1277,7 @@ namespace DX80_MH
             {
                 List<ISynchronousComms> sc = new List<ISynchronousComms>();
                 DXMMessage msg = new DXMMessage();
-                msg.TXCommandEnum = DXMMessage.APICommand.RequestRFSenSLID;
+                msg.TXCommandEnum = DXMMessage.APICommand.GetSLID;
                 sc.Add(msg);
 
                 _commsInterface.SynchronousTXRX(sc, ct);
@@ -1285,7 +1286,7 @@ namespace DX80_MH
                 {
                     if (sc.Count >= 1)
                     {
-                        if (sc[0].TXStatus == Errors.ReceiveOK && sc[0].RXStatus == Errors.ReceiveOK)
+                        if (sc[0].TXStatus == Errors.Success && sc[0].RXStatus == Errors.Success)
                         {
                             if (msg.RXPayload != null)
                             {
@@ -1346,13 +1347,13 @@ namespace DX80_MH
 
                 //Change SLID to value
                 DXMMessage msg = new DXMMessage();
-                msg.TXCommandEnum = DXMMessage.APICommand.SetRFSenSlid;
+                msg.TXCommandEnum = DXMMessage.APICommand.SetSLID;
                 msg.TXPayload.Add(slid.ToString());
                 sc.Add(msg);
 
                 _commsInterface.SynchronousTXRX(sc, ct);
 
-                ret = sc != null && sc.Count >= 1 ? sc[0].TXStatus == Errors.ReceiveOK && sc[0].RXStatus == Errors.ReceiveOK && (ct != null ? !((CancellationToken)ct).IsCancellationRequested : true) : false; //Explicitly false if null
+                ret = sc != null && sc.Count >= 1 ? sc[0].TXStatus == Errors.Success && sc[0].RXStatus == Errors.Success && (ct != null ? !((CancellationToken)ct).IsCancellationRequested : true) : false; //Explicitly false if null
 
                 if (progress != null)
                     progress.Report(1);

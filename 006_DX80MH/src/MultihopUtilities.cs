@@ -80,9 +80,9 @@ namespace DX80_MH
         }
 
         /// <summary>
-        /// Each register gives its high byte and then its low byte. The whole list is then
-        /// reversed, zeros are dropped anywhere, and the ends are trimmed. So [0x4241] gives bytes
-        /// 42 41, reversed to 41 42, which is "AB".
+        /// Each register gives its low byte and then its high byte, the inverse of
+        /// StringToRegisters; zeros are dropped anywhere, and the ends are trimmed. So [0x4241]
+        /// gives bytes 41 42, which is "AB".
         /// </summary>
         public static string RegistersToString(System.Collections.Generic.List<ushort> regs) 
         {
@@ -92,12 +92,11 @@ namespace DX80_MH
 
             foreach( ushort reg in regs)
             {
-                byteList.Add(Convert.ToByte((reg & 0xff00)>>8));
                 byteList.Add(Convert.ToByte(reg & 0xff));
+                byteList.Add(Convert.ToByte((reg & 0xff00)>>8));
             }
 
             ASCIIEncoding encoder = new ASCIIEncoding();
-            byteList.Reverse();
 
             byteList.RemoveAll(x => x== '\0');
             string retVal = encoder.GetString(byteList.ToArray(), 0, byteList.Count).Trim();
@@ -160,9 +159,8 @@ namespace DX80_MH
         }
 
         /// <summary>
-        /// With fewer than 8 registers both results stay 0. Registers 0 to 3 form low and the rest
-        /// form high, each in BitConverter byte order. ToUInt64 reads only the first 8 bytes, so
-        /// registers past 7 are ignored.
+        /// With fewer than 8 registers both results stay 0. The inverse of FlashPatternToRegisters:
+        /// registers 0 to 3 form high and 4 to 7 form low, most significant register first.
         /// </summary>
         public static void RegsToFlashPattern(System.Collections.Generic.List<ushort> regs, out ulong high, out ulong low)
         {
@@ -171,8 +169,8 @@ namespace DX80_MH
             
             if(regs.Count >= 8)
             {
-                IEnumerable<ushort> lowRegs = regs.Take(4);
-                IEnumerable<ushort> highRegs = regs.Skip(4);
+                IEnumerable<ushort> lowRegs = regs.Skip(4).Take(4).Reverse();
+                IEnumerable<ushort> highRegs = regs.Take(4).Reverse();
 
                 List<byte> lowbytes = new List<byte>();
                 List<byte> highbytes = new List<byte>();
