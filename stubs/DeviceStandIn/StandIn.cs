@@ -22,7 +22,8 @@ namespace DeviceStandIn
 {
     public partial class StandIn : IDisposable
     {
-        static readonly List<Action<StandIn>> _devices = new List<Action<StandIn>>();
+        // Set by the first Plug: device files' static initializers may run before this file's.
+        static List<Action<StandIn>> _devices;
 
         // Makes the static field initializers of every device file run before the first instance.
         static StandIn()
@@ -34,7 +35,7 @@ namespace DeviceStandIn
         /// </summary>
         protected static bool Plug(Action<StandIn> addDevice)
         {
-            _devices.Add(addDevice);
+            (_devices ??= new List<Action<StandIn>>()).Add(addDevice);
             return true;
         }
 
@@ -69,7 +70,7 @@ namespace DeviceStandIn
             Folder = folder ?? Path.Combine(Path.GetTempPath(), "DeviceStandIn");
             Directory.CreateDirectory(Folder);
             InitController();
-            foreach (var addDevice in _devices)
+            foreach (var addDevice in _devices ?? new List<Action<StandIn>>())
                 addDevice(this);
         }
 
