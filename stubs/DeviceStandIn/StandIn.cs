@@ -79,6 +79,11 @@ namespace DeviceStandIn
         /// </summary>
         public StandIn Start()
         {
+            // The code under test blocks its threads while it waits for a reply; enough pool threads
+            // keep the stand-in answering meanwhile instead of waiting for the pool to grow.
+            ThreadPool.GetMinThreads(out int workers, out int ports);
+            if (workers < 64)
+                ThreadPool.SetMinThreads(64, ports);
             _listener = new TcpListener(IPAddress.Loopback, _requestedPort);
             _listener.Start();
             Port = ((IPEndPoint)_listener.LocalEndpoint).Port;
