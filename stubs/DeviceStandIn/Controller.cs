@@ -35,6 +35,11 @@ namespace DeviceStandIn
         public uint BaudRate { get; private set; } = 19200;
         public int ModbusServerID { get; private set; } = 1;
         public string WebBackboneMode { get; private set; } = "0";
+        /// <summary>
+        /// The radio inside the controller, numbered as Protocols.DXMMessage.RFType: 1 DX80, 2 multihop.
+        /// </summary>
+        public int RadioType { get; set; } = 1;
+        public int RadioSLID { get; set; } = 1;
         public int J1939Address { get; set; } = 128;
         public ulong J1939Name { get; set; }
         public int[] J1939Traffic { get; } = new int[4];
@@ -115,6 +120,9 @@ namespace DeviceStandIn
             Commands[121] = body => { WebBackboneMode = body; return ""; };
             // The new rate takes effect at once, so the reply never reaches the old one.
             Commands[130] = body => { BaudRate = Number<uint>(body); return null; };
+            Commands[140] = body => RadioType.ToString(CultureInfo.InvariantCulture);
+            Commands[141] = body => RadioSLID.ToString(CultureInfo.InvariantCulture);
+            Commands[142] = body => { RadioSLID = Number<int>(body); return ""; };
             Commands[201] = body => "";
             Commands[202] = body =>
             {
