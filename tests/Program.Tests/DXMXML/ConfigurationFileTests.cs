@@ -182,6 +182,200 @@ namespace Program.Tests.DXMXML
             Assert.Equal(("broker.example.com", (ushort)1884), (lcomms.MainMQTT.Mqtt.Host, lcomms.MainMQTT.Mqtt.Port));
             Assert.Equal(FileStatus.Unchanged, loaded.IsChanged);
         }
+
+        [Fact]
+        public void OlderFormatFileLoadsAsOldFormat()
+        {
+            // Notes as an attribute of info exist only in the older format, so the newer schema refuses this file.
+            string path = PathOf("old.xml");
+            File.WriteAllText(path,
+                "<configuration><file_info><info device=\"DXM100\" notes=\"From the old tool\" filename=\"old.xml\"/></file_info>" +
+                "<local_regs><reg num=\"3\" name=\"Old level\" units=\"m\"/></local_regs></configuration>");
+
+            var file = NewConfiguration(FirmwareNotification.DXMPrefix.DXM100);
+            var removed = new List<string>();
+            var result = file.LoadXML(path, out string model, ref removed, new ListProgress(progress));
+
+            Assert.True(result == XMLSaveLoadResult.Success_OldConfigFormat, string.Join("\n", progress));
+            Assert.Equal("DXM100", model);
+            Assert.Equal("From the old tool", file.Notes);
+            Assert.Equal(("Old level", "m"), (file.RegisterFile.LocalRegisters[3].Name, file.RegisterFile.LocalRegisters[3].Units));
+            Assert.Equal(path, file.CurrentSaveFile);
+        }
+
+        [Theory]
+        [InlineData("<configuration><file_info><info device=\"DXM700\"></file_info></configuration>")]
+        [InlineData("<configuration><file_info><info device=\"DXM700\"/></file_info><gadgets/></configuration>")]
+        [InlineData("<configuration><local_regs><reg num=\"three\" name=\"x\"/></local_regs></configuration>")]
+        public void MalformedFileIsRefusedAndLeavesTheConfiguration(string content)
+        {
+            string path = PathOf("bad.xml");
+            File.WriteAllText(path, content);
+            var file = NewConfiguration(FirmwareNotification.DXMPrefix.DXM700);
+            file.RegisterFile.LocalRegisters[5].Name = "Kept";
+
+            Assert.Equal(XMLSaveLoadResult.Fail_MalformedXML, Load(file, path, out _));
+            Assert.Equal("Kept", file.RegisterFile.LocalRegisters[5].Name);
+            Assert.Equal(FirmwareNotification.DXMPrefix.DXM700, file.CurrentDeviceType);
+        }
+
+        [Fact]
+        public void FileForAnIncompatibleModelIsRefused()
+        {
+            var source = NewConfiguration(FirmwareNotification.DXMPrefix.DXM700);
+            source.RegisterFile.LocalRegisters[5].Name = "Other";
+            source.ConfigurationManager.ScriptFile.TCPServerEnabled = true;
+            string path = PathOf("dxm700.xml");
+            Assert.Equal(XMLSaveLoadResult.Success, source.SaveXML(path));
+            // The check the load runs: a script TCP server cannot move to a cell-only model.
+            Assert.False(CompatibilityCheck.IsCompatible(source, FirmwareNotification.DXMPrefix.DXM700, FirmwareNotification.DXMPrefix.DXM100A1));
+
+            var file = NewConfiguration(FirmwareNotification.DXMPrefix.DXM100A1);
+            file.RegisterFile.LocalRegisters[5].Name = "Mine";
+            var removed = new List<string>();
+            var result = file.LoadXML(path, out string model, ref removed, new ListProgress(progress));
+
+            Assert.Equal(XMLSaveLoadResult.Fail_DeviceModelMismatch, result);
+            Assert.Equal("DXM700", model);
+            Assert.Equal("Mine", file.RegisterFile.LocalRegisters[5].Name);
+            Assert.Equal(FirmwareNotification.DXMPrefix.DXM100A1, file.CurrentDeviceType);
+        }
+
+        [Fact]
+        public void ScheduleOnlyFileSavesAndLoads()
+        {
+            var file = NewConfiguration(FirmwareNotification.DXMPrefix.DXM700);
+            var schedule = file.ScheduleFile;
+            Assert.True(schedule.AddHoliday());
+            schedule.Holidays[0].Name = "Founders day";
+            Assert.True(schedule.WeeklyEvents.ConstrainedAddNewElement(schedule.MAX_NUM_WEEKLY));
+            schedule.WeeklyEvents[0].Name = "Mornings";
+            schedule.WeeklyEvents[0].Reg = 8;
+            schedule.WeeklyEvents[0].Tuesday = true;
+            schedule.WeeklyEvents[0].On = 5;
+            Assert.True(schedule.OneTimeEvents.ConstrainedAddNewElement(schedule.MAX_NUM_ONETIME));
+            schedule.OneTimeEvents[0].Name = "Flush";
+            schedule.OneTimeEvents[0].Reg = 9;
+            schedule.SchedulerControl.DynamicSchedulerEnabled = true;
+            string path = PathOf("schedule.xml");
+            Assert.Equal(XMLSaveLoadResult.Success, file.SaveXML(path, null, null, true));
+            Assert.Equal(path, file.ScheduleElementSaveFile);
+            Assert.Equal(FileStatus.Unchanged, file.SchedulerIsChanged);
+
+            var loaded = NewConfiguration(FirmwareNotification.DXMPrefix.DXM700);
+            loaded.RegisterFile.LocalRegisters[5].Name = "Kept";
+            var removed = new List<string>();
+            Assert.Equal(XMLSaveLoadResult.Success, loaded.LoadXML(path, ref removed, new ListProgress(progress), true));
+
+            Assert.Equal("Founders day", loaded.ScheduleFile.Holidays.Single().Name);
+            Assert.Equal(1, loaded.ScheduleFile.Holidays[0].Index);
+            var weekly = loaded.ScheduleFile.WeeklyEvents.Single();
+            Assert.Equal(("Mornings", 8, true, 5.0), (weekly.Name, weekly.Reg, weekly.Tuesday, weekly.On));
+            Assert.Equal(("Flush", 9), (loaded.ScheduleFile.OneTimeEvents.Single().Name, loaded.ScheduleFile.OneTimeEvents[0].Reg));
+            Assert.True(loaded.ScheduleFile.SchedulerControl.DynamicSchedulerEnabled);
+            Assert.Equal("Kept", loaded.RegisterFile.LocalRegisters[5].Name);
+            Assert.Equal(path, loaded.ScheduleElementSaveFile);
+            Assert.Equal("", loaded.CurrentSaveFile);
+        }
+
+        [Fact]
+        public void FileWithoutScheduleElementsIsNoScheduleFile()
+        {
+            string path = PathOf("noschedule.xml");
+            File.WriteAllText(path, "<configuration><local_regs/></configuration>");
+            var file = NewConfiguration(FirmwareNotification.DXMPrefix.DXM700);
+            var removed = new List<string>();
+
+            Assert.Equal(XMLSaveLoadResult.Fail, file.LoadXML(path, ref removed, new ListProgress(progress), true));
+            Assert.Equal("", file.ScheduleElementSaveFile);
+        }
+
+        [Fact]
+        public void FileAsSchemaBuildsTheObjectTheControllerIsSent()
+        {
+            var file = NewConfiguration(FirmwareNotification.DXMPrefix.DXM1000);
+            file.Notes = "Upload";
+            file.RegisterFile.LocalRegisters[4].Name = "Flow";
+
+            Ns.ConfigurationElm elm = file.FileAsSchema("WLConfig.xml");
+
+            Assert.Equal("DXM1000", elm.File_Infos[0].Info.Device);
+            Assert.Equal("Upload", elm.File_Infos[0].Notes);
+            Assert.Contains(elm.Local_Regss[0].Regs, r => r.Num == 4 && r.Name == "Flow");
+            // Serialized as the controller library does, the object is a file of the current format.
+            using var stream = new MemoryStream();
+            new LxSerializer<Ns.ConfigurationElm>().Serialize(stream, elm);
+            var errors = new List<string>();
+            new LiquidXmlObjects.NGGatewayConfigSchema.NGGatewayConfigSchemaValidator().Validate(
+                new StringReader(System.Text.Encoding.UTF8.GetString(stream.ToArray())), (s, e) => errors.Add(e.Message));
+            Assert.Empty(errors);
+            Assert.Equal("", file.CurrentSaveFile);
+        }
+
+        [Fact]
+        public void ReadConfigFileNotesReadsTheNotes()
+        {
+            var file = NewConfiguration(FirmwareNotification.DXMPrefix.DXM700);
+            file.Notes = "Line one\nLine two";
+            string path = PathOf("notes.xml");
+            Assert.Equal(XMLSaveLoadResult.Success, file.SaveXML(path));
+
+            Assert.Equal("Line one\nLine two", StaticUtilities.ReadConfigFileNotes(path));
+            Assert.Equal("", StaticUtilities.ReadConfigFileNotes(PathOf("missing.xml")));
+        }
+
+        [Fact]
+        public void ProtocolConversionListsComeBackSortedAfterALoad()
+        {
+            var file = NewConfiguration(FirmwareNotification.DXMPrefix.DXM700);
+            var regs = file.RegisterFile.LocalRegisters;
+            regs[7].Name = "In B";
+            regs[7].ProtocolConvEnum = LocalRegister.ProtocolIO.EIP_Input;
+            regs[3].Name = "In A";
+            regs[3].ProtocolConvEnum = LocalRegister.ProtocolIO.EIP_Input;
+            regs[9].Name = "Out";
+            regs[9].ProtocolConvEnum = LocalRegister.ProtocolIO.EIP_Output;
+            string path = PathOf("eip.xml");
+            Assert.Equal(XMLSaveLoadResult.Success, file.SaveXML(path));
+
+            var loaded = NewConfiguration(FirmwareNotification.DXMPrefix.DXM700);
+            Assert.Equal(XMLSaveLoadResult.Success, Load(loaded, path, out _));
+
+            // The rows of the protocol conversion export: ID and name of each input and output register.
+            Assert.Equal(new[] { "3 In A", "7 In B" }, loaded.RegisterFile.EIPInputs.Select(r => $"{r.ID} {r.Name}"));
+            Assert.Equal(new[] { "9 Out" }, loaded.RegisterFile.EIPOutputs.Select(r => $"{r.ID} {r.Name}"));
+        }
+
+        [Fact]
+        public void EditsAfterASaveMarkTheFileChanged()
+        {
+            var file = NewConfiguration(FirmwareNotification.DXMPrefix.DXM700);
+            Assert.Equal(XMLSaveLoadResult.Success, file.SaveXML(PathOf("saved.xml")));
+            Assert.Equal(FileStatus.Unchanged, file.IsChanged);
+
+            file.RegisterFile.LocalRegisters[5].Name = "Edited";
+
+            Assert.Equal(FileStatus.Changed, file.IsChanged);
+        }
+
+        [Fact]
+        public void SmsRecipientWithAnIllegalPhoneIsSkippedOnLoad()
+        {
+            var file = NewConfiguration(FirmwareNotification.DXMPrefix.DXM700);
+            string path = PathOf("sms.xml");
+            Assert.Equal(XMLSaveLoadResult.Success, file.SaveXML(path));
+            var doc = System.Xml.Linq.XDocument.Load(path);
+            System.Xml.Linq.Extensions.Remove(doc.Root.Elements("sms"));
+            doc.Root.Add(System.Xml.Linq.XElement.Parse(
+                "<sms><sms_recipient><recipient name=\"Bob\" phone=\"12ab\"/><message>Tank high</message></sms_recipient></sms>"));
+            doc.Save(path);
+
+            var loaded = NewConfiguration(FirmwareNotification.DXMPrefix.DXM700);
+            Assert.Equal(XMLSaveLoadResult.Success, Load(loaded, path, out _));
+
+            var slot = loaded.ExternalCommsFile.SMSRecipients[0];
+            Assert.Equal(("Bob", "", "Tank high"), (slot.Name, slot.SMSPhone, slot.SMSMessage));
+        }
     }
 
     internal class ListProgress : IProgress<string>
