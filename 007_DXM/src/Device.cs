@@ -1,4 +1,5 @@
-using Comms;
+using CommsLibNetX;
+using static CommsLibNetX.Comms;
 using Protocols;
 using System;
 using System.Collections;
@@ -6,7 +7,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Net;
-using Utilities = Protocols.Utilities;
+using Utilities = DXMXML.DXMConfigUtilities;
 using System.IO;
 using System.Collections.Specialized;
 using System.Text;
@@ -14,7 +15,7 @@ using System.Threading;
 using static DXM.Device;
 using System.Runtime.CompilerServices;
 using LiquidXmlObjects.NGGatewayConfigSchema.Ns;
-using LiquidTechnologies.XmlObjects.Runtime;
+using LiquidTechnologies.XmlObjects;
 using System.Runtime.Intrinsics.X86;
 
 namespace DXM
@@ -81,7 +82,7 @@ namespace DXM
             // These settings are written onto the supplied comms object itself, so any other user
             // of the same object sees them too.
             _commsInterface.LineSilence = 15;
-            _commsInterface.TimeoutPolicy = TimeoutPolicy.DoubleTimeoutPolicy;
+            _commsInterface.HandleTimeouts = TimeoutPolicy.DoubleTimeoutPolicy;
         }
 
         /// <summary>
@@ -154,7 +155,7 @@ namespace DXM
                     bool goodValues = true;
 
                     IPAddress tmpIP = new IPAddress(0);
-                    if ((txMessages[0].RXStatus == Errors.ReceivedGoodReply) &&
+                    if ((txMessages[0].RXStatus == Errors.Success) &&
                          (txMessages[0].RXPayload != null) &&
                          (txMessages[0].RXPayload.Count >= 1) &&
                          (!IPAddress.TryParse(txMessages[0].RXPayload[0], out tmpIP)))
@@ -169,7 +170,7 @@ namespace DXM
                     }
 
                     IPAddress tmpSubnet = new IPAddress(0);
-                    if ((txMessages[1].RXStatus == Errors.ReceivedGoodReply) &&
+                    if ((txMessages[1].RXStatus == Errors.Success) &&
                          (txMessages[1].RXPayload != null) &&
                          (txMessages[1].RXPayload.Count >= 1) &&
                          (!IPAddress.TryParse(txMessages[1].RXPayload[0], out tmpSubnet)))
@@ -184,7 +185,7 @@ namespace DXM
                     }
 
                     IPAddress tmpGateway = new IPAddress(0);
-                    if ((txMessages[2].RXStatus == Errors.ReceivedGoodReply) &&
+                    if ((txMessages[2].RXStatus == Errors.Success) &&
                          (txMessages[2].RXPayload != null) &&
                          (txMessages[2].RXPayload.Count >= 1) &&
                          (!IPAddress.TryParse(txMessages[2].RXPayload[0], out tmpGateway)))
@@ -198,7 +199,7 @@ namespace DXM
                         CommsBuffer.Add("Good read device gateway  IP");
                     }
 
-                    if ((txMessages[3].RXStatus == Errors.ReceivedGoodReply) &&
+                    if ((txMessages[3].RXStatus == Errors.Success) &&
                          (txMessages[3].RXPayload != null) &&
                          (txMessages[3].RXPayload.Count >= 1))
                     {
@@ -247,7 +248,7 @@ namespace DXM
 
             if (txMessages != null &&
                 txMessages.Count >= 1 &&
-                txMessages[0].RXStatus == Errors.ReceivedGoodReply &&
+                txMessages[0].RXStatus == Errors.Success &&
                 txMessages[0].RXPayload != null &&
                 txMessages[0].RXPayload.Count >= 1)
             {
@@ -291,7 +292,7 @@ namespace DXM
 
             if (txMessages != null &&
                 txMessages.Count >= 1 &&
-                txMessages[0].RXStatus == Errors.ReceivedGoodReply &&
+                txMessages[0].RXStatus == Errors.Success &&
                 txMessages[0].RXPayload != null &&
                 txMessages[0].RXPayload.Count >= 1)
             {
@@ -334,7 +335,7 @@ namespace DXM
 
             if (txMessages != null &&
                 txMessages.Count >= 1 &&
-                txMessages[0].RXStatus == Errors.ReceivedGoodReply &&
+                txMessages[0].RXStatus == Errors.Success &&
                 txMessages[0].RXPayload != null &&
                 txMessages[0].RXPayload.Count >= 1)
             {
@@ -379,7 +380,7 @@ namespace DXM
 
             if (txMessages != null &&
                 txMessages.Count >= 1 &&
-                txMessages[0].RXStatus == Errors.ReceivedGoodReply &&
+                txMessages[0].RXStatus == Errors.Success &&
                 txMessages[0].RXPayload != null &&
                 txMessages[0].RXPayload.Count >= 1)
             {
@@ -433,7 +434,7 @@ namespace DXM
 
             if ((txMessages != null) &&
                 (txMessages.Count >= 0) &&
-                (txMessages[0].RXStatus == Errors.ReceivedGoodReply))
+                (txMessages[0].RXStatus == Errors.Success))
             {
                 CommsBuffer.Add("Comms: Set RTC");
                 returnValue = true;
@@ -477,7 +478,7 @@ namespace DXM
 
             if ((txMessages != null) &&
                 (txMessages.Count >= 1) &&
-                (txMessages[0].RXStatus == Errors.ReceivedGoodReply))
+                (txMessages[0].RXStatus == Errors.Success))
             {
                 CommsBuffer.Add("Comms: Set RTC to UTC");
                 returnValue = true;
@@ -515,7 +516,7 @@ namespace DXM
             if ((txMessages != null) &&
                 (txMessages.Count >= 1) &&
                 (txMessages[0].RXPayload != null) &&
-                (txMessages[0].RXStatus == Errors.ReceivedGoodReply))
+                (txMessages[0].RXStatus == Errors.Success))
             {
                 if (txMessages[0].RXPayload.Count >= 1)
                 {
@@ -577,7 +578,7 @@ namespace DXM
                 (txMessages.Count >= 1) &&
                 (txMessages[0].RXPayload != null) &&
                 (txMessages[0].RXPayload.Count >= 1) &&
-                (txMessages[0].RXStatus == Errors.ReceivedGoodReply))
+                (txMessages[0].RXStatus == Errors.Success))
             {
                 CommsBuffer.Add("Comms: Read firmware version.");
                 returnValue1 = txMessages[0].RXPayload[0];
@@ -597,7 +598,7 @@ namespace DXM
                 }
                 if (!test)
                 {
-                    returnValue = new System.Version(returnValue1);
+                    returnValue = new System.Version("0.0.0");
                 }
             }
             else
@@ -744,7 +745,7 @@ namespace DXM
             {
                 if (txAddress.RXPayload != null &&
                     txAddress.RXPayload.Count >= 1 &&
-                    txAddress.RXStatus == Errors.ReceivedGoodReply &&
+                    txAddress.RXStatus == Errors.Success &&
                     int.TryParse(txAddress.RXPayload[0], out address))
                 {
                     CommsBuffer.Add("Parsed J1939 address");
@@ -756,7 +757,7 @@ namespace DXM
 
                 if (txName.RXPayload != null &&
                     txName.RXPayload.Count >= 1 &&
-                    txName.RXStatus == Errors.ReceivedGoodReply &&
+                    txName.RXStatus == Errors.Success &&
                     ulong.TryParse(txName.RXPayload[0], System.Globalization.NumberStyles.HexNumber, null, out name))
                 {
                     CommsBuffer.Add("Parsed J1939 name");
@@ -802,7 +803,7 @@ namespace DXM
                 // parse is reported as -1 on its own, without affecting the others.
                 if (txDetails.RXPayload != null &&
                     txDetails.RXPayload.Count >= 4 &&
-                    txDetails.RXStatus == Errors.ReceivedGoodReply)
+                    txDetails.RXStatus == Errors.Success)
                 {
                     CommsBuffer.Add("Parsing J1939 traffic data.");
 
@@ -864,8 +865,8 @@ namespace DXM
             // other text, or an empty payload, counts as failure.
             return txMessages != null &&
                    txMessages.Count >= 1 &&
-                   txMessages[0].TXStatus == Errors.ReceivedGoodReply &&
-                   txMessages[0].RXStatus == Errors.ReceivedGoodReply &&
+                   txMessages[0].TXStatus == Errors.Success &&
+                   txMessages[0].RXStatus == Errors.Success &&
                    txMessages[0].RXPayload != null &&
                    txMessages[0].RXPayload.Count >= 1 &&
                    txMessages[0].RXPayload[0] == "0";
@@ -903,7 +904,7 @@ namespace DXM
                 // becomes -1 independently.
                 if (txClear.RXPayload != null &&
                     txClear.RXPayload.Count >= 4 &&
-                    txClear.RXStatus == Errors.ReceivedGoodReply)
+                    txClear.RXStatus == Errors.Success)
                 {
                     CommsBuffer.Add("Parsing J1939 name statistics.");
 
@@ -970,7 +971,7 @@ namespace DXM
 
             if ((txMessages != null) &&
                 (txMessages.Count >= 1) &&
-                (txMessages[0].RXStatus == Errors.ReceivedGoodReply))
+                (txMessages[0].RXStatus == Errors.Success))
             {
                 returnValue = true;
                 CommsBuffer.Add("Comms: Push authentication set.");
@@ -1006,7 +1007,7 @@ namespace DXM
 
             if ((txMessages != null) &&
                 (txMessages.Count >= 1) &&
-                (txMessages[0].RXStatus == Errors.ReceivedGoodReply))
+                (txMessages[0].RXStatus == Errors.Success))
             {
                 returnValue = true;
                 CommsBuffer.Add("Comms: MQTT authentication password set.");
@@ -1044,7 +1045,7 @@ namespace DXM
 
                 if ((txMessages != null) &&
                     (txMessages.Count >= 1) &&
-                    (txMessages[0].RXStatus == Errors.ReceivedGoodReply))
+                    (txMessages[0].RXStatus == Errors.Success))
                 {
                     returnValue = true;
                     CommsBuffer.Add("Comms: SMTP password set.");
@@ -1087,7 +1088,7 @@ namespace DXM
 
             if ((txMessages != null) &&
                 (txMessages.Count >= 1) &&
-                (txMessages[0].RXStatus == Errors.ReceivedGoodReply))
+                (txMessages[0].RXStatus == Errors.Success))
             {
                 returnValue = true;
                 CommsBuffer.Add("Comms: Device rebooted.");
@@ -1114,7 +1115,7 @@ namespace DXM
                 // A flash save failure or a wireless configuration error still counts as success.
                 // Only other statuses, or an exception during the exchange, give false. No token
                 // is passed, so this call cannot be cancelled.
-                returnvalue = (new[] { Errors.ReceivedGoodReply, Errors.FlashSaveFail, Errors.WirelessConfigError }).Contains(txMessages[0].RXStatus);
+                returnvalue = (new[] { Errors.Success, Errors.FlashSaveFail, Errors.WirelessConfigError }).Contains(txMessages[0].RXStatus);
             }
             catch
             {
@@ -1203,7 +1204,7 @@ namespace DXM
                 DXMMessage.ProgressReporter = null;
                 returnvalue = ((txMessages != null) &&
                                (txMessages.Count >= 1) &&
-                               (txMessages[0].RXStatus == Errors.ReceivedGoodReply));
+                               (txMessages[0].RXStatus == Errors.Success));
             }
             return returnvalue;
         }
@@ -1237,7 +1238,7 @@ namespace DXM
                 DXMMessage.ProgressReporter = null;
                 returnvalue = ((txMessages != null) &&
                                (txMessages.Count >= 1) &&
-                               (txMessages[0].RXStatus == Errors.ReceivedGoodReply));
+                               (txMessages[0].RXStatus == Errors.Success));
             }
             return returnvalue;
         }
@@ -1275,7 +1276,7 @@ namespace DXM
 
                 if ((txMessages != null) &&
                     (txMessages.Count >= 1) &&
-                    (txMessages[0].RXStatus == Errors.ReceivedGoodReply))
+                    (txMessages[0].RXStatus == Errors.Success))
                 {
                     CommsBuffer.Add("Comms: Wrote admin password");
                     // The new password becomes the cached FileSystemPassword, so later automatic
@@ -1328,7 +1329,7 @@ namespace DXM
 
                 if ((txMessages != null) &&
                     (txMessages.Count >= 1) &&
-                    (txMessages[0].RXStatus == Errors.ReceivedGoodReply))
+                    (txMessages[0].RXStatus == Errors.Success))
                 {
                     CommsBuffer.Add("Comms: Unlocked filesystem");
                     returnValue = true;
@@ -1372,7 +1373,7 @@ namespace DXM
                 (txMessages[0].RXPayload != null) &&
                 (txMessages[0].RXPayload.Count >= 1))
             {
-                if (txMessages[0].RXStatus == Errors.ReceivedGoodReply)
+                if (txMessages[0].RXStatus == Errors.Success)
                 {
                     if (txMessages[0].RXPayload[0] == "1")
                     {
@@ -1433,7 +1434,7 @@ namespace DXM
             if ((txMessages != null) &&
                 (txMessages.Count >= 1))
             {
-                if (txMessages[0].RXStatus == Errors.ReceivedGoodReply)
+                if (txMessages[0].RXStatus == Errors.Success)
                 {
                     CommsBuffer.Add("Comms: Removed admin password.");
                     // The cached FileSystemPassword is left unchanged.
@@ -1487,7 +1488,7 @@ namespace DXM
             if ((txMessages != null) &&
                 (txMessages.Count >= 1))
             {
-                if (txMessages[0].RXStatus == Errors.ReceivedGoodReply)
+                if (txMessages[0].RXStatus == Errors.Success)
                 {
                     udpBuffer?.Add("Comms: Performed factory reset.");
                     returnvalue = true;
@@ -1545,7 +1546,7 @@ namespace DXM
             if ((txMessages != null) &&
                 (txMessages.Count >= 1))
             {
-                if (txMessages[0].RXStatus == Errors.ReceivedGoodReply)
+                if (txMessages[0].RXStatus == Errors.Success)
                 {
                     CommsBuffer.Add("Comms: Activated " + (setAsClient ? "client" : "server") +
                         " mode for Wireless Ethernet Backbone.");
@@ -1592,7 +1593,7 @@ namespace DXM
                (txMessages[0].RXPayload != null) &&
                (txMessages[0].RXPayload.Count >= 1))
             {
-                if (txMessages[0].RXStatus == Errors.ReceivedGoodReply)
+                if (txMessages[0].RXStatus == Errors.Success)
                 {
                     try
                     {
@@ -1644,7 +1645,7 @@ namespace DXM
             if ((txMessages != null) &&
                 (txMessages.Count >= 1))
             {
-                if (txMessages[0].RXStatus == Errors.ReceivedGoodReply)
+                if (txMessages[0].RXStatus == Errors.Success)
                 {
                     CommsBuffer.Add("Comms: Wrote Internal Server ID.");
                     returnvalue = true;
@@ -1773,7 +1774,7 @@ namespace DXM
                             if ((txMessages != null) &&
                                 (txMessages.Count >= 1) &&
                                 (txMessages[0].RXPayload != null) &&
-                                (txMessages[0].RXStatus == Errors.ReceivedGoodReply) &&
+                                (txMessages[0].RXStatus == Errors.Success) &&
                                 (txMessages[0].RXPayload.Count == 0))
                             {
                                 CommsBuffer.Add("Comms: File delete executed.");
@@ -1862,8 +1863,8 @@ namespace DXM
             //Do Setup
             if (txMessages != null &&
                 txMessages.Count > 0 &&
-                txMessages[0].TXStatus == Errors.ReceivedGoodReply &&
-                txMessages[0].RXStatus == Errors.ReceivedGoodReply &&
+                txMessages[0].TXStatus == Errors.Success &&
+                txMessages[0].RXStatus == Errors.Success &&
                 txMessages[0].RXPayload.Count >= 2 &&
                 int.TryParse(txMessages[0].RXPayload[0], out itemsToRead) &&
                 int.TryParse(txMessages[0].RXPayload[1], out totalItems))
@@ -1879,8 +1880,7 @@ namespace DXM
                     txMessages.Add(new DXMMessage()
                     {
                         TXCommandEnum = Protocols.DXMMessage.APICommand.Local_File_Listing_Block_Request,
-                        TXPayload = new List<string>().Append((i + 1).ToString())
-                                .Append(path).ToList(),
+                        TXPayload = new List<string>().Append((i + 1).ToString()).ToList(),
                     });
 
                     if (!String.IsNullOrWhiteSpace(path))
@@ -1893,8 +1893,8 @@ namespace DXM
                     var parseResult = false;
                     parseResult = txMessages != null &&
                         txMessages.Count > 0 &&
-                        txMessages[0].TXStatus == Errors.ReceivedGoodReply &&
-                        txMessages[0].RXStatus == Errors.ReceivedGoodReply &&
+                        txMessages[0].TXStatus == Errors.Success &&
+                        txMessages[0].RXStatus == Errors.Success &&
                         txMessages[0].RXPayload != null &&
                         txMessages[0].RXPayload.Count > 0;
 
@@ -1948,7 +1948,7 @@ namespace DXM
             if (txMessages != null &&
                 txMessages.Count >= 1 &&
                 txMessages[0].RXPayload != null &&
-                txMessages[0].RXStatus == Errors.ReceivedGoodReply &&
+                txMessages[0].RXStatus == Errors.Success &&
                 txMessages[0].RXPayload.Count >= 1 &&
                 txMessages[0].RXPayload[0].EndsWith("EOL"))
             {
@@ -2020,8 +2020,8 @@ namespace DXM
             //Do Setup
             if (txMessages != null &&
                 txMessages.Count > 0 &&
-                txMessages[0].TXStatus == Errors.ReceivedGoodReply &&
-                txMessages[0].RXStatus == Errors.ReceivedGoodReply &&
+                txMessages[0].TXStatus == Errors.Success &&
+                txMessages[0].RXStatus == Errors.Success &&
                 txMessages[0].RXPayload.Count >= 2 &&
                 int.TryParse(txMessages[0].RXPayload[0], out itemsToRead) &&
                 int.TryParse(txMessages[0].RXPayload[1], out totalItems))
@@ -2051,8 +2051,8 @@ namespace DXM
                     bool parseResult;
                     parseResult = txMessages != null &&
                                   txMessages.Count > 0 &&
-                                  txMessages[0].TXStatus == Errors.ReceivedGoodReply &&
-                                  txMessages[0].RXStatus == Errors.ReceivedGoodReply &&
+                                  txMessages[0].TXStatus == Errors.Success &&
+                                  txMessages[0].RXStatus == Errors.Success &&
                                   txMessages[0].RXPayload != null &&
                                   txMessages[0].RXPayload.Count > 0;
 
@@ -2167,7 +2167,7 @@ namespace DXM
                 DXMMessage.ProgressReporter = null;
 
                 if (txMessages != null && txMessages.Count >= 1 &&
-                    txMessages[0].RXPayload != null && txMessages[0].RXStatus == Errors.ReceivedGoodReply &&
+                    txMessages[0].RXPayload != null && txMessages[0].RXStatus == Errors.Success &&
                     txMessages[0].RXPayload.Count >= 1 && txMessages[0].RXPayload[0].EndsWith("EOL"))
                 {
                     // Lines are split on CRLF with empty lines dropped. Lines without exactly four
@@ -2241,10 +2241,10 @@ namespace DXM
                     DXMMessage.ProgressReporter = progress;
                     if (progress != null) { progress.Report(1); }
                     _commsInterface.SynchronousTXRX(txMessages, ct);
-                    DXMMessage.ProgressReporter = progress;
+                    DXMMessage.ProgressReporter = null;
 
                     if (txMessages != null && txMessages.Count >= 1 &&
-                        txMessages[0].RXStatus == Errors.ReceivedGoodReply && txMessages[0].RXPayload != null &&
+                        txMessages[0].RXStatus == Errors.Success && txMessages[0].RXPayload != null &&
                         txMessages[0].RXPayload.Count >= 1)
                     {
                         CommsBuffer.Add("Comms: File command executed.");
@@ -2379,7 +2379,7 @@ namespace DXM
                 _commsInterface.SynchronousTXRX(txMessages, ct);
 
                 if (txMessages != null && txMessages.Count >= 1 &&
-                    txMessages[0].RXStatus == Errors.ReceivedGoodReply &&
+                    txMessages[0].RXStatus == Errors.Success &&
                     txMessages[0].RXPayload != null && txMessages[0].RXPayload.Count >= 1 &&
                     Convert.ToInt32(txMessages[0].RXPayload[0]) != 0)
                 {
@@ -2421,8 +2421,8 @@ namespace DXM
                         _commsInterface.SynchronousTXRX(txMessages, ct);
                         if (ct.HasValue && ct.Value.IsCancellationRequested ||
                             txGL == null ||
-                            txGL.TXStatus != Errors.ReceivedGoodReply ||
-                            txGL.RXStatus != Errors.ReceivedGoodReply ||
+                            txGL.TXStatus != Errors.Success ||
+                            txGL.RXStatus != Errors.Success ||
                             txGL.RXCommandEnum != DXMMessage.APICommand.Local_Get_Line ||
                             txGL.RXPayload == null || txGL.RXPayload.Count < 3 ||
                             (txGL.RXPayload[2] == "EOF"))
@@ -2466,7 +2466,7 @@ namespace DXM
 
                     // A close that was not acknowledged is retried once through FileClose, whose
                     // result is not checked. The outcome decided above is kept.
-                    if (txCF != null && txCF.RXStatus != Errors.ReceivedGoodReply)
+                    if (txCF != null && txCF.RXStatus != Errors.Success)
                     {
                         CommsBuffer.Add("Comms: Attempting to clean up file operation");
                         FileClose();
@@ -2547,7 +2547,7 @@ namespace DXM
                 _commsInterface.SynchronousTXRX(txMessages, ct);
 
                 if (txMessages != null && txMessages.Count >= 1 &&
-                    txMessages[0].RXStatus == Errors.ReceivedGoodReply &&
+                    txMessages[0].RXStatus == Errors.Success &&
                     txMessages[0].RXPayload != null && txMessages[0].RXPayload.Count >= 1 &&
                     Convert.ToInt32(txMessages[0].RXPayload[0]) != 0)
                 {
@@ -2577,8 +2577,8 @@ namespace DXM
                         _commsInterface.SynchronousTXRX(txMessages, ct);
                         if (ct.HasValue && ct.Value.IsCancellationRequested ||
                             txGL == null ||
-                            txGL.TXStatus != Errors.ReceivedGoodReply ||
-                            txGL.RXStatus != Errors.ReceivedGoodReply ||
+                            txGL.TXStatus != Errors.Success ||
+                            txGL.RXStatus != Errors.Success ||
                             txGL.RXCommandEnum != DXMMessage.APICommand.Local_Get_Line ||
                             txGL.RXPayload == null || txGL.RXPayload.Count < 3 ||
                             (txGL.RXPayload[2] == "EOF"))
@@ -2629,7 +2629,7 @@ namespace DXM
                         CommsBuffer.Add("Comms: Failed file download.");
                     }
 
-                    if (txCF != null && txCF.RXStatus != Errors.ReceivedGoodReply)
+                    if (txCF != null && txCF.RXStatus != Errors.Success)
                     {
                         CommsBuffer.Add("Comms: Attempting to clean up file operation");
                         FileClose();
@@ -2790,9 +2790,9 @@ namespace DXM
                     // Fail value. Only a good reply in both directions gives Success.
                     if(ct.HasValue && ct.Value.IsCancellationRequested)
                         returnvalue = FileSystemResult.Cancelled;
-                    else if(txMessages[0].TXStatus == Errors.ReceivedGoodReply)
+                    else if(txMessages[0].TXStatus == Errors.Success)
                     {
-                        if (txMessages[0].RXStatus == Errors.ReceivedGoodReply)
+                        if (txMessages[0].RXStatus == Errors.Success)
                             returnvalue = FileSystemResult.Success;
                         else returnvalue = FileSystemResult.None;
                     } else returnvalue = FileSystemResult.None;
@@ -3133,8 +3133,8 @@ namespace DXM
             // device replied well.
             return ((msgs != null) &&
                     (!token.HasValue || !token.Value.IsCancellationRequested) &&
-                    (msgs[0].TXStatus == Errors.ReceivedGoodReply) &&
-                    (msgs[0].RXStatus == Errors.ReceivedGoodReply));
+                    (msgs[0].TXStatus == Errors.Success) &&
+                    (msgs[0].RXStatus == Errors.Success));
         }
 
         /// <summary>
@@ -3168,7 +3168,7 @@ namespace DXM
             _commsInterface.SynchronousTXRX(txMessages);
 
             FileSystemResult fsr = FileSystemResult.FailFileTransfer;
-            if (txCF != null && (txCF.RXStatus == Errors.ReceivedGoodReply))
+            if (txCF != null && (txCF.RXStatus == Errors.Success))
             {
                 fsr = FileSystemResult.Success;
             }
@@ -3233,7 +3233,7 @@ namespace DXM
                 // letters or digits. ignorePartnumber skips only the number comparison.
                 string fn = Path.GetFileNameWithoutExtension(srcfile);
                 if (!(ct.HasValue && ct.Value.IsCancellationRequested) &&
-                        fn.Length == 8 &&
+                        fn.Length == 8 && versionInfo.Item4.Length >= 8 &&
                         int.TryParse(versionInfo.Item4.Substring(2, 6), out devPNNum) &&
                         int.TryParse(fn.Substring(0, 5), System.Globalization.NumberStyles.HexNumber, null, out filePNNum))
                 {
@@ -3301,8 +3301,8 @@ namespace DXM
 
                     uploadSchedule = txMessages != null &&
                                      txMessages.Count > 0 &&
-                                     txMessages.First().TXStatus == Errors.ReceivedGoodReply &&
-                                     txMessages.First().RXStatus == Errors.ReceivedGoodReply &&
+                                     txMessages.First().TXStatus == Errors.Success &&
+                                     txMessages.First().RXStatus == Errors.Success &&
                                      !(ct.HasValue && ct.Value.IsCancellationRequested);
                     if(!uploadSchedule) CommsBuffer.Add("Failed to intiate schedule load.");
                 }
@@ -3331,7 +3331,7 @@ namespace DXM
 
             // The destination name must be non-blank and pass Utilities.LegalCharacters. The path
             // is length-checked together with the name, but its characters are not checked.
-            bool destFileChecked = !string.IsNullOrWhiteSpace(destfile) && Protocols.Utilities.LegalCharacters(destfile, Utilities.CharactersToCheck.FileName);
+            bool destFileChecked = !string.IsNullOrWhiteSpace(destfile) && Utilities.LegalCharacters(destfile, Utilities.CharactersToCheck.FileName);
             if (!destFileChecked)
             {
                 CommsBuffer.Add("Invalid characters in destinaion filename.");
@@ -3394,7 +3394,7 @@ namespace DXM
         {
             FileSystemResult returnvalue = FileSystemResult.FailLocalFileOpen;
 
-            bool destFileChecked = !string.IsNullOrWhiteSpace(destfile) && Protocols.Utilities.LegalCharacters(destfile, Utilities.CharactersToCheck.FileName);
+            bool destFileChecked = !string.IsNullOrWhiteSpace(destfile) && Utilities.LegalCharacters(destfile, Utilities.CharactersToCheck.FileName);
             if (!destFileChecked)
             {
                 CommsBuffer.Add("Invalid characters in destinaion filename.");
@@ -3494,7 +3494,7 @@ namespace DXM
             bool sendLines = false;
             if (txMessages != null &&
                 txMessages.Count >= 1 &&
-                txMessages[0].RXStatus == Errors.ReceivedGoodReply &&
+                txMessages[0].RXStatus == Errors.Success &&
                 txMessages[0].RXPayload != null && txMessages[0].RXPayload.Count >= 1)
             {
                 // Only OK goes on to the line transfer. A known error code maps to its own result.
@@ -3553,7 +3553,7 @@ namespace DXM
                         break;
                     }
 
-                    if (txwl != null && txwl.RXStatus != Errors.ReceivedGoodReply)
+                    if (txwl != null && txwl.RXStatus != Errors.Success)
                     {
                         break;
                     }
@@ -3591,7 +3591,7 @@ namespace DXM
                 // The wait can be interrupted through the token if one was given and not yet
                 // cancelled. The status of this second close replaces whatever result was decided
                 // above, including Cancelled.
-                if (txCF == null || txCF.RXStatus != Errors.ReceivedGoodReply)
+                if (txCF == null || txCF.RXStatus != Errors.Success)
                 {
                     CommsBuffer.Add("Waiting for file close ACK, sleep for " + (_commsInterface.Timeout / 1000.0).ToString(Utilities.ApplicationOutputCulture.NumberFormat) + " seconds");
 
@@ -3729,8 +3729,8 @@ namespace DXM
                 DXMMessage.ProgressReporter = null;
                 // Every chunk must succeed in both directions and carry a payload. One bad chunk,
                 // or a cancel, discards all values.
-                txSuccess = (!txMessages.Where(x => x.TXStatus != Errors.ReceivedGoodReply ||
-                    x.RXStatus != Errors.ReceivedGoodReply ||
+                txSuccess = (!txMessages.Where(x => x.TXStatus != Errors.Success ||
+                    x.RXStatus != Errors.Success ||
                     x.RXPayload == null).ToList().Any()) && !(ct.HasValue && ct.Value.IsCancellationRequested);
             }
             catch
@@ -3812,7 +3812,6 @@ namespace DXM
                 justMyAmericanReadPls.Add(new Tuple<int, int>(start, sendCount));
 
                 start += (ushort)sendCount;
-                start++;
                 qty -= (ushort)sendCount;
             } while (qty != 0 && !outOfRange);
 
@@ -3917,7 +3916,7 @@ namespace DXM
 
                     if (txMessages != null &&
                         txMessages.Count >= 1 &&
-                        txMessages[0].RXStatus == Errors.ReceivedGoodReply &&
+                        txMessages[0].RXStatus == Errors.Success &&
                         txMessages[0].RXPayload != null &&
                         txMessages[0].RXPayload.Count >= 1)
                     {
@@ -4034,8 +4033,8 @@ namespace DXM
                 DXMMessage.ProgressReporter = null;
                 // All chunks go in one exchange. The result is true only if every chunk was sent
                 // and acknowledged. A false result does not say which chunks were written.
-                return (txMessages.Where(x => x.TXStatus != Errors.ReceivedGoodReply ||
-                    x.RXStatus != Errors.ReceivedGoodReply).ToList().Count() == 0);
+                return (txMessages.Where(x => x.TXStatus != Errors.Success ||
+                    x.RXStatus != Errors.Success).ToList().Count() == 0);
             }
             return false;
         }
@@ -4158,7 +4157,7 @@ namespace DXM
                     if (progress != null) { progress.Report(1); }
                     if (txMessages != null &&
                         txMessages.Count >= 1 &&
-                        txMessages[0].RXStatus == Errors.ReceivedGoodReply)
+                        txMessages[0].RXStatus == Errors.Success)
                     {
                         CommsBuffer.Add("Comms: Write remote registers success.");
                         goodrsp = true;
