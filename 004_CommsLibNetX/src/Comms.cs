@@ -1333,6 +1333,7 @@ namespace CommsLibNetX
                                     // then Success.
                                     rxComplete = true;
                                     theMessage.RXStatus = Errors.None;
+                                    ExtendedBannerBus.ProgressReporter?.Report(1);
                                     string debugStr = string.Format("RX: {0}, at {1}:{2}", theMessage.RXMessage, System.DateTime.Now.Second, System.DateTime.Now.Millisecond);
                                     Debug.WriteLine(debugStr);
                                     AddToCommsBuffer(debugStr);

@@ -57,6 +57,12 @@ namespace CommsLibNetX
         public static readonly byte BroadcastAddress = 0x2A;
 
         /// <summary>
+        /// Told of each reply as it arrives (1 a frame), for a long exchange of bus frames; set
+        /// before the exchange and cleared after, like DXMMessage.ProgressReporter.
+        /// </summary>
+        public static IProgress<int> ProgressReporter { get; set; }
+
+        /// <summary>
         /// The TX buffer starts as the header byte alone. Later fields are zero-filled up to their
         /// offset when first set. Every connection type other than TCP maps to Serial here.
         /// </summary>
@@ -356,7 +362,20 @@ namespace CommsLibNetX
                 }
                 return msg.ToString();
             }
-            set { throw new NotImplementedException(); }
+            // Over TCP the reply arrives as hex digits (as TXMessage goes out); text that is not
+            // hex (the timeout marker) leaves no reply bytes.
+            set
+            {
+                _RXbinaryCommand = new List<byte>();
+                try
+                {
+                    _RXbinaryCommand.AddRange(Convert.FromHexString((value ?? "").Trim()));
+                    ProgressReporter?.Report(1);
+                }
+                catch (FormatException)
+                {
+                }
+            }
         }
 
         public List<byte> RXMessageBin

@@ -177,9 +177,18 @@ namespace CommsLibNetX
                 }
                 return msg.ToString();
             }
+            // Over TCP the reply arrives as hex digits; text that is not hex (the timeout marker)
+            // leaves no reply bytes.
             set
             {
-                throw new NotImplementedException();
+                try
+                {
+                    _rxMessageBin = new List<byte>(Convert.FromHexString((value ?? "").Trim()));
+                }
+                catch (FormatException)
+                {
+                    _rxMessageBin = new List<byte>();
+                }
             }
         }
 

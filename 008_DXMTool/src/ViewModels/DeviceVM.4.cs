@@ -510,7 +510,7 @@ namespace DXMTool.ViewModels
                     if (success)
                     {
                         var remoteEeprom = BannerBus_UniversalRead((ushort)CurrentBootloaderDefinition.MinFWAddress, 
-                                                                   (ushort)((CurrentBootloaderDefinition.MinFWAddress + fileSize) / CurrentBootloaderDefinition.Blocksize),
+                                                                   (ushort)(CurrentBootloaderDefinition.MinFWAddress + fileSize / CurrentBootloaderDefinition.Blocksize),
                                                                    ExtendedBannerBus.Command.BlFwRead);
 
                         // Every written block is compared byte for byte with the read-back, and
