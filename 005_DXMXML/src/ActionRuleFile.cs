@@ -181,14 +181,23 @@ namespace DXMXML
 
         public void Clear()
         {
+            Release(CopyRules);
             CopyRules.Clear();
+            Release(MathLogicRules);
             MathLogicRules.Clear();
+            Release(ThresholdRules);
             ThresholdRules.Clear();
+            Release(TrendRules);
             TrendRules.Clear();
+            Release(TrackerRules);
             TrackerRules.Clear();
+            Release(ControlRules);
             ControlRules.Clear();
+            Release(DecoderRules);
             DecoderRules.Clear();
+            Release(ScalerRules);
             ScalerRules.Clear();
+            Release(DelayRules);
             DelayRules.Clear();
         }
 
@@ -511,6 +520,21 @@ namespace DXMXML
             return true;
         }
         #endregion
+
+        /// <summary>
+        /// A cleared collection reports no removed items, so its items leave change tracking here first.
+        /// </summary>
+        private void Release(System.Collections.IEnumerable items)
+        {
+            foreach (var item in items.OfType<IFileChanged>())
+            {
+                fileChangedCollection.Remove(item);
+                if (fileChangedHandler != null)
+                {
+                    item.FileChanged -= fileChangedHandler;
+                }
+            }
+        }
 
         private void CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
         {

@@ -47,7 +47,8 @@ namespace DXMXML
             OneTimeEvents.CollectionChanged += CollectionChanged;
             Holidays.CollectionChanged += CollectionChanged;
             // The scheduler's own status follows every change, whether or not the main file tracks it.
-            FileChanged += (s, e) => IsChanged = FileStatus.Changed;
+            FileChanged += ScheduleChanged;
+            SchedulerControl.FileChanged += ScheduleChanged;
             IsChanged = FileStatus.Unchanged;
         }
 
@@ -108,8 +109,11 @@ namespace DXMXML
 
         public void Clear()
         {
+            Release(WeeklyEvents);
             WeeklyEvents.Clear();
+            Release(OneTimeEvents);
             OneTimeEvents.Clear();
+            Release(Holidays);
             Holidays.Clear();
             SchedulerControl.Clear();
         }
@@ -233,12 +237,34 @@ namespace DXMXML
             return true;
         }
 
+        private void ScheduleChanged(object sender, EventArgs e)
+        {
+            IsChanged = FileStatus.Changed;
+        }
+
+        /// <summary>
+        /// A cleared collection reports no removed items, so its items leave change tracking here first.
+        /// </summary>
+        private void Release(System.Collections.IEnumerable items)
+        {
+            foreach (var item in items.OfType<IFileChanged>())
+            {
+                item.FileChanged -= ScheduleChanged;
+                fileChangedCollection.Remove(item);
+                if (fileChangedHandler != null)
+                {
+                    item.FileChanged -= fileChangedHandler;
+                }
+            }
+        }
+
         private void CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
         {
             if (e.NewItems != null)
             {
                 foreach (var item in e.NewItems.OfType<IFileChanged>())
                 {
+                    item.FileChanged += ScheduleChanged;
                     fileChangedCollection.Add(item);
                     if (fileChangedHandler != null)
                     {
@@ -250,6 +276,7 @@ namespace DXMXML
             {
                 foreach (var item in e.OldItems.OfType<IFileChanged>())
                 {
+                    item.FileChanged -= ScheduleChanged;
                     fileChangedCollection.Remove(item);
                     if (fileChangedHandler != null)
                     {

@@ -276,6 +276,9 @@ namespace Program.Tests.DXMXML
             Assert.Equal("Kept", loaded.RegisterFile.LocalRegisters[5].Name);
             Assert.Equal(path, loaded.ScheduleElementSaveFile);
             Assert.Equal("", loaded.CurrentSaveFile);
+            Assert.Equal(FileStatus.Unchanged, loaded.SchedulerIsChanged);
+            weekly.Name = "Evenings";
+            Assert.Equal(FileStatus.Changed, loaded.SchedulerIsChanged);
         }
 
         [Fact]
