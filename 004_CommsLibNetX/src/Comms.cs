@@ -1047,8 +1047,8 @@ namespace CommsLibNetX
                             else
                             {
                                 // Without LinearBackOff, a receive timeout is retried at once with
-                                // no wait.
-                                currentMessage.RXStatus = Errors.None;
+                                // no wait. RXStatus keeps Timeout, so a message that is never answered
+                                // ends with it (the next try sets it afresh).
                                 currentMessage.TXStatus = Errors.None;
                                 AddToCommsBuffer("Timeout");
                             }

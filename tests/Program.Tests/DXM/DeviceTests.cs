@@ -105,6 +105,16 @@ public class DeviceTests : IDisposable
     }
 
     [Fact]
+    public void BaudRate_TheControllerTakesItWithoutAnswering()
+    {
+        _comms.Timeout = 300;
+        var dev = new global::DXM.Device(_comms);
+
+        Assert.True(dev.SetBaudRate(115200));
+        Assert.Equal(115200u, _device.BaudRate);
+    }
+
+    [Fact]
     public void Clock_SetThenRead_UncalibratedBefore()
     {
         var dev = new global::DXM.Device(_comms);
