@@ -1,3 +1,4 @@
+using CommsLibNetX;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -22,19 +23,14 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
-using Comms;
-using Comms.Protocols.Modbus.RTU;
+using static CommsLibNetX.Comms;
 using DX80;
 using DXM;
-using DXM.Core.FileManagement;
-using DXM.Core.Operating_System.Tasks.ModbusRTU.RTUMapFile;
-using DXMComms;
 using DXMTool.CustomControlViewModels;
 using DXMTool.CustomControlViews;
-using DXMTool.Models;
 using DXMTool.Properties;
 using DXMXML;
-using DXMXML.ActionRuleFile;
+using static DXMXML.ActionRuleFile;
 using static DXMXML.FirmwareNotification;
 using EnumsNET;
 using Microsoft.Win32;
@@ -536,6 +532,8 @@ namespace DXMTool.ViewModels
                     dxmComms.SerialPort = commPort;
                     dxmComms.Address = devIP;
                     dxmComms.Port = port;
+                    // The controller on this link; the probes below and every device job use it.
+                    _mainDevice = new DXM.Device(dxmComms);
 
                     Tuple<string, string, System.Version, string, bool> deviceDetails = new Tuple<string, string, System.Version, string, bool>("", "", new System.Version("0.0.0"), "", false);
                     _AppwideTokenSource = new CancellationTokenSource();
@@ -901,9 +899,9 @@ namespace DXMTool.ViewModels
                                     if (textData.ContainsKey("SerialNumber") && textData.ContainsKey("Version") && textData.ContainsKey("Name") && textData.ContainsKey("MAC") && textData.ContainsKey("IP") && IPAddress.TryParse(textData["IP"], out IPAddress assignedBroadcastIP) && !discoveredDevices.Contains(assignedBroadcastIP))
                                     {
                                         discoveredDevices.Add(assignedBroadcastIP);
-                                        DXMComms.Comms tmpComms = new DXMComms.Comms()
+                                        CommsLibNetX.Comms tmpComms = new CommsLibNetX.Comms()
                                         {
-                                            Connection = ConnectionType.Ethernet,
+                                            Connection = ConnectionType.TCP,
                                             Address = assignedBroadcastIP,
                                             Port = Port
                                         };
@@ -1035,13 +1033,13 @@ namespace DXMTool.ViewModels
         /// <param name="e"></param>
         private async static void PingCompleted(object sender, PingCompletedEventArgs e)
         {
-            DXMComms.Comms tmpComms = new DXMComms.Comms();
+            CommsLibNetX.Comms tmpComms = new CommsLibNetX.Comms();
             DXM.Device tmpDevice = new DXM.Device(tmpComms, 256, false);
 
             //rudimentary filters to check for DXM
             if (e.Reply != null && e.Reply.Status == IPStatus.Success)
             {
-                tmpComms.Connection = ConnectionType.Ethernet;
+                tmpComms.Connection = ConnectionType.TCP;
                 tmpComms.Address = IPAddress.Parse(e.UserState.ToString());
                 tmpComms.Port = Port;
                 Tuple<string, string, System.Version, string, bool> devFWInfo = new Tuple<string, string, System.Version, string, bool>("", "", new System.Version(), "", false);
@@ -1102,7 +1100,7 @@ namespace DXMTool.ViewModels
         #region Application Members
 
         public static DXM.Device _mainDevice;
-        internal static DXMComms.Comms dxmComms;
+        internal static CommsLibNetX.Comms dxmComms;
         protected static DX80_MH.Device DX80_MHDevice;
 
         private static string _mainApplicationVersion;
@@ -1482,7 +1480,7 @@ namespace DXMTool.ViewModels
             set
             {
                 _serialConsoleDescription = value;
-                NotifyStaticPropertyChanged("SerialCOnsoleDescription");
+                NotifyStaticPropertyChanged("SerialConsoleDescription");
             }
         }
         private static string _serialConsoleDescription;
@@ -1554,7 +1552,7 @@ namespace DXMTool.ViewModels
             set
             {
                 _regPanel_PreviousRegID = value;
-                NotifyStaticPropertyChanged("EditRegister_ActiveRegID");
+                NotifyStaticPropertyChanged("EditRegister_PreviousRegID");
             }
         }
 
@@ -1654,7 +1652,7 @@ namespace DXMTool.ViewModels
             set
             {
                 _displayRegisters_SelectedItem = value;
-                NotifyStaticPropertyChanged("DisplayRegisters_SelectedCell");
+                NotifyStaticPropertyChanged("DisplayRegisters_SelectedItem");
                 if (_displayRegisters_SelectedItem != null)
                 {
                     EditRegister_SpinnerRegID = _displayRegisters_SelectedItem.LocalRegister;
@@ -2013,7 +2011,9 @@ namespace DXMTool.ViewModels
         static BaseVM()
         {
             IsDeviceModelSelected   = false;
-            dxmComms                = new DXMComms.Comms();
+            _statusTextUpdateTimer  = new DispatcherTimer();
+            _statusTextUpdateTimer.Tick += _statusTextUpdateTimer_Tick;
+            dxmComms                = new CommsLibNetX.Comms();
             ReloadLastApplicationSettings();
             DX80_MHDevice           = new DX80_MH.Device(dxmComms, 40, 2000);
             ConnectedString         = "";
@@ -2024,6 +2024,9 @@ namespace DXMTool.ViewModels
             SetupConnect();
             RefreshConnectionCommPortsCommand   = new ActionCommand(RefreshConnectionCommPorts);
             ConnectCommand                      = new ActionCommand(Connect);
+            // A console subscribes by setting the listener port again, which reopens the listener.
+            ConfigureSerialWatcherCommand       = new SerialWatcherCommand(dxmComms.SendListenerTraffic, () => dxmComms.SerialListenerPort = dxmComms.SerialListenerPort,
+                                                      dxmComms.CloseSerialListener, dxmComms) { TheSource = dxmComms.CommsBuffer };
             DownloadBootFileCommand             = new AsyncDeviceCommand(DownloadBootFileFunc);
         }
 
@@ -2551,7 +2554,7 @@ namespace DXMTool.ViewModels
             set
             {
                 _modifyMultipleConstantOrCounterSelection = value;
-                NotifyStaticPropertyChanged("ModifyMultipleConstantOrCounterSelection'");
+                NotifyStaticPropertyChanged("ModifyMultipleConstantOrCounterSelection");
             }
         }
 
@@ -3313,8 +3316,8 @@ namespace DXMTool.ViewModels
             private Action SubscribeAction { get; set; }
             private Action UnsubscribeAction { get; set; }
             private Action<string> SendCommand { get; set; }
-            private DXMComms.Comms Comms { get; set; }
-            public SerialWatcherCommand(Action<string> sendcmd, Action subscribe, Action unsubscribe, DXMComms.Comms comms)
+            private CommsLibNetX.Comms Comms { get; set; }
+            public SerialWatcherCommand(Action<string> sendcmd, Action subscribe, Action unsubscribe, CommsLibNetX.Comms comms)
             {
                 SubscribeAction         = subscribe;
                 UnsubscribeAction       = unsubscribe;
@@ -3858,7 +3861,7 @@ namespace DXMTool.ViewModels
                 CleanupDeterminateProgBar();
                 _AppwideTokenSource.Dispose();
 
-                if(filesystemResult == Device.FileSystemResult.Success && configString != null)
+                if(filesystemResult == DXM.Device.FileSystemResult.Success && configString != null)
                 {
                     var openfile                            = LoadXMLHandleDeprecation("", out string deviceModelName, new Progress<string>(x => ApplicationLog.Add(x)), false, null, configString);
                     ConfigFile.ExternalCommsFile.OnPropertyChanged("PushMethod");
@@ -3918,13 +3921,13 @@ namespace DXMTool.ViewModels
 
                     AddToAppWatcher(openfiletext, openfilestatus, AppwatcherDisplay.ShowOnMain);
                 }
-                else if (filesystemResult == Device.FileSystemResult.Locked)
+                else if (filesystemResult == DXM.Device.FileSystemResult.FailDeviceLocked)
                 {
                     //inform user of locked state
                     AddToAppWatcher("DXM filesystem is locked.", DisplayStatus.Error, AppwatcherDisplay.ShowOnMain);
                     sentryStatusMsg         = "DXM filesystem is locked.";
                 }
-                else if (filesystemResult == Device.FileSystemResult.InitializationError)
+                else if (filesystemResult == DXM.Device.FileSystemResult.FailSerialSetup)
                 {
                     var errorMsg            = (CurrentConnectionType == ConnectionType.Serial || CurrentConnectionType == ConnectionType.USB) ? "Serial port" : "Ethernet connection";
                     MessageBox.Show(CommsSetupFailedVerbiage, errorMsg + " error");
@@ -3991,7 +3994,7 @@ namespace DXMTool.ViewModels
                     string Filename             = dlg.FileName;
                     sentryFile                  = Filename;
                     BootFile                    = Filename;
-                    Device.FileSystemResult ret = Device.FileSystemResult.Success;
+                    DXM.Device.FileSystemResult ret = DXM.Device.FileSystemResult.Success;
                     if (DXMConfigUtilities.LegalCharacters(System.IO.Path.GetFileName(Filename), DXMConfigUtilities.CharactersToCheck.FileName))
                     {
                         var restartListener     = dxmComms.PassThruRunning;
@@ -4007,11 +4010,11 @@ namespace DXMTool.ViewModels
                     }
                     else
                     {
-                        ret = Device.FileSystemResult.AccessDenied;
+                        ret = DXM.Device.FileSystemResult.FailInvalidCharactersInName;
                         MessageBox.Show("Invalid filename: Filename can only contain alphanumeric characters.", "Failed to Get File");
                     }
 
-                    if (ret == Device.FileSystemResult.Success)
+                    if (ret == DXM.Device.FileSystemResult.Success)
                     {
                         var openfile                            = LoadXMLHandleDeprecation(Filename, out string deviceModelName, new Progress<string>(x => ApplicationLog.Add(x)));
                         ConfigFile.ExternalCommsFile.OnPropertyChanged("PushMethod");
@@ -4085,17 +4088,17 @@ namespace DXMTool.ViewModels
                         AddToAppWatcher(openfiletext, openfilestatus, AppwatcherDisplay.ShowOnMain);
 
                     }
-                    else if (ret == Device.FileSystemResult.Locked)
+                    else if (ret == DXM.Device.FileSystemResult.FailDeviceLocked)
                     {
                         AddToAppWatcher("Device filesystem is locked.", DisplayStatus.Error, AppwatcherDisplay.ShowOnMain);
                         sentryStatusMsg         = "Device filesystem is locked.";
                     }
-                    else if (ret == Device.FileSystemResult.AccessDenied)
+                    else if (ret == DXM.Device.FileSystemResult.FailInvalidCharactersInName)
                     {
                         AddToAppWatcher("Invalid Filename: " + Path.GetFileName(Filename), DisplayStatus.Error, AppwatcherDisplay.ShowOnMain);
                         sentryStatusMsg         = "Invalid download filename: " + Path.GetFileName(Filename);
                     }
-                    else if (ret == Device.FileSystemResult.InitializationError)
+                    else if (ret == DXM.Device.FileSystemResult.FailSerialSetup)
                     {
                         var errorMsg            = (CurrentConnectionType == ConnectionType.Serial || CurrentConnectionType == ConnectionType.USB) ? "Serial port" : "Ethernet connection";
                         MessageBox.Show(CommsSetupFailedVerbiage, errorMsg + " error");
@@ -4232,7 +4235,7 @@ namespace DXMTool.ViewModels
 
                         switch (result.Item1)
                         {
-                            case Device.FileSystemResult.Success:
+                            case DXM.Device.FileSystemResult.Success:
                                 statusMsg       = "Boot file uploaded. ";
                                 if (result.Item2)
                                 {
@@ -4253,17 +4256,17 @@ namespace DXMTool.ViewModels
 
 
                                 break;
-                            case Device.FileSystemResult.Locked:
+                            case DXM.Device.FileSystemResult.FailDeviceLocked:
                                 statusMsg               = "Failed boot file upload. Device is Locked.";
                                 status                  = DisplayStatus.Error;
                                 sentryStatusMsg         = "Device filesystem is locked.";
                                 break;
-                            case Device.FileSystemResult.FileHandleOpenFail:
+                            case DXM.Device.FileSystemResult.FailLocalFileOpen:
                                 statusMsg               = "Failed boot file upload. Unable to access local save space.";
                                 status                  = DisplayStatus.Error;
                                 sentryStatusMsg         = "Failed to access local save space.";
                                 break;
-                            case Device.FileSystemResult.InvalidSize:
+                            case DXM.Device.FileSystemResult.FailInvalidFileLength:
                                 statusMsg               = "Failed boot file upload. Invalid config file size.";
                                 status                  = DisplayStatus.Error;
                                 if (CurrentDeviceVM.MaxConfigUploadBytes > -1)
@@ -4272,7 +4275,7 @@ namespace DXMTool.ViewModels
                                 }
                                 sentryStatusMsg         = "Invalid config file size.";
                                 break;
-                            case Device.FileSystemResult.DeviceFailedCrossMemoryVerification:
+                            case DXM.Device.FileSystemResult.Cancelled:
                                 _mainDevice.FileClose();
                                 statusMsg               = "Operation cancelled";
                                 status                  = DisplayStatus.Error;

@@ -15,7 +15,7 @@ public class ConnectGrVM : DeviceVM
 {
     Comms dirComms;
     DXMProtocol dXMProto;
-    List<IMessage> sendList;
+    List<ISynchronousComms> sendList;
     SerialCommPortInfo _selectedPort;
     List<SerialCommPortInfo> _serialCommPortInfos;
     public SerialCommPortInfo SelectedPort { get { return _selectedPort; } set { _selectedPort = value; NotifyPropertyChanged("SelectedPort"); } }
@@ -217,17 +217,17 @@ public class ConnectGrVM : DeviceVM
             dirComms = new Comms();
             // Each port gets a new connection at 19200 baud with no parity. The Ethernet address
             // and port from the current settings are passed along as well.
-            dirComms.ConfigureCommsWEth(Comms.TimeoutPolicy.Packet_Delta, 20, ttyPort, Comms.ConnectionType.Dir, 0, 19200, new List<int> { 500 }, Parity.None,
+            dirComms.ConfigureCommsWEth(Comms.TimeoutPolicy.TimeoutPerMessage, 20, ttyPort, Comms.ConnectionType.Serial, 0, 19200, new List<int> { 500 }, Parity.None,
                 token, BaseVM.dxmComms.Address.ToString(), (int)BaseVM.dxmComms.Port);
             dXMProto = new DXMProtocol(dirComms);
-            sendList = new List<IMessage>();
+            sendList = new List<ISynchronousComms>();
             //Get FW Version
-            dXMProto.MessageFormat = Comms.PacketFormat.Packet;
+            dXMProto.MessageFormat = Comms.PacketFormat.ASCII;
             dXMProto.TXCommand = 103;
             sendList.Add(dXMProto);
             dXMProto.Send_wDelay(sendList, 30);
-            txStatusStr = dXMProto.TXStatus == Comms.Errors.SendSucc_IOSucc ? "TXSuccess" : "TXFail";
-            rxStatusStr = dXMProto.RXStatus == Comms.Errors.SendSucc_IOSucc ? "RXSuccess" : "RXFail";
+            txStatusStr = dXMProto.TXStatus == Comms.Errors.Success ? "TXSuccess" : "TXFail";
+            rxStatusStr = dXMProto.RXStatus == Comms.Errors.Success ? "RXSuccess" : "RXFail";
             if (txStatusStr.Contains("Success") && rxStatusStr.Contains("Success"))
             {
                 SerialCommPortInfo serialPortInfo = new SerialCommPortInfo(ttyPort);
@@ -247,13 +247,13 @@ public class ConnectGrVM : DeviceVM
                     serialPortInfo.FWVersion = fwVersResponseStr;
                     //Get Model
                     dXMProto = new DXMProtocol(dirComms); //recreate for a fresh message format run
-                    sendList = new List<IMessage>();
-                    dXMProto.MessageFormat = Comms.PacketFormat.Packet;
+                    sendList = new List<ISynchronousComms>();
+                    dXMProto.MessageFormat = Comms.PacketFormat.ASCII;
                     dXMProto.TXCommand = 113;
                     sendList.Add(dXMProto);
                     dXMProto.Send_wDelay(sendList, 30);
-                    txStatusStr = dXMProto.TXStatus == Comms.Errors.SendSucc_IOSucc ? "TXSuccess" : "TXFail";
-                    rxStatusStr = dXMProto.RXStatus == Comms.Errors.SendSucc_IOSucc ? "RXSuccess" : "RXFail";
+                    txStatusStr = dXMProto.TXStatus == Comms.Errors.Success ? "TXSuccess" : "TXFail";
+                    rxStatusStr = dXMProto.RXStatus == Comms.Errors.Success ? "RXSuccess" : "RXFail";
                     if (txStatusStr.Contains("Success") && rxStatusStr.Contains("Success"))
                     {
                         rspIdx = dXMProto.RXMessage.IndexOf("RSP");
@@ -269,13 +269,13 @@ public class ConnectGrVM : DeviceVM
                             serialPortInfo.ModelNumber = modelResponseStr;
                             //Get Serial #
                             dXMProto = new DXMProtocol(dirComms); //recreate for a fresh message format run
-                            sendList = new List<IMessage>();
-                            dXMProto.MessageFormat = Comms.PacketFormat.Packet;
+                            sendList = new List<ISynchronousComms>();
+                            dXMProto.MessageFormat = Comms.PacketFormat.ASCII;
                             dXMProto.TXCommand = 114;
                             sendList.Add(dXMProto);
                             dXMProto.Send_wDelay(sendList, 30);
-                            txStatusStr = dXMProto.TXStatus == Comms.Errors.SendSucc_IOSucc ? "TXSuccess" : "TXFail";
-                            rxStatusStr = dXMProto.RXStatus == Comms.Errors.SendSucc_IOSucc ? "RXSuccess" : "RXFail";
+                            txStatusStr = dXMProto.TXStatus == Comms.Errors.Success ? "TXSuccess" : "TXFail";
+                            rxStatusStr = dXMProto.RXStatus == Comms.Errors.Success ? "RXSuccess" : "RXFail";
                             if (txStatusStr.Contains("Success") && rxStatusStr.Contains("Success"))
                             {
                                 rspIdx = dXMProto.RXMessage.IndexOf("RSP");

@@ -1,6 +1,6 @@
-using DX80_MH.Radio;
+using static DX80_MH.Radio;
 using DXMXML;
-using DXMXML.FirmwareNotification;
+using static DXMXML.FirmwareNotification;
 using System.Collections.Generic;
 
 namespace DXMTool.ViewModels
@@ -25,7 +25,7 @@ namespace DXMTool.ViewModels
 
         public override void SetAsSelectedDeviceModel(bool firstSelection = false)
         {
-            BaseVM.ConfigFile.CurrentDeviceType = DXMPrefix.DXM100_A1;
+            BaseVM.ConfigFile.CurrentDeviceType = DXMPrefix.DXM100A1;
             //Setup Header Registers
             SetUpRegisterCollections();
 

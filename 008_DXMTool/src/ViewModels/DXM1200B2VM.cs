@@ -1,3 +1,4 @@
+using static DX80_MH.Radio;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -11,22 +12,12 @@ using CommsLibNetX;
 using System.Threading;
 using System.Windows.Input;
 using Microsoft.Win32;
-using DXMWrapperLib;
-using DXMComms;
 using DXMXML;
 using LiquidXmlObjects.NGGatewayConfigSchema;
 using LiquidXmlObjects.NGGatewayConfigSchema.DNP3;
-using DX80_MH.ExtendedInputRegister;
-using DXM_Library;
-using MQTTnet;
-using DXMTool.ViewModels.BellAlarmWrappers;
-using DXMTool.ViewModels.DiagnosticsViewModels;
-using DXMTool.ViewModels.BACnetWrappers;
 using System.Net.NetworkInformation;
-using static DXMTool.ViewModels.DNP3WrapperVM;
 using System.Windows.Threading;
 using Sentry;
-using Banner.BootLoaderLibrary;
 using Microsoft.Win32.SafeHandles;
 using System.Runtime.InteropServices.ComTypes;
 using System.Windows.Media.Effects;
@@ -43,8 +34,8 @@ namespace DXMTool.ViewModels
         public ICommand DXM1200B2HexFileUploadCommand { get; private set; }
 
 
-        public ICommand DXM1200B2BLWindowClosedCMD { get; set; }
-        public ICommand DXM1200B2BLWindowLoadedCMD { get; set; }
+        public ICommand DXM1200BLWindowClosedCMD { get; set; }
+        public ICommand DXM1200BLWindowLoadedCMD { get; set; }
         public ICommand ButtonClickCMD { get; set; }
 
         /// <summary>
@@ -64,7 +55,7 @@ namespace DXMTool.ViewModels
         private System.Threading.Timer _currentBLTimer = null;
 
         private bool _allFinished = false;
-        public string DXM1200B2TimerText
+        public string DXM1200TimerText
         {
             get => _dxm1200B2TimerText;
             set
@@ -99,8 +90,8 @@ namespace DXMTool.ViewModels
 
             //Hex file upload requests require rebooting the device...
             DXM1200B2HexFileUploadCommand = new ActionCommand(DXM1200B2HexFileUploadImpl);
-            DXM1200B2BLWindowClosedCMD = new ActionCommand(DXM1200B2BLWindowClosedCMDImpl);
-            DXM1200B2BLWindowLoadedCMD = new ActionCommand(DXM1200B2BLWindowLoadedCMDImpl);
+            DXM1200BLWindowClosedCMD = new ActionCommand(DXM1200B2BLWindowClosedCMDImpl);
+            DXM1200BLWindowLoadedCMD = new ActionCommand(DXM1200B2BLWindowLoadedCMDImpl);
             ButtonClickCMD = new ActionCommand(ButtonClickCMDImpl);
         }
 
@@ -174,7 +165,7 @@ namespace DXMTool.ViewModels
 
             // Whole minutes, then seconds padded to two digits: 180 gives "3:00" and 65 gives
             // "1:05".
-            DXM1200B2TimerText = String.Format("{0}:{1:D2}", (_countDownTime / 60), (_countDownTime % 60));
+            DXM1200TimerText = String.Format("{0}:{1:D2}", (_countDownTime / 60), (_countDownTime % 60));
 
             //Notify screen that boot process in in place...
             UploadingFW = true;
@@ -200,7 +191,7 @@ namespace DXMTool.ViewModels
         /// </summary>
         private CommsLibNetX.Comms dirComms = null;
         private DXMProtocol dXMProto = null;
-        private List<IMessage> sendList = null;
+        private List<ISynchronousComms> sendList = null;
 
         /// <summary>
         /// Each tick takes one second off the countdown.
@@ -210,7 +201,7 @@ namespace DXMTool.ViewModels
             _countDownTime -= 1;
 
             //Display time remaining on bootload window
-            DXM1200B2TimerText = String.Format("{0}:{1:D2}", (_countDownTime / 60), (_countDownTime % 60));
+            DXM1200TimerText = String.Format("{0}:{1:D2}", (_countDownTime / 60), (_countDownTime % 60));
             
             //Test to see if device is back up...
             if (_countDownTime < 60 && (_countDownTime % 5) == 0)
@@ -222,10 +213,10 @@ namespace DXMTool.ViewModels
                 dirComms = new CommsLibNetX.Comms();
 
                 // Connects over Ethernet to the address and port held in BaseVM.dxmComms.
-                dirComms.ConfigureCommsWEth(Comms.TimeoutPolicy.ScaleByHop_RetryCount,
+                dirComms.ConfigureCommsWEth(Comms.TimeoutPolicy.TimeoutPerMessage,
                                             20,
                                             "COM2",
-                                            Comms.ConnectionType.Ethernet,
+                                            Comms.ConnectionType.TCP,
                                             0,
                                             19200,
                                             new List<int>() { 500 },
@@ -235,9 +226,9 @@ namespace DXMTool.ViewModels
                                             (int)BaseVM.dxmComms.Port);
 
                 dXMProto = new CommsLibNetX.DXMProtocol(dirComms);
-                sendList = new List<IMessage>();
+                sendList = new List<ISynchronousComms>();
 
-                dXMProto.MessageFormat = Comms.PacketFormat.DF1Full;
+                dXMProto.MessageFormat = Comms.PacketFormat.ASCII;
                 dXMProto.TXCommand = 0x67;
                 sendList.Add(dXMProto);
 
@@ -245,8 +236,8 @@ namespace DXMTool.ViewModels
 
                 // The device counts as back only if send and reply both pass CRC on a single
                 // attempt. Any other status fails.
-                string commandSendStatus = dXMProto.TXStatus == Comms.Errors.CRCPassSingleAttempt ? "TXSuccess" : "TXFail";
-                string commandReceiveStatus = dXMProto.RXStatus == Comms.Errors.CRCPassSingleAttempt ? "RXSuccess" : "RXFail";
+                string commandSendStatus = dXMProto.TXStatus == Comms.Errors.Success ? "TXSuccess" : "TXFail";
+                string commandReceiveStatus = dXMProto.RXStatus == Comms.Errors.Success ? "RXSuccess" : "RXFail";
 
                 if (commandSendStatus.Contains("Success") && commandReceiveStatus.Contains("Success"))
                 {

@@ -28,7 +28,7 @@ namespace DXMTool.ViewModels
 
 		private Comms? dirComms;
 		private DXMProtocol? dXMProto;
-		private List<IMessage>? sendList;
+		private List<ISynchronousComms>? sendList;
 
 		public System.Windows.Input.ICommand DXM1200HexFileUploadCommand { get; private set; }
 		public System.Windows.Input.ICommand DXM1200BLWindowClosedCMD { get; set; }
@@ -67,7 +67,7 @@ namespace DXMTool.ViewModels
 
 		public override void SetAsSelectedDeviceModel(bool firstSelection = false)
 		{
-			this.BaseVM.ConfigFile.CurrentDeviceType = DXMXML.FirmwareNotification.DXMPrefix.DXM1200;
+			BaseVM.ConfigFile.CurrentDeviceType = DXMXML.FirmwareNotification.DXMPrefix.DXM1200;
 
 			SetUpRegisterCollections();
 
@@ -144,11 +144,11 @@ namespace DXMTool.ViewModels
 				CancellationTokenSource source = new CancellationTokenSource();
 				CancellationToken localToken = source.Token;
 				dirComms = new Comms();
-				dirComms.ConfigureCommsWEth(Comms.TimeoutPolicy.Absolute, 20, "COM2", Comms.ConnectionType.TcpIP, 0, 19200, new List<int> { 500 }, Parity.None, localToken, BaseVM.dxmComms.Address.ToString(), (int)BaseVM.dxmComms.Port);
+				dirComms.ConfigureCommsWEth(Comms.TimeoutPolicy.TimeoutPerMessage, 20, "COM2", Comms.ConnectionType.TCP, 0, 19200, new List<int> { 500 }, Parity.None, localToken, BaseVM.dxmComms.Address.ToString(), (int)BaseVM.dxmComms.Port);
 				dXMProto = new DXMProtocol(dirComms);
-				sendList = new List<IMessage>();
+				sendList = new List<ISynchronousComms>();
 
-				dXMProto.MessageFormat = Comms.PacketFormat.Octet;
+				dXMProto.MessageFormat = Comms.PacketFormat.ASCII;
 				dXMProto.TXCommand = 103;
 				sendList.Add(dXMProto);
 				dXMProto.Send(sendList);

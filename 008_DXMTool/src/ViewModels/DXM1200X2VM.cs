@@ -28,14 +28,14 @@ namespace DXMTool.ViewModels
 
 		private Comms? dirComms;
 		private DXMProtocol? dXMProto;
-		private List<IMessage>? sendList;
+		private List<ISynchronousComms>? sendList;
 
 		public System.Windows.Input.ICommand DXM1200X2HexFileUploadCommand { get; private set; }
-		public System.Windows.Input.ICommand DXM1200X2BLWindowClosedCMD { get; set; }
-		public System.Windows.Input.ICommand DXM1200X2BLWindowLoadedCMD { get; set; }
+		public System.Windows.Input.ICommand DXM1200BLWindowClosedCMD { get; set; }
+		public System.Windows.Input.ICommand DXM1200BLWindowLoadedCMD { get; set; }
 	   public System.Windows.Input.ICommand ButtonClickCMD { get; set; }
 
-		public string DXM1200X2TimerText
+		public string DXM1200TimerText
 		{
 			get { return _dxm1200X2TimerText; }
 			set { _dxm1200X2TimerText = value; NotifyPropertyChanged(); }
@@ -60,14 +60,14 @@ namespace DXMTool.ViewModels
 			AllFinished = false;
 
 			DXM1200X2HexFileUploadCommand = new ActionCommand(DXM1200X2HexFileUploadImpl);
-			DXM1200X2BLWindowClosedCMD = new ActionCommand(DXM1200X2BLWindowClosedCMDImpl);
-			DXM1200X2BLWindowLoadedCMD = new ActionCommand(DXM1200X2BLWindowLoadedCMDImpl);
+			DXM1200BLWindowClosedCMD = new ActionCommand(DXM1200X2BLWindowClosedCMDImpl);
+			DXM1200BLWindowLoadedCMD = new ActionCommand(DXM1200X2BLWindowLoadedCMDImpl);
 			this.ButtonClickCMD = new ActionCommand(ButtonClickCMDImpl);
 		}
 
 		public override void SetAsSelectedDeviceModel(bool firstSelection = false)
 		{
-			this.BaseVM.ConfigFile.CurrentDeviceType = DXMXML.FirmwareNotification.DXMPrefix.DXMR90X;
+			BaseVM.ConfigFile.CurrentDeviceType = DXMXML.FirmwareNotification.DXMPrefix.DXM1200X2;
 
 			SetUpRegisterCollections();
 
@@ -123,7 +123,7 @@ namespace DXMTool.ViewModels
 			this._countDownTime = 180;
 			this._curBootloadWindow = (Window)win;
 
-			this.DXM1200X2TimerText = string.Format("{0}:{1:D2}", _countDownTime / 60, _countDownTime % 60);
+			this.DXM1200TimerText = string.Format("{0}:{1:D2}", _countDownTime / 60, _countDownTime % 60);
 
 			this.UploadingFW = true;
 			this.DeviceRebooting = false;
@@ -152,7 +152,7 @@ namespace DXMTool.ViewModels
 		void TimerHandler(object? timerstate)
 		{
 			_countDownTime--;
-			DXM1200X2TimerText = string.Format("{0}:{1:D2}", _countDownTime / 60, _countDownTime % 60);
+			DXM1200TimerText = string.Format("{0}:{1:D2}", _countDownTime / 60, _countDownTime % 60);
 			// Polling happens only below 60 and on multiples of five: 55, 50, ... 0.
 			if (_countDownTime < 60 && _countDownTime % 5 == 0)
 			{
@@ -160,11 +160,11 @@ namespace DXMTool.ViewModels
 				CancellationTokenSource source = new CancellationTokenSource();
 				CancellationToken localToken = source.Token;
 				dirComms = new Comms();
-				dirComms.ConfigureCommsWEth(Comms.TimeoutPolicy.Absolute, 20, "COM2", Comms.ConnectionType.TcpIP, 0, 19200, new List<int> { 500 }, Parity.None, localToken, BaseVM.dxmComms.Address.ToString(), (int)BaseVM.dxmComms.Port);
+				dirComms.ConfigureCommsWEth(Comms.TimeoutPolicy.TimeoutPerMessage, 20, "COM2", Comms.ConnectionType.TCP, 0, 19200, new List<int> { 500 }, Parity.None, localToken, BaseVM.dxmComms.Address.ToString(), (int)BaseVM.dxmComms.Port);
 				dXMProto = new DXMProtocol(dirComms);
-				sendList = new List<IMessage>();
+				sendList = new List<ISynchronousComms>();
 
-				dXMProto.MessageFormat = Comms.PacketFormat.Octet;
+				dXMProto.MessageFormat = Comms.PacketFormat.ASCII;
 				dXMProto.TXCommand = 103;
 				sendList.Add(dXMProto);
 				dXMProto.Send(sendList);

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
-using DX80_MH.Radio;
+using static DX80_MH.Radio;
 using DXMTool.TabControlViews;
-using DXMXML.FirmwareNotification;
+using static DXMXML.FirmwareNotification;
 
 namespace DXMTool.ViewModels
 {
@@ -18,7 +18,7 @@ namespace DXMTool.ViewModels
 
 		public override void SetAsSelectedDeviceModel(bool firstSelection = false)
 		{
-			this.BaseVM.ConfigFile.CurrentDeviceType = DXMPrefix.DXM1500;
+			BaseVM.ConfigFile.CurrentDeviceType = DXMPrefix.DXM1500;
 
 			SetUpRegisterCollections();
 

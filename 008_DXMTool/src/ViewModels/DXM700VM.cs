@@ -10,8 +10,8 @@ using System.Windows;
 using System.Diagnostics;
 using System.Linq;
 using DXMTool.TabControlViews;
-using DX80_MH.Radio;
-using DXMXML.FirmwareNotification;
+using static DX80_MH.Radio;
+using static DXMXML.FirmwareNotification;
 
 namespace DXMTool.ViewModels
 {
@@ -30,7 +30,7 @@ namespace DXMTool.ViewModels
 
         private Comms? dirComms;
         private DXMProtocol? dXMProto;
-        private List<IMessage>? sendList;
+        private List<ISynchronousComms>? sendList;
 
         public System.Windows.Input.ICommand DXM700HexFileUploadCommand { get; private set; }
         public System.Windows.Input.ICommand DXM700BLWindowClosedCMD { get; set; }
@@ -70,7 +70,7 @@ namespace DXMTool.ViewModels
 
         public override void SetAsSelectedDeviceModel(bool firstSelection = false)
         {
-            this.BaseVM.ConfigFile.CurrentDeviceType = DXMPrefix.DXM700;
+            BaseVM.ConfigFile.CurrentDeviceType = DXMPrefix.DXM700;
 
             SetUpRegisterCollections();
 
@@ -154,11 +154,11 @@ namespace DXMTool.ViewModels
                 // Each poll builds a fresh connection to the address and port of the main
                 // connection.
                 dirComms = new Comms();
-                dirComms.ConfigureCommsWEth(Comms.TimeoutPolicy.Absolute, 20, "COM2", Comms.ConnectionType.TcpIP, 0, 19200, new List<int> { 500 }, Parity.None, localToken, BaseVM.dxmComms.Address.ToString(), (int)BaseVM.dxmComms.Port);
+                dirComms.ConfigureCommsWEth(Comms.TimeoutPolicy.TimeoutPerMessage, 20, "COM2", Comms.ConnectionType.TCP, 0, 19200, new List<int> { 500 }, Parity.None, localToken, BaseVM.dxmComms.Address.ToString(), (int)BaseVM.dxmComms.Port);
                 dXMProto = new DXMProtocol(dirComms);
-                sendList = new List<IMessage>();
+                sendList = new List<ISynchronousComms>();
 
-                dXMProto.MessageFormat = Comms.PacketFormat.Octet;
+                dXMProto.MessageFormat = Comms.PacketFormat.ASCII;
                 dXMProto.TXCommand = 103;
                 sendList.Add(dXMProto);
                 dXMProto.Send(sendList);

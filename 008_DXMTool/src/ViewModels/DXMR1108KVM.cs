@@ -1,7 +1,7 @@
 using DXM;
 using System.Collections.Generic;
 using DXMTool.TabControlViews;
-using DXMXML.FirmwareNotification;
+using static DXMXML.FirmwareNotification;
 using Comms = CommsLibNetX.Comms;
 
 namespace DXMTool.ViewModels
@@ -23,7 +23,7 @@ namespace DXMTool.ViewModels
 
 		public override void SetAsSelectedDeviceModel(bool firstSelection = false)
 		{
-			this.BaseVM.ConfigFile.CurrentDeviceType = DXMPrefix.DXMR1108K;
+			BaseVM.ConfigFile.CurrentDeviceType = DXMPrefix.DXMR1108K;
 
 			SetUpRegisterCollections();
 
@@ -34,11 +34,11 @@ namespace DXMTool.ViewModels
 
 			this.SupportedIOBoards = new List<DX80_MH.Radio.MHRadioType>();
 
-			this.BaseVM.CurrentConnectionType = Comms.ConnectionType.Ethernet;
-			this.BaseVM.VPNChecked = false;
-			if (this.BaseVM.IPConnectionString == "0.0.0.0")
+			BaseVM.CurrentConnectionType = Comms.ConnectionType.TCP;
+			BaseVM.VPNChecked = false;
+			if (BaseVM.IPConnectionString == "0.0.0.0")
 			{
-				this.BaseVM.IPConnectionString = "192.168.0.1";
+				BaseVM.IPConnectionString = "192.168.0.1";
 			}
 		}
 	}

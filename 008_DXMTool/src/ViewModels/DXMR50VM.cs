@@ -9,13 +9,8 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Threading;
-using Comms;
 using CommsLibNetX;
-using DXMTool.DeviceData;
 using DXMXML;
-using DXMTool.Logging;
-using DXMTool.Services;
-using DXMTool.UserConfiguration;
 using Microsoft.Win32;
 using Sentry;
 
@@ -66,7 +61,7 @@ namespace DXMTool.ViewModels
 
 		private CommsLibNetX.Comms dirComms;
 		private DXMProtocol dXMProto;
-		private List<IMessage> sendList;
+		private List<ISynchronousComms> sendList;
 
 		/// <summary>
 		/// Constructor
@@ -194,11 +189,11 @@ namespace DXMTool.ViewModels
 				dirComms = new CommsLibNetX.Comms();
 				// A new connection is built for each probe, addressed by the shared dxmComms
 				// address and port, with 20 retries and a 500 ms timeout.
-				dirComms.ConfigureCommsWEth(CommsLibNetX.Comms.TimeoutPolicy.TimeoutPerMessage, 20, "COM2", CommsLibNetX.Comms.ConnectionType.Address, 0, 19200, new List<int> { 500 }, Parity.None, _myToken, DeviceVM.dxmComms.Address.ToString(), (int)DeviceVM.dxmComms.Port);
+				dirComms.ConfigureCommsWEth(CommsLibNetX.Comms.TimeoutPolicy.TimeoutPerMessage, 20, "COM2", CommsLibNetX.Comms.ConnectionType.TCP, 0, 19200, new List<int> { 500 }, Parity.None, _myToken, DeviceVM.dxmComms.Address.ToString(), (int)DeviceVM.dxmComms.Port);
 				dXMProto = new DXMProtocol(dirComms);
-				sendList = new List<IMessage>();
+				sendList = new List<ISynchronousComms>();
 
-				dXMProto.MessageFormat = CommsLibNetX.Comms.PacketFormat.Dxm;
+				dXMProto.MessageFormat = CommsLibNetX.Comms.PacketFormat.ASCII;
 				dXMProto.TXCommand = (ushort)CommsLibNetX.Comms.Commands.Reboot;
 				sendList.Add(dXMProto);
 				dXMProto.Send(sendList);
@@ -255,11 +250,11 @@ namespace DXMTool.ViewModels
                 System.Threading.CancellationTokenSource _tokenSource = new CancellationTokenSource();
                 var _myToken = _tokenSource.Token;
                 var comms = new CommsLibNetX.Comms();
-                comms.ConfigureCommsWEth(CommsLibNetX.Comms.TimeoutPolicy.TimeoutPerMessage, 20, DeviceVM.dxmComms.SerialPort, CommsLibNetX.Comms.ConnectionType.Address_Legacy, 0, 19200, new List<int> { 500 }, Parity.None, _myToken, DeviceVM.dxmComms.Address.ToString(), (int)DeviceVM.dxmComms.Port);
+                comms.ConfigureCommsWEth(CommsLibNetX.Comms.TimeoutPolicy.TimeoutPerMessage, 20, DeviceVM.dxmComms.SerialPort, CommsLibNetX.Comms.ConnectionType.Serial, 0, 19200, new List<int> { 500 }, Parity.None, _myToken, DeviceVM.dxmComms.Address.ToString(), (int)DeviceVM.dxmComms.Port);
                 var proto = new DXMProtocol(comms);
-                var SendList = new List<IMessage>();
+                var SendList = new List<ISynchronousComms>();
 
-                proto.MessageFormat = CommsLibNetX.Comms.PacketFormat.Dxm;
+                proto.MessageFormat = CommsLibNetX.Comms.PacketFormat.ASCII;
                 proto.TXCommand = (ushort)CommsLibNetX.Comms.Commands.Reboot;
                 SendList.Add(proto);
                 proto.Send(SendList);
@@ -490,7 +485,7 @@ namespace DXMTool.ViewModels
         /// </summary>
         public override void SetAsSelectedDeviceModel(bool firstSelection = false)
         {
-	        BaseVM.ConfigFile.CurrentDeviceType = FirmwareNotification.DXMPrefix.R50HCB;
+	        BaseVM.ConfigFile.CurrentDeviceType = FirmwareNotification.DXMPrefix.DXMR50;
 
             //Add SubTab register viewmodels based on current MainTab and the device's SubTabsWithRegisters list.
             SetUpRegisterCollections();

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Windows;
 using Microsoft.Win32;
 using DX80_MH;
-using DXM.Device;
+using static DXM.Device;
 using DXMTool.TabControlViews;
 using DXMXML;
 using System.IO;
@@ -14,7 +14,7 @@ using Sentry;
 using System.Globalization;
 using CommsLibNetX;
 using System.Threading;
-using static Enums.NET.Enums;
+using static EnumsNET.Enums;
 
 namespace DXMTool.ViewModels
 {
@@ -35,7 +35,7 @@ namespace DXMTool.ViewModels
 
         private Comms dirComms;
         private DXMProtocol dXMProto;
-        List<IMessage> sendList;
+        List<ISynchronousComms> sendList;
 
         public System.Windows.Input.ICommand DXMR904KBootloaderUploadCommand { get; private set; }
 
@@ -71,6 +71,8 @@ namespace DXMTool.ViewModels
             HasRTC = false;
             SupportsSDCard = false;
             DXMR904KBootloaderUploadCommand = new ActionCommand(DXMR904KBootloaderUploadCMDImpl);
+            // The boot hex file upload is the same job as the bootloader upload: it opens the bootload window.
+            DXM90xHexFileUploadCommand = DXMR904KBootloaderUploadCommand;
             DXMR904KBLWindowClosedCMD = new ActionCommand(DXMR904KBLWindowClosedCMDImpl);
             DXMR904KBLWindowLoadedCMD = new ActionCommand(DXMR904KBLWindowLoadedCMDImpl);
             DXMR904KSendDXMCmd = new ActionCommand(DXMR904KSendDXMCmdImpl);
@@ -137,20 +139,20 @@ namespace DXMTool.ViewModels
                 CancellationToken token = _AppwideTokenSource.Token;
 
                 dirComms = new Comms();
-                dirComms.ConfigureCommsWEth(Comms.TimeoutPolicy.RETRY_ALL_FAILURES, 20, "COM2",
-                Comms.ConnectionType.CONNECTION_ETHERNET, 0, 19200, new List<int> { 500 }, System.IO.Ports.Parity.None, token, BaseVM.dxmComms.Address.ToString(), BaseVM.dxmComms.Port);
+                dirComms.ConfigureCommsWEth(Comms.TimeoutPolicy.TimeoutPerMessage, 20, "COM2",
+                Comms.ConnectionType.TCP, 0, 19200, new List<int> { 500 }, System.IO.Ports.Parity.None, token, BaseVM.dxmComms.Address.ToString(), BaseVM.dxmComms.Port);
 
                 dXMProto = new DXMProtocol(dirComms);
-                sendList = new List<IMessage>();
+                sendList = new List<ISynchronousComms>();
 
-                dXMProto.MessageFormat = Comms.PacketFormat.SHORTENED_RESP;
+                dXMProto.MessageFormat = Comms.PacketFormat.ASCII;
                 dXMProto.TXCommand = 0x67;
 
                 sendList.Add(dXMProto);
                 dXMProto.Send(sendList);
 
-                string txrslt = (dXMProto.TXStatus == Comms.Errors.SUCCESS) ? "TXSuccess" : "TXFail";
-                string rxrslt = (dXMProto.RXStatus == Comms.Errors.SUCCESS) ? "RXSuccess" : "RXFail";
+                string txrslt = (dXMProto.TXStatus == Comms.Errors.Success) ? "TXSuccess" : "TXFail";
+                string rxrslt = (dXMProto.RXStatus == Comms.Errors.Success) ? "RXSuccess" : "RXFail";
 
                 // A sent request plus a received reply is taken to mean the device has come back
                 // after the reboot.
@@ -203,13 +205,13 @@ namespace DXMTool.ViewModels
 
             if (firstSelection)
             {
-                MainTabIndex = (Int32)MainTabs.Main;
+                MainTabIndex = (Int32)MainTabPages.Config;
             }
 
             SupportedIOBoards = new List<Radio.MHRadioType> {
             };
 
-            BaseVM.CurrentConnectionType = Comms.ConnectionType.CONNECTION_ETHERNET_DEFAULT;
+            BaseVM.CurrentConnectionType = Comms.ConnectionType.TCP;
             BaseVM.VPNChecked = false;
             if (BaseVM.IPConnectionString == "0.0.0.0")
             {
@@ -227,13 +229,13 @@ namespace DXMTool.ViewModels
                 CancellationToken token = _AppwideTokenSource.Token;
 
                 Comms dirComms = new Comms();
-                dirComms.ConfigureCommsWEth(Comms.TimeoutPolicy.RETRY_ALL_FAILURES, 20, "COM2",
-                Comms.ConnectionType.CONNECTION_ETHERNET, 0, 19200, new List<int> { 500 }, System.IO.Ports.Parity.None, token, BaseVM.dxmComms.Address.ToString(), BaseVM.dxmComms.Port);
+                dirComms.ConfigureCommsWEth(Comms.TimeoutPolicy.TimeoutPerMessage, 20, "COM2",
+                Comms.ConnectionType.TCP, 0, 19200, new List<int> { 500 }, System.IO.Ports.Parity.None, token, BaseVM.dxmComms.Address.ToString(), BaseVM.dxmComms.Port);
 
                 DXMProtocol dXMProto = new DXMProtocol(dirComms);
-                List<IMessage> sendList = new List<IMessage>();
+                List<ISynchronousComms> sendList = new List<ISynchronousComms>();
 
-                dXMProto.MessageFormat = Comms.PacketFormat.SHORTENED_RESP;
+                dXMProto.MessageFormat = Comms.PacketFormat.ASCII;
                 dXMProto.TXCommand = 0x67;
 
                 sendList.Add(dXMProto);
@@ -242,12 +244,12 @@ namespace DXMTool.ViewModels
                 long ticks = sw.ElapsedMilliseconds;
                 sw.Stop();
 
-                string txrslt = (dXMProto.TXStatus == Comms.Errors.SUCCESS) ? "TXSuccess" : "TXFail";
-                string rxrslt = (dXMProto.RXStatus == Comms.Errors.SUCCESS) ? "RXSuccess" : "RXFail";
+                string txrslt = (dXMProto.TXStatus == Comms.Errors.Success) ? "TXSuccess" : "TXFail";
+                string rxrslt = (dXMProto.RXStatus == Comms.Errors.Success) ? "RXSuccess" : "RXFail";
 
                 string message = $"Elapsed time: {ticks}, Result: {txrslt + ";" + rxrslt}";
 
-                if (dXMProto.TXStatus == Comms.Errors.SUCCESS && dXMProto.RXStatus == Comms.Errors.SUCCESS)
+                if (dXMProto.TXStatus == Comms.Errors.Success && dXMProto.RXStatus == Comms.Errors.Success)
                 {
                     string data = dXMProto.RXMessage;
                 }
@@ -409,7 +411,7 @@ namespace DXMTool.ViewModels
                 // exception is logged as an error.
                 BaseVM.DisplayStatus finalstatus = BaseVM.DisplayStatus.Error;
 
-                FileSystemResult uploadResult = FileSystemResult.FILE_SYSTEM_LOCKED;
+                FileSystemResult uploadResult = FileSystemResult.FailDeviceLocked;
                 try
                 {
                     // Keeps the connection open for the duration of the upload. It is reset after
@@ -419,16 +421,16 @@ namespace DXMTool.ViewModels
                     BaseVM.SetupDeterminateProgBar();
                     uploadResult = await Task.Run(() => BaseVM._mainDevice.GenericFileUpload(fileName, Path.GetFileName(fileName), "", token, BaseVM.IntProgBarUpdater));
                     BaseVM.CleanupDeterminateProgBar();
-                    if (uploadResult == FileSystemResult.FILE_SYSTEM_SUCCESS)
+                    if (uploadResult == FileSystemResult.Success)
                     {
                         hr = $"Upload bootloader file success.";
                         finalstatus = BaseVM.DisplayStatus.Success;
                     }
-                    else if (uploadResult == FileSystemResult.FILE_SYSTEM_EMPTY_FILE)
+                    else if (uploadResult == FileSystemResult.FailInvalidFileLength)
                     {
                         hr = $"Failure: Selected bootloader file is empty.";
                     }
-                    else if (uploadResult == FileSystemResult.FILE_SYSTEM_LOCKED)
+                    else if (uploadResult == FileSystemResult.FailDeviceLocked)
                     {
                         hr = $"Device locked.";
                     }

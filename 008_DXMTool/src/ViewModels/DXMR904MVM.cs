@@ -12,14 +12,12 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using CommsLibNetX;
 using DXM;
-using DXM.Device;
-using DXM_Tool_2022;
+using static DXM.Device;
 using DXMTool.TabControlViews;
 using DXMXML;
-using Enums.NET;
+using EnumsNET;
 using Microsoft.Win32;
-using DX80_MH.Radio;
-using Protocols.DXM.RegPanelContent;
+using static DX80_MH.Radio;
 using Sentry;
 using static CommsLibNetX.Comms;
 
@@ -29,8 +27,8 @@ namespace DXMTool.ViewModels
     {
         #region Commands
         public ICommand DXMR904MBootloaderUploadCommand { get; private set; }
-        public ICommand DXM90mBLWindowClosedCMD { get; set; }
-        public ICommand DXM90mBLWindowLoadedCMD { get; set; }
+        public ICommand DXMR904MBLWindowClosedCMD { get; set; }
+        public ICommand DXMR904MBLWindowLoadedCMD { get; set; }
         public ICommand ButtonClickCMD { get; set; }
         public ICommand DXMR904MSendDXMCmd { get; private set; }
         #endregion
@@ -50,8 +48,8 @@ namespace DXMTool.ViewModels
             SupportsSDCard = false;
 
             DXMR904MBootloaderUploadCommand = new ActionCommand(DXMR904MBootloaderUploadCMDImpl);
-            DXM90mBLWindowClosedCMD = new ActionCommand(DXMR904MBLWindowClosedCMDImpl);
-            DXM90mBLWindowLoadedCMD = new ActionCommand(DXMR904MBLWindowLoadedCMDImpl);
+            DXMR904MBLWindowClosedCMD = new ActionCommand(DXMR904MBLWindowClosedCMDImpl);
+            DXMR904MBLWindowLoadedCMD = new ActionCommand(DXMR904MBLWindowLoadedCMDImpl);
             DXMR904MSendDXMCmd = new ActionCommand(DXMR904MSendDXMCmdImpl);
         }
 
@@ -64,13 +62,13 @@ namespace DXMTool.ViewModels
         private bool _allFinished = false;
         private Comms dirComms;
         private DXMProtocol dXMProto;
-        private List<IMessage> sendList;
+        private List<ISynchronousComms> sendList;
 
 
-        public string DXMR904kTimerText
+        public string DXMR904MTimerText
         {
             get { return _dxmR904kTimerText; }
-            set { _dxmR904kTimerText = value; NotifyPropertyChanged("DXMR904kTimerText"); }
+            set { _dxmR904kTimerText = value; NotifyPropertyChanged("DXMR904MTimerText"); }
         }
 
         public bool AllFinished
@@ -89,7 +87,7 @@ namespace DXMTool.ViewModels
 
             List<string> debugStrs = new List<string>();
             debugStrs.Add("Starting DXMR90-4M Upload");
-            DXMR904kTimerText = string.Format("{0}:{1:D2}", _countDownTime / 60, _countDownTime % 60);
+            DXMR904MTimerText = string.Format("{0}:{1:D2}", _countDownTime / 60, _countDownTime % 60);
             UploadingFW = true;
             DeviceRebooting = false;
 
@@ -127,7 +125,7 @@ namespace DXMTool.ViewModels
         private void TimerHandler(Object timerState)
         {
             _countDownTime--;
-            DXMR904kTimerText = string.Format("{0}:{1:D2}", _countDownTime / 60, _countDownTime % 60);
+            DXMR904MTimerText = string.Format("{0}:{1:D2}", _countDownTime / 60, _countDownTime % 60);
 
             // Probes fire at 55, 50, ... 5 and 0 seconds left. A probe can outlast the one-second
             // period, and the timer does not wait for the previous callback to finish.
@@ -143,21 +141,21 @@ namespace DXMTool.ViewModels
                     dirComms = new Comms();
                     // Each probe builds a new network connection to the device's current address
                     // and port, with 20 retries.
-                    dirComms.ConfigureCommsWEth((Comms.TimeoutPolicy)(int)Comms.TimeoutPolicy.Both_NoIgnore, 20 /* numRetries */
+                    dirComms.ConfigureCommsWEth((Comms.TimeoutPolicy)(int)Comms.TimeoutPolicy.TimeoutPerMessage, 20 /* numRetries */
                         , "COM2"
-                        , ConnectionType.Network, 0, baudRate: 19200, new List<Int32> { 500 /* delayBetwPorts */ }, Parity.None, cancelToken
-                        , dxmIP: DeviceVM.dxmComms.Address.ToString(), dxmPort: (int)DeviceVM.dxmComms.Port);
+                        , ConnectionType.TCP, 0, baud: 19200, new List<Int32> { 500 /* delayBetwPorts */ }, Parity.None, cancelToken
+                        , ipAddr: DeviceVM.dxmComms.Address.ToString(), ipPort: (int)DeviceVM.dxmComms.Port);
 
                     dXMProto = new DXMProtocol(dirComms);
-                    sendList = new List<IMessage>();
+                    sendList = new List<ISynchronousComms>();
 
-                    dXMProto.MessageFormat = PacketFormat.Modern;
-                    dXMProto.TXCommand = (byte)DXMPrefix.Boolean;
+                    dXMProto.MessageFormat = PacketFormat.ASCII;
+                    dXMProto.TXCommand = 103;
                     sendList.Add(dXMProto);
                     dXMProto.Send(sendList);
 
-                    string TXMsg = dXMProto.TXStatus == Comms.Errors.NONE ? "TXSuccess" : "TXFail";
-                    string RXMsg = dXMProto.RXStatus == Comms.Errors.NONE ? "RXSuccess" : "RXFail";
+                    string TXMsg = dXMProto.TXStatus == Comms.Errors.Success ? "TXSuccess" : "TXFail";
+                    string RXMsg = dXMProto.RXStatus == Comms.Errors.Success ? "RXSuccess" : "RXFail";
                     // The device counts as back only when the send and the reply both report no
                     // error.
                     if (TXMsg.Contains("Success") && RXMsg.Contains("Success"))
@@ -211,32 +209,32 @@ namespace DXMTool.ViewModels
                 CancellationToken cancelToken = MessageTimeout.Token;
 
                 Comms dirComms = new Comms();
-                dirComms.ConfigureCommsWEth((Comms.TimeoutPolicy)(int)Comms.TimeoutPolicy.Both_NoIgnore, 20 /* numRetries */
+                dirComms.ConfigureCommsWEth((Comms.TimeoutPolicy)(int)Comms.TimeoutPolicy.TimeoutPerMessage, 20 /* numRetries */
                     , DeviceVM.dxmComms.SerialPort
-                    , ConnectionType.Serial, 0, baudRate: 19200, new List<Int32> { 500 /* delayBetwPorts */ }, Parity.None, cancelToken
-                    , dxmIP: DeviceVM.dxmComms.Address.ToString(), dxmPort: (int)DeviceVM.dxmComms.Port);
+                    , ConnectionType.Serial, 0, baud: 19200, new List<Int32> { 500 /* delayBetwPorts */ }, Parity.None, cancelToken
+                    , ipAddr: DeviceVM.dxmComms.Address.ToString(), ipPort: (int)DeviceVM.dxmComms.Port);
 
                 DXMProtocol dXMProto = new DXMProtocol(dirComms);
-                List<IMessage> sendList = new List<IMessage>();
+                List<ISynchronousComms> sendList = new List<ISynchronousComms>();
 
-                dXMProto.MessageFormat = PacketFormat.Modern;
-                dXMProto.TXCommand = (byte)DXMPrefix.Boolean;
+                dXMProto.MessageFormat = PacketFormat.ASCII;
+                dXMProto.TXCommand = 103;
                 sendList.Add(dXMProto);
                 dXMProto.Send(sendList);
 
                 stopWatch.Stop();
                 long elapsedTime = stopWatch.ElapsedMilliseconds;
 
-                string TXMsg = dXMProto.TXStatus == Comms.Errors.NONE ? "TXSuccess" : "TXFail";
-                string RXMsg = dXMProto.RXStatus == Comms.Errors.NONE ? "RXSuccess" : "RXFail";
+                string TXMsg = dXMProto.TXStatus == Comms.Errors.Success ? "TXSuccess" : "TXFail";
+                string RXMsg = dXMProto.RXStatus == Comms.Errors.Success ? "RXSuccess" : "RXFail";
 
 
 
                 string debug = String.Format("Elapsed time: {0}, Result: {1}", elapsedTime, TXMsg + ";" + RXMsg);
 
-                if (dXMProto.TXStatus == Comms.Errors.NONE)
+                if (dXMProto.TXStatus == Comms.Errors.Success)
                 {
-                    if (dXMProto.RXStatus == Comms.Errors.NONE)
+                    if (dXMProto.RXStatus == Comms.Errors.Success)
                     {
                         var str = dXMProto.RXMessage;
                     }
@@ -340,7 +338,7 @@ namespace DXMTool.ViewModels
                     {
                         // Character 5 is shown as-is. Characters 6 and 7 are passed through Decode
                         // before being shown.
-                        FirmwareFileVersion = $"{fileNameWithoutExtension[5]}.{fileNameWithoutExtension[6].ToString().Decode()}.{fileNameWithoutExtension[7].ToString().Decode()}";
+                        FirmwareFileVersion = $"{fileNameWithoutExtension[5]}.{Base36.Decode(fileNameWithoutExtension[6].ToString())}.{Base36.Decode(fileNameWithoutExtension[7].ToString())}";
                     }
 
                     // The checks run in a fixed order: name format, then part number (only when
@@ -385,9 +383,9 @@ namespace DXMTool.ViewModels
                                 result = @"Upload bootloader file success.";
                                 finalstatus = DisplayStatus.Success;
                             }
-                            else if (ex2 == FileSystemResult.FileInvalid)
+                            else if (ex2 == FileSystemResult.FailInvalidFileLength)
                             { result = "Failure: Selected bootloader file is empty."; }
-                            else if (ex2 == FileSystemResult.Locked)
+                            else if (ex2 == FileSystemResult.FailDeviceLocked)
                             { result = "Device locked."; }
                             else
                             {
@@ -420,14 +418,14 @@ namespace DXMTool.ViewModels
 
         public override void SetAsSelectedDeviceModel(bool firstSelection = false)
         {
-            BaseVM.ConfigFile.CurrentDeviceType = DXMPrefix.DXMR90x;
+            BaseVM.ConfigFile.CurrentDeviceType = DXMPrefix.DXMR904M;
             SetUpRegisterCollections();
             if (firstSelection)
             {
                 MainTabIndex = 1;
             }
             SupportedIOBoards = [];
-            CurrentConnectionType = ConnectionType.Network;
+            CurrentConnectionType = ConnectionType.TCP;
             VPNChecked = false;
             if (IPConnectionString == "0.0.0.0")
             {

@@ -1,8 +1,6 @@
 using CommsLibNetX;
-using DX80_MH.Radio;
-using DXM.Device;
-using DXMTool.Commands;
-using DXMTool.DeviceViewModels;
+using static DX80_MH.Radio;
+using static DXM.Device;
 using DXMTool.TabControlViews;
 using DXMTool.ViewModels;
 using DXMXML;
@@ -44,7 +42,7 @@ namespace DXMTool.ViewModels
 
         private Comms dirComms;                           // directional Comms
         private DXMProtocol dXMProto;
-        private List<IMessage> sendList;
+        private List<ISynchronousComms> sendList;
 
         public ICommand DXM90xHexFileUploadCommand
         {
@@ -126,6 +124,8 @@ namespace DXMTool.ViewModels
             SupportsSDCard = false;
 
             DXM90xBootloaderUploadCommand = new ActionCommand(DXM90xBootloaderUploadCMDImpl);
+            // The boot hex file upload is the same job as the bootloader upload: it opens the bootload window.
+            DXM90xHexFileUploadCommand = DXM90xBootloaderUploadCommand;
             DXM90xBLWindowClosedCMD = new ActionCommand(DXM90xBLWindowClosedCMDImpl);
             DXM90xBLWindowLoadedCMD = new ActionCommand(DXM90xBLWindowLoadedCMDImpl);
             DXM90xSendDXMCmd = new ActionCommand(DXM90xSendDXMCmdImpl);
@@ -200,16 +200,16 @@ namespace DXMTool.ViewModels
                 dirComms = new Comms();                           // Directional Comms            
                 // A new connection is built on each poll over Ethernet, using the address and port
                 // of dxmComms.
-                dirComms.ConfigureCommsWEth(Comms.TimeoutPolicy.Retry, 20, "COM2", Comms.ConnectionType.ETH, 0, 19200, new List<int> { 500 }, Parity.None, ct, dxmComms.Address.ToString(), dxmComms.Port);
+                dirComms.ConfigureCommsWEth(Comms.TimeoutPolicy.TimeoutPerMessage, 20, "COM2", Comms.ConnectionType.TCP, 0, 19200, new List<int> { 500 }, Parity.None, ct, dxmComms.Address.ToString(), dxmComms.Port);
                 dXMProto = new DXMProtocol(dirComms);
-                sendList = new List<IMessage>();
+                sendList = new List<ISynchronousComms>();
                 //Common info
-                dXMProto.MessageFormat = Comms.PacketFormat.DXM;
+                dXMProto.MessageFormat = Comms.PacketFormat.ASCII;
                 dXMProto.TXCommand = 103;
                 sendList.Add(dXMProto);
                 dXMProto.Send(sendList);
-                string statsMsg = dXMProto.TXStatus == Comms.Errors.SUCCESS ? "TXSuccess" : "TXFail";
-                string statsMsg2 = dXMProto.RXStatus == Comms.Errors.SUCCESS ? "RXSuccess" : "RXFail";
+                string statsMsg = dXMProto.TXStatus == Comms.Errors.Success ? "TXSuccess" : "TXFail";
+                string statsMsg2 = dXMProto.RXStatus == Comms.Errors.Success ? "RXSuccess" : "RXFail";
 
                 if (statsMsg.Contains("Success") && statsMsg2.Contains("Success"))
                 {
@@ -251,7 +251,7 @@ namespace DXMTool.ViewModels
         {
             // Selecting this model sets the device type, sets the connection to VPN with
             // VPNChecked cleared, and clears the IO board list.
-            BaseVM.ConfigFile.CurrentDeviceType = FirmwareNotification.DXMPrefix.DXMR900;
+            BaseVM.ConfigFile.CurrentDeviceType = FirmwareNotification.DXMPrefix.DXMR90x;
             SetUpRegisterCollections();
 
             //Set the main tab to the page with the selected tab in it.
@@ -261,7 +261,7 @@ namespace DXMTool.ViewModels
             }
 
             SupportedIOBoards = new List<MHRadioType>();
-            BaseVM.CurrentConnectionType = Comms.ConnectionType.VPN;
+            BaseVM.CurrentConnectionType = Comms.ConnectionType.TCPOverVPN;
             BaseVM.VPNChecked = false;
             // An unset address is replaced with a default so a connection string is always
             // present.
@@ -284,21 +284,21 @@ namespace DXMTool.ViewModels
                 CancellationToken ct = _AppwideTokenSource.Token;
 
                 Comms dirComms = new Comms();                           // Directional Comms            
-                dirComms.ConfigureCommsWEth(Comms.TimeoutPolicy.Retry, 20, "COM2", Comms.ConnectionType.ETH, 0, 19200, new List<int> { 500 }, Parity.None, ct, dxmComms.Address.ToString(), dxmComms.Port);
+                dirComms.ConfigureCommsWEth(Comms.TimeoutPolicy.TimeoutPerMessage, 20, "COM2", Comms.ConnectionType.TCP, 0, 19200, new List<int> { 500 }, Parity.None, ct, dxmComms.Address.ToString(), dxmComms.Port);
                 DXMProtocol dXMProto = new DXMProtocol(dirComms);
-                List<IMessage> sendList = new List<IMessage>();
+                List<ISynchronousComms> sendList = new List<ISynchronousComms>();
                 //Common info
-                dXMProto.MessageFormat = Comms.PacketFormat.DXM;
+                dXMProto.MessageFormat = Comms.PacketFormat.ASCII;
                 dXMProto.TXCommand = 103;
                 sendList.Add(dXMProto);
                 dXMProto.Send(sendList);
                 long a2 = sw2.ElapsedMilliseconds;
                 sw2.Stop();
-                string statsMsg = dXMProto.TXStatus == Comms.Errors.SUCCESS ? "TXSuccess" : "TXFail";
-                string statsMsg2 = dXMProto.RXStatus == Comms.Errors.SUCCESS ? "RXSuccess" : "RXFail";
+                string statsMsg = dXMProto.TXStatus == Comms.Errors.Success ? "TXSuccess" : "TXFail";
+                string statsMsg2 = dXMProto.RXStatus == Comms.Errors.Success ? "RXSuccess" : "RXFail";
                 var dummy = string.Format("Elapsed time: {0}, Result: {1}", a2, statsMsg + ";" + statsMsg2);
 
-                if (dXMProto.TXStatus == Comms.Errors.SUCCESS && dXMProto.RXStatus == Comms.Errors.SUCCESS)
+                if (dXMProto.TXStatus == Comms.Errors.Success && dXMProto.RXStatus == Comms.Errors.Success)
                 {
                     byte[] respData = dXMProto.RXMessage;
                 }
@@ -425,7 +425,7 @@ namespace DXMTool.ViewModels
 
                                 // Only the upload call changes this. If it throws, the catch
                                 // message is used instead.
-                                FileSystemResult result = FileSystemResult.Locked;
+                                FileSystemResult result = FileSystemResult.FailDeviceLocked;
 
                                 try
                                 {
@@ -441,16 +441,16 @@ namespace DXMTool.ViewModels
                                     result = await Task.Run(() => _mainDevice.GenericFileUpload(fileName, Path.GetFileName(fileName), "", token, IntProgBarUpdater));
                                     CleanupDeterminateProgBar();
 
-                                    if (result == FileSystemResult.Pass)   //upload OK
+                                    if (result == FileSystemResult.Success)   //upload OK
                                     {
                                         message = "Upload bootloader file success.";
                                         finalstatus = DisplayStatus.Success;
                                     }
-                                    else if (result == FileSystemResult.FileEmpty)
+                                    else if (result == FileSystemResult.FailInvalidFileLength)
                                     {
                                         message = "Failure: Selected bootloader file is empty.";
                                     }
-                                    else if (result == FileSystemResult.Locked)
+                                    else if (result == FileSystemResult.FailDeviceLocked)
                                     {
                                         message = "Device locked.";
                                     }

@@ -1,6 +1,4 @@
-using Comms;
 using DX80_MH;
-using DXMTool.Utility;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -13,23 +11,6 @@ namespace DXMTool.ViewModels
     public partial class DeviceVM : BaseVM
     {
         #region I/O Configuration
-
-        /// <summary>
-        /// Bit flags, one per I/O board panel group. A mask with a bit cleared keeps that group
-        /// locked while a device operation runs, and ~None sets every bit to unlock them all again.
-        /// </summary>
-        private enum IOBoardEnabled : uint
-        {
-            None = 0,
-            AliasContents = 1 << 0,
-            AliasRegisters = 1 << 1,
-            BoardType = 1 << 2,
-            Parameters = 1 << 3,
-            IOPoints = 1 << 4,
-            IOPulses = 1 << 5,
-            Properties = 1 << 6,
-            Reset = 1 << 7,
-        }
 
         private async Task GetAllIOBoardProperties()
         {
@@ -627,7 +608,7 @@ namespace DXMTool.ViewModels
                 List<DXM.Device.FileSystemEntry> directoryList = new List<DXM.Device.FileSystemEntry>();
 
                 DXM.Device.FileSystemResult success = await Task.Run(() =>
-                    dxmComms.ReadFileSystem(IPAddress, IPPort, directoryList, ctoken, IntProgBarUpdater));
+                    _mainDevice.DirectoryListingVerbose(out directoryList, "", ctoken, IntProgBarUpdater));
 
                 // The tree and selection are cleared before the result is checked, so a failed
                 // read leaves an empty tree rather than stale entries.

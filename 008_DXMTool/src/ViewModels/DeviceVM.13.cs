@@ -1,7 +1,5 @@
 using DevExpress.Xpf.Core;
-using DevExpress.Xpf.LayoutControl;
 using DXM;
-using DXMComms;
 using DXMXML;
 using Microsoft.Win32;
 using Sentry;
@@ -78,8 +76,8 @@ public partial class DeviceVM : BaseVM
                 // The device read runs off the UI thread. The await resumes on the captured
                 // context, which is where SubDirectory is filled below.
                 FileSystemResult fsrDir = await Task.Run(() =>
-                    _mainDevice.GetFilesInDirectoryIntProgBar(
-                        directoryList, tpath, DUSE_SECONDARY_BUFFER, token, IntProgBarUpdater));
+                    _mainDevice.DirectoryListingVerbose(
+                        out directoryList, tpath, token, IntProgBarUpdater));
 
                 LogFileSelected = false;
                 LogDirectorySelected = true;
@@ -266,7 +264,7 @@ public partial class DeviceVM : BaseVM
     /// <returns></returns>
     private async Task<Tuple<string, DisplayStatus>> DownloadAndSaveListOfFiles(IEnumerable<VerboseFilesystemPresenter> fileListCollection, string filePath, FileDownloadType fdt = FileDownloadType.Directory)
     {
-        FileSystemResult fsr = FileSystemResult.UnknownError;
+        FileSystemResult fsr = FileSystemResult.None;
         string resultString = "Aborted file download";
         DisplayStatus resultStatus = DisplayStatus.Error;
         // The token is read from _AppwideTokenSource, so callers must create a fresh source before
@@ -340,17 +338,17 @@ public partial class DeviceVM : BaseVM
                     resultString = "Save log file success.";
                     resultStatus = DisplayStatus.Success;
                     break;
-                case FileSystemResult.DeviceLocked:
+                case FileSystemResult.FailDeviceLocked:
                     resultString = "Save log file failure. Device is Locked.";
                     resultStatus = DisplayStatus.Error;
                     terminate = true;
                     break;
-                case FileSystemResult.LocalFileError:
+                case FileSystemResult.FailLocalFileSave:
                     resultString = "Save log file failure. Unable to access local save space.";
                     resultStatus = DisplayStatus.Error;
                     terminate = true;
                     break;
-                case FileSystemResult.OperationCanced:
+                case FileSystemResult.Cancelled:
                     resultString = "Operation cancelled";
                     resultStatus = DisplayStatus.Error;
                     terminate = true;
@@ -394,7 +392,7 @@ public partial class DeviceVM : BaseVM
     /// <returns></returns>
     private async Task<Tuple<string, DisplayStatus>> DeleteListOffiles(IEnumerable<VerboseFilesystemPresenter> fileListCollection)
     {
-        FileSystemResult fsr = FileSystemResult.UnknownError;
+        FileSystemResult fsr = FileSystemResult.None;
         string resultString = "Aborted file delete";
         DisplayStatus resultStatus = DisplayStatus.Error;
         var token = _AppwideTokenSource.Token;
@@ -421,7 +419,7 @@ public partial class DeviceVM : BaseVM
 
             // handle user cancel scenario, if we are only downloading a single file we
             // know its is not cancelled yet, otherwise we need to check. If it does get here
-            // " fsr = FileSystemResult.OperationCanced" stops overallfunction.
+            // " fsr = FileSystemResult.Cancelled" stops overallfunction.
             if (!token.IsCancellationRequested)
             {
                 // No progress step is reported for entries skipped by cancellation.
@@ -446,12 +444,12 @@ public partial class DeviceVM : BaseVM
                     else
                         LoggingFileSystem.Remove(vf);
                     break;
-                case FileSystemResult.DeviceLocked:
+                case FileSystemResult.FailDeviceLocked:
                     resultString = "Delete file failure. Device is Locked.";
                     resultStatus = DisplayStatus.Error;
                     terminate = true;
                     break;
-                case FileSystemResult.OperationCanced:
+                case FileSystemResult.Cancelled:
                     resultString = "Operation cancelled";
                     resultStatus = DisplayStatus.Error;
                     terminate = true;
@@ -652,8 +650,8 @@ public partial class DeviceVM : BaseVM
 
                         // attempt to read the fileslist to determine if we have any stray files
                         FileSystemResult fsrDir = await Task.Run(() =>
-                            _mainDevice.GetFilesInDirectoryIntProgBar(
-                                directoryList, filename, DUAL_BUFF_SEARCH, token, IntProgBarUpdater));
+                            _mainDevice.DirectoryListingVerbose(
+                                out directoryList, filename, token, IntProgBarUpdater));
 
                         // handle the outcome, we should have a file list size of 0 if the directory
                         // is empty. This can add the last remaining file so this method removes the

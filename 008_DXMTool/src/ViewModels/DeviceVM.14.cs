@@ -11,12 +11,7 @@ using System.Windows.Input;
 
 using Microsoft.Win32;
 
-using DX80.Devices;
-using DX80.Native.MicroHost;
-using DX80.Native.UCT;
 using DXMXML;
-using Comms;
-using static DXMTool.ViewModels.MessagingVM;
 
 namespace DXMTool.ViewModels
 {
@@ -157,124 +152,6 @@ namespace DXMTool.ViewModels
         #endregion
 
         #region Scripting
-        /// <summary>
-        /// The same button starts a script upload or, while one runs, cancels it. UploadingFW tells
-        /// the two apart.
-        /// </summary>
-        private async void ScriptUpload(object mainWindow)
-        {
-            // A cancel press also runs the reset at the end of this method. The upload still in
-            // progress resets the same state again when it finishes.
-            if (UploadingFW)
-            {
-                // _AppwideTokenSource is shared by every device operation here, so this cancels
-                // whichever operation assigned it last.
-                if (_AppwideTokenSource != null)
-                {
-                    _AppwideTokenSource.Cancel();
-                }
-            } else
-            {
-                UploadingFW = true;
-                ScriptUploadButtonText = CancelVerbiage;
-                OpenFileDialog dlg = new OpenFileDialog();
-
-                dlg.DefaultExt = ".*";
-                if (SupportsPythonScripts)
-                {
-                    dlg.Filter = "ScriptBasic file or Python (*.sb;*.esb;*.py)|*.sb;*.py;*.esb";
-                } else
-                {
-                    dlg.Filter = "ScriptBasic file (*.sb;*.esb)|*.sb;*.esb";
-                }
-                dlg.Title = "Select File";
-
-                if (String.IsNullOrEmpty(_lastScriptFile) == false)
-                {
-                    dlg.FileName = Path.GetFileName(_lastScriptFile);
-                }
-
-                if (dlg.ShowDialog() == true)
-                {
-                    // Device file names must be under 30 characters including the extension: 29
-                    // passes, 30 is rejected.
-                    if (Path.GetFileName(dlg.FileName).Length >= 30)
-                    {
-                        MessageBox.Show("File name must be less than 30 characters including the extention.", "Upload Failed", MessageBoxButton.OK, MessageBoxImage.Error);
-                    }
-                    else if (DXMConfigUtilities.LegalCharacters(Path.GetFileName(dlg.FileName), DXMConfigUtilities.CharactersToCheck.DXMScript) == false)
-                    {
-                        MessageBox.Show("Selected file name contains illegal characters.", "Upload Failed", MessageBoxButton.OK, MessageBoxImage.Error);
-                    }
-                    else {
-                        _AppwideTokenSource = new CancellationTokenSource();
-                        CancellationToken token = _AppwideTokenSource.Token;
-                        string localfile = dlg.FileName;
-                        string fileonDevice = Path.GetFileName(dlg.FileName);
-
-                        string outmessage = string.Empty;
-                        DisplayStatus finalstatus = DisplayStatus.Success;
-
-                        try
-                        {
-                            dxmComms.PersistentComms = true;
-                            _lastScriptFile = dlg.FileName;
-                            SetupDeterminateProgBar();
-                            var rsp = await Task.Run(() => {
-                                return _mainDevice.FileUpload(dlg.FileName, fileonDevice, String.Empty, true, true, DXM.Device.FileTarget.Script, token, droneCheckCallback: IntProgBarUpdater);
-                            });
-                            CleanupDeterminateProgBar();
-                            if (rsp == DXM.Device.FileSystemResult.Success)
-                            {
-                                outmessage = "Upload script file success.";
-                                finalstatus = DisplayStatus.Success;
-                                var filext = Path.GetExtension(fileonDevice).ToUpper();
-                                // Only .py and .esb uploads ask about a reset. .sb uploads go
-                                // straight to the listing refresh.
-                                if (filext == ".PY" || filext == ".ESB")
-                                {
-                                    promptScriptReboot = await PromptForFWReset();
-                                    System.Diagnostics.Trace.WriteLine($"promptScriptReboot {promptScriptReboot}");
-                                }
-                                await ScriptFileRefresh();
-                                foreach (var item in ScriptFileListing)
-                                {
-                                    System.Diagnostics.Trace.WriteLine($"Item in listing {item}");
-                                }
-                            }
-                            else if (rsp == DXM.Device.FileSystemResult.Empty)
-                            {
-                                outmessage = "Failure: Selected script file is empty.";
-                            }
-                            else if (rsp == DXM.Device.FileSystemResult.Locked)
-                            {
-                                outmessage = "Device locked.";
-                            }
-                            else
-                            {
-                                outmessage = "Upload script file failure.";
-                                SendSentryEvent("Failed to upload script file", new Dictionary<string, string> { { "ExcDetails", "Minor error uploading Scripting file to device." } });
-                            }
-
-
-                        }
-                        catch (Exception exc)
-                        {
-                            SendSentryException(exc, new Dictionary<string, string> { { "ExcDetails", "Major error uploading Scripting file to device." } });
-                            outmessage = "Settings - Upload script file. Exception occured: " + exc.Message.ToString();
-                        }
-
-                        _AppwideTokenSource.Dispose();
-                        AddToAppWatcher(outmessage, finalstatus, AppwatcherDisplay.ShowOnMain);
-                        dxmComms.PersistentComms = false;
-                    }
-                }
-            }
-
-            UploadingFW = false;
-            ScriptUploadButtonText = "Upload file";
-        }
-
         public bool ScriptFileSelectEnabled { get { return _scriptFileSelectEnabled; } set { _scriptFileSelectEnabled = value; NotifyPropertyChanged("ScriptFileSelectEnabled"); } }
 
         public string ScriptUploadButtonText { get { return _scriptUploadButtonText; } set { _scriptUploadButtonText = value; NotifyPropertyChanged("ScriptUploadButtonText"); } }
@@ -320,7 +197,7 @@ namespace DXMTool.ViewModels
             try
             {
                 List<string> directoryList = new List<string>();
-                await Task.Run(() => { return _mainDevice.DroneCheck(DXM.Device.DroneCheckModes.FileList, out directoryList, token, droneCheckCallback: IntProgBarUpdater); });
+                await Task.Run(() => { return _mainDevice.DirectoryListing(out directoryList, token, IntProgBarUpdater); });
                 // The list is cleared only after the read returns, so an exception keeps the
                 // previous listing.
                 ScriptFileListing.Clear();
@@ -452,7 +329,7 @@ namespace DXMTool.ViewModels
             Version minDeviceFW_0 = new Version("0.4.5");
             // Paths that never reach FirmwareUpload keep this default, so the summary at the end
             // reports them through the RequestCancelled case.
-            Tuple<DXM.Device.FileSystemResult, bool> result = new Tuple<DXM.Device.FileSystemResult, bool>(DXM.Device.FileSystemResult.RequestCancelled, false);
+            Tuple<DXM.Device.FileSystemResult, bool> result = new Tuple<DXM.Device.FileSystemResult, bool>(DXM.Device.FileSystemResult.Cancelled, false);
             // The upload needs an uncancelled token, a successful version read (Item5) and a
             // device version above 0.4.5. Anything else falls to the branches below.
             if (!token.IsCancellationRequested && DeviceVersionInfo.Item5 == true && (DeviceVersionInfo.Item3 > minDeviceFW_1 || DeviceVersionInfo.Item3 > minDeviceFW_0))
@@ -576,20 +453,19 @@ namespace DXMTool.ViewModels
                         outstring = "Device updated.";
                         dispStatus = DisplayStatus.Success;
                         break;
-                    case DXM.Device.FileSystemResult.Locked:
+                    case DXM.Device.FileSystemResult.FailDeviceLocked:
                         outstring = "Device is Locked.";
                         dispStatus = DisplayStatus.Error;
                         break;
-                    case DXM.Device.FileSystemResult.DeviceError:
-                    case DXM.Device.FileSystemResult.Abort:
+                    case DXM.Device.FileSystemResult.FailFileTransfer:
                         outstring = "Hex file upload failure.";
                         dispStatus = DisplayStatus.Error;
                         break;
-                    case DXM.Device.FileSystemResult.SaveLocalError:
+                    case DXM.Device.FileSystemResult.FailLocalFileSave:
                         outstring = "Hex file upload failure. Unable to access local save space.";
                         dispStatus = DisplayStatus.Error;
                         break;
-                    case DXM.Device.FileSystemResult.RequestCancelled:
+                    case DXM.Device.FileSystemResult.Cancelled:
                         // The file on the device is closed before a cancelled upload is reported.
                         _mainDevice.FileClose();
                         outstring = "Operation cancelled";
@@ -683,7 +559,7 @@ namespace DXMTool.ViewModels
                             string outmessage = string.Empty;
                             DisplayStatus finalstatus = DisplayStatus.Error;
                             // Holds Locked until GenericFileUpload returns a result.
-                            var result = DXM.Device.FileSystemResult.Locked;
+                            var result = DXM.Device.FileSystemResult.FailDeviceLocked;
                             try
                             {
                                 dxmComms.PersistentComms = true;
@@ -702,11 +578,11 @@ namespace DXMTool.ViewModels
                                     finalstatus = DisplayStatus.Success;
 
                                 }
-                                else if (result == DXM.Device.FileSystemResult.Empty)
+                                else if (result == DXM.Device.FileSystemResult.FailInvalidFileLength)
                                 {
                                     outmessage = "Failure: Selected bootloader file is empty.";
                                 }
-                                else if (result == DXM.Device.FileSystemResult.Locked)
+                                else if (result == DXM.Device.FileSystemResult.FailDeviceLocked)
                                 {
                                     outmessage = "Device locked.";
                                 }

@@ -8,9 +8,8 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using DXM;
 using static DXM.Device;
-using DX80_MH.Radio;
+using static DX80_MH.Radio;
 using Microsoft.Win32;
-using DXMComms;
 using Protocols;
 using Sentry;
 using DXMXML;
@@ -78,11 +77,11 @@ namespace DXMTool.ViewModels
                             _lastSbFile = finalsavefile;
                             stat = DisplayStatus.Success;
                             break;
-                        case (FileSystemResult.DeviceLocked):
+                        case (FileSystemResult.FailDeviceLocked):
                             message = "Save script file failure. Device is Locked.";
                             stat = DisplayStatus.Error;
                             break;
-                        case (FileSystemResult.PathNotFound):
+                        case (FileSystemResult.FailLocalFileSave):
                             message = "Save script file failure. Unable to access local save space.";
                             stat = DisplayStatus.Error;
                             break;
@@ -128,7 +127,7 @@ namespace DXMTool.ViewModels
                 {
                     AddToAppWatcher("Delete script basic file success.", DisplayStatus.Success, AppwatcherDisplay.ShowOnMain);
                 }
-                else if (x == FileSystemResult.DeviceLocked)
+                else if (x == FileSystemResult.FailDeviceLocked)
                 {
                     AddToAppWatcher("Fail. Device is locked.", DisplayStatus.Error, AppwatcherDisplay.ShowOnMain);
                 }
@@ -205,7 +204,7 @@ namespace DXMTool.ViewModels
             var stat = DisplayStatus.Error;
 
             /* Upload script-file to controller device */
-            FileSystemResult x = FileSystemResult.DeviceLocked;
+            FileSystemResult x = FileSystemResult.FailDeviceLocked;
 
             try
             {
@@ -230,15 +229,15 @@ namespace DXMTool.ViewModels
                     stat = DisplayStatus.Success;
                     refreshneeded = true;
                 }
-                else if (x == FileSystemResult.FileEmpty)
+                else if (x == FileSystemResult.FailInvalidFileLength)
                 {
                     message = "Failure: Selected script file is empty.";
                 }
-                else if (x == FileSystemResult.DeviceLocked)
+                else if (x == FileSystemResult.FailDeviceLocked)
                 {
                     message = "Failure: Device is locked.";
                 }
-                else if (x == FileSystemResult.NoMemory)
+                else if (x == FileSystemResult.FailScriptLimit)
                 {
                     message = "Failure: Script limit reached.";
                     MessageBox.Show("The connected DXM currently contains the maximum number of script files it can store.  Please delete a script file on the device before uploading.", "Script Limit Reached");
@@ -360,7 +359,20 @@ namespace DXMTool.ViewModels
             AllOutputsEnabled       = (1 << 4),
             AllInputsEnabled        = (1 << 5),
             DeviceIDPanelEnabled    = (1 << 6),
-            DeviceRestoreEnabled    = (1 << 7)
+            DeviceRestoreEnabled    = (1 << 7),
+            // Panel groups the I/O board operations lock while they run (a mask with a bit cleared
+            // keeps that group locked, and ~None sets every bit to unlock them all again).
+            AliasContents           = (1 << 8),
+            AliasRegisters          = (1 << 9),
+            BoardType               = (1 << 10),
+            Parameters              = (1 << 11),
+            IOPoints                = (1 << 12),
+            IOPulses                = (1 << 13),
+            Properties              = (1 << 14),
+            Reset                   = (1 << 15),
+            Outputs                 = (1 << 16),
+            Disable                 = (1 << 17),
+            All                     = (1 << 18) - 1
         }
 
         /// <summary>

@@ -481,7 +481,7 @@ namespace DXMTool.ViewModels
         /// </summary>
         public virtual void SetAsSelectedDeviceModel(bool firstSelection = false)
         {
-            ConfigFile.CurrentDeviceType = FirmwareNotification.DXMPrefix.DMS;
+            ConfigFile.CurrentDeviceType = FirmwareNotification.DXMPrefix.Unknown;
         }
 
         #endregion Interactions with MainWindow

@@ -1,3 +1,4 @@
+using CommsLibNetX;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -7,9 +8,9 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Bootloader;
-using Comms;
+using static CommsLibNetX.Comms;
 using DXMXML;
-using DXMXML.FirmwareNotification;
+using static DXMXML.FirmwareNotification;
 using EnumsNET;
 using IntelHex;
 using Protocols;
@@ -134,21 +135,21 @@ namespace DXMTool.ViewModels
                     case DXMSubtypeOption.DXMR50_LB_2PA_PI:
                     case DXMSubtypeOption.DXMR50_LB_2PA_2P:
                     case DXMSubtypeOption.DXMR50_LORRIRIA:
-                        return DXMPrefix.DX80AntennaCompatible_1P;
+                        return DXMPrefix.DXMR50;
                     case DXMSubtypeOption.DXMR50_LB_MPA_PU:
                     case DXMSubtypeOption.DXMR50_LB_MPA_PI:
                     case DXMSubtypeOption.DXMR50_LB_MPA_2P:
-                        return DXMPrefix.DX80AntennaCompatible_M;
+                        return DXMPrefix.DXMR50_1M;
                     case DXMSubtypeOption.DXMR50_LB_2M_PU:
                     case DXMSubtypeOption.DXMR50_LB_2M_PI:
                     case DXMSubtypeOption.DXMR50_LB_2M_2P:
-                        return DXMPrefix.DX80AntennaCompatible_2M;
+                        return DXMPrefix.DXMR50_2M;
                 }
 
             }
 
-            // Unmapped subtypes and None return currentType, or DXMPrefix.None when none is given.
-            return currentType ?? DXMPrefix.None;
+            // Unmapped subtypes and None return currentType, or DXMPrefix.Unknown when none is given.
+            return currentType ?? DXMPrefix.Unknown;
         }
 
         public string ApplicationStateHeaderText
@@ -341,7 +342,7 @@ namespace DXMTool.ViewModels
                 //Parse the data returned to be sure it all matches what we expected.
                 if ((txSlaveMessages != null) && (txSlaveMessages.Count >= 1))
                 {
-                    if ((txSlaveMessages[0].TXStatus == Errors.SuccessNoError) && (txSlaveMessages[0].RXStatus == Errors.SuccessNoError))
+                    if ((txSlaveMessages[0].TXStatus == Errors.Success) && (txSlaveMessages[0].RXStatus == Errors.Success))
                     {
                         // The signature is the first four reply bytes read as an Int32 in host
                         // byte order. A reply shorter than four bytes throws here.
@@ -387,7 +388,7 @@ namespace DXMTool.ViewModels
             if ((txSlaveMessages != null) && (txSlaveMessages.Count >= 1))
             {
                 // Success is judged on the receive status only.
-                if (txSlaveMessages[0].RXStatus == Errors.SuccessNoError)
+                if (txSlaveMessages[0].RXStatus == Errors.Success)
                 {
                     success = true;
                 }
@@ -503,7 +504,7 @@ namespace DXMTool.ViewModels
 
                 if (status)
                 {
-                    dxmComms.TimeoutPolicy = TimeoutPolicy.Normal;
+                    dxmComms.TimeoutPolicy = TimeoutPolicy.None;
                     success = BannerBus_UniversalWrite(eeprom, ExtendedBannerBus.Command.BlFwWrite, Convert.ToUInt16(CurrentBootloaderDefinition.MinFWAddress));  
 
                     //bonus double-check that we wrote what we think we just did.
@@ -611,7 +612,7 @@ namespace DXMTool.ViewModels
             {
                 //if there's errors it probably doesn't hose the write.
 
-                var lowSpeedErrors = from message in txSlaveMessages where ((message.TXStatus != Errors.SuccessNoError) || (message.RXStatus != Errors.SuccessNoError) || ((message as ExtendedBannerBus).RXDataLength != Convert.ToUInt16(1)))
+                var lowSpeedErrors = from message in txSlaveMessages where ((message.TXStatus != Errors.Success) || (message.RXStatus != Errors.Success) || ((message as ExtendedBannerBus).RXDataLength != Convert.ToUInt16(1)))
                                      select message;
                 if (lowSpeedErrors.ToArray().Length == 0)
                 {
@@ -673,7 +674,7 @@ namespace DXMTool.ViewModels
             {
                 // Each read reply must be exactly Blocksize + 2 bytes. One bad reply makes the
                 // whole result an empty list, never a partial one.
-                var lowSpeedErrors = from message in txSlaveMessages where ((message.TXStatus != Errors.SuccessNoError) || (message.RXStatus != Errors.SuccessNoError) || ((message as ExtendedBannerBus).RXDataLength != Convert.ToUInt16(CurrentBootloaderDefinition.Blocksize + 2)))
+                var lowSpeedErrors = from message in txSlaveMessages where ((message.TXStatus != Errors.Success) || (message.RXStatus != Errors.Success) || ((message as ExtendedBannerBus).RXDataLength != Convert.ToUInt16(CurrentBootloaderDefinition.Blocksize + 2)))
                                      select message;
                 if (lowSpeedErrors.ToArray().Length == 0)
                 {

@@ -1,14 +1,6 @@
-using DevExpress.Mvvm.ModuleInjection.Native;
-using DXMComms;
-using DXMComms.Common;
-using DXMComms.com;
-using DXMComms.Packets.Settings;
-using DXMTool.Config;
 using DXMXML;
-using DXMXML.RegisterFile;
-using DXMXML.UserFile;
+using static DXMXML.RegisterFile;
 using IntelHex;
-using LowLevelTestHarness;
 using Microsoft.Win32;
 using Sentry;
 using System;

@@ -1,15 +1,9 @@
-using DevExpress.Utils;
-using DXMComms;
-using DXMXML.ModbusTCP;
+using static DXMXML.ModbusTCP;
 using DXMXML;
 using System.Threading;
 using System.Windows;
 using System.Windows.Input;
-using static DXMXML.DXMCommsObjects;
-using Enums.NET;
-using DevExpress.Xpf.Core.Serialization.Xpo;
-using DXMTool.ValidationRules;
-using Banner.BootLoaderLibrary;
+using EnumsNET;
 
 namespace DXMTool.ViewModels
 {

@@ -1,4 +1,4 @@
-using DXM.Device;
+using static DXM.Device;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -10,13 +10,9 @@ using System.IO.Ports;
 using System.Windows.Threading;
 using System.Threading.Tasks;
 using System.Windows.Controls;
-using DXMTool.Views;
 using Microsoft.Win32;
-using DX80MH.Device;
 using DXM;
-using DXMTool.Enums;
 using CommsLibNetX;
-using Banner.BootLoaderLibrary;
 using System.Reflection;
 using System.IO;
 
@@ -395,15 +391,15 @@ namespace DXMTool.ViewModels
                         watchermessage = "Save schedule update file success.";
                         watchstatus = DisplayStatus.Success;
                         break;
-                    case FileSystemResult.DeviceLocked:
+                    case FileSystemResult.FailDeviceLocked:
                         watchermessage = "Save schedule update file failure. Device is Locked.";
                         watchstatus = DisplayStatus.Error;
                         break;
-                    case FileSystemResult.LocalInaccessible:
+                    case FileSystemResult.FailLocalFileSave:
                         watchermessage = "Save schedule update file failure. Unable to access local save space.";
                         watchstatus = DisplayStatus.Error;
                         break;
-                    case FileSystemResult.Abort:
+                    case FileSystemResult.Cancelled:
                         // Abort is the only result that calls FileClose before reporting.
                         _mainDevice.FileClose();
                         watchermessage = "Operation cancelled";
@@ -477,18 +473,18 @@ namespace DXMTool.ViewModels
                         }
 
                         break;
-                    case FileSystemResult.DeviceLocked:
+                    case FileSystemResult.FailDeviceLocked:
                         watchermessage = "Upload schedule update failure. Device is Locked.";
                         watchstatus = DisplayStatus.Error;
                         break;
                     // InvalidFile from the upload is reported with its own message, separate from
                     // the default failure.
-                    case FileSystemResult.InvalidFile:
+                    case FileSystemResult.FailLocalFileOpen:
                         watchermessage = "Upload schedule update failure. Unable to access local save space.";
                         watchstatus = DisplayStatus.Error;
                         break;
                     // Abort is the only result that calls FileClose before reporting.
-                    case FileSystemResult.Abort:
+                    case FileSystemResult.Cancelled:
                         _mainDevice.FileClose();
                         watchermessage = "Operation cancelled";
                         watchstatus = DisplayStatus.Error;

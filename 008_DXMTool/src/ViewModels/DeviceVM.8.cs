@@ -322,6 +322,42 @@ namespace DXMTool.ViewModels
 
 
         /// <summary>
+        /// Sets up the Settings - Administration commands, and the RS-485 and single-wire links
+        /// with their consoles. The two links are static and shared by every DeviceVM, so they are
+        /// made once. The password command disables the password view while it runs.
+        /// </summary>
+        private void SetupSettingsAdministration()
+        {
+            SendLCDPasswordCommand = new AsyncDeviceCommand(SendLCDPasswordDelegate);
+            BlankLCDPasswordCommand = new AsyncDeviceCommand(BlankLCDPasswordDelegate);
+            GetDeviceFilesystemLockCommand = new AsyncDeviceCommand(GetDeviceLockStatusDelegate);
+            DevicePasswordChangeCommand = new AsyncDeviceChangeAdminPassCommands(BlankAdminPass, ChangeAdminPass, SetAdminPass,
+                GetDeviceLockStatusDelegate, SetupIOBoardCommon, InitiateNormalSetup);
+            SendFactoryResetCommand = new ActionCommand(SendFactoryReset);
+            ReformatSDCardCommand = new AsyncDeviceCommand(ReformatSDCardDelegate);
+
+            // A console subscribes by setting the listener port again, which reopens the listener.
+            if (rs485Comms == null)
+            {
+                rs485Comms = new CommsLibNetX.Comms() { Connection = CommsLibNetX.Comms.ConnectionType.Serial };
+                LaunchRS485ConsoleCommand = new SerialWatcherCommand(rs485Comms.SendListenerTraffic, () => rs485Comms.SerialListenerPort = rs485Comms.SerialListenerPort,
+                    rs485Comms.CloseSerialListener, rs485Comms) { TheSource = rs485Comms.CommsBuffer };
+            }
+            if (singleWireComms == null)
+            {
+                singleWireComms = new CommsLibNetX.Comms() { Connection = CommsLibNetX.Comms.ConnectionType.Serial };
+                LaunchSingleWireConsoleCommand = new SerialWatcherCommand(singleWireComms.SendListenerTraffic, () => singleWireComms.SerialListenerPort = singleWireComms.SerialListenerPort,
+                    singleWireComms.CloseSerialListener, singleWireComms) { TheSource = singleWireComms.CommsBuffer };
+            }
+            RebootWithBypassUsingRS485Command = new ActionCommand(RebootWithBypassUsingRS485);
+            GetIPUsingRS485Command = new ActionCommand(GetIPUsingRS485);
+            RebootWithBypassUsingSingleWireCommand = new ActionCommand(RebootWithBypassUsingSingleWire);
+            GetIPUsingSingleWireCommand = new ActionCommand(GetIPUsingSingleWire);
+
+            ResetAdminForm();
+        }
+
+        /// <summary>
         /// Clears the fields before removing their errors. Setting PasswordAction to Set re-enables
         /// the password fields.
         /// </summary>
@@ -368,13 +404,6 @@ namespace DXMTool.ViewModels
             RemoveError("VerifyPassNew", EmptyPass);
             RemoveError("AdminPass", EmptyPass);
             RemoveError("AdminPass", EmptyPass);
-        }
-
-        enum PassValidation
-        {
-            Set,
-            Change,
-            Blank,
         }
 
         /// <summary>
@@ -665,7 +694,7 @@ namespace DXMTool.ViewModels
                 DXM.Device.FileSystemResult res = await Task.Run(() => _mainDevice.ReformatSDCard(token, IntProgBarUpdater));
                 switch (res)
                 {
-                    case DXM.Device.FileSystemResult.Canceled:
+                    case DXM.Device.FileSystemResult.Cancelled:
                         final = "Operation cancelled";
                         break;
                     case DXM.Device.FileSystemResult.Success:
@@ -673,10 +702,10 @@ namespace DXMTool.ViewModels
                         finalstatus = DisplayStatus.Success;
                         goodtoreboot = true;
                         break;
-                    case DXM.Device.FileSystemResult.Unsupported:
+                    case DXM.Device.FileSystemResult.FailUnsupported:
                         final = "Reformat command unsupported";
                         break;
-                     case DXM.Device.FileSystemResult.Locked:
+                     case DXM.Device.FileSystemResult.FailDeviceLocked:
                         final = "Fail, filesystem locked";
                         break;
                     default:

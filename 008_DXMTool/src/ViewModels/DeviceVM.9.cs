@@ -1,8 +1,5 @@
-using Comms;
+using static CommsLibNetX.Comms;
 using DXM;
-using DXM.Models;
-using DXMComms;
-using DXMTool.Models;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
@@ -13,20 +10,14 @@ using System.Threading.Tasks;
 using System;
 using System.Net.NetworkInformation;
 using static DXM.Device;
-using static DXMXML.CANbusFile;
-using static DXMXML.VirtualSwitchesFile;
-using static Tools.Bootloader.CapsuleHelper;
 using static DXMXML.ExternalCommsFile;
 using static DXMXML.HTTPPush;
 using System.Net.Http;
 
-using Banner.Interfaces;
-using Banner.BootLoaderLibrary;
 using Microsoft.Win32;
 using System.Net.Http.Headers;
 using System.Net.Sockets;
 using System.Reflection;
-using DXMXML.ExternalWirelessFile.MessageParserDefinitions;
 using System.Windows;
 
 
@@ -677,7 +668,7 @@ namespace DXMTool.ViewModels
 
                         // Only UnsupportedFeature is reported here. Missing files, failed writes
                         // and exceptions are already reported inside GenericFileUpload.
-                        if (fileUploadResult == DXM.Device.FileSystemResult.UnsupportedFeature)
+                        if (fileUploadResult == DXM.Device.FileSystemResult.FailUnsupported)
                             MessageBox.Show("Failed to send " + (string)fileType + " file. The " + 
                                 "connected DXM's firmware may not support HTTPS certificates.");
                     }
@@ -686,6 +677,11 @@ namespace DXMTool.ViewModels
         }
 
         public ICommand CheckForCertificatesCommand { get; private set; }
+
+        /// <summary>
+        /// Directory on the device that holds the certificate files (cert.pem, privkey.pem, rootCA.pem).
+        /// </summary>
+        private const string CONNECT_CERT_DIRECTORY_NAME = "iot/certs";
 
         private async void CheckForCertificates()
         {
@@ -706,7 +702,7 @@ namespace DXMTool.ViewModels
                     {
                         var token = _AppwideTokenSource.Token;
                         var directoryList = new List<FileSystemEntry>();
-                        var result = await Task.Run(() => { return _mainDevice.ReadAllDirectory(CONNECT_CERT_DIRECTORY_NAME, directoryList, token); });
+                        var result = await Task.Run(() => { return _mainDevice.DirectoryListingVerbose(out directoryList, CONNECT_CERT_DIRECTORY_NAME, token); });
 
                         if (result == DXM.Device.FileSystemResult.Success)
                         {
@@ -763,7 +759,7 @@ namespace DXMTool.ViewModels
             {
                 MessageBox.Show("File not found.  File unchanged.",
                     "File not found");
-                return DXM.Device.FileSystemResult.IOError;
+                return DXM.Device.FileSystemResult.FailLocalFileOpen;
             }
             else
             {
@@ -774,11 +770,8 @@ namespace DXMTool.ViewModels
                     SetupDeterminateProgBar();
                     AddToAppWatcher("Settings - Send MQTT certificate file.", DisplayStatus.Info, AppwatcherDisplay.ShowOnMain);
 
-                    // The file is read on the calling thread, before the device write moves to a
-                    // worker thread.
-                    var cloudCertFileContexts = _mainDevice.GetFileContentsFromDisk(fileName);
-
-                    var result = await Task.Run(() => { return _mainDevice.WriteFile(destinationFileName, cloudCertFileContexts, token); });
+                    // destinationFileName is a file in CONNECT_CERT_DIRECTORY_NAME.
+                    var result = await Task.Run(() => { return _mainDevice.GenericFileUpload(fileName, Path.GetFileName(destinationFileName), CONNECT_CERT_DIRECTORY_NAME + "/", token, IntProgBarUpdater); });
 
                     // A successful write still counts as a failure if cancellation was requested
                     // during it.
@@ -826,7 +819,7 @@ namespace DXMTool.ViewModels
                 }
 
                 // Both exception paths end here, so callers always get IOError after an exception.
-                return DXM.Device.FileSystemResult.IOError;
+                return DXM.Device.FileSystemResult.FailFileTransfer;
             }
         }
         #endregion

@@ -1,29 +1,15 @@
-using ASyncTCP;
 using Bootloader;
-using Banner.BootLoaderLibrary;
 using CommsLibNetX;
 using DevExpress.Xpf.Core;
-using DX;
-using DX.Enums;
-using DX22;
-using DX80_MH.Radio;
+using static DX80_MH.Radio;
 using DXM;
-using DXM.Enums;
-using DXMComms;
-using DXMComms.TCPPackets;
 using DXMTool.CustomControlViewModels;
-using DXMTool.DXMXMLConversion;
-using DXMTool.Messaging;
-using ErrorLogging;
-using Helpers;
 using IntelHex;
-using Lantroniks.NetLinX;
 using LiquidXmlObjects.NGGatewayConfigSchema;
-using NetLinxICSP;
 using DXMXML;
-using Enums.NET;
+using EnumsNET;
 using Xceed.Wpf.Toolkit;
-using DXMXML.ModbusTCP;
+using static DXMXML.ModbusTCP;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -575,19 +561,8 @@ namespace DXMTool.ViewModels
                 MathRuleSelectedIndex = newSelection;
             }
         }
-        /// <summary>
-        /// Plain auto-property. Assigning it raises no property-change notification, unlike the
-        /// threshold, copy and math indices.
-        /// </summary>
-        public int ControlRuleSelectedIndex { get; set; }
-
         // End of Math Logic Ops
 
-        public int TrendRuleSelectedIndex { get; set; }
-        public int TrackerRuleSelectedIndex { get; set; }
-        public int DecoderRuleSelectedIndex { get; set; }
-        public int DelayRuleSelectedIndex { get; set; }
-        public int ScalerRuleSelectedIndex { get; set; }
         #endregion
 
 
@@ -671,7 +646,7 @@ namespace DXMTool.ViewModels
         /// <summary>
         /// Static. One comms interface is used for bootloading, whichever DeviceVM set it.
         /// </summary>
-        public static x86UCT.CommsInterface bootloaderCommsInterface = null;
+        public static CommsLibNetX.Comms bootloaderCommsInterface = null;
 
         // migrating to new way of doing things
         protected System.Collections.Generic.List<DXMXML.LocalRegisterPresenter> regsInUseChanged = null;
@@ -721,8 +696,8 @@ namespace DXMTool.ViewModels
         /// <summary>
         /// Static. Every DeviceVM shares one RS-485 and one single-wire Comms object.
         /// </summary>
-        internal static DXMComms.Comms rs485Comms = null;
-        internal static DXMComms.Comms singleWireComms = null;
+        internal static CommsLibNetX.Comms rs485Comms = null;
+        internal static CommsLibNetX.Comms singleWireComms = null;
 
         private string _CloudUsername;
         private string _CloudPass;

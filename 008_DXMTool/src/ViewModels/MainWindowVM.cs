@@ -1,6 +1,4 @@
-using Comms;
 using DX80;
-using DXMComms;
 using DXMTool.CustomControlViews;
 using DXMTool.CustomControlViewModels;
 using DXMXML;
@@ -22,7 +20,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Net.Http;
 using protocols = Protocols;
-using x86UCT;
 using System.Xml;
 
 namespace DXMTool.ViewModels
@@ -263,6 +260,54 @@ namespace DXMTool.ViewModels
         #region Constructor/Destructor
 
         /// <summary>
+        /// Builds the configuration file, one device view model per model (keyed by its model name,
+        /// which PrelimDeviceModel selects), the start page as default and current view model, and
+        /// the window's commands.
+        /// </summary>
+        public MainWindowVM()
+        {
+            ConfigFile = new MainFile();
+            GUISetup();
+            AsyncDeviceCommand.CancellationAction = CancelCurrentCommsOperation;
+
+            foreach (DeviceVM vm in new DeviceVM[] { new DXM100VM(), new DXM1000VM(), new DXM100A1VM(), new DXM1200VM(), new DXM1200B2VM(),
+                new DXM1200X2VM(), new DXM150VM(), new DXM1500VM(), new DXM700VM(), new DXMR1108KVM(), new DXMR50VM(), new DXMR904KVM(),
+                new DXMR904MVM(), new DXMR90xVM(), new R70ERVM() })
+            {
+                TabControlDeviceVMs[vm.DeviceModelName] = vm;
+            }
+            TabControlDefaultVM = new DXMR50OnOrOfflineVM();
+            CurrentDeviceVM = TabControlDefaultVM;
+            DeviceModel = "Please Select";
+            PrelimDeviceModel = "Please Select";
+            SetupRegPanel();
+
+            UploadBootFileCommand = new AsyncDeviceCommand(UploadBootFileFunc);
+            ConfigureUDPWatcherCommand = new UdpWatcher(dxmComms)
+            {
+                ConnectOver = LaunchListenerSetupWindow.Medium.IP,
+                CommsBuffer = dxmComms.UDPBuffer,
+                Filter = FilterUDPControlMessages
+            };
+            TrafficWatcherCommand = new WatcherCommand() { WatcherTitle = "Traffic", TheSource = dxmComms.CommsBuffer };
+            AppWatcherCommand = new WatcherCommand() { WatcherTitle = "Application log", TheSource = ApplicationLog };
+            RebootCommand = new AsyncDeviceCommand(RebootFunc);
+            DisconnectCMD = new ActionCommand(DisconnectCMDImpl);
+            ReturnToModelSelectionCMD = new ActionCommand(ReturnToModelSelection);
+            NewFileCommand = new ActionCommand(NewFileAction);
+            OpenFileCommand = new ActionCommand(OpenFileAction);
+            SaveCommand = new ActionCommand(SaveAction);
+            SaveAsCommand = new ActionCommand(SaveAndAddFileNameAction);
+            ExitCommand = new ActionCommand(ExitAction);
+            EditRegisterSelectionChangedCommand = new ActionCommand(EditRegisterSelectionChanged);
+            ModifyMultipleRangeChangedCommand = new ActionCommand(ModifyMultipleRangeChanged);
+            LaunchHelpFileCommand = new ActionCommand(LaunchHelpFile);
+            OpenUpdateWindowCommand = new ActionCommand(OpenUpdateWindow);
+            Window_LoadedCommand = new ActionCommand(Window_Loaded);
+            Window_ClosingCommand = new ActionCommand(Window_Closing);
+        }
+
+        /// <summary>
         /// Disposes of this object.
         /// </summary>
         public void Dispose()
@@ -363,7 +408,7 @@ namespace DXMTool.ViewModels
                 {
                     // A separate device object is built from the current connection settings just
                     // to end the site survey.
-                    CommsInterface ci = new CommsInterface();
+                    CommsLibNetX.Comms ci = new CommsLibNetX.Comms();
                     ci.SerialPort = dxmComms.SerialPort;
                     ci.Address = DeviceIP;
                     ci.BaudRate = dxmComms.BaudRate;

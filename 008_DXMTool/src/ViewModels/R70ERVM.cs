@@ -1,7 +1,5 @@
 using System.Collections.Generic;
-using DX80_MH.Radio;
-using DXM.Models;
-using DXM.Models.interfaces;
+using static DX80_MH.Radio;
 using static DXMXML.FirmwareNotification;
 
 namespace DXMTool.ViewModels
@@ -36,7 +34,7 @@ namespace DXMTool.ViewModels
     {
       // Unlike the DXMR50, this model connects through the legacy DXM connection type at 115200
       // baud.
-      BaseVM.ConfigFile.CurrentDeviceType = DXMPrefix.R70HCB;
+      BaseVM.ConfigFile.CurrentDeviceType = DXMPrefix.R70ER;
 
       //Add SubTab register viewmodels based on current MainTab and the device's SubTabsWithRegisters list.
       SetUpRegisterCollections();
@@ -45,7 +43,7 @@ namespace DXMTool.ViewModels
         MainTabIndex = 1;//Communication tab first.
       }
       SupportedIOBoards = new List<MHRadioType>();
-      BaseVM.CurrentConnectionType = Comms.ConnectionType.LegacyDXM;
+      BaseVM.CurrentConnectionType = Comms.ConnectionType.TCP;
       BaseVM.VPNChecked = false;
       if (BaseVM.IPConnectionString == "0.0.0.0")
       {
