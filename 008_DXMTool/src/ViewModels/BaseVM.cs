@@ -4446,7 +4446,7 @@ namespace DXMTool.ViewModels
         {
             List<string> removedSettings = new List<string>();
             xmlDeviceModelName = string.Empty;
-            XMLSaveLoadResult openfile = ConfigFile.LoadXML(pathandfilename, ref xmlDeviceModelName, ref removedSettings, prog, IsScheduleUpdateFile, configDoc, configString, inputAbstractions, outputAbstractions, storageAbstractionCount);
+            XMLSaveLoadResult openfile = ConfigFile.LoadXML(pathandfilename, out xmlDeviceModelName, ref removedSettings, prog, IsScheduleUpdateFile, configDoc, configString, inputAbstractions, outputAbstractions, storageAbstractionCount);
             if (removedSettings.Count > 0)
             {
                 string messagePre = "The loaded configuration file contains settings which are no longer supported on any DXM model. These settings, which are listed below, will be automatically removed if this file is re-saved or sent to a connected DXM." + "\r\n\r\n";

@@ -194,7 +194,7 @@ namespace DXMTool.ViewModels
 				sendList = new List<ISynchronousComms>();
 
 				dXMProto.MessageFormat = CommsLibNetX.Comms.PacketFormat.ASCII;
-				dXMProto.TXCommand = (ushort)CommsLibNetX.Comms.Commands.Reboot;
+				dXMProto.TXCommand = (ushort)CommsLibNetX.DXMProtocol.Commands.Reboot;
 				sendList.Add(dXMProto);
 				dXMProto.Send(sendList);
 				string txstring = (dXMProto.TXStatus == CommsLibNetX.Comms.Errors.Success) ? "TXSuccess" : "TXFail";
@@ -255,7 +255,7 @@ namespace DXMTool.ViewModels
                 var SendList = new List<ISynchronousComms>();
 
                 proto.MessageFormat = CommsLibNetX.Comms.PacketFormat.ASCII;
-                proto.TXCommand = (ushort)CommsLibNetX.Comms.Commands.Reboot;
+                proto.TXCommand = (ushort)CommsLibNetX.DXMProtocol.Commands.Reboot;
                 SendList.Add(proto);
                 proto.Send(SendList);
                 long totaltime = sw.ElapsedMilliseconds;

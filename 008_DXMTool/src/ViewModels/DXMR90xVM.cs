@@ -300,7 +300,7 @@ namespace DXMTool.ViewModels
 
                 if (dXMProto.TXStatus == Comms.Errors.Success && dXMProto.RXStatus == Comms.Errors.Success)
                 {
-                    byte[] respData = dXMProto.RXMessage;
+                    byte[] respData = dXMProto.RXMessageBin.ToArray();
                 }
             }
             catch (Exception ex)

@@ -395,7 +395,7 @@ namespace DXMTool.ViewModels
             }
             // IONumber is shown plus one: IONumber 3 appears as point 4.
             finalupdate += (thepoint + 1).ToString();
-            BaseVM.AddToAppWatcher(finalupdate);
+            BaseVM.AddToAppWatcher(finalupdate, DisplayStatus.Info);
             BaseVM._AppwideTokenSource = new CancellationTokenSource();
             var token = BaseVM._AppwideTokenSource.Token;
             // Clears only the Disable flag from the current panel set.
@@ -551,7 +551,7 @@ namespace DXMTool.ViewModels
                 finalupdate = "Unable to read point";
             }
             finalupdate += (thepoint + 1).ToString();
-            BaseVM.AddToAppWatcher(finalupdate);
+            BaseVM.AddToAppWatcher(finalupdate, DisplayStatus.Info);
 
             BaseVM._AppwideTokenSource = new CancellationTokenSource();
             var token = BaseVM._AppwideTokenSource.Token;

@@ -384,7 +384,7 @@ namespace DXMTool.ViewModels
             AnnounceIOBoardPanelsEnabledOrDisabled(tcurrentlyenabled);
             ushort number_of_register = (ushort)NumberOfRemapRegisters;
             ushort start_register = 601;
-            var rvals = await Task.Run(() => ReadRemoteRegisterWrapper((start_register), number_of_register));
+            var rvals = await Task.Run(() => ReadRemoteRegisterWrapper((start_register), number_of_register, 200));
             // The read returns one more value than requested, and the first is skipped. For
             // example, with 8 alias registers, 9 values are expected and indices 1 to 8 are used.
             // Any other count, or null, leaves the registers unchanged and reports nothing.
@@ -407,7 +407,7 @@ namespace DXMTool.ViewModels
             // Alias register contents start at 101, matching the start used when reading them.
             ushort start_register = 101;
             var regstowrite = RemapRegisterValues.Select(x => (ushort)x.Register);
-            await Task.Run(() => WriteRemoteRegisterWrapper(start_register, regstowrite.ToList()));
+            await Task.Run(() => WriteRemoteRegisterWrapper(start_register, regstowrite.ToList(), 200));
             AnnounceIOBoardPanelsEnabledOrDisabled(~IOBoardEnabled.None);
         }
 
@@ -416,7 +416,7 @@ namespace DXMTool.ViewModels
             var tcurrentlyenabled = _CurrentlyEnabled & ~(IOBoardEnabled.AliasContents | IOBoardEnabled.BoardType);
             AnnounceIOBoardPanelsEnabledOrDisabled(tcurrentlyenabled);
             ushort number_of_register = (ushort)NumberOfRemapRegisters;
-            var rvals = await Task.Run(() => ReadRemoteRegisterWrapper(101, number_of_register));
+            var rvals = await Task.Run(() => ReadRemoteRegisterWrapper(101, number_of_register, 200));
             // Same layout as the alias register read: one leading value is skipped, and a count
             // other than NumberOfRemapRegisters + 1 updates nothing.
             if (rvals != null && rvals.Count == NumberOfRemapRegisters + 1)

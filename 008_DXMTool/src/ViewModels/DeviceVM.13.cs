@@ -153,12 +153,12 @@ public partial class DeviceVM : BaseVM
             // force selector to UI hidden so people don't change it until we are done.
             LogFileSelectorActive = false;
 
-            FolderPicker open = new FolderPicker();
+            OpenFolderDialog open = new OpenFolderDialog();
 
             if (open.ShowDialog() == true)
             {
                 // Only direct file entries are copied and subdirectories are skipped, so the save
-                // goes one level deep. With ResultPath C:\Logs and directory Testing, files land
+                // goes one level deep. With FolderName C:\Logs and directory Testing, files land
                 // in C:\Logs\Testing\Testing1.gz and so on. No progress bar is set up here because
                 // Directory mode sets one up around each file.
                 List<VerboseFilesystemPresenter> fileListCollection = new List<VerboseFilesystemPresenter>(
@@ -174,7 +174,7 @@ public partial class DeviceVM : BaseVM
                 // e.g. save to X:Y the directory MyData would end up in X:Y\MyData\...
                 var result = await DownloadAndSaveListOfFiles(
                     fileListCollection,
-                    Path.Combine(open.ResultPath, SelectedLogFile.Name),
+                    Path.Combine(open.FolderName, SelectedLogFile.Name),
                     FileDownloadType.Directory
                     );
 

@@ -268,7 +268,7 @@ namespace DXMTool.ViewModels
             set
             {
                 _currentBootloaderDefinition = value;
-                BaseVM.NotifyStaticPropertyChanged(); // this property is static, unlike others this must be written differently
+                BaseVM.NotifyStaticPropertyChanged("CurrentBootloaderDefinition"); // this property is static, unlike others this must be written differently
             }
         }
 
@@ -333,7 +333,7 @@ namespace DXMTool.ViewModels
                 var txMessage = new ExtendedBannerBus
                 {
                     TXAddress = ExtendedBannerBus.BootAddress,  //All boot commands are addressed by bootloader address
-                    TXCommandEnum = ExtendedBannerBus.Command.BlIdRead2, //most 'universal' signature read command.
+                    TXCommandEnum = (byte)ExtendedBannerBus.Commands.ReadChipID, //most 'universal' signature read command.
                 };
                 txSlaveMessages.Add(txMessage);
 
@@ -373,12 +373,12 @@ namespace DXMTool.ViewModels
 
             txSlaveMessages.Clear();
 
-            var txMessage = new GregBus
+            var txMessage = new GregBusProto(dxmComms)
             {
-                TXCommandEnum = GregBus.Command.ChangeMode,  //change modes
-                TXDataCode = GregBus.GregBusResetDataCode,  //Data code: 'reset'.
-                TXDataHigh = 0x01,         //Change mode to Bootloader Mode.
-                TXDataLow = 0x00,          //Low data byte should be zero.
+                CommandCode = (byte)GregBusProto.Commands.WriteConfig,  //change modes: the reset data code is a config item
+                DataCode = GregBusProto.GregBusResetDataCode,  //Data code: 'reset'.
+                Data1 = 0x01,         //Change mode to Bootloader Mode.
+                Data0 = 0x00,          //Low data byte should be zero.
             };
 
             txSlaveMessages.Add(txMessage);
@@ -504,15 +504,15 @@ namespace DXMTool.ViewModels
 
                 if (status)
                 {
-                    dxmComms.TimeoutPolicy = TimeoutPolicy.None;
-                    success = BannerBus_UniversalWrite(eeprom, ExtendedBannerBus.Command.BlFwWrite, Convert.ToUInt16(CurrentBootloaderDefinition.MinFWAddress));  
+                    dxmComms.HandleTimeouts = TimeoutPolicy.None;
+                    success = BannerBus_UniversalWrite(eeprom, ExtendedBannerBus.Commands.WriteAppMem, Convert.ToUInt16(CurrentBootloaderDefinition.MinFWAddress));  
 
                     //bonus double-check that we wrote what we think we just did.
                     if (success)
                     {
                         var remoteEeprom = BannerBus_UniversalRead((ushort)CurrentBootloaderDefinition.MinFWAddress, 
                                                                    (ushort)((CurrentBootloaderDefinition.MinFWAddress + fileSize) / CurrentBootloaderDefinition.Blocksize),
-                                                                   ExtendedBannerBus.Command.BlFwRead);
+                                                                   ExtendedBannerBus.Commands.ReadAppMem);
 
                         // Every written block is compared byte for byte with the read-back, and
                         // one mismatch marks the whole write failed. If the read-back came back
@@ -560,7 +560,7 @@ namespace DXMTool.ViewModels
             }
         }
 
-        private bool BannerBus_UniversalWrite(List<List<Byte>> buffer, ExtendedBannerBus.Command theCommand, UInt16 StartAddress)
+        private bool BannerBus_UniversalWrite(List<List<Byte>> buffer, ExtendedBannerBus.Commands theCommand, UInt16 StartAddress)
         {
             var txSlaveMessages = new List<ISynchronousComms>();
             bool success = false;
@@ -579,7 +579,7 @@ namespace DXMTool.ViewModels
                 var txMessage = new ExtendedBannerBus
                 {
                     TXAddress = ExtendedBannerBus.BootAddress,  //All boot commands are addressed by bootloader address
-                    TXCommandEnum = theCommand, //EEPROM Write
+                    TXCommandEnum = (byte)theCommand, //EEPROM Write
                     TXData = TXData,
                 };
                 // The address advances by one per chunk, not by Blocksize. Reaching 0xFFFF throws
@@ -626,7 +626,7 @@ namespace DXMTool.ViewModels
             return success;
         }
 
-        private List<List<Byte>> BannerBus_UniversalRead(ushort startblock, ushort endblock, ExtendedBannerBus.Command theCommand)
+        private List<List<Byte>> BannerBus_UniversalRead(ushort startblock, ushort endblock, ExtendedBannerBus.Commands theCommand)
         {
             var txSlaveMessages = new List<ISynchronousComms>();
             var eeprom = new List<List<Byte>>();
@@ -645,7 +645,7 @@ namespace DXMTool.ViewModels
                 var txMessage = new ExtendedBannerBus
                 {
                     TXAddress = ExtendedBannerBus.BootAddress,  //All boot commands are addressed by bootloader address
-                    TXCommandEnum = theCommand, //EEPROM read commands
+                    TXCommandEnum = (byte)theCommand, //EEPROM read commands
                     TXData = TXData,
                 };
 
