@@ -338,7 +338,7 @@ namespace DXMTool.ViewModels
             if (successfulprocedure && !typechanged)
             {
                 Dictionary<ushort, ushort> parameterstowrite = IOBoard.GetConfigurationData();
-                bool succcessfulread = await Task.Run(() => { return BaseVM.DX80_MHDevice.SendConfiguration(200, parameterstowrite, progress: BaseVM.IntProgBarUpdater, cancellationToken: token); });
+                bool succcessfulread = await Task.Run(() => { return BaseVM.DX80_MHDevice.SendConfiguration(200, parameterstowrite, progress: BaseVM.IntProgBarUpdater, ct: token); });
                 // Cancellation is checked after the send. A cancelled run reports failure even if
                 // the send returned true.
                 if (!BaseVM._AppwideTokenSource.IsCancellationRequested && succcessfulread)
@@ -437,7 +437,7 @@ namespace DXMTool.ViewModels
                 // Only the registers this point reports are requested, and the reply is applied to
                 // the point.
                 List<ushort> parameterstoread = new List<ushort>(pointtoread.RegistersToRead());
-                pointtoread.SetConfigurationData(await Task.Run(() => { return BaseVM.DX80_MHDevice.GetConfiguration(200, parameterstoread, progress: IntProgBarUpdater, cancellationToken: token); }));
+                pointtoread.SetConfigurationData(await Task.Run(() => { return BaseVM.DX80_MHDevice.GetConfiguration(200, parameterstoread, progress: IntProgBarUpdater, ct: token); }));
                 if (!BaseVM._AppwideTokenSource.IsCancellationRequested)
                 {
                     finalupdate = "Good read";
@@ -501,7 +501,7 @@ namespace DXMTool.ViewModels
                 IOBoard.GetAllIOPointsConfiguration();
                 // start and the high/low words go to the board as given. isuniversal chooses
                 // between the universal counter preset and the input counter preset.
-                bool succcessfulread = await Task.Run(() => { return BaseVM.DX80_MHDevice.SendPresetCounterValue(200, start, presetHigh, presetLow, isuniversal: isuniversal, cancellationToken: token); });
+                bool succcessfulread = await Task.Run(() => { return BaseVM.DX80_MHDevice.SendPresetCounterValue(200, start, presetHigh, presetLow, isUniversal: isuniversal, ct: token); });
                 if (!BaseVM._AppwideTokenSource.IsCancellationRequested && succcessfulread)
                 {
                     finalupdate = "Wrote preset counter";
@@ -596,7 +596,7 @@ namespace DXMTool.ViewModels
             {
                 // Only this point's registers are sent, not the whole board configuration.
                 Dictionary<ushort, ushort> parameterstowrite = pointtowrite.GetConfigurationData();
-                bool succcessfulread = await Task.Run(() => { return BaseVM.DX80_MHDevice.SendConfiguration(200, parameterstowrite, progress: BaseVM.IntProgBarUpdater, cancellationToken: token); });
+                bool succcessfulread = await Task.Run(() => { return BaseVM.DX80_MHDevice.SendConfiguration(200, parameterstowrite, progress: BaseVM.IntProgBarUpdater, ct: token); });
                 // Cancellation is checked after the send. A cancelled run reports failure even if
                 // the send returned true.
                 if (!BaseVM._AppwideTokenSource.IsCancellationRequested && succcessfulread)
