@@ -380,14 +380,14 @@ namespace DXMTool.ViewModels
             ConnectButtonText   = "Connect";
             
             CurrentConnectionType = Comms.ConnectionType.Serial;
-            IPConnectionString = Convert.ToString(dxmComms.Address);
+            IPConnectionString = dxmComms.IPAddress;
 
             AvailableCommPorts = SerialPort.GetPortNames().Distinct().ToList();
             if (AvailableCommPorts.Count != 0)
             {
-                if (AvailableCommPorts.Contains(dxmComms.SerialPort))
+                if (AvailableCommPorts.Contains(dxmComms.CommPort))
                 {
-                    CommPort = dxmComms.SerialPort;
+                    CommPort = dxmComms.CommPort;
                 }
                 else
                 {
@@ -436,8 +436,8 @@ namespace DXMTool.ViewModels
 
             //set retries = 1 in the case where we are trying to connect too fast
             //the retries will cause a 1 second delay and result in the device assuming the wrong baudrate
-            int prevRetries = dxmComms.CommandRetries;
-            dxmComms.CommandRetries = 1;
+            int prevRetries = dxmComms.Retries;
+            dxmComms.Retries = 1;
 
             var baudToTest = new List<uint>() { firstBaudToTest };
             var sortedBaudSet = DXMXML.SerialPortValues.BaudRates.ToImmutableSortedSet();
@@ -451,18 +451,18 @@ namespace DXMTool.ViewModels
 
             foreach (uint baud in baudToTest)
             {
-                dxmComms.BaudRate = baud;
+                dxmComms.BaudRate = (int)baud;
                 //test this baudrate
                 tRetval = await Task.Run(() => _mainDevice.GetSerialModelFirmwareVersionAndPN(ct));
 
                 //if this worked, return
                 if (tRetval.Item5)
                 {
-                    dxmComms.CommandRetries = prevRetries;
+                    dxmComms.Retries = prevRetries;
                     return tRetval;
                 }
             }
-            dxmComms.CommandRetries = prevRetries;
+            dxmComms.Retries = prevRetries;
             return tRetval;
         }
 
@@ -520,18 +520,18 @@ namespace DXMTool.ViewModels
                     ushort port = Port;
 
 
-                    if (currentConnection == ConnectionType.TCPOverVPN && dxmComms.Address.ToString() != "0.0.0.0")
+                    if (currentConnection == ConnectionType.TCPOverVPN && dxmComms.IPAddress != "0.0.0.0")
                     {
-                        dxmComms.Address = new IPAddress(0);
+                        dxmComms.IPAddress = "0.0.0.0";
                         dxmComms.Connection = currentConnection;
                     }
                     else
                     {
                         dxmComms.Connection = CurrentConnectionType;
                     }
-                    dxmComms.SerialPort = commPort;
-                    dxmComms.Address = devIP;
-                    dxmComms.Port = port;
+                    dxmComms.CommPort = commPort;
+                    dxmComms.IPAddress = devIP.ToString();
+                    dxmComms.IPPort = port;
                     // The controller on this link; the probes below and every device job use it.
                     _mainDevice = new DXM.Device(dxmComms);
 
@@ -564,19 +564,19 @@ namespace DXMTool.ViewModels
                             
                             if (dxmComms.Connection == ConnectionType.Serial)
                             {
-                                Settings.Default.LastCommPort = dxmComms.SerialPort;
-                                dxmComms.SerialListenerPort = dxmComms.SerialPort;
+                                Settings.Default.LastCommPort = dxmComms.CommPort;
+                                dxmComms.SerialListenerPort = dxmComms.CommPort;
                                 Settings.Default.LastConnection = Convert.ToString(dxmComms.Connection);
 
-                                ConfigureSerialWatcherCommand.WatcherTitle = $"All traffic on {dxmComms.SerialPort}";
-                                SerialConsoleDescription = $"View traffic on {dxmComms.SerialPort}";
+                                ConfigureSerialWatcherCommand.WatcherTitle = $"All traffic on {dxmComms.CommPort}";
+                                SerialConsoleDescription = $"View traffic on {dxmComms.CommPort}";
                                 ConfigureSerialWatcherCommand.ValidSerialConnection = true;
                             }
                             else if (dxmComms.Connection == ConnectionType.TCPOverVPN || dxmComms.Connection == ConnectionType.TCP)
                             { 
-                                Settings.Default.LastIPAddress = dxmComms.Address.ToString();
+                                Settings.Default.LastIPAddress = dxmComms.IPAddress;
                                 Settings.Default.LastConnection = Convert.ToString(dxmComms.Connection);
-                                Settings.Default.LastTCPPort = dxmComms.Port;
+                                Settings.Default.LastTCPPort = (ushort)dxmComms.IPPort;
                             }
                             Settings.Default.Save();
 
@@ -604,7 +604,7 @@ namespace DXMTool.ViewModels
                                 default:
                                     break;
                             }
-                            connectedStatus = "Connected " + (detectedDeviceModel != "Unknown" ? detectedDeviceModel + " " : "") + "at " + (dxmComms.Connection == ConnectionType.Serial ? dxmComms.SerialPort : dxmComms.Address.ToString() + ":" + dxmComms.Port.ToString());
+                            connectedStatus = "Connected " + (detectedDeviceModel != "Unknown" ? detectedDeviceModel + " " : "") + "at " + (dxmComms.Connection == ConnectionType.Serial ? dxmComms.CommPort : dxmComms.IPAddress + ":" + dxmComms.IPPort.ToString());
 
                             await Task.Run(() => DeviceVM.RetrieveDeviceNetworkInformation());
                             AsyncDeviceCommand.Connected = true;
@@ -648,7 +648,7 @@ namespace DXMTool.ViewModels
                         else
                         {
                             ConnectedString = "Not Connected";
-                            connectedStatus += $"Failed connect {(dxmComms.Connection == ConnectionType.Serial ? dxmComms.SerialPort : dxmComms.Address.ToString())}";
+                            connectedStatus += $"Failed connect {(dxmComms.Connection == ConnectionType.Serial ? dxmComms.CommPort : dxmComms.IPAddress)}";
                             AsyncDeviceCommand.Connected = false;
                             IsConnected = false;
                             goodConnect = DisplayStatus.Error;
@@ -666,7 +666,7 @@ namespace DXMTool.ViewModels
                     else
                     {
                         goodConnect = DisplayStatus.Success;
-                        connectedStatus = $"Connected {CurrentDeviceVM.DeviceModelName} at {(dxmComms.Connection == ConnectionType.Serial ? dxmComms.SerialPort : dxmComms.Address.ToString() + ":" + dxmComms.Port.ToString())}";
+                        connectedStatus = $"Connected {CurrentDeviceVM.DeviceModelName} at {(dxmComms.Connection == ConnectionType.Serial ? dxmComms.CommPort : dxmComms.IPAddress + ":" + dxmComms.IPPort.ToString())}";
                         AsyncDeviceCommand.Connected = true;
                         IsConnected = true;
                         ConnectedString = connectedStatus;
@@ -902,15 +902,15 @@ namespace DXMTool.ViewModels
                                         CommsLibNetX.Comms tmpComms = new CommsLibNetX.Comms()
                                         {
                                             Connection = ConnectionType.TCP,
-                                            Address = assignedBroadcastIP,
-                                            Port = Port
+                                            IPAddress = assignedBroadcastIP.ToString(),
+                                            IPPort = Port
                                         };
                                         var tmpDevice = new DXM.Device(tmpComms, 256, false);
                                         var devFWInfo = await Task.Run(() => tmpDevice.GetSerialModelFirmwareVersionAndPN(null));
                                         var tmpMAC = tmpDevice.GetMAC(null);
 
 
-                                        AddToAppWatcher($"DXM found via discovery broadcast at IP: {tmpComms.Address.ToString()}", DisplayStatus.Success, AppwatcherDisplay.ShowOnMain);
+                                        AddToAppWatcher($"DXM found via discovery broadcast at IP: {tmpComms.IPAddress}", DisplayStatus.Success, AppwatcherDisplay.ShowOnMain);
 
                                         DXMPrefix currDevice = DXMPrefix.Unknown;
                                         switch (devFWInfo.Item2)
@@ -1040,8 +1040,8 @@ namespace DXMTool.ViewModels
             if (e.Reply != null && e.Reply.Status == IPStatus.Success)
             {
                 tmpComms.Connection = ConnectionType.TCP;
-                tmpComms.Address = IPAddress.Parse(e.UserState.ToString());
-                tmpComms.Port = Port;
+                tmpComms.IPAddress = IPAddress.Parse(e.UserState.ToString()).ToString();
+                tmpComms.IPPort = Port;
                 Tuple<string, string, System.Version, string, bool> devFWInfo = new Tuple<string, string, System.Version, string, bool>("", "", new System.Version(), "", false);
 
                 try
@@ -1056,7 +1056,7 @@ namespace DXMTool.ViewModels
                 if (devFWInfo.Item5)
                 {
                     var tmpMAC = tmpDevice.GetMAC();
-                    AddToAppWatcher($"DXM found via ping at IP: {tmpComms.Address.ToString()}", DisplayStatus.Success, AppwatcherDisplay.ShowOnMain);
+                    AddToAppWatcher($"DXM found via ping at IP: {tmpComms.IPAddress}", DisplayStatus.Success, AppwatcherDisplay.ShowOnMain);
 
                     DXMPrefix currDevice = DXMPrefix.Unknown;
                     switch (devFWInfo.Item2)
@@ -1074,7 +1074,7 @@ namespace DXMTool.ViewModels
                             currDevice = DXMPrefix.DXMR50;
                             break;
                     }
-                    DXMsFoundViaTCP.Add(new DXMFoundViaTCP(devFWInfo.Item1, devFWInfo.Item2, devFWInfo.Item3, devFWInfo.Item4, tmpComms.Address, tmpMAC, currDevice));
+                    DXMsFoundViaTCP.Add(new DXMFoundViaTCP(devFWInfo.Item1, devFWInfo.Item2, devFWInfo.Item3, devFWInfo.Item4, IPAddress.Parse(tmpComms.IPAddress), tmpMAC, currDevice));
                 }
             }
 
@@ -1198,7 +1198,7 @@ namespace DXMTool.ViewModels
         {
             get
             {
-                return $"Error accessing {(((CurrentConnectionType == ConnectionType.Serial) || (CurrentConnectionType == ConnectionType.USB)) ? (!string.IsNullOrEmpty(dxmComms.SerialPort) ? dxmComms.SerialPort : "Comm Port") : ((dxmComms.Address != new IPAddress(0)) ? Convert.ToString(dxmComms.Address) : "specified IP Address"))}. " +
+                return $"Error accessing {(((CurrentConnectionType == ConnectionType.Serial) || (CurrentConnectionType == ConnectionType.USB)) ? (!string.IsNullOrEmpty(dxmComms.CommPort) ? dxmComms.CommPort : "Comm Port") : ((dxmComms.IPAddress != "0.0.0.0") ? dxmComms.IPAddress : "specified IP Address"))}. " +
                     $"Please verify the {(((CurrentConnectionType == ConnectionType.Serial) || (CurrentConnectionType == ConnectionType.USB)) ? "USB" : "ethernet")} connection and ensure the DXM has power. If problem persists, restart this application and cycle the DXM's power.";
             }
         }
@@ -2105,22 +2105,22 @@ namespace DXMTool.ViewModels
             }
             if (!string.IsNullOrWhiteSpace(Settings.Default.LastCommPort) && SerialPort.GetPortNames().Contains(Settings.Default.LastCommPort))
             {
-                dxmComms.SerialPort = Settings.Default.LastCommPort;
+                dxmComms.CommPort = Settings.Default.LastCommPort;
             }
 
             IPAddress lastIPAddress = new IPAddress(0);
             if (!string.IsNullOrWhiteSpace(Settings.Default.LastIPAddress) && IPAddress.TryParse(Settings.Default.LastIPAddress, out lastIPAddress))
             { 
-                dxmComms.Address = lastIPAddress;
+                dxmComms.IPAddress = lastIPAddress.ToString();
             }
 
             if (Settings.Default.LastTCPPort != 0)
             {
-                dxmComms.Port = Settings.Default.LastTCPPort;
+                dxmComms.IPPort = Settings.Default.LastTCPPort;
             }
             else
             {
-                dxmComms.Port = 8844;
+                dxmComms.IPPort = 8844;
 
             }
         }

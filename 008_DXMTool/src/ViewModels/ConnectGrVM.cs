@@ -218,7 +218,7 @@ public class ConnectGrVM : DeviceVM
             // Each port gets a new connection at 19200 baud with no parity. The Ethernet address
             // and port from the current settings are passed along as well.
             dirComms.ConfigureCommsWEth(Comms.TimeoutPolicy.TimeoutPerMessage, 20, ttyPort, Comms.ConnectionType.Serial, 0, 19200, new List<int> { 500 }, Parity.None,
-                token, BaseVM.dxmComms.Address.ToString(), (int)BaseVM.dxmComms.Port);
+                token, BaseVM.dxmComms.IPAddress, (int)BaseVM.dxmComms.IPPort);
             dXMProto = new DXMProtocol(dirComms);
             sendList = new List<ISynchronousComms>();
             //Get FW Version

@@ -222,8 +222,8 @@ namespace DXMTool.ViewModels
                                             new List<int>() { 500 },
                                             Parity.None,
                                             token,
-                                            BaseVM.dxmComms.Address.ToString(),
-                                            (int)BaseVM.dxmComms.Port);
+                                            BaseVM.dxmComms.IPAddress,
+                                            (int)BaseVM.dxmComms.IPPort);
 
                 dXMProto = new CommsLibNetX.DXMProtocol(dirComms);
                 sendList = new List<ISynchronousComms>();

@@ -144,7 +144,7 @@ namespace DXMTool.ViewModels
 				CancellationTokenSource source = new CancellationTokenSource();
 				CancellationToken localToken = source.Token;
 				dirComms = new Comms();
-				dirComms.ConfigureCommsWEth(Comms.TimeoutPolicy.TimeoutPerMessage, 20, "COM2", Comms.ConnectionType.TCP, 0, 19200, new List<int> { 500 }, Parity.None, localToken, BaseVM.dxmComms.Address.ToString(), (int)BaseVM.dxmComms.Port);
+				dirComms.ConfigureCommsWEth(Comms.TimeoutPolicy.TimeoutPerMessage, 20, "COM2", Comms.ConnectionType.TCP, 0, 19200, new List<int> { 500 }, Parity.None, localToken, BaseVM.dxmComms.IPAddress, (int)BaseVM.dxmComms.IPPort);
 				dXMProto = new DXMProtocol(dirComms);
 				sendList = new List<ISynchronousComms>();
 

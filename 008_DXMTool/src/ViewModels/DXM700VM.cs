@@ -154,7 +154,7 @@ namespace DXMTool.ViewModels
                 // Each poll builds a fresh connection to the address and port of the main
                 // connection.
                 dirComms = new Comms();
-                dirComms.ConfigureCommsWEth(Comms.TimeoutPolicy.TimeoutPerMessage, 20, "COM2", Comms.ConnectionType.TCP, 0, 19200, new List<int> { 500 }, Parity.None, localToken, BaseVM.dxmComms.Address.ToString(), (int)BaseVM.dxmComms.Port);
+                dirComms.ConfigureCommsWEth(Comms.TimeoutPolicy.TimeoutPerMessage, 20, "COM2", Comms.ConnectionType.TCP, 0, 19200, new List<int> { 500 }, Parity.None, localToken, BaseVM.dxmComms.IPAddress, (int)BaseVM.dxmComms.IPPort);
                 dXMProto = new DXMProtocol(dirComms);
                 sendList = new List<ISynchronousComms>();
 

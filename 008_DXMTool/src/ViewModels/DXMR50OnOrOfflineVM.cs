@@ -184,7 +184,7 @@ public class DXMR50OnOrOfflineVM : DeviceVM
             // do a tryconnect
             dirComms = new Comms();
             dirComms.ConfigureCommsWEth(Comms.TimeoutPolicy.TimeoutPerMessage, 20, ttyPort, Comms.ConnectionType.Serial, 0, 19200, new List<int> { 500 }, Parity.None,
-                token, BaseVM.dxmComms.Address.ToString(), (int)BaseVM.dxmComms.Port);
+                token, BaseVM.dxmComms.IPAddress, (int)BaseVM.dxmComms.IPPort);
             dXMProto = new DXMProtocol(dirComms);
             sendList = new List<ISynchronousComms>();
             //Get FW Version

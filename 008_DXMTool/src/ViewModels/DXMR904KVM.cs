@@ -140,7 +140,7 @@ namespace DXMTool.ViewModels
 
                 dirComms = new Comms();
                 dirComms.ConfigureCommsWEth(Comms.TimeoutPolicy.TimeoutPerMessage, 20, "COM2",
-                Comms.ConnectionType.TCP, 0, 19200, new List<int> { 500 }, System.IO.Ports.Parity.None, token, BaseVM.dxmComms.Address.ToString(), BaseVM.dxmComms.Port);
+                Comms.ConnectionType.TCP, 0, 19200, new List<int> { 500 }, System.IO.Ports.Parity.None, token, BaseVM.dxmComms.IPAddress, BaseVM.dxmComms.IPPort);
 
                 dXMProto = new DXMProtocol(dirComms);
                 sendList = new List<ISynchronousComms>();
@@ -230,7 +230,7 @@ namespace DXMTool.ViewModels
 
                 Comms dirComms = new Comms();
                 dirComms.ConfigureCommsWEth(Comms.TimeoutPolicy.TimeoutPerMessage, 20, "COM2",
-                Comms.ConnectionType.TCP, 0, 19200, new List<int> { 500 }, System.IO.Ports.Parity.None, token, BaseVM.dxmComms.Address.ToString(), BaseVM.dxmComms.Port);
+                Comms.ConnectionType.TCP, 0, 19200, new List<int> { 500 }, System.IO.Ports.Parity.None, token, BaseVM.dxmComms.IPAddress, BaseVM.dxmComms.IPPort);
 
                 DXMProtocol dXMProto = new DXMProtocol(dirComms);
                 List<ISynchronousComms> sendList = new List<ISynchronousComms>();

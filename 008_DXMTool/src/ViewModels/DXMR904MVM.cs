@@ -144,7 +144,7 @@ namespace DXMTool.ViewModels
                     dirComms.ConfigureCommsWEth((Comms.TimeoutPolicy)(int)Comms.TimeoutPolicy.TimeoutPerMessage, 20 /* numRetries */
                         , "COM2"
                         , ConnectionType.TCP, 0, baud: 19200, new List<Int32> { 500 /* delayBetwPorts */ }, Parity.None, cancelToken
-                        , ipAddr: DeviceVM.dxmComms.Address.ToString(), ipPort: (int)DeviceVM.dxmComms.Port);
+                        , ipAddr: DeviceVM.dxmComms.IPAddress, ipPort: (int)DeviceVM.dxmComms.IPPort);
 
                     dXMProto = new DXMProtocol(dirComms);
                     sendList = new List<ISynchronousComms>();
@@ -210,9 +210,9 @@ namespace DXMTool.ViewModels
 
                 Comms dirComms = new Comms();
                 dirComms.ConfigureCommsWEth((Comms.TimeoutPolicy)(int)Comms.TimeoutPolicy.TimeoutPerMessage, 20 /* numRetries */
-                    , DeviceVM.dxmComms.SerialPort
+                    , DeviceVM.dxmComms.CommPort
                     , ConnectionType.Serial, 0, baud: 19200, new List<Int32> { 500 /* delayBetwPorts */ }, Parity.None, cancelToken
-                    , ipAddr: DeviceVM.dxmComms.Address.ToString(), ipPort: (int)DeviceVM.dxmComms.Port);
+                    , ipAddr: DeviceVM.dxmComms.IPAddress, ipPort: (int)DeviceVM.dxmComms.IPPort);
 
                 DXMProtocol dXMProto = new DXMProtocol(dirComms);
                 List<ISynchronousComms> sendList = new List<ISynchronousComms>();

@@ -200,7 +200,7 @@ namespace DXMTool.ViewModels
                 dirComms = new Comms();                           // Directional Comms            
                 // A new connection is built on each poll over Ethernet, using the address and port
                 // of dxmComms.
-                dirComms.ConfigureCommsWEth(Comms.TimeoutPolicy.TimeoutPerMessage, 20, "COM2", Comms.ConnectionType.TCP, 0, 19200, new List<int> { 500 }, Parity.None, ct, dxmComms.Address.ToString(), dxmComms.Port);
+                dirComms.ConfigureCommsWEth(Comms.TimeoutPolicy.TimeoutPerMessage, 20, "COM2", Comms.ConnectionType.TCP, 0, 19200, new List<int> { 500 }, Parity.None, ct, dxmComms.IPAddress, dxmComms.IPPort);
                 dXMProto = new DXMProtocol(dirComms);
                 sendList = new List<ISynchronousComms>();
                 //Common info
@@ -284,7 +284,7 @@ namespace DXMTool.ViewModels
                 CancellationToken ct = _AppwideTokenSource.Token;
 
                 Comms dirComms = new Comms();                           // Directional Comms            
-                dirComms.ConfigureCommsWEth(Comms.TimeoutPolicy.TimeoutPerMessage, 20, "COM2", Comms.ConnectionType.TCP, 0, 19200, new List<int> { 500 }, Parity.None, ct, dxmComms.Address.ToString(), dxmComms.Port);
+                dirComms.ConfigureCommsWEth(Comms.TimeoutPolicy.TimeoutPerMessage, 20, "COM2", Comms.ConnectionType.TCP, 0, 19200, new List<int> { 500 }, Parity.None, ct, dxmComms.IPAddress, dxmComms.IPPort);
                 DXMProtocol dXMProto = new DXMProtocol(dirComms);
                 List<ISynchronousComms> sendList = new List<ISynchronousComms>();
                 //Common info

@@ -356,7 +356,7 @@ namespace DXMTool.ViewModels
                     AddToAppWatcher("Upload boot file", DisplayStatus.Success, AppwatcherDisplay.Inform);
                     debugStrs.Add("Hex Upload Step 3");
 
-                    originalBaudRate = dxmComms.BaudRate;
+                    originalBaudRate = (uint)dxmComms.BaudRate;
                     tempBaudRate = originalBaudRate;
                     debugStrs.Add($"OrigBaudRate: {originalBaudRate}; TmpBaudRate: {tempBaudRate}");
                     debugStrs.Add($"DevID: {DeviceVersionInfo.Item2}");
@@ -377,7 +377,7 @@ namespace DXMTool.ViewModels
                         // both ends keep the same rate when the request fails.
                         if (await Task.Run(() => { return _mainDevice.SetBaudRate(tempBaudRate); }))
                         {
-                            dxmComms.BaudRate = tempBaudRate;
+                            dxmComms.BaudRate = (int)tempBaudRate;
                         }
                     }
                     debugStrs.Add("Hex Upload Step 4");
@@ -395,7 +395,7 @@ namespace DXMTool.ViewModels
                     {
                         return _mainDevice.SetBaudRate(originalBaudRate);
                     });
-                    dxmComms.BaudRate = originalBaudRate;
+                    dxmComms.BaudRate = (int)originalBaudRate;
                     debugStrs.Add("Done with Hex Upload");
 
                     // Debug steps are sent to Sentry at Info level only when an upload was

@@ -784,7 +784,7 @@ namespace DXMTool.ViewModels
             }
             if (rs485Comms != null)
             {
-                rs485Comms.SerialPort = commPort;
+                rs485Comms.CommPort = commPort;
                 rs485Comms.SerialListenerPort = commPort;
             }
         }

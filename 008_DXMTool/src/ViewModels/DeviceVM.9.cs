@@ -188,7 +188,7 @@ namespace DXMTool.ViewModels
                 LaunchSingleWireConsoleCommand.WatcherTitle = String.Format("Single-Wire traffic on {0}", commPort);
             if (singleWireComms != null)
             {
-                singleWireComms.SerialPort = commPort;
+                singleWireComms.CommPort = commPort;
                 singleWireComms.SerialListenerPort = commPort;
             }
         }

@@ -409,8 +409,8 @@ namespace DXMTool.ViewModels
                     // A separate device object is built from the current connection settings just
                     // to end the site survey.
                     CommsLibNetX.Comms ci = new CommsLibNetX.Comms();
-                    ci.SerialPort = dxmComms.SerialPort;
-                    ci.Address = DeviceIP;
+                    ci.CommPort = dxmComms.CommPort;
+                    ci.IPAddress = DeviceIP.ToString();
                     ci.BaudRate = dxmComms.BaudRate;
                     ci.Connection = CurrentConnectionType;
                     ci.PersistentComms = true;
