@@ -2172,7 +2172,7 @@ namespace DXMTool.ViewModels
                 {
                     cfstate |= ConfigFileState.Named;
                 }
-                if (ConfigFile.IsChanged == FileStatus.Unsaved)
+                if (ConfigFile.IsChanged == FileStatus.Changed)
                 {
                     cfstate |= ConfigFileState.UnSaved;
                 }
@@ -2919,7 +2919,7 @@ namespace DXMTool.ViewModels
                     else
                     {
                         ApplicationLog.Add(string.Format("Invalid Filename: {0}", Path.GetFileName(pathAndFileName)));
-                        SaveXMLResult = XMLSaveLoadResult.GeneralError;
+                        SaveXMLResult = XMLSaveLoadResult.Fail;
                         MessageBox.Show("Invalid filename: Filename can only contain alphanumeric characters.", "Failed to Open File");
                     }
                     
@@ -2928,7 +2928,7 @@ namespace DXMTool.ViewModels
                     switch (SaveXMLResult)
                     {
                         case XMLSaveLoadResult.Success:
-                        case XMLSaveLoadResult.DeprecatedSettingsRemoved:
+                        case XMLSaveLoadResult.Success_OldConfigFormat:
                             if (CurrentDeviceVM.ActiveStockConfiguration != null)
                             {
                                 ConfigFile.UpdateDataStoresBasedOnRegisters();
@@ -2951,7 +2951,7 @@ namespace DXMTool.ViewModels
                                 }
                             }
                             
-                            if (SaveXMLResult == XMLSaveLoadResult.DeprecatedSettingsRemoved)
+                            if (SaveXMLResult == XMLSaveLoadResult.Success_OldConfigFormat)
                             {
                                 if (MessageBox.Show("The loaded configuration file was created using an older version of the DXM Configuration Software and its formatting is out of date." + Environment.NewLine + Environment.NewLine + "This file can be automatically upgraded to the latest format. Upgrade file?", "Old Configuration File Format", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
                                 {
@@ -2959,7 +2959,7 @@ namespace DXMTool.ViewModels
                                 }
                             }
                             break;
-                        case XMLSaveLoadResult.IncompatibleModel:
+                        case XMLSaveLoadResult.Fail_DeviceModelMismatch:
                             openfiletext        = "DXM model mismatch";
                             openfilestatus      = DisplayStatus.Error;
                             string modelString  = CurrentDeviceVM.DeviceModelName;
@@ -2971,7 +2971,7 @@ namespace DXMTool.ViewModels
                             MessageBox.Show("Error opening XML file: This file contains elements that are not compatible with " + modelString + " devices. To open it, select an appropriate device on the Model Selection screen.");
                             sentryStatusMsg = "DXM model mismatch. Selected model: " + CurrentDeviceVM.DeviceModelName + " XML model: " + deviceModelName;
                             break;
-                        case XMLSaveLoadResult.GeneralError:
+                        case XMLSaveLoadResult.Fail:
                         default:
                             openfiletext    = "Failed XML load";
                             openfilestatus  = DisplayStatus.Error;
@@ -3070,12 +3070,12 @@ namespace DXMTool.ViewModels
 
                     if (!DXMConfigUtilities.LegalCharacters(System.IO.Path.GetFileName(fileName), DXMConfigUtilities.CharactersToCheck.FileName))
                     {
-                        SaveXMLResult = XMLSaveLoadResult.GeneralError;
+                        SaveXMLResult = XMLSaveLoadResult.Fail;
                         MessageBox.Show("Invalid filename: Filename can only contain alphanumeric characters.", "Failed to Save File");
                     }
                     else if (PathContainsApplicationResourcesDirectory(fileName))
                     {
-                        SaveXMLResult = XMLSaveLoadResult.GeneralError;
+                        SaveXMLResult = XMLSaveLoadResult.Fail;
                         MessageBox.Show("Invalid file path: Cannot save within this application's stock configuration file directories.", "Failed to Save File");
                     }
                     else
@@ -3093,10 +3093,10 @@ namespace DXMTool.ViewModels
                             savefiletext = "File saved";
                             savefilestatus = DisplayStatus.Success;
                             break;
-                        case XMLSaveLoadResult.DeprecatedSettingsRemoved:
-                        case XMLSaveLoadResult.WriteError:
-                        case XMLSaveLoadResult.IncompatibleModel:
-                        case XMLSaveLoadResult.GeneralError:
+                        case XMLSaveLoadResult.Success_OldConfigFormat:
+                        case XMLSaveLoadResult.Fail_UnableToOpen:
+                        case XMLSaveLoadResult.Fail_DeviceModelMismatch:
+                        case XMLSaveLoadResult.Fail:
                         default:
                             if (ApplicationLog != null && ApplicationLog.Count > 0)
                             {
@@ -3179,10 +3179,10 @@ namespace DXMTool.ViewModels
                         savefiletext = "File saved";
                         savefilestatus = DisplayStatus.Success;
                         break;
-                    case XMLSaveLoadResult.DeprecatedSettingsRemoved:
-                    case XMLSaveLoadResult.WriteError:
-                    case XMLSaveLoadResult.IncompatibleModel:
-                    case XMLSaveLoadResult.GeneralError:
+                    case XMLSaveLoadResult.Success_OldConfigFormat:
+                    case XMLSaveLoadResult.Fail_UnableToOpen:
+                    case XMLSaveLoadResult.Fail_DeviceModelMismatch:
+                    case XMLSaveLoadResult.Fail:
                     default:
                         if (ApplicationLog != null && ApplicationLog.Count > 0)
                         {
@@ -3877,7 +3877,7 @@ namespace DXMTool.ViewModels
                     switch (openfile)
                     {
                         case XMLSaveLoadResult.Success:
-                        case XMLSaveLoadResult.DeprecatedSettingsRemoved:
+                        case XMLSaveLoadResult.Success_OldConfigFormat:
                             openfiletext        = "Loaded configuration from DXM.";
                             openfilestatus      = DisplayStatus.Success;
                             sentryStatusMsg     = "Successfully downloaded configuration file " + (openfile == XMLSaveLoadResult.Success ? "" : "using old format ") + "from DXM.";
@@ -3886,7 +3886,7 @@ namespace DXMTool.ViewModels
 
                             returnVal           = true;
                             break;
-                        case XMLSaveLoadResult.IncompatibleModel:
+                        case XMLSaveLoadResult.Fail_DeviceModelMismatch:
                             openfiletext        = "DXM model mismatch";
                             openfilestatus      = DisplayStatus.Error;
                             string modelString  = CurrentDeviceVM.DeviceModelName;
@@ -3898,7 +3898,7 @@ namespace DXMTool.ViewModels
                             MessageBox.Show("Error opening XML file: This file contains elements that are not compatible with " + modelString + " devices. To open it, select an appropriate device on the Model Selection screen.");
                             sentryStatusMsg = "DXM Model mismatch. Selected model: " + CurrentDeviceVM.DeviceModelName + " XML model: " + deviceModelName;
                             break;
-                        case XMLSaveLoadResult.GeneralError:
+                        case XMLSaveLoadResult.Fail:
                         default:
                             if (ApplicationLog != null && ApplicationLog.Count > 0)
                             {
@@ -4030,7 +4030,7 @@ namespace DXMTool.ViewModels
                         switch (openfile)
                         {
                             case XMLSaveLoadResult.Success:
-                            case XMLSaveLoadResult.DeprecatedSettingsRemoved:
+                            case XMLSaveLoadResult.Success_OldConfigFormat:
                                 openfiletext                    = "File downloaded and opened: " + Path.GetFileName(dlg.FileName);
                                 SaveFileName                    = Path.GetFileName(dlg.FileName);
                                 openfilestatus                  = DisplayStatus.Success;
@@ -4045,7 +4045,7 @@ namespace DXMTool.ViewModels
                                         SettingsTabIndex = 3;
                                     }
                                 }
-                                if (openfile == XMLSaveLoadResult.DeprecatedSettingsRemoved)
+                                if (openfile == XMLSaveLoadResult.Success_OldConfigFormat)
                                 {
                                     if (MessageBox.Show("The loaded configuration file was created using an older version of the DXM Configuration Software and its formatting is out of date." + Environment.NewLine + Environment.NewLine + "This file can be automatically upgraded to the latest format. Upgrade file?", "Old Configuration File Format", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
                                     {
@@ -4053,7 +4053,7 @@ namespace DXMTool.ViewModels
                                     }
                                 }
                                 break;
-                            case XMLSaveLoadResult.IncompatibleModel:
+                            case XMLSaveLoadResult.Fail_DeviceModelMismatch:
                                 openfiletext                    = "DXM model mismatch";
                                 openfilestatus                  = DisplayStatus.Error;
                                 string modelString              = CurrentDeviceVM.DeviceModelName;
@@ -4065,7 +4065,7 @@ namespace DXMTool.ViewModels
                                 MessageBox.Show("Error opening XML file: This file contains elements that are not compatible with " + modelString + " devices. To open it, select an appropriate device on the Model Selection screen.");
                                 sentryStatusMsg = "DXM model mismatch. Selected model: " + CurrentDeviceVM.DeviceModelName + " XML model: " + deviceModelName;
                                 break;
-                            case XMLSaveLoadResult.GeneralError:
+                            case XMLSaveLoadResult.Fail:
                             default:
                                 if (ApplicationLog != null && ApplicationLog.Count > 0)
                                 {
@@ -4377,8 +4377,8 @@ namespace DXMTool.ViewModels
             }
             
             var relevantItems           = MinFWVersionList.Where(x => x.MinFirmwareVersion > deviceFWVersion);
-            var complicatedBlockers     = relevantItems.Where(x => x.SourceOfConcern == FirmwareNotification.Reason.Unknown);
-            var uiBlockers              = relevantItems.Where(x => x.SourceOfConcern == FirmwareNotification.Reason.Cloud || x.SourceOfConcern == FirmwareNotification.Reason.General);
+            var complicatedBlockers     = relevantItems.Where(x => x.SourceOfConcern == FirmwareNotification.Reason.Attribute);
+            var uiBlockers              = relevantItems.Where(x => x.SourceOfConcern == FirmwareNotification.Reason.Element || x.SourceOfConcern == FirmwareNotification.Reason.Value);
 
 
             if (relevantItems.ToList().Count == 0)

@@ -398,14 +398,14 @@ namespace DXMTool.ViewModels
             switch (Convert.ToString(pushMethodDropdown?.GetType().GetProperty("Content")?.GetValue(pushMethodDropdown, null)))
             {
                 case "MQTT - Sparkplug B":
-                    ConfigFile.ExternalCommsFile.PushMethod = CloudPushMethod.MQTTSparkplugB;
+                    ConfigFile.ExternalCommsFile.PushMethod = CloudPushMethod.MQTT_SparkplugB;
                     // Choosing an MQTT method resets MainMQTT to that method's defaults, replacing
                     // any values already entered.
                     ConfigFile.ExternalCommsFile.MainMQTT.SetToSparkplugBDefaults();
                     break;
 
                 case "MQTT - AWS IoT Core":
-                    ConfigFile.ExternalCommsFile.PushMethod = CloudPushMethod.MQTTAWS;
+                    ConfigFile.ExternalCommsFile.PushMethod = CloudPushMethod.MQTT_AWS;
                     ConfigFile.ExternalCommsFile.MainMQTT.SetToAWSDefaults();
                     break;
 
