@@ -1133,7 +1133,7 @@ namespace DXMTool.ViewModels
                 {
                     if (ConfigFile != null)
                     {
-                        ConfigFile.ExternalCommsFile.MainHTTPPush.VendorAsEnum = HTTPPush.PushFormat.Standard;
+                        ConfigFile.ExternalCommsFile.MainHTTPPush.VendorAsEnum = HTTPPush.PushFormat.Default;
                         HTTPPush.SampleCount = 1;
                         ConfigFile.ExternalCommsFile.MainHTTPPush.Port = 80;
                         ConfigFile.ExternalCommsFile.MainHTTPPush.NumberOfEthernetRetriesPerInterval = 5;
@@ -1141,7 +1141,7 @@ namespace DXMTool.ViewModels
                         ConfigFile.ExternalCommsFile.MainHTTPPush.Host = "push.cloudpush.example";
                         ConfigFile.ExternalCommsFile.MainHTTPPush.Page = "/push.aspx";
                         ConfigFile.ExternalCommsFile.MainHTTPPush.HostHdr = "";
-                        ConfigFile.ExternalCommsFile.MainHTTPPush.CurrentID = HTTPPush.IDType.SeriesA;
+                        ConfigFile.ExternalCommsFile.MainHTTPPush.CurrentID = HTTPPush.IDType.Guid;
                         ConfigFile.ExternalCommsFile.MainHTTPPush.ClearCustomHeaders();
                         ConfigFile.ExternalCommsFile.MainHTTPPush.IncludeXMLGUIDonFirstPush = true;
                         ConfigFile.ExternalCommsFile.MainHTTPPush.PushSerialNumber = true;

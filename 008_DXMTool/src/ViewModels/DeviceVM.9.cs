@@ -536,7 +536,7 @@ namespace DXMTool.ViewModels
             // disables them.
             switch (ConfigFile.ExternalCommsFile.MainHTTPPush.VendorAsEnum)
             {
-                case PushFormat.PostMethod:  
+                case PushFormat.JSON:  
                     PacketFormatSupportsCertificates = true;
                     break;
                  default:

@@ -917,7 +917,7 @@ namespace DXMTool.ViewModels
             // Modify the Constant/Counter value.
             ModifyMultipleConstantOrTimerChange = ChangeState.Unchanged;
             ModifyMultipleConstantOrCounterSelection = LocalRegister.ConstantOrCounter.Counter;
-            ModifyMultipleSelectedCounterValue = LocalRegister.CounterValues.Every6Minutes;
+            ModifyMultipleSelectedCounterValue = LocalRegister.CounterValues.onehundredms;
 
             // Modify the units.
             ModifyMultipleUnitsChange = ChangeState.Unchanged;
@@ -941,15 +941,15 @@ namespace DXMTool.ViewModels
 
             // Modify the LCD permissions of the registers. 
             ModifyMultipleLCDChange = ChangeState.Unchanged;
-            ModifyMultipleLCDPerms = LocalRegister.Perms.Default;
+            ModifyMultipleLCDPerms = LocalRegister.Perms.None;
 
             // Modify the cloud settings of the registers. 
             ModifyMultipleCloudSettingsChange = ChangeState.Unchanged;
-            ModifyMultipleCloudSettings = LocalRegister.CyclicPushAndPerms.Default;
+            ModifyMultipleCloudSettings = LocalRegister.CyclicPushAndPerms.None;
 
             // Modify the SD Logging of the registers.
             ModifyMultipleSDLoggingChange = ChangeState.Unchanged;
-            ModifyMultipleLogValues = LocalRegister.LogValue.Never;
+            ModifyMultipleLogValues = LocalRegister.LogValue.None;
 
             // Modify the ProtocolIO of the registers. 
             ModifyMultipleProtocolIOChange = ChangeState.Unchanged;
@@ -1147,19 +1147,19 @@ namespace DXMTool.ViewModels
                 // ConfigFile.RegisterFile.FirstIntRegister, so a Default change gives all
                 // registers in the range the same values.
                 LocalRegisterPresenter defaultReg = new LocalRegisterPresenter(ConfigFile.RegisterFile.FirstIntRegister);
-                LocalRegister.Perms defaultLCD = LocalRegister.Perms.Default;
+                LocalRegister.Perms defaultLCD = LocalRegister.Perms.None;
                 bool boolOne = false;
                 double doubleOne = 0.0;
                 double doubleTwo = 0.0;
                 int intOne = 0;
                 uint uintOne = 0;
-                LocalRegister.LogValue logValOne = LocalRegister.LogValue.Never;
-                LocalRegister.CyclicPushAndPerms cloudOne = LocalRegister.CyclicPushAndPerms.Default;
+                LocalRegister.LogValue logValOne = LocalRegister.LogValue.None;
+                LocalRegister.CyclicPushAndPerms cloudOne = LocalRegister.CyclicPushAndPerms.None;
                 LocalRegister.ProtocolIO pioOne = LocalRegister.ProtocolIO.None;
                 LocalRegister.ScaleOperation scaleOne = LocalRegister.ScaleOperation.None;
                 string str1 = "";
                 LocalRegister.ConstantOrCounter constOrCounterOne = LocalRegister.ConstantOrCounter.Constant;
-                LocalRegister.CounterValues counterOne = LocalRegister.CounterValues.Every6Minutes;
+                LocalRegister.CounterValues counterOne = LocalRegister.CounterValues.onehundredms;
                 // parse becomes true only when the branch for prop finds its inputs valid. While
                 // it stays false no register in the range is written.
                 bool parse = false;
@@ -1185,7 +1185,7 @@ namespace DXMTool.ViewModels
                             && (parms.Count >= 1) 
                             && double.TryParse(parms[0], NumberStyles.Float, DXMConfigUtilities.ApplicationOutputCutlture.NumberFormat, out doubleOne))
                         {
-                            constOrCounterOne = LocalRegister.ConstantOrCounter.ConstantValue;
+                            constOrCounterOne = LocalRegister.ConstantOrCounter.Constant;
                             parse = true;
                             boolOne = true;
                         }
@@ -1443,17 +1443,17 @@ namespace DXMTool.ViewModels
                             case RegisterProps.Constant_Value:
                                 if (boolOne == true)
                                 {
-                                    reg.ConstOrCounter = LocalRegister.ConstantOrCounter.ConstantValue;
+                                    reg.ConstOrCounter = LocalRegister.ConstantOrCounter.Constant;
                                     // The mode is read back after it is assigned, and the constant
                                     // is written only when the register kept ConstantValue.
-                                    if (reg.ConstOrCounter == LocalRegister.ConstantOrCounter.ConstantValue)
+                                    if (reg.ConstOrCounter == LocalRegister.ConstantOrCounter.Constant)
                                     {
                                         reg.ConstantValue = doubleOne;
                                     }
                                 }
                                 else
                                 {
-                                    if (reg.ConstOrCounter == LocalRegister.ConstantOrCounter.ConstantValue)
+                                    if (reg.ConstOrCounter == LocalRegister.ConstantOrCounter.Constant)
                                     {
                                         reg.ConstOrCounter = constOrCounterOne;
                                     }
@@ -1494,7 +1494,7 @@ namespace DXMTool.ViewModels
                                 // off the display register list. The query yields reg itself for
                                 // each display entry that refers to its ID, and only the first
                                 // match goes to RemoveFromDisplayRegisterDelegate.
-                                if (defaultLCD == LocalRegister.Perms.Default)
+                                if (defaultLCD == LocalRegister.Perms.None)
                                 {
                                     IEnumerable<DXMXML.LocalRegisterPresenter> dispRegs = ConfigFile.RegisterFile.DisplayRegisterCollection
                                         .Where(register => register.LocalRegister == reg.ID)
