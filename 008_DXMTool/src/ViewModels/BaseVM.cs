@@ -2943,7 +2943,7 @@ namespace DXMTool.ViewModels
                             NotifyStaticPropertyChanged("EIPOutputs");
 
                             CurrentDeviceVM.SetupRegisterView();
-                            if (ConfigFile.ExternalCommsFile.MainHTTPPush.EnabledPT != HTTPPush.PushType.OFF)
+                            if (ConfigFile.ExternalCommsFile.MainHTTPPush.EnabledPT != 0) // 0: no push type (Ethernet is 1, Cell 2)
                             {
                                 if (CurrentDeviceVM.MainTabIndex == 4 && SettingsTabIndex == 2)
                                 {
@@ -4038,7 +4038,7 @@ namespace DXMTool.ViewModels
 
                                 CurrentDeviceVM.SetupRegisterView();
 
-                                if (ConfigFile.ExternalCommsFile.MainHTTPPush.EnabledPT != HTTPPush.PushType.OFF)
+                                if (ConfigFile.ExternalCommsFile.MainHTTPPush.EnabledPT != 0) // 0: no push type (Ethernet is 1, Cell 2)
                                 {
                                     if (CurrentDeviceVM.MainTabIndex == 4 && SettingsTabIndex == 2)
                                     {
@@ -4241,7 +4241,7 @@ namespace DXMTool.ViewModels
                                 {
                                     if (CurrentDeviceVM.HasVariableCommsBaudRate)
                                     {
-                                        dxmComms.BaudRate = ConfigFile.ConfigurationManager.ModbusSlave.Baud;
+                                        dxmComms.BaudRate = (int)ConfigFile.ConfigurationManager.ModbusSlave.Baud;
                                     }
                                     statusMsg           += " Device rebooted.";
                                     status              = DisplayStatus.Success;

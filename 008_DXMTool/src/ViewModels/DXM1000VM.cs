@@ -10,7 +10,6 @@ using CommsLibNetX;
 using Microsoft.Win32;
 using DXMXML;
 using LiquidXmlObjects.NGGatewayConfigSchema;
-using LiquidXmlObjects.NGGatewayConfigSchema.DNP3;
 using System.Net.NetworkInformation;
 using System.Windows.Threading;
 using Sentry;

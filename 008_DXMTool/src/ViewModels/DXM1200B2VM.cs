@@ -14,7 +14,6 @@ using System.Windows.Input;
 using Microsoft.Win32;
 using DXMXML;
 using LiquidXmlObjects.NGGatewayConfigSchema;
-using LiquidXmlObjects.NGGatewayConfigSchema.DNP3;
 using System.Net.NetworkInformation;
 using System.Windows.Threading;
 using Sentry;

@@ -384,7 +384,7 @@ namespace DXMTool.ViewModels
                         var previousPersistentComms = dxmComms.PersistentComms;
                         var previousRetries = dxmComms.Retries;
                         var previousTimeout = dxmComms.Timeout;
-                        var previousTimeoutPolicy = dxmComms.TimeoutPolicy;
+                        var previousTimeoutPolicy = dxmComms.HandleTimeouts;
                         dxmComms.PersistentComms = true;
                         dxmComms.Retries = 20;
                         dxmComms.Timeout = 500;
@@ -394,11 +394,11 @@ namespace DXMTool.ViewModels
                         {
                             // Auto mode applies the timeout to the whole exchange. Manual mode
                             // applies it to each message.
-                            dxmComms.TimeoutPolicy = Comms.TimeoutPolicy.TimeoutPerCommunication;
+                            dxmComms.HandleTimeouts = Comms.TimeoutPolicy.TimeoutPerCommunication;
                         }
                         else
                         {
-                            dxmComms.TimeoutPolicy = Comms.TimeoutPolicy.TimeoutPerMessage;
+                            dxmComms.HandleTimeouts = Comms.TimeoutPolicy.TimeoutPerMessage;
                         }
 
                         var finalstatus = DisplayStatus.Error;
@@ -467,7 +467,7 @@ namespace DXMTool.ViewModels
                         dxmComms.PersistentComms = previousPersistentComms; //Put this back as it originally was!!!
                         dxmComms.Retries = previousRetries;
                         dxmComms.Timeout = previousTimeout;
-                        dxmComms.TimeoutPolicy = previousTimeoutPolicy;
+                        dxmComms.HandleTimeouts = previousTimeoutPolicy;
                     }
                 }
             }

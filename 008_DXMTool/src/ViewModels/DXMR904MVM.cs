@@ -418,7 +418,7 @@ namespace DXMTool.ViewModels
 
         public override void SetAsSelectedDeviceModel(bool firstSelection = false)
         {
-            BaseVM.ConfigFile.CurrentDeviceType = DXMPrefix.DXMR904M;
+            BaseVM.ConfigFile.CurrentDeviceType = FirmwareNotification.DXMPrefix.DXMR904M;
             SetUpRegisterCollections();
             if (firstSelection)
             {

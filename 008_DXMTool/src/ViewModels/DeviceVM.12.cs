@@ -1,3 +1,4 @@
+using CommsLibNetX;
 using DX80_MH;
 using System;
 using System.Collections.Generic;
@@ -314,19 +315,19 @@ namespace DXMTool.ViewModels
             // the reset.
             if (DefaultIO)
             {
-                resetoptions |= Radio.ResetParameters.Parameters;
+                resetoptions |= Radio.ResetParameters.DefaultIOConfig;
                 tcurrentlyenabled &= ~(IOBoardEnabled.IOPoints | IOBoardEnabled.IOPulses);
             }
 
             if (DefaultSystem)
             {
-                resetoptions |= Radio.ResetParameters.System;
+                resetoptions |= Radio.ResetParameters.DefaultSystemParams;
                 tcurrentlyenabled &= ~(IOBoardEnabled.Parameters | IOBoardEnabled.AliasRegisters);
             }
 
             if (Reinitialize)
             {
-                resetoptions |= Radio.ResetParameters.Reinitialize;
+                resetoptions |= Radio.ResetParameters.InitFromSerial;
             }
 
             AnnounceIOBoardPanelsEnabledOrDisabled(tcurrentlyenabled);
@@ -340,9 +341,9 @@ namespace DXMTool.ViewModels
 
                 // Each option that was sent is unticked on success and left ticked on failure, so
                 // a retry resends only what did not take effect.
-                if (resetoptions.HasFlag(Radio.ResetParameters.Parameters)) DefaultIO = !issuccess;
-                if (resetoptions.HasFlag(Radio.ResetParameters.System)) DefaultSystem = !issuccess;
-                if (resetoptions.HasFlag(Radio.ResetParameters.Reinitialize)) Reinitialize = !issuccess;
+                if (resetoptions.HasFlag(Radio.ResetParameters.DefaultIOConfig)) DefaultIO = !issuccess;
+                if (resetoptions.HasFlag(Radio.ResetParameters.DefaultSystemParams)) DefaultSystem = !issuccess;
+                if (resetoptions.HasFlag(Radio.ResetParameters.InitFromSerial)) Reinitialize = !issuccess;
             }
 
             AnnounceIOBoardPanelsEnabledOrDisabled(~IOBoardEnabled.None);
@@ -374,7 +375,7 @@ namespace DXMTool.ViewModels
             // start.
             ushort start_register = 601;
             var regstowrite = IOBoard.RemapRegisters.Select(x => (ushort)x.Register);
-            await Task.Run(() => WriteRemoteRegisterWrapper((start_register), regstowrite.ToList()));
+            await Task.Run(() => WriteRemoteRegisterWrapper((start_register), regstowrite.ToList(), 200));
             AnnounceIOBoardPanelsEnabledOrDisabled(~IOBoardEnabled.None);
         }
 

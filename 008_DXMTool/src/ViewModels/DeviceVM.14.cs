@@ -1,3 +1,4 @@
+using CommsLibNetX;
 using System;
 using System.IO;
 using System.Linq;

@@ -31,7 +31,7 @@ namespace DXMTool.ViewModels
         {
             if (DXMConfigUtilities.ConstrainedAddNewElement<ControlGate>(BaseVM.ConfigFile.ActionRuleFile.ControlRules, BaseVM.ConfigFile.ActionRuleFile.MAX_NUM_CONTROL_RULES, null))
             {
-                BaseVM.ConfigFile.ActionRuleFile.OnFileChanged();
+                BaseVM.ConfigFile.ActionRuleFile.OnFileChanged(null);
             }
         }
         private void DeleteSelectedControlAction()
@@ -43,7 +43,7 @@ namespace DXMTool.ViewModels
                 (ControlRuleSelectedIndex < BaseVM.ConfigFile.ActionRuleFile.ControlRules.Count) &&
                 (DXMConfigUtilities.DeleteBusinessObject<ControlGate>(BaseVM.ConfigFile.ActionRuleFile.ControlRules, BaseVM.ConfigFile.ActionRuleFile.ControlRules[ControlRuleSelectedIndex])))
             {
-                BaseVM.ConfigFile.ActionRuleFile.OnFileChanged(); //updates the view
+                BaseVM.ConfigFile.ActionRuleFile.OnFileChanged(null); //updates the view
             }
         }
         private void CloneControlRule()
@@ -79,7 +79,7 @@ namespace DXMTool.ViewModels
                 newElement.Enable = rule.Enable;
                 newElement.ActiveLow = rule.ActiveLow;
                 newElement.UseIdealBehavior = rule.UseIdealBehavior;                
-                BaseVM.ConfigFile.ActionRuleFile.OnFileChanged();
+                BaseVM.ConfigFile.ActionRuleFile.OnFileChanged(null);
             }
         }    
         /// <summary>
@@ -145,7 +145,7 @@ namespace DXMTool.ViewModels
                 (TrendRuleSelectedIndex < BaseVM.ConfigFile.ActionRuleFile.TrendRules.Count) &&
                 (DXMConfigUtilities.DeleteBusinessObject<TrendRulePresenter>(BaseVM.ConfigFile.ActionRuleFile.TrendRules, BaseVM.ConfigFile.ActionRuleFile.TrendRules[TrendRuleSelectedIndex])))
             {
-                BaseVM.ConfigFile.ActionRuleFile.OnFileChanged(); //updates the view
+                BaseVM.ConfigFile.ActionRuleFile.OnFileChanged(null); //updates the view
             }
         }
         private void CloneTrendRule()
@@ -170,7 +170,7 @@ namespace DXMTool.ViewModels
                 newElement.PeriodTimeSpan = rule.PeriodTimeSpan;
                 newElement.SwitchReg = rule.SwitchReg;
                 newElement.FilterReg = rule.FilterReg;
-                BaseVM.ConfigFile.ActionRuleFile.OnFileChanged();
+                BaseVM.ConfigFile.ActionRuleFile.OnFileChanged(null);
             }
         }   
         private void MoveUpSelectedTrendRule()
@@ -217,7 +217,7 @@ namespace DXMTool.ViewModels
             // The limit here is MAX_NUM_TRACKERS.
             if (DXMConfigUtilities.ConstrainedAddNewElement<Tracker>(BaseVM.ConfigFile.ActionRuleFile.TrackerRules, BaseVM.ConfigFile.ActionRuleFile.MAX_NUM_TRACKERS, null))
             {
-                BaseVM.ConfigFile.ActionRuleFile.OnFileChanged();
+                BaseVM.ConfigFile.ActionRuleFile.OnFileChanged(null);
             }
         }
         private void DeleteSelectedTrackerRuleAction()
@@ -226,7 +226,7 @@ namespace DXMTool.ViewModels
                  (TrackerRuleSelectedIndex < BaseVM.ConfigFile.ActionRuleFile.TrackerRules.Count) &&
                  (DXMConfigUtilities.DeleteBusinessObject<Tracker>(BaseVM.ConfigFile.ActionRuleFile.TrackerRules, BaseVM.ConfigFile.ActionRuleFile.TrackerRules[TrackerRuleSelectedIndex])))
             {
-                BaseVM.ConfigFile.ActionRuleFile.OnFileChanged(); //updates the view
+                BaseVM.ConfigFile.ActionRuleFile.OnFileChanged(null); //updates the view
             }
         }
         private void CloneTrackerRule()
@@ -246,7 +246,7 @@ namespace DXMTool.ViewModels
                 newElement.ResultRegister = rule.ResultRegister;
                 newElement.Mode = rule.Mode;
                 newElement.Flags = rule.Flags;
-                BaseVM.ConfigFile.ActionRuleFile.OnFileChanged();
+                BaseVM.ConfigFile.ActionRuleFile.OnFileChanged(null);
             }
         }
         private void MoveUpSelectedTrackerRule()
@@ -290,7 +290,7 @@ namespace DXMTool.ViewModels
             // The limit here is MAX_NUM_DECODER_RULES.
             if (DXMConfigUtilities.ConstrainedAddNewElement<DecoderPresenter>(BaseVM.ConfigFile.ActionRuleFile.DecoderRules, BaseVM.ConfigFile.ActionRuleFile.MAX_NUM_DECODER_RULES, null))
             {
-                BaseVM.ConfigFile.ActionRuleFile.OnFileChanged();
+                BaseVM.ConfigFile.ActionRuleFile.OnFileChanged(null);
             }
         }
         private void DeleteSelectedDecoderRuleAction()
@@ -299,7 +299,7 @@ namespace DXMTool.ViewModels
                  (DecoderRuleSelectedIndex < BaseVM.ConfigFile.ActionRuleFile.DecoderRules.Count) &&
                  (DXMConfigUtilities.DeleteBusinessObject<DecoderPresenter>(BaseVM.ConfigFile.ActionRuleFile.DecoderRules, BaseVM.ConfigFile.ActionRuleFile.DecoderRules[DecoderRuleSelectedIndex])))
             {
-                BaseVM.ConfigFile.ActionRuleFile.OnFileChanged(); //updates the view
+                BaseVM.ConfigFile.ActionRuleFile.OnFileChanged(null); //updates the view
             }
         }
         private void CloneDecoderRule()
@@ -329,7 +329,7 @@ namespace DXMTool.ViewModels
                 newElement.BitCount = rule.BitCount;
                 newElement.SourceStartingBit = rule.SourceStartingBit;
                 newElement.DestinationStartingBit = rule.DestinationStartingBit;              
-                BaseVM.ConfigFile.ActionRuleFile.OnFileChanged();
+                BaseVM.ConfigFile.ActionRuleFile.OnFileChanged(null);
             }
         }
         private void MoveUpSelectedDecoderRule()
@@ -373,7 +373,7 @@ namespace DXMTool.ViewModels
             // The limit here is MAX_NUM_DELAY_RULES.
             if (DXMConfigUtilities.ConstrainedAddNewElement<DelayRule>(BaseVM.ConfigFile.ActionRuleFile.DelayRules, BaseVM.ConfigFile.ActionRuleFile.MAX_NUM_DELAY_RULES, null))
             {
-                BaseVM.ConfigFile.ActionRuleFile.OnFileChanged();
+                BaseVM.ConfigFile.ActionRuleFile.OnFileChanged(null);
             }
         }
         private void DeleteSelectedDelayRuleAction()
@@ -382,7 +382,7 @@ namespace DXMTool.ViewModels
                  (DelayRuleSelectedIndex < BaseVM.ConfigFile.ActionRuleFile.DelayRules.Count) &&
                  (DXMConfigUtilities.DeleteBusinessObject<DelayRule>(BaseVM.ConfigFile.ActionRuleFile.DelayRules, BaseVM.ConfigFile.ActionRuleFile.DelayRules[DelayRuleSelectedIndex])))
             {
-                BaseVM.ConfigFile.ActionRuleFile.OnFileChanged(); //updates the view
+                BaseVM.ConfigFile.ActionRuleFile.OnFileChanged(null); //updates the view
             }
         }
         private void CloneSelectedDelayRule()
@@ -410,7 +410,7 @@ namespace DXMTool.ViewModels
                 newElement.OffTime = rule.OffTime;
                 newElement.TotalizerCount = rule.TotalizerCount;
                 newElement.Flags = rule.Flags;
-                BaseVM.ConfigFile.ActionRuleFile.OnFileChanged();
+                BaseVM.ConfigFile.ActionRuleFile.OnFileChanged(null);
             }
         }
         private void MoveUpSelectedDelayRule()
@@ -453,7 +453,7 @@ namespace DXMTool.ViewModels
             // The limit here is MAX_NUM_SCALER_RULES.
             if (DXMConfigUtilities.ConstrainedAddNewElement<ScalerRule>(BaseVM.ConfigFile.ActionRuleFile.ScalerRules, BaseVM.ConfigFile.ActionRuleFile.MAX_NUM_SCALER_RULES, null))
             {
-                BaseVM.ConfigFile.ActionRuleFile.OnFileChanged();
+                BaseVM.ConfigFile.ActionRuleFile.OnFileChanged(null);
             }
         }
         private void DeleteSelectedScalerRuleAction()
@@ -462,7 +462,7 @@ namespace DXMTool.ViewModels
                  (ScalerRuleSelectedIndex < BaseVM.ConfigFile.ActionRuleFile.ScalerRules.Count) &&
                  (DXMConfigUtilities.DeleteBusinessObject<ScalerRule>(BaseVM.ConfigFile.ActionRuleFile.ScalerRules, BaseVM.ConfigFile.ActionRuleFile.ScalerRules[ScalerRuleSelectedIndex])))
             {
-                BaseVM.ConfigFile.ActionRuleFile.OnFileChanged(); //updates the view
+                BaseVM.ConfigFile.ActionRuleFile.OnFileChanged(null); //updates the view
             }
         }
         private void CloneSelectedScalerRule()
@@ -488,7 +488,7 @@ namespace DXMTool.ViewModels
                 newElement.DestinationMinValue = rule.DestinationMinValue;
                 newElement.DestinationMaxValue = rule.DestinationMaxValue;
                 newElement.Flags = rule.Flags;
-                BaseVM.ConfigFile.ActionRuleFile.OnFileChanged();
+                BaseVM.ConfigFile.ActionRuleFile.OnFileChanged(null);
             }
         }
         private void MoveUpSelectedScalerRule()

@@ -646,92 +646,92 @@ namespace DXMTool.ViewModels
                 case ActionRuleType.Threshold:
                     // ConstrainedAddNewElement gets that rule list's maximum as its cap. Only a
                     // successful add makes that rule group visible.
-                    added = ConstrainedAddNewElement<ThresholdPresenter>(ConfigFile.ActionRuleFile.ThresholdRules, ConfigFile.ActionRuleFile.MAX_NUM_THRESH_OPS);
+                    added = DXMConfigUtilities.ConstrainedAddNewElement<ThresholdPresenter>(ConfigFile.ActionRuleFile.ThresholdRules, ConfigFile.ActionRuleFile.MAX_NUM_THRESH_OPS);
                     if (added) ConfigFile.ActionRuleFile.ShowThresholdRules = true;
                     break;
                 case ActionRuleType.Copy:
-                    added = ConstrainedAddNewElement<CascadePresenter>(ConfigFile.ActionRuleFile.CopyRules, ConfigFile.ActionRuleFile.MAX_NUM_COPY_OPS);
+                    added = DXMConfigUtilities.ConstrainedAddNewElement<CascadePresenter>(ConfigFile.ActionRuleFile.CopyRules, ConfigFile.ActionRuleFile.MAX_NUM_COPY_OPS);
                     if (added) ConfigFile.ActionRuleFile.ShowCopyRules = true;
                     break;
                 case ActionRuleType.MathLogic:
-                    added = ConstrainedAddNewElement<CalculatePresenter>(ConfigFile.ActionRuleFile.MathLogicRules, ConfigFile.ActionRuleFile.MAX_NUM_MATHLOGIC_OPS);
+                    added = DXMConfigUtilities.ConstrainedAddNewElement<CalculatePresenter>(ConfigFile.ActionRuleFile.MathLogicRules, ConfigFile.ActionRuleFile.MAX_NUM_MATHLOGIC_OPS);
                     if (added) ConfigFile.ActionRuleFile.ShowMathLogicRules = true;
                     break;
                 case ActionRuleType.Control:
-                    added = ConstrainedAddNewElement<ControlGate>(ConfigFile.ActionRuleFile.ControlRules, ConfigFile.ActionRuleFile.MAX_NUM_CONTROL_RULES);
+                    added = DXMConfigUtilities.ConstrainedAddNewElement<ControlGate>(ConfigFile.ActionRuleFile.ControlRules, ConfigFile.ActionRuleFile.MAX_NUM_CONTROL_RULES);
                     if (added) ConfigFile.ActionRuleFile.ShowControlRules = true;
                     break;
                 case ActionRuleType.Trend:
-                    added = ConstrainedAddNewElement<TrendRulePresenter>(ConfigFile.ActionRuleFile.TrendRules, ConfigFile.ActionRuleFile.MAX_NUM_TRENDRULES);
+                    added = DXMConfigUtilities.ConstrainedAddNewElement<TrendRulePresenter>(ConfigFile.ActionRuleFile.TrendRules, ConfigFile.ActionRuleFile.MAX_NUM_TRENDRULES);
                     if (added) ConfigFile.ActionRuleFile.ShowTrendRules = true;
                     break;
                 case ActionRuleType.Tracker:
-                    added = ConstrainedAddNewElement<Tracker>(ConfigFile.ActionRuleFile.TrackerRules, ConfigFile.ActionRuleFile.MAX_NUM_TRACKERS);
+                    added = DXMConfigUtilities.ConstrainedAddNewElement<Tracker>(ConfigFile.ActionRuleFile.TrackerRules, ConfigFile.ActionRuleFile.MAX_NUM_TRACKERS);
                     if (added) ConfigFile.ActionRuleFile.ShowTrackerRules = true;
                     break;
                 case ActionRuleType.Decoder:
-                    added = ConstrainedAddNewElement<DecoderPresenter>(ConfigFile.ActionRuleFile.DecoderRules, ConfigFile.ActionRuleFile.MAX_NUM_DECODER_RULES);
+                    added = DXMConfigUtilities.ConstrainedAddNewElement<DecoderPresenter>(ConfigFile.ActionRuleFile.DecoderRules, ConfigFile.ActionRuleFile.MAX_NUM_DECODER_RULES);
                     if (added) ConfigFile.ActionRuleFile.ShowDecoderRules = true;
                     break;
                 case ActionRuleType.Delay:
-                    added = ConstrainedAddNewElement<DelayRule>(ConfigFile.ActionRuleFile.DelayRules, ConfigFile.ActionRuleFile.MAX_NUM_DELAY_RULES);
+                    added = DXMConfigUtilities.ConstrainedAddNewElement<DelayRule>(ConfigFile.ActionRuleFile.DelayRules, ConfigFile.ActionRuleFile.MAX_NUM_DELAY_RULES);
                     if (added) ConfigFile.ActionRuleFile.ShowDelayRules = true;
                     break;
                 case ActionRuleType.Scaler:
-                    added = ConstrainedAddNewElement<ScalerRule>(ConfigFile.ActionRuleFile.ScalerRules, ConfigFile.ActionRuleFile.MAX_NUM_SCALER_RULES);
+                    added = DXMConfigUtilities.ConstrainedAddNewElement<ScalerRule>(ConfigFile.ActionRuleFile.ScalerRules, ConfigFile.ActionRuleFile.MAX_NUM_SCALER_RULES);
                     if (added) ConfigFile.ActionRuleFile.ShowScalerRules = true;
                     break;
             }
             // The file-changed event is raised once, and only when a rule was added. An unknown
             // rule type adds nothing.
-            if (added) ConfigFile.ActionRuleFile.OnFileChanged();
+            if (added) ConfigFile.ActionRuleFile.OnFileChanged(null);
         }
 
         private void DeleteSelectedActionRule()
         {
             // -1 means no selection. An index outside AllActionRules leaves the rules unchanged.
-            if (ActionRuleSelectedIndex > -1 && ActionRuleSelectedIndex < ConfigFile.ActionRuleFile.AllActionRules.Count)
+            if (ActionRuleSelectedIndex > -1 && ActionRuleSelectedIndex < ConfigFile.ActionRuleFile.AllActionRules.Count())
             {
-                UsesDataStoreBase selectedRule = ConfigFile.ActionRuleFile.AllActionRules[ActionRuleSelectedIndex];
+                UsesDataStoreBase selectedRule = ConfigFile.ActionRuleFile.AllActionRules.ElementAt(ActionRuleSelectedIndex);
                 bool deleteOK = false;
                 if (selectedRule is ThresholdPresenter)
                 {
-                    deleteOK = DeleteBusinessObject<ThresholdPresenter>(ConfigFile.ActionRuleFile.ThresholdRules, (ThresholdPresenter)selectedRule);
+                    deleteOK = DXMConfigUtilities.DeleteBusinessObject<ThresholdPresenter>(ConfigFile.ActionRuleFile.ThresholdRules, (ThresholdPresenter)selectedRule);
                 }
                 else if (selectedRule is CascadePresenter)
                 {
-                    deleteOK = DeleteBusinessObject<CascadePresenter>(ConfigFile.ActionRuleFile.CopyRules, (CascadePresenter)selectedRule);
+                    deleteOK = DXMConfigUtilities.DeleteBusinessObject<CascadePresenter>(ConfigFile.ActionRuleFile.CopyRules, (CascadePresenter)selectedRule);
                 }
                 else if (selectedRule is CalculatePresenter)
                 {
-                    deleteOK = DeleteBusinessObject<CalculatePresenter>(ConfigFile.ActionRuleFile.MathLogicRules, (CalculatePresenter)selectedRule);
+                    deleteOK = DXMConfigUtilities.DeleteBusinessObject<CalculatePresenter>(ConfigFile.ActionRuleFile.MathLogicRules, (CalculatePresenter)selectedRule);
                 }
                 else if (selectedRule is ControlGate)
                 {
-                    deleteOK = DeleteBusinessObject<ControlGate>(ConfigFile.ActionRuleFile.ControlRules, (ControlGate)selectedRule);
+                    deleteOK = DXMConfigUtilities.DeleteBusinessObject<ControlGate>(ConfigFile.ActionRuleFile.ControlRules, (ControlGate)selectedRule);
                 }
                 else if (selectedRule is TrendRulePresenter)
                 {
-                    deleteOK = DeleteBusinessObject<TrendRulePresenter>(ConfigFile.ActionRuleFile.TrendRules, (TrendRulePresenter)selectedRule);
+                    deleteOK = DXMConfigUtilities.DeleteBusinessObject<TrendRulePresenter>(ConfigFile.ActionRuleFile.TrendRules, (TrendRulePresenter)selectedRule);
                 }
                 else if (selectedRule is Tracker)
                 {
-                    deleteOK = DeleteBusinessObject<Tracker>(ConfigFile.ActionRuleFile.TrackerRules, (Tracker)selectedRule);
+                    deleteOK = DXMConfigUtilities.DeleteBusinessObject<Tracker>(ConfigFile.ActionRuleFile.TrackerRules, (Tracker)selectedRule);
                 }
                 else if (selectedRule is DecoderPresenter)
                 {
-                    deleteOK = DeleteBusinessObject<DecoderPresenter>(ConfigFile.ActionRuleFile.DecoderRules, (DecoderPresenter)selectedRule);
+                    deleteOK = DXMConfigUtilities.DeleteBusinessObject<DecoderPresenter>(ConfigFile.ActionRuleFile.DecoderRules, (DecoderPresenter)selectedRule);
                 }
                 else if (selectedRule is DelayRule)
                 {
-                    deleteOK = DeleteBusinessObject<DelayRule>(ConfigFile.ActionRuleFile.DelayRules, (DelayRule)selectedRule);
+                    deleteOK = DXMConfigUtilities.DeleteBusinessObject<DelayRule>(ConfigFile.ActionRuleFile.DelayRules, (DelayRule)selectedRule);
                 }
                 else if (selectedRule is ScalerRule)
                 {
-                    deleteOK = DeleteBusinessObject<ScalerRule>(ConfigFile.ActionRuleFile.ScalerRules, (ScalerRule)selectedRule);
+                    deleteOK = DXMConfigUtilities.DeleteBusinessObject<ScalerRule>(ConfigFile.ActionRuleFile.ScalerRules, (ScalerRule)selectedRule);
                 }
                 // Raised only when the typed delete reports success.
-                if (deleteOK) ConfigFile.ActionRuleFile.OnFileChanged();
+                if (deleteOK) ConfigFile.ActionRuleFile.OnFileChanged(null);
             }
         }
 
@@ -739,7 +739,7 @@ namespace DXMTool.ViewModels
         {
             // Expects ActionRuleSelectedIndex to point into AllActionRules. The rule's runtime
             // type picks the clone method, and a type not listed clones nothing.
-            UsesDataStoreBase selectedRule = ConfigFile.ActionRuleFile.AllActionRules[ActionRuleSelectedIndex];
+            UsesDataStoreBase selectedRule = ConfigFile.ActionRuleFile.AllActionRules.ElementAt(ActionRuleSelectedIndex);
             if (selectedRule is ThresholdPresenter)
             {
                 CloneThresholdRule((ThresholdPresenter)selectedRule);

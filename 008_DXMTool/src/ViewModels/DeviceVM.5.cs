@@ -115,8 +115,9 @@ namespace DXMTool.ViewModels
         }
         private void AddToLCDDisplayCollection(object obj)
         {
-            // Registers in the LRPCO_Inputs group, or in no group, are never added to the display.
-            if (obj is int && ConfigFile.RegisterFile.InRange((int)obj) != RegisterGroup.LRPCO_Inputs && ConfigFile.RegisterFile.InRange((int)obj) != RegisterGroup.NotDefined)
+            // Registers in no group are never added to the display (InRange gives no protocol
+            // conversion group of its own).
+            if (obj is int && ConfigFile.RegisterFile.InRange((int)obj) != RegisterGroup.None)
             {
                 int regid = (int)obj;
                 var reg = ConfigFile.RegisterFile.DisplayRegisterCollection.Where(x => x.LocalRegister == regid);

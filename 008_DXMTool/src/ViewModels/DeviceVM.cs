@@ -314,7 +314,7 @@ namespace DXMTool.ViewModels
                     {
                         clonedThreshold.TrueReg = currentRule.TrueReg;
                     }
-                    else if (currentRule.TrueState == Threshold.TFState.LocalValue)
+                    else if (currentRule.TrueState == Threshold.TFState.Value)
                     {
                         clonedThreshold.TrueVal = currentRule.TrueVal;
                     }
@@ -328,7 +328,7 @@ namespace DXMTool.ViewModels
                         {
                             clonedThreshold.FalseReg = currentRule.FalseReg;
                         }
-                        else if (currentRule.FalseState == Threshold.TFState.LocalValue)
+                        else if (currentRule.FalseState == Threshold.TFState.Value)
                         {
                             clonedThreshold.FalseVal = currentRule.FalseVal;
                         }

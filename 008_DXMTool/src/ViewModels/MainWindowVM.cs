@@ -1183,7 +1183,7 @@ namespace DXMTool.ViewModels
                         }
                         else if (   (howToChange == ChangeState.Set)
                             && (parms.Count >= 1) 
-                            && double.TryParse(parms[0], NumberStyles.Float, DXMConfigUtilities.ApplicationOutputCutlture.NumberFormat, out doubleOne))
+                            && double.TryParse(parms[0], NumberStyles.Float, DXMConfigUtilities.ApplicationOutputCulture.NumberFormat, out doubleOne))
                         {
                             constOrCounterOne = LocalRegister.ConstantOrCounter.Constant;
                             parse = true;
@@ -1223,9 +1223,9 @@ namespace DXMTool.ViewModels
                         }
                         else if (   (howToChange == ChangeState.Set)
                                  && (parms.Count >= 2)
-                                && double.TryParse(parms[0], NumberStyles.Float, DXMConfigUtilities.ApplicationOutputCutlture.NumberFormat, out doubleOne)
+                                && double.TryParse(parms[0], NumberStyles.Float, DXMConfigUtilities.ApplicationOutputCulture.NumberFormat, out doubleOne)
                                 && (doubleOne >= 0 && doubleOne <= 65535)
-                                && double.TryParse(parms[1], NumberStyles.Float, DXMConfigUtilities.ApplicationOutputCutlture.NumberFormat, out doubleTwo))
+                                && double.TryParse(parms[1], NumberStyles.Float, DXMConfigUtilities.ApplicationOutputCulture.NumberFormat, out doubleTwo))
                         {
                             parse = true;
                         }
@@ -1264,7 +1264,7 @@ namespace DXMTool.ViewModels
                             // output culture, so the start index must already be valid when it
                             // gets here. A bad increment flag in parms[1] is caught by TryParse
                             // and just leaves parse false.
-                            intOne = int.Parse(parms[2],NumberStyles.Integer,DXMConfigUtilities.ApplicationOutputCutlture.NumberFormat);
+                            intOne = int.Parse(parms[2],NumberStyles.Integer,DXMConfigUtilities.ApplicationOutputCulture.NumberFormat);
                         }
                         break;
                     case RegisterProps.Tag:
@@ -1307,8 +1307,8 @@ namespace DXMTool.ViewModels
                         else if ((howToChange == ChangeState.Set)
                                  && (parms.Count >= 3)
                                  && Enum.TryParse<LocalRegister.ScaleOperation>(parms[0], out scaleOne)
-                                 && double.TryParse(parms[1], NumberStyles.Float, DXMConfigUtilities.ApplicationOutputCutlture.NumberFormat, out doubleOne)
-                                 && double.TryParse(parms[2], NumberStyles.Float, DXMConfigUtilities.ApplicationOutputCutlture.NumberFormat, out doubleTwo))
+                                 && double.TryParse(parms[1], NumberStyles.Float, DXMConfigUtilities.ApplicationOutputCulture.NumberFormat, out doubleOne)
+                                 && double.TryParse(parms[2], NumberStyles.Float, DXMConfigUtilities.ApplicationOutputCulture.NumberFormat, out doubleTwo))
                         {
                             parse = true;
                         }

@@ -43,7 +43,7 @@ namespace DXMTool.ViewModels
         MainTabIndex = 1;//Communication tab first.
       }
       SupportedIOBoards = new List<MHRadioType>();
-      BaseVM.CurrentConnectionType = Comms.ConnectionType.TCP;
+      BaseVM.CurrentConnectionType = CommsLibNetX.Comms.ConnectionType.TCP;
       BaseVM.VPNChecked = false;
       if (BaseVM.IPConnectionString == "0.0.0.0")
       {
