@@ -1,3 +1,4 @@
+using CommsLibNetX;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -22,19 +23,14 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
-using Comms;
-using Comms.Protocols.Modbus.RTU;
+using static CommsLibNetX.Comms;
 using DX80;
 using DXM;
-using DXM.Core.FileManagement;
-using DXM.Core.Operating_System.Tasks.ModbusRTU.RTUMapFile;
-using DXMComms;
 using DXMTool.CustomControlViewModels;
 using DXMTool.CustomControlViews;
-using DXMTool.Models;
 using DXMTool.Properties;
 using DXMXML;
-using DXMXML.ActionRuleFile;
+using static DXMXML.ActionRuleFile;
 using static DXMXML.FirmwareNotification;
 using EnumsNET;
 using Microsoft.Win32;
@@ -384,14 +380,14 @@ namespace DXMTool.ViewModels
             ConnectButtonText   = "Connect";
             
             CurrentConnectionType = Comms.ConnectionType.Serial;
-            IPConnectionString = Convert.ToString(dxmComms.Address);
+            IPConnectionString = dxmComms.IPAddress;
 
             AvailableCommPorts = SerialPort.GetPortNames().Distinct().ToList();
             if (AvailableCommPorts.Count != 0)
             {
-                if (AvailableCommPorts.Contains(dxmComms.SerialPort))
+                if (AvailableCommPorts.Contains(dxmComms.CommPort))
                 {
-                    CommPort = dxmComms.SerialPort;
+                    CommPort = dxmComms.CommPort;
                 }
                 else
                 {
@@ -440,8 +436,8 @@ namespace DXMTool.ViewModels
 
             //set retries = 1 in the case where we are trying to connect too fast
             //the retries will cause a 1 second delay and result in the device assuming the wrong baudrate
-            int prevRetries = dxmComms.CommandRetries;
-            dxmComms.CommandRetries = 1;
+            int prevRetries = dxmComms.Retries;
+            dxmComms.Retries = 1;
 
             var baudToTest = new List<uint>() { firstBaudToTest };
             var sortedBaudSet = DXMXML.SerialPortValues.BaudRates.ToImmutableSortedSet();
@@ -455,18 +451,18 @@ namespace DXMTool.ViewModels
 
             foreach (uint baud in baudToTest)
             {
-                dxmComms.BaudRate = baud;
+                dxmComms.BaudRate = (int)baud;
                 //test this baudrate
                 tRetval = await Task.Run(() => _mainDevice.GetSerialModelFirmwareVersionAndPN(ct));
 
                 //if this worked, return
                 if (tRetval.Item5)
                 {
-                    dxmComms.CommandRetries = prevRetries;
+                    dxmComms.Retries = prevRetries;
                     return tRetval;
                 }
             }
-            dxmComms.CommandRetries = prevRetries;
+            dxmComms.Retries = prevRetries;
             return tRetval;
         }
 
@@ -524,18 +520,20 @@ namespace DXMTool.ViewModels
                     ushort port = Port;
 
 
-                    if (currentConnection == ConnectionType.TCPOverVPN && dxmComms.Address.ToString() != "0.0.0.0")
+                    if (currentConnection == ConnectionType.TCPOverVPN && dxmComms.IPAddress != "0.0.0.0")
                     {
-                        dxmComms.Address = new IPAddress(0);
+                        dxmComms.IPAddress = "0.0.0.0";
                         dxmComms.Connection = currentConnection;
                     }
                     else
                     {
                         dxmComms.Connection = CurrentConnectionType;
                     }
-                    dxmComms.SerialPort = commPort;
-                    dxmComms.Address = devIP;
-                    dxmComms.Port = port;
+                    dxmComms.CommPort = commPort;
+                    dxmComms.IPAddress = devIP.ToString();
+                    dxmComms.IPPort = port;
+                    // The controller on this link; the probes below and every device job use it.
+                    _mainDevice = new DXM.Device(dxmComms);
 
                     Tuple<string, string, System.Version, string, bool> deviceDetails = new Tuple<string, string, System.Version, string, bool>("", "", new System.Version("0.0.0"), "", false);
                     _AppwideTokenSource = new CancellationTokenSource();
@@ -566,19 +564,19 @@ namespace DXMTool.ViewModels
                             
                             if (dxmComms.Connection == ConnectionType.Serial)
                             {
-                                Settings.Default.LastCommPort = dxmComms.SerialPort;
-                                dxmComms.SerialListenerPort = dxmComms.SerialPort;
+                                Settings.Default.LastCommPort = dxmComms.CommPort;
+                                dxmComms.SerialListenerPort = dxmComms.CommPort;
                                 Settings.Default.LastConnection = Convert.ToString(dxmComms.Connection);
 
-                                ConfigureSerialWatcherCommand.WatcherTitle = $"All traffic on {dxmComms.SerialPort}";
-                                SerialConsoleDescription = $"View traffic on {dxmComms.SerialPort}";
+                                ConfigureSerialWatcherCommand.WatcherTitle = $"All traffic on {dxmComms.CommPort}";
+                                SerialConsoleDescription = $"View traffic on {dxmComms.CommPort}";
                                 ConfigureSerialWatcherCommand.ValidSerialConnection = true;
                             }
                             else if (dxmComms.Connection == ConnectionType.TCPOverVPN || dxmComms.Connection == ConnectionType.TCP)
                             { 
-                                Settings.Default.LastIPAddress = dxmComms.Address.ToString();
+                                Settings.Default.LastIPAddress = dxmComms.IPAddress;
                                 Settings.Default.LastConnection = Convert.ToString(dxmComms.Connection);
-                                Settings.Default.LastTCPPort = dxmComms.Port;
+                                Settings.Default.LastTCPPort = (ushort)dxmComms.IPPort;
                             }
                             Settings.Default.Save();
 
@@ -606,7 +604,7 @@ namespace DXMTool.ViewModels
                                 default:
                                     break;
                             }
-                            connectedStatus = "Connected " + (detectedDeviceModel != "Unknown" ? detectedDeviceModel + " " : "") + "at " + (dxmComms.Connection == ConnectionType.Serial ? dxmComms.SerialPort : dxmComms.Address.ToString() + ":" + dxmComms.Port.ToString());
+                            connectedStatus = "Connected " + (detectedDeviceModel != "Unknown" ? detectedDeviceModel + " " : "") + "at " + (dxmComms.Connection == ConnectionType.Serial ? dxmComms.CommPort : dxmComms.IPAddress + ":" + dxmComms.IPPort.ToString());
 
                             await Task.Run(() => DeviceVM.RetrieveDeviceNetworkInformation());
                             AsyncDeviceCommand.Connected = true;
@@ -650,7 +648,7 @@ namespace DXMTool.ViewModels
                         else
                         {
                             ConnectedString = "Not Connected";
-                            connectedStatus += $"Failed connect {(dxmComms.Connection == ConnectionType.Serial ? dxmComms.SerialPort : dxmComms.Address.ToString())}";
+                            connectedStatus += $"Failed connect {(dxmComms.Connection == ConnectionType.Serial ? dxmComms.CommPort : dxmComms.IPAddress)}";
                             AsyncDeviceCommand.Connected = false;
                             IsConnected = false;
                             goodConnect = DisplayStatus.Error;
@@ -668,7 +666,7 @@ namespace DXMTool.ViewModels
                     else
                     {
                         goodConnect = DisplayStatus.Success;
-                        connectedStatus = $"Connected {CurrentDeviceVM.DeviceModelName} at {(dxmComms.Connection == ConnectionType.Serial ? dxmComms.SerialPort : dxmComms.Address.ToString() + ":" + dxmComms.Port.ToString())}";
+                        connectedStatus = $"Connected {CurrentDeviceVM.DeviceModelName} at {(dxmComms.Connection == ConnectionType.Serial ? dxmComms.CommPort : dxmComms.IPAddress + ":" + dxmComms.IPPort.ToString())}";
                         AsyncDeviceCommand.Connected = true;
                         IsConnected = true;
                         ConnectedString = connectedStatus;
@@ -901,18 +899,18 @@ namespace DXMTool.ViewModels
                                     if (textData.ContainsKey("SerialNumber") && textData.ContainsKey("Version") && textData.ContainsKey("Name") && textData.ContainsKey("MAC") && textData.ContainsKey("IP") && IPAddress.TryParse(textData["IP"], out IPAddress assignedBroadcastIP) && !discoveredDevices.Contains(assignedBroadcastIP))
                                     {
                                         discoveredDevices.Add(assignedBroadcastIP);
-                                        DXMComms.Comms tmpComms = new DXMComms.Comms()
+                                        CommsLibNetX.Comms tmpComms = new CommsLibNetX.Comms()
                                         {
-                                            Connection = ConnectionType.Ethernet,
-                                            Address = assignedBroadcastIP,
-                                            Port = Port
+                                            Connection = ConnectionType.TCP,
+                                            IPAddress = assignedBroadcastIP.ToString(),
+                                            IPPort = Port
                                         };
                                         var tmpDevice = new DXM.Device(tmpComms, 256, false);
                                         var devFWInfo = await Task.Run(() => tmpDevice.GetSerialModelFirmwareVersionAndPN(null));
                                         var tmpMAC = tmpDevice.GetMAC(null);
 
 
-                                        AddToAppWatcher($"DXM found via discovery broadcast at IP: {tmpComms.Address.ToString()}", DisplayStatus.Success, AppwatcherDisplay.ShowOnMain);
+                                        AddToAppWatcher($"DXM found via discovery broadcast at IP: {tmpComms.IPAddress}", DisplayStatus.Success, AppwatcherDisplay.ShowOnMain);
 
                                         DXMPrefix currDevice = DXMPrefix.Unknown;
                                         switch (devFWInfo.Item2)
@@ -1035,15 +1033,15 @@ namespace DXMTool.ViewModels
         /// <param name="e"></param>
         private async static void PingCompleted(object sender, PingCompletedEventArgs e)
         {
-            DXMComms.Comms tmpComms = new DXMComms.Comms();
+            CommsLibNetX.Comms tmpComms = new CommsLibNetX.Comms();
             DXM.Device tmpDevice = new DXM.Device(tmpComms, 256, false);
 
             //rudimentary filters to check for DXM
             if (e.Reply != null && e.Reply.Status == IPStatus.Success)
             {
-                tmpComms.Connection = ConnectionType.Ethernet;
-                tmpComms.Address = IPAddress.Parse(e.UserState.ToString());
-                tmpComms.Port = Port;
+                tmpComms.Connection = ConnectionType.TCP;
+                tmpComms.IPAddress = IPAddress.Parse(e.UserState.ToString()).ToString();
+                tmpComms.IPPort = Port;
                 Tuple<string, string, System.Version, string, bool> devFWInfo = new Tuple<string, string, System.Version, string, bool>("", "", new System.Version(), "", false);
 
                 try
@@ -1058,7 +1056,7 @@ namespace DXMTool.ViewModels
                 if (devFWInfo.Item5)
                 {
                     var tmpMAC = tmpDevice.GetMAC();
-                    AddToAppWatcher($"DXM found via ping at IP: {tmpComms.Address.ToString()}", DisplayStatus.Success, AppwatcherDisplay.ShowOnMain);
+                    AddToAppWatcher($"DXM found via ping at IP: {tmpComms.IPAddress}", DisplayStatus.Success, AppwatcherDisplay.ShowOnMain);
 
                     DXMPrefix currDevice = DXMPrefix.Unknown;
                     switch (devFWInfo.Item2)
@@ -1076,7 +1074,7 @@ namespace DXMTool.ViewModels
                             currDevice = DXMPrefix.DXMR50;
                             break;
                     }
-                    DXMsFoundViaTCP.Add(new DXMFoundViaTCP(devFWInfo.Item1, devFWInfo.Item2, devFWInfo.Item3, devFWInfo.Item4, tmpComms.Address, tmpMAC, currDevice));
+                    DXMsFoundViaTCP.Add(new DXMFoundViaTCP(devFWInfo.Item1, devFWInfo.Item2, devFWInfo.Item3, devFWInfo.Item4, IPAddress.Parse(tmpComms.IPAddress), tmpMAC, currDevice));
                 }
             }
 
@@ -1102,7 +1100,7 @@ namespace DXMTool.ViewModels
         #region Application Members
 
         public static DXM.Device _mainDevice;
-        internal static DXMComms.Comms dxmComms;
+        internal static CommsLibNetX.Comms dxmComms;
         protected static DX80_MH.Device DX80_MHDevice;
 
         private static string _mainApplicationVersion;
@@ -1135,7 +1133,7 @@ namespace DXMTool.ViewModels
                 {
                     if (ConfigFile != null)
                     {
-                        ConfigFile.ExternalCommsFile.MainHTTPPush.VendorAsEnum = HTTPPush.PushFormat.Standard;
+                        ConfigFile.ExternalCommsFile.MainHTTPPush.VendorAsEnum = HTTPPush.PushFormat.Default;
                         HTTPPush.SampleCount = 1;
                         ConfigFile.ExternalCommsFile.MainHTTPPush.Port = 80;
                         ConfigFile.ExternalCommsFile.MainHTTPPush.NumberOfEthernetRetriesPerInterval = 5;
@@ -1143,7 +1141,7 @@ namespace DXMTool.ViewModels
                         ConfigFile.ExternalCommsFile.MainHTTPPush.Host = "push.cloudpush.example";
                         ConfigFile.ExternalCommsFile.MainHTTPPush.Page = "/push.aspx";
                         ConfigFile.ExternalCommsFile.MainHTTPPush.HostHdr = "";
-                        ConfigFile.ExternalCommsFile.MainHTTPPush.CurrentID = HTTPPush.IDType.SeriesA;
+                        ConfigFile.ExternalCommsFile.MainHTTPPush.CurrentID = HTTPPush.IDType.Guid;
                         ConfigFile.ExternalCommsFile.MainHTTPPush.ClearCustomHeaders();
                         ConfigFile.ExternalCommsFile.MainHTTPPush.IncludeXMLGUIDonFirstPush = true;
                         ConfigFile.ExternalCommsFile.MainHTTPPush.PushSerialNumber = true;
@@ -1200,7 +1198,7 @@ namespace DXMTool.ViewModels
         {
             get
             {
-                return $"Error accessing {(((CurrentConnectionType == ConnectionType.Serial) || (CurrentConnectionType == ConnectionType.USB)) ? (!string.IsNullOrEmpty(dxmComms.SerialPort) ? dxmComms.SerialPort : "Comm Port") : ((dxmComms.Address != new IPAddress(0)) ? Convert.ToString(dxmComms.Address) : "specified IP Address"))}. " +
+                return $"Error accessing {(((CurrentConnectionType == ConnectionType.Serial) || (CurrentConnectionType == ConnectionType.USB)) ? (!string.IsNullOrEmpty(dxmComms.CommPort) ? dxmComms.CommPort : "Comm Port") : ((dxmComms.IPAddress != "0.0.0.0") ? dxmComms.IPAddress : "specified IP Address"))}. " +
                     $"Please verify the {(((CurrentConnectionType == ConnectionType.Serial) || (CurrentConnectionType == ConnectionType.USB)) ? "USB" : "ethernet")} connection and ensure the DXM has power. If problem persists, restart this application and cycle the DXM's power.";
             }
         }
@@ -1482,7 +1480,7 @@ namespace DXMTool.ViewModels
             set
             {
                 _serialConsoleDescription = value;
-                NotifyStaticPropertyChanged("SerialCOnsoleDescription");
+                NotifyStaticPropertyChanged("SerialConsoleDescription");
             }
         }
         private static string _serialConsoleDescription;
@@ -1554,7 +1552,7 @@ namespace DXMTool.ViewModels
             set
             {
                 _regPanel_PreviousRegID = value;
-                NotifyStaticPropertyChanged("EditRegister_ActiveRegID");
+                NotifyStaticPropertyChanged("EditRegister_PreviousRegID");
             }
         }
 
@@ -1654,7 +1652,7 @@ namespace DXMTool.ViewModels
             set
             {
                 _displayRegisters_SelectedItem = value;
-                NotifyStaticPropertyChanged("DisplayRegisters_SelectedCell");
+                NotifyStaticPropertyChanged("DisplayRegisters_SelectedItem");
                 if (_displayRegisters_SelectedItem != null)
                 {
                     EditRegister_SpinnerRegID = _displayRegisters_SelectedItem.LocalRegister;
@@ -2013,7 +2011,9 @@ namespace DXMTool.ViewModels
         static BaseVM()
         {
             IsDeviceModelSelected   = false;
-            dxmComms                = new DXMComms.Comms();
+            _statusTextUpdateTimer  = new DispatcherTimer();
+            _statusTextUpdateTimer.Tick += _statusTextUpdateTimer_Tick;
+            dxmComms                = new CommsLibNetX.Comms();
             ReloadLastApplicationSettings();
             DX80_MHDevice           = new DX80_MH.Device(dxmComms, 40, 2000);
             ConnectedString         = "";
@@ -2024,6 +2024,9 @@ namespace DXMTool.ViewModels
             SetupConnect();
             RefreshConnectionCommPortsCommand   = new ActionCommand(RefreshConnectionCommPorts);
             ConnectCommand                      = new ActionCommand(Connect);
+            // A console subscribes by setting the listener port again, which reopens the listener.
+            ConfigureSerialWatcherCommand       = new SerialWatcherCommand(dxmComms.SendListenerTraffic, () => dxmComms.SerialListenerPort = dxmComms.SerialListenerPort,
+                                                      dxmComms.CloseSerialListener, dxmComms) { TheSource = dxmComms.CommsBuffer };
             DownloadBootFileCommand             = new AsyncDeviceCommand(DownloadBootFileFunc);
         }
 
@@ -2102,22 +2105,22 @@ namespace DXMTool.ViewModels
             }
             if (!string.IsNullOrWhiteSpace(Settings.Default.LastCommPort) && SerialPort.GetPortNames().Contains(Settings.Default.LastCommPort))
             {
-                dxmComms.SerialPort = Settings.Default.LastCommPort;
+                dxmComms.CommPort = Settings.Default.LastCommPort;
             }
 
             IPAddress lastIPAddress = new IPAddress(0);
             if (!string.IsNullOrWhiteSpace(Settings.Default.LastIPAddress) && IPAddress.TryParse(Settings.Default.LastIPAddress, out lastIPAddress))
             { 
-                dxmComms.Address = lastIPAddress;
+                dxmComms.IPAddress = lastIPAddress.ToString();
             }
 
             if (Settings.Default.LastTCPPort != 0)
             {
-                dxmComms.Port = Settings.Default.LastTCPPort;
+                dxmComms.IPPort = Settings.Default.LastTCPPort;
             }
             else
             {
-                dxmComms.Port = 8844;
+                dxmComms.IPPort = 8844;
 
             }
         }
@@ -2169,7 +2172,7 @@ namespace DXMTool.ViewModels
                 {
                     cfstate |= ConfigFileState.Named;
                 }
-                if (ConfigFile.IsChanged == FileStatus.Unsaved)
+                if (ConfigFile.IsChanged == FileStatus.Changed)
                 {
                     cfstate |= ConfigFileState.UnSaved;
                 }
@@ -2551,7 +2554,7 @@ namespace DXMTool.ViewModels
             set
             {
                 _modifyMultipleConstantOrCounterSelection = value;
-                NotifyStaticPropertyChanged("ModifyMultipleConstantOrCounterSelection'");
+                NotifyStaticPropertyChanged("ModifyMultipleConstantOrCounterSelection");
             }
         }
 
@@ -2916,7 +2919,7 @@ namespace DXMTool.ViewModels
                     else
                     {
                         ApplicationLog.Add(string.Format("Invalid Filename: {0}", Path.GetFileName(pathAndFileName)));
-                        SaveXMLResult = XMLSaveLoadResult.GeneralError;
+                        SaveXMLResult = XMLSaveLoadResult.Fail;
                         MessageBox.Show("Invalid filename: Filename can only contain alphanumeric characters.", "Failed to Open File");
                     }
                     
@@ -2925,7 +2928,7 @@ namespace DXMTool.ViewModels
                     switch (SaveXMLResult)
                     {
                         case XMLSaveLoadResult.Success:
-                        case XMLSaveLoadResult.DeprecatedSettingsRemoved:
+                        case XMLSaveLoadResult.Success_OldConfigFormat:
                             if (CurrentDeviceVM.ActiveStockConfiguration != null)
                             {
                                 ConfigFile.UpdateDataStoresBasedOnRegisters();
@@ -2940,7 +2943,7 @@ namespace DXMTool.ViewModels
                             NotifyStaticPropertyChanged("EIPOutputs");
 
                             CurrentDeviceVM.SetupRegisterView();
-                            if (ConfigFile.ExternalCommsFile.MainHTTPPush.EnabledPT != HTTPPush.PushType.OFF)
+                            if (ConfigFile.ExternalCommsFile.MainHTTPPush.EnabledPT != 0) // 0: no push type (Ethernet is 1, Cell 2)
                             {
                                 if (CurrentDeviceVM.MainTabIndex == 4 && SettingsTabIndex == 2)
                                 {
@@ -2948,7 +2951,7 @@ namespace DXMTool.ViewModels
                                 }
                             }
                             
-                            if (SaveXMLResult == XMLSaveLoadResult.DeprecatedSettingsRemoved)
+                            if (SaveXMLResult == XMLSaveLoadResult.Success_OldConfigFormat)
                             {
                                 if (MessageBox.Show("The loaded configuration file was created using an older version of the DXM Configuration Software and its formatting is out of date." + Environment.NewLine + Environment.NewLine + "This file can be automatically upgraded to the latest format. Upgrade file?", "Old Configuration File Format", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
                                 {
@@ -2956,7 +2959,7 @@ namespace DXMTool.ViewModels
                                 }
                             }
                             break;
-                        case XMLSaveLoadResult.IncompatibleModel:
+                        case XMLSaveLoadResult.Fail_DeviceModelMismatch:
                             openfiletext        = "DXM model mismatch";
                             openfilestatus      = DisplayStatus.Error;
                             string modelString  = CurrentDeviceVM.DeviceModelName;
@@ -2968,7 +2971,7 @@ namespace DXMTool.ViewModels
                             MessageBox.Show("Error opening XML file: This file contains elements that are not compatible with " + modelString + " devices. To open it, select an appropriate device on the Model Selection screen.");
                             sentryStatusMsg = "DXM model mismatch. Selected model: " + CurrentDeviceVM.DeviceModelName + " XML model: " + deviceModelName;
                             break;
-                        case XMLSaveLoadResult.GeneralError:
+                        case XMLSaveLoadResult.Fail:
                         default:
                             openfiletext    = "Failed XML load";
                             openfilestatus  = DisplayStatus.Error;
@@ -3067,12 +3070,12 @@ namespace DXMTool.ViewModels
 
                     if (!DXMConfigUtilities.LegalCharacters(System.IO.Path.GetFileName(fileName), DXMConfigUtilities.CharactersToCheck.FileName))
                     {
-                        SaveXMLResult = XMLSaveLoadResult.GeneralError;
+                        SaveXMLResult = XMLSaveLoadResult.Fail;
                         MessageBox.Show("Invalid filename: Filename can only contain alphanumeric characters.", "Failed to Save File");
                     }
                     else if (PathContainsApplicationResourcesDirectory(fileName))
                     {
-                        SaveXMLResult = XMLSaveLoadResult.GeneralError;
+                        SaveXMLResult = XMLSaveLoadResult.Fail;
                         MessageBox.Show("Invalid file path: Cannot save within this application's stock configuration file directories.", "Failed to Save File");
                     }
                     else
@@ -3090,10 +3093,10 @@ namespace DXMTool.ViewModels
                             savefiletext = "File saved";
                             savefilestatus = DisplayStatus.Success;
                             break;
-                        case XMLSaveLoadResult.DeprecatedSettingsRemoved:
-                        case XMLSaveLoadResult.WriteError:
-                        case XMLSaveLoadResult.IncompatibleModel:
-                        case XMLSaveLoadResult.GeneralError:
+                        case XMLSaveLoadResult.Success_OldConfigFormat:
+                        case XMLSaveLoadResult.Fail_UnableToOpen:
+                        case XMLSaveLoadResult.Fail_DeviceModelMismatch:
+                        case XMLSaveLoadResult.Fail:
                         default:
                             if (ApplicationLog != null && ApplicationLog.Count > 0)
                             {
@@ -3176,10 +3179,10 @@ namespace DXMTool.ViewModels
                         savefiletext = "File saved";
                         savefilestatus = DisplayStatus.Success;
                         break;
-                    case XMLSaveLoadResult.DeprecatedSettingsRemoved:
-                    case XMLSaveLoadResult.WriteError:
-                    case XMLSaveLoadResult.IncompatibleModel:
-                    case XMLSaveLoadResult.GeneralError:
+                    case XMLSaveLoadResult.Success_OldConfigFormat:
+                    case XMLSaveLoadResult.Fail_UnableToOpen:
+                    case XMLSaveLoadResult.Fail_DeviceModelMismatch:
+                    case XMLSaveLoadResult.Fail:
                     default:
                         if (ApplicationLog != null && ApplicationLog.Count > 0)
                         {
@@ -3313,8 +3316,8 @@ namespace DXMTool.ViewModels
             private Action SubscribeAction { get; set; }
             private Action UnsubscribeAction { get; set; }
             private Action<string> SendCommand { get; set; }
-            private DXMComms.Comms Comms { get; set; }
-            public SerialWatcherCommand(Action<string> sendcmd, Action subscribe, Action unsubscribe, DXMComms.Comms comms)
+            private CommsLibNetX.Comms Comms { get; set; }
+            public SerialWatcherCommand(Action<string> sendcmd, Action subscribe, Action unsubscribe, CommsLibNetX.Comms comms)
             {
                 SubscribeAction         = subscribe;
                 UnsubscribeAction       = unsubscribe;
@@ -3858,7 +3861,7 @@ namespace DXMTool.ViewModels
                 CleanupDeterminateProgBar();
                 _AppwideTokenSource.Dispose();
 
-                if(filesystemResult == Device.FileSystemResult.Success && configString != null)
+                if(filesystemResult == DXM.Device.FileSystemResult.Success && configString != null)
                 {
                     var openfile                            = LoadXMLHandleDeprecation("", out string deviceModelName, new Progress<string>(x => ApplicationLog.Add(x)), false, null, configString);
                     ConfigFile.ExternalCommsFile.OnPropertyChanged("PushMethod");
@@ -3874,7 +3877,7 @@ namespace DXMTool.ViewModels
                     switch (openfile)
                     {
                         case XMLSaveLoadResult.Success:
-                        case XMLSaveLoadResult.DeprecatedSettingsRemoved:
+                        case XMLSaveLoadResult.Success_OldConfigFormat:
                             openfiletext        = "Loaded configuration from DXM.";
                             openfilestatus      = DisplayStatus.Success;
                             sentryStatusMsg     = "Successfully downloaded configuration file " + (openfile == XMLSaveLoadResult.Success ? "" : "using old format ") + "from DXM.";
@@ -3883,7 +3886,7 @@ namespace DXMTool.ViewModels
 
                             returnVal           = true;
                             break;
-                        case XMLSaveLoadResult.IncompatibleModel:
+                        case XMLSaveLoadResult.Fail_DeviceModelMismatch:
                             openfiletext        = "DXM model mismatch";
                             openfilestatus      = DisplayStatus.Error;
                             string modelString  = CurrentDeviceVM.DeviceModelName;
@@ -3895,7 +3898,7 @@ namespace DXMTool.ViewModels
                             MessageBox.Show("Error opening XML file: This file contains elements that are not compatible with " + modelString + " devices. To open it, select an appropriate device on the Model Selection screen.");
                             sentryStatusMsg = "DXM Model mismatch. Selected model: " + CurrentDeviceVM.DeviceModelName + " XML model: " + deviceModelName;
                             break;
-                        case XMLSaveLoadResult.GeneralError:
+                        case XMLSaveLoadResult.Fail:
                         default:
                             if (ApplicationLog != null && ApplicationLog.Count > 0)
                             {
@@ -3918,13 +3921,13 @@ namespace DXMTool.ViewModels
 
                     AddToAppWatcher(openfiletext, openfilestatus, AppwatcherDisplay.ShowOnMain);
                 }
-                else if (filesystemResult == Device.FileSystemResult.Locked)
+                else if (filesystemResult == DXM.Device.FileSystemResult.FailDeviceLocked)
                 {
                     //inform user of locked state
                     AddToAppWatcher("DXM filesystem is locked.", DisplayStatus.Error, AppwatcherDisplay.ShowOnMain);
                     sentryStatusMsg         = "DXM filesystem is locked.";
                 }
-                else if (filesystemResult == Device.FileSystemResult.InitializationError)
+                else if (filesystemResult == DXM.Device.FileSystemResult.FailSerialSetup)
                 {
                     var errorMsg            = (CurrentConnectionType == ConnectionType.Serial || CurrentConnectionType == ConnectionType.USB) ? "Serial port" : "Ethernet connection";
                     MessageBox.Show(CommsSetupFailedVerbiage, errorMsg + " error");
@@ -3991,7 +3994,7 @@ namespace DXMTool.ViewModels
                     string Filename             = dlg.FileName;
                     sentryFile                  = Filename;
                     BootFile                    = Filename;
-                    Device.FileSystemResult ret = Device.FileSystemResult.Success;
+                    DXM.Device.FileSystemResult ret = DXM.Device.FileSystemResult.Success;
                     if (DXMConfigUtilities.LegalCharacters(System.IO.Path.GetFileName(Filename), DXMConfigUtilities.CharactersToCheck.FileName))
                     {
                         var restartListener     = dxmComms.PassThruRunning;
@@ -4007,11 +4010,11 @@ namespace DXMTool.ViewModels
                     }
                     else
                     {
-                        ret = Device.FileSystemResult.AccessDenied;
+                        ret = DXM.Device.FileSystemResult.FailInvalidCharactersInName;
                         MessageBox.Show("Invalid filename: Filename can only contain alphanumeric characters.", "Failed to Get File");
                     }
 
-                    if (ret == Device.FileSystemResult.Success)
+                    if (ret == DXM.Device.FileSystemResult.Success)
                     {
                         var openfile                            = LoadXMLHandleDeprecation(Filename, out string deviceModelName, new Progress<string>(x => ApplicationLog.Add(x)));
                         ConfigFile.ExternalCommsFile.OnPropertyChanged("PushMethod");
@@ -4027,7 +4030,7 @@ namespace DXMTool.ViewModels
                         switch (openfile)
                         {
                             case XMLSaveLoadResult.Success:
-                            case XMLSaveLoadResult.DeprecatedSettingsRemoved:
+                            case XMLSaveLoadResult.Success_OldConfigFormat:
                                 openfiletext                    = "File downloaded and opened: " + Path.GetFileName(dlg.FileName);
                                 SaveFileName                    = Path.GetFileName(dlg.FileName);
                                 openfilestatus                  = DisplayStatus.Success;
@@ -4035,14 +4038,14 @@ namespace DXMTool.ViewModels
 
                                 CurrentDeviceVM.SetupRegisterView();
 
-                                if (ConfigFile.ExternalCommsFile.MainHTTPPush.EnabledPT != HTTPPush.PushType.OFF)
+                                if (ConfigFile.ExternalCommsFile.MainHTTPPush.EnabledPT != 0) // 0: no push type (Ethernet is 1, Cell 2)
                                 {
                                     if (CurrentDeviceVM.MainTabIndex == 4 && SettingsTabIndex == 2)
                                     {
                                         SettingsTabIndex = 3;
                                     }
                                 }
-                                if (openfile == XMLSaveLoadResult.DeprecatedSettingsRemoved)
+                                if (openfile == XMLSaveLoadResult.Success_OldConfigFormat)
                                 {
                                     if (MessageBox.Show("The loaded configuration file was created using an older version of the DXM Configuration Software and its formatting is out of date." + Environment.NewLine + Environment.NewLine + "This file can be automatically upgraded to the latest format. Upgrade file?", "Old Configuration File Format", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
                                     {
@@ -4050,7 +4053,7 @@ namespace DXMTool.ViewModels
                                     }
                                 }
                                 break;
-                            case XMLSaveLoadResult.IncompatibleModel:
+                            case XMLSaveLoadResult.Fail_DeviceModelMismatch:
                                 openfiletext                    = "DXM model mismatch";
                                 openfilestatus                  = DisplayStatus.Error;
                                 string modelString              = CurrentDeviceVM.DeviceModelName;
@@ -4062,7 +4065,7 @@ namespace DXMTool.ViewModels
                                 MessageBox.Show("Error opening XML file: This file contains elements that are not compatible with " + modelString + " devices. To open it, select an appropriate device on the Model Selection screen.");
                                 sentryStatusMsg = "DXM model mismatch. Selected model: " + CurrentDeviceVM.DeviceModelName + " XML model: " + deviceModelName;
                                 break;
-                            case XMLSaveLoadResult.GeneralError:
+                            case XMLSaveLoadResult.Fail:
                             default:
                                 if (ApplicationLog != null && ApplicationLog.Count > 0)
                                 {
@@ -4085,17 +4088,17 @@ namespace DXMTool.ViewModels
                         AddToAppWatcher(openfiletext, openfilestatus, AppwatcherDisplay.ShowOnMain);
 
                     }
-                    else if (ret == Device.FileSystemResult.Locked)
+                    else if (ret == DXM.Device.FileSystemResult.FailDeviceLocked)
                     {
                         AddToAppWatcher("Device filesystem is locked.", DisplayStatus.Error, AppwatcherDisplay.ShowOnMain);
                         sentryStatusMsg         = "Device filesystem is locked.";
                     }
-                    else if (ret == Device.FileSystemResult.AccessDenied)
+                    else if (ret == DXM.Device.FileSystemResult.FailInvalidCharactersInName)
                     {
                         AddToAppWatcher("Invalid Filename: " + Path.GetFileName(Filename), DisplayStatus.Error, AppwatcherDisplay.ShowOnMain);
                         sentryStatusMsg         = "Invalid download filename: " + Path.GetFileName(Filename);
                     }
-                    else if (ret == Device.FileSystemResult.InitializationError)
+                    else if (ret == DXM.Device.FileSystemResult.FailSerialSetup)
                     {
                         var errorMsg            = (CurrentConnectionType == ConnectionType.Serial || CurrentConnectionType == ConnectionType.USB) ? "Serial port" : "Ethernet connection";
                         MessageBox.Show(CommsSetupFailedVerbiage, errorMsg + " error");
@@ -4232,13 +4235,13 @@ namespace DXMTool.ViewModels
 
                         switch (result.Item1)
                         {
-                            case Device.FileSystemResult.Success:
+                            case DXM.Device.FileSystemResult.Success:
                                 statusMsg       = "Boot file uploaded. ";
                                 if (result.Item2)
                                 {
                                     if (CurrentDeviceVM.HasVariableCommsBaudRate)
                                     {
-                                        dxmComms.BaudRate = ConfigFile.ConfigurationManager.ModbusSlave.Baud;
+                                        dxmComms.BaudRate = (int)ConfigFile.ConfigurationManager.ModbusSlave.Baud;
                                     }
                                     statusMsg           += " Device rebooted.";
                                     status              = DisplayStatus.Success;
@@ -4253,17 +4256,17 @@ namespace DXMTool.ViewModels
 
 
                                 break;
-                            case Device.FileSystemResult.Locked:
+                            case DXM.Device.FileSystemResult.FailDeviceLocked:
                                 statusMsg               = "Failed boot file upload. Device is Locked.";
                                 status                  = DisplayStatus.Error;
                                 sentryStatusMsg         = "Device filesystem is locked.";
                                 break;
-                            case Device.FileSystemResult.FileHandleOpenFail:
+                            case DXM.Device.FileSystemResult.FailLocalFileOpen:
                                 statusMsg               = "Failed boot file upload. Unable to access local save space.";
                                 status                  = DisplayStatus.Error;
                                 sentryStatusMsg         = "Failed to access local save space.";
                                 break;
-                            case Device.FileSystemResult.InvalidSize:
+                            case DXM.Device.FileSystemResult.FailInvalidFileLength:
                                 statusMsg               = "Failed boot file upload. Invalid config file size.";
                                 status                  = DisplayStatus.Error;
                                 if (CurrentDeviceVM.MaxConfigUploadBytes > -1)
@@ -4272,7 +4275,7 @@ namespace DXMTool.ViewModels
                                 }
                                 sentryStatusMsg         = "Invalid config file size.";
                                 break;
-                            case Device.FileSystemResult.DeviceFailedCrossMemoryVerification:
+                            case DXM.Device.FileSystemResult.Cancelled:
                                 _mainDevice.FileClose();
                                 statusMsg               = "Operation cancelled";
                                 status                  = DisplayStatus.Error;
@@ -4374,8 +4377,8 @@ namespace DXMTool.ViewModels
             }
             
             var relevantItems           = MinFWVersionList.Where(x => x.MinFirmwareVersion > deviceFWVersion);
-            var complicatedBlockers     = relevantItems.Where(x => x.SourceOfConcern == FirmwareNotification.Reason.Unknown);
-            var uiBlockers              = relevantItems.Where(x => x.SourceOfConcern == FirmwareNotification.Reason.Cloud || x.SourceOfConcern == FirmwareNotification.Reason.General);
+            var complicatedBlockers     = relevantItems.Where(x => x.SourceOfConcern == FirmwareNotification.Reason.Attribute);
+            var uiBlockers              = relevantItems.Where(x => x.SourceOfConcern == FirmwareNotification.Reason.Element || x.SourceOfConcern == FirmwareNotification.Reason.Value);
 
 
             if (relevantItems.ToList().Count == 0)
@@ -4443,7 +4446,7 @@ namespace DXMTool.ViewModels
         {
             List<string> removedSettings = new List<string>();
             xmlDeviceModelName = string.Empty;
-            XMLSaveLoadResult openfile = ConfigFile.LoadXML(pathandfilename, ref xmlDeviceModelName, ref removedSettings, prog, IsScheduleUpdateFile, configDoc, configString, inputAbstractions, outputAbstractions, storageAbstractionCount);
+            XMLSaveLoadResult openfile = ConfigFile.LoadXML(pathandfilename, out xmlDeviceModelName, ref removedSettings, prog, IsScheduleUpdateFile, configDoc, configString, inputAbstractions, outputAbstractions, storageAbstractionCount);
             if (removedSettings.Count > 0)
             {
                 string messagePre = "The loaded configuration file contains settings which are no longer supported on any DXM model. These settings, which are listed below, will be automatically removed if this file is re-saved or sent to a connected DXM." + "\r\n\r\n";

@@ -1,6 +1,5 @@
-using Comms;
+using CommsLibNetX;
 using DX80_MH;
-using DXMTool.Utility;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -13,23 +12,6 @@ namespace DXMTool.ViewModels
     public partial class DeviceVM : BaseVM
     {
         #region I/O Configuration
-
-        /// <summary>
-        /// Bit flags, one per I/O board panel group. A mask with a bit cleared keeps that group
-        /// locked while a device operation runs, and ~None sets every bit to unlock them all again.
-        /// </summary>
-        private enum IOBoardEnabled : uint
-        {
-            None = 0,
-            AliasContents = 1 << 0,
-            AliasRegisters = 1 << 1,
-            BoardType = 1 << 2,
-            Parameters = 1 << 3,
-            IOPoints = 1 << 4,
-            IOPulses = 1 << 5,
-            Properties = 1 << 6,
-            Reset = 1 << 7,
-        }
 
         private async Task GetAllIOBoardProperties()
         {
@@ -333,19 +315,19 @@ namespace DXMTool.ViewModels
             // the reset.
             if (DefaultIO)
             {
-                resetoptions |= Radio.ResetParameters.Parameters;
+                resetoptions |= Radio.ResetParameters.DefaultIOConfig;
                 tcurrentlyenabled &= ~(IOBoardEnabled.IOPoints | IOBoardEnabled.IOPulses);
             }
 
             if (DefaultSystem)
             {
-                resetoptions |= Radio.ResetParameters.System;
+                resetoptions |= Radio.ResetParameters.DefaultSystemParams;
                 tcurrentlyenabled &= ~(IOBoardEnabled.Parameters | IOBoardEnabled.AliasRegisters);
             }
 
             if (Reinitialize)
             {
-                resetoptions |= Radio.ResetParameters.Reinitialize;
+                resetoptions |= Radio.ResetParameters.InitFromSerial;
             }
 
             AnnounceIOBoardPanelsEnabledOrDisabled(tcurrentlyenabled);
@@ -359,9 +341,9 @@ namespace DXMTool.ViewModels
 
                 // Each option that was sent is unticked on success and left ticked on failure, so
                 // a retry resends only what did not take effect.
-                if (resetoptions.HasFlag(Radio.ResetParameters.Parameters)) DefaultIO = !issuccess;
-                if (resetoptions.HasFlag(Radio.ResetParameters.System)) DefaultSystem = !issuccess;
-                if (resetoptions.HasFlag(Radio.ResetParameters.Reinitialize)) Reinitialize = !issuccess;
+                if (resetoptions.HasFlag(Radio.ResetParameters.DefaultIOConfig)) DefaultIO = !issuccess;
+                if (resetoptions.HasFlag(Radio.ResetParameters.DefaultSystemParams)) DefaultSystem = !issuccess;
+                if (resetoptions.HasFlag(Radio.ResetParameters.InitFromSerial)) Reinitialize = !issuccess;
             }
 
             AnnounceIOBoardPanelsEnabledOrDisabled(~IOBoardEnabled.None);
@@ -393,7 +375,7 @@ namespace DXMTool.ViewModels
             // start.
             ushort start_register = 601;
             var regstowrite = IOBoard.RemapRegisters.Select(x => (ushort)x.Register);
-            await Task.Run(() => WriteRemoteRegisterWrapper((start_register), regstowrite.ToList()));
+            await Task.Run(() => WriteRemoteRegisterWrapper((start_register), regstowrite.ToList(), 200));
             AnnounceIOBoardPanelsEnabledOrDisabled(~IOBoardEnabled.None);
         }
 
@@ -403,7 +385,7 @@ namespace DXMTool.ViewModels
             AnnounceIOBoardPanelsEnabledOrDisabled(tcurrentlyenabled);
             ushort number_of_register = (ushort)NumberOfRemapRegisters;
             ushort start_register = 601;
-            var rvals = await Task.Run(() => ReadRemoteRegisterWrapper((start_register), number_of_register));
+            var rvals = await Task.Run(() => ReadRemoteRegisterWrapper((start_register), number_of_register, 200));
             // The read returns one more value than requested, and the first is skipped. For
             // example, with 8 alias registers, 9 values are expected and indices 1 to 8 are used.
             // Any other count, or null, leaves the registers unchanged and reports nothing.
@@ -426,7 +408,7 @@ namespace DXMTool.ViewModels
             // Alias register contents start at 101, matching the start used when reading them.
             ushort start_register = 101;
             var regstowrite = RemapRegisterValues.Select(x => (ushort)x.Register);
-            await Task.Run(() => WriteRemoteRegisterWrapper(start_register, regstowrite.ToList()));
+            await Task.Run(() => WriteRemoteRegisterWrapper(start_register, regstowrite.ToList(), 200));
             AnnounceIOBoardPanelsEnabledOrDisabled(~IOBoardEnabled.None);
         }
 
@@ -435,7 +417,7 @@ namespace DXMTool.ViewModels
             var tcurrentlyenabled = _CurrentlyEnabled & ~(IOBoardEnabled.AliasContents | IOBoardEnabled.BoardType);
             AnnounceIOBoardPanelsEnabledOrDisabled(tcurrentlyenabled);
             ushort number_of_register = (ushort)NumberOfRemapRegisters;
-            var rvals = await Task.Run(() => ReadRemoteRegisterWrapper(101, number_of_register));
+            var rvals = await Task.Run(() => ReadRemoteRegisterWrapper(101, number_of_register, 200));
             // Same layout as the alias register read: one leading value is skipped, and a count
             // other than NumberOfRemapRegisters + 1 updates nothing.
             if (rvals != null && rvals.Count == NumberOfRemapRegisters + 1)
@@ -627,7 +609,7 @@ namespace DXMTool.ViewModels
                 List<DXM.Device.FileSystemEntry> directoryList = new List<DXM.Device.FileSystemEntry>();
 
                 DXM.Device.FileSystemResult success = await Task.Run(() =>
-                    dxmComms.ReadFileSystem(IPAddress, IPPort, directoryList, ctoken, IntProgBarUpdater));
+                    _mainDevice.DirectoryListingVerbose(out directoryList, "", ctoken, IntProgBarUpdater));
 
                 // The tree and selection are cleared before the result is checked, so a failed
                 // read leaves an empty tree rather than stale entries.

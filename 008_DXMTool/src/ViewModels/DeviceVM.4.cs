@@ -1,3 +1,4 @@
+using CommsLibNetX;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -7,9 +8,9 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Bootloader;
-using Comms;
+using static CommsLibNetX.Comms;
 using DXMXML;
-using DXMXML.FirmwareNotification;
+using static DXMXML.FirmwareNotification;
 using EnumsNET;
 using IntelHex;
 using Protocols;
@@ -134,21 +135,21 @@ namespace DXMTool.ViewModels
                     case DXMSubtypeOption.DXMR50_LB_2PA_PI:
                     case DXMSubtypeOption.DXMR50_LB_2PA_2P:
                     case DXMSubtypeOption.DXMR50_LORRIRIA:
-                        return DXMPrefix.DX80AntennaCompatible_1P;
+                        return DXMPrefix.DXMR50;
                     case DXMSubtypeOption.DXMR50_LB_MPA_PU:
                     case DXMSubtypeOption.DXMR50_LB_MPA_PI:
                     case DXMSubtypeOption.DXMR50_LB_MPA_2P:
-                        return DXMPrefix.DX80AntennaCompatible_M;
+                        return DXMPrefix.DXMR50_1M;
                     case DXMSubtypeOption.DXMR50_LB_2M_PU:
                     case DXMSubtypeOption.DXMR50_LB_2M_PI:
                     case DXMSubtypeOption.DXMR50_LB_2M_2P:
-                        return DXMPrefix.DX80AntennaCompatible_2M;
+                        return DXMPrefix.DXMR50_2M;
                 }
 
             }
 
-            // Unmapped subtypes and None return currentType, or DXMPrefix.None when none is given.
-            return currentType ?? DXMPrefix.None;
+            // Unmapped subtypes and None return currentType, or DXMPrefix.Unknown when none is given.
+            return currentType ?? DXMPrefix.Unknown;
         }
 
         public string ApplicationStateHeaderText
@@ -267,7 +268,7 @@ namespace DXMTool.ViewModels
             set
             {
                 _currentBootloaderDefinition = value;
-                BaseVM.NotifyStaticPropertyChanged(); // this property is static, unlike others this must be written differently
+                BaseVM.NotifyStaticPropertyChanged("CurrentBootloaderDefinition"); // this property is static, unlike others this must be written differently
             }
         }
 
@@ -332,7 +333,7 @@ namespace DXMTool.ViewModels
                 var txMessage = new ExtendedBannerBus
                 {
                     TXAddress = ExtendedBannerBus.BootAddress,  //All boot commands are addressed by bootloader address
-                    TXCommandEnum = ExtendedBannerBus.Command.BlIdRead2, //most 'universal' signature read command.
+                    TXCommandEnum = (byte)ExtendedBannerBus.Commands.ReadChipID, //most 'universal' signature read command.
                 };
                 txSlaveMessages.Add(txMessage);
 
@@ -341,7 +342,7 @@ namespace DXMTool.ViewModels
                 //Parse the data returned to be sure it all matches what we expected.
                 if ((txSlaveMessages != null) && (txSlaveMessages.Count >= 1))
                 {
-                    if ((txSlaveMessages[0].TXStatus == Errors.SuccessNoError) && (txSlaveMessages[0].RXStatus == Errors.SuccessNoError))
+                    if ((txSlaveMessages[0].TXStatus == Errors.Success) && (txSlaveMessages[0].RXStatus == Errors.Success))
                     {
                         // The signature is the first four reply bytes read as an Int32 in host
                         // byte order. A reply shorter than four bytes throws here.
@@ -372,12 +373,12 @@ namespace DXMTool.ViewModels
 
             txSlaveMessages.Clear();
 
-            var txMessage = new GregBus
+            var txMessage = new GregBusProto(dxmComms)
             {
-                TXCommandEnum = GregBus.Command.ChangeMode,  //change modes
-                TXDataCode = GregBus.GregBusResetDataCode,  //Data code: 'reset'.
-                TXDataHigh = 0x01,         //Change mode to Bootloader Mode.
-                TXDataLow = 0x00,          //Low data byte should be zero.
+                CommandCode = (byte)GregBusProto.Commands.WriteConfig,  //change modes: the reset data code is a config item
+                DataCode = GregBusProto.GregBusResetDataCode,  //Data code: 'reset'.
+                Data1 = 0x01,         //Change mode to Bootloader Mode.
+                Data0 = 0x00,          //Low data byte should be zero.
             };
 
             txSlaveMessages.Add(txMessage);
@@ -387,7 +388,7 @@ namespace DXMTool.ViewModels
             if ((txSlaveMessages != null) && (txSlaveMessages.Count >= 1))
             {
                 // Success is judged on the receive status only.
-                if (txSlaveMessages[0].RXStatus == Errors.SuccessNoError)
+                if (txSlaveMessages[0].RXStatus == Errors.Success)
                 {
                     success = true;
                 }
@@ -503,15 +504,15 @@ namespace DXMTool.ViewModels
 
                 if (status)
                 {
-                    dxmComms.TimeoutPolicy = TimeoutPolicy.Normal;
-                    success = BannerBus_UniversalWrite(eeprom, ExtendedBannerBus.Command.BlFwWrite, Convert.ToUInt16(CurrentBootloaderDefinition.MinFWAddress));  
+                    dxmComms.HandleTimeouts = TimeoutPolicy.None;
+                    success = BannerBus_UniversalWrite(eeprom, ExtendedBannerBus.Commands.WriteAppMem, Convert.ToUInt16(CurrentBootloaderDefinition.MinFWAddress));  
 
                     //bonus double-check that we wrote what we think we just did.
                     if (success)
                     {
                         var remoteEeprom = BannerBus_UniversalRead((ushort)CurrentBootloaderDefinition.MinFWAddress, 
                                                                    (ushort)(CurrentBootloaderDefinition.MinFWAddress + fileSize / CurrentBootloaderDefinition.Blocksize),
-                                                                   ExtendedBannerBus.Command.BlFwRead);
+                                                                   ExtendedBannerBus.Commands.ReadAppMem);
 
                         // Every written block is compared byte for byte with the read-back, and
                         // one mismatch marks the whole write failed. If the read-back came back
@@ -559,7 +560,7 @@ namespace DXMTool.ViewModels
             }
         }
 
-        private bool BannerBus_UniversalWrite(List<List<Byte>> buffer, ExtendedBannerBus.Command theCommand, UInt16 StartAddress)
+        private bool BannerBus_UniversalWrite(List<List<Byte>> buffer, ExtendedBannerBus.Commands theCommand, UInt16 StartAddress)
         {
             var txSlaveMessages = new List<ISynchronousComms>();
             bool success = false;
@@ -578,7 +579,7 @@ namespace DXMTool.ViewModels
                 var txMessage = new ExtendedBannerBus
                 {
                     TXAddress = ExtendedBannerBus.BootAddress,  //All boot commands are addressed by bootloader address
-                    TXCommandEnum = theCommand, //EEPROM Write
+                    TXCommandEnum = (byte)theCommand, //EEPROM Write
                     TXData = TXData,
                 };
                 // The address advances by one per chunk, not by Blocksize. Reaching 0xFFFF throws
@@ -611,7 +612,7 @@ namespace DXMTool.ViewModels
             {
                 //if there's errors it probably doesn't hose the write.
 
-                var lowSpeedErrors = from message in txSlaveMessages where ((message.TXStatus != Errors.SuccessNoError) || (message.RXStatus != Errors.SuccessNoError) || ((message as ExtendedBannerBus).RXDataLength != Convert.ToUInt16(1)))
+                var lowSpeedErrors = from message in txSlaveMessages where ((message.TXStatus != Errors.Success) || (message.RXStatus != Errors.Success) || ((message as ExtendedBannerBus).RXDataLength != Convert.ToUInt16(1)))
                                      select message;
                 if (lowSpeedErrors.ToArray().Length == 0)
                 {
@@ -625,7 +626,7 @@ namespace DXMTool.ViewModels
             return success;
         }
 
-        private List<List<Byte>> BannerBus_UniversalRead(ushort startblock, ushort endblock, ExtendedBannerBus.Command theCommand)
+        private List<List<Byte>> BannerBus_UniversalRead(ushort startblock, ushort endblock, ExtendedBannerBus.Commands theCommand)
         {
             var txSlaveMessages = new List<ISynchronousComms>();
             var eeprom = new List<List<Byte>>();
@@ -644,7 +645,7 @@ namespace DXMTool.ViewModels
                 var txMessage = new ExtendedBannerBus
                 {
                     TXAddress = ExtendedBannerBus.BootAddress,  //All boot commands are addressed by bootloader address
-                    TXCommandEnum = theCommand, //EEPROM read commands
+                    TXCommandEnum = (byte)theCommand, //EEPROM read commands
                     TXData = TXData,
                 };
 
@@ -673,7 +674,7 @@ namespace DXMTool.ViewModels
             {
                 // Each read reply must be exactly Blocksize + 2 bytes. One bad reply makes the
                 // whole result an empty list, never a partial one.
-                var lowSpeedErrors = from message in txSlaveMessages where ((message.TXStatus != Errors.SuccessNoError) || (message.RXStatus != Errors.SuccessNoError) || ((message as ExtendedBannerBus).RXDataLength != Convert.ToUInt16(CurrentBootloaderDefinition.Blocksize + 2)))
+                var lowSpeedErrors = from message in txSlaveMessages where ((message.TXStatus != Errors.Success) || (message.RXStatus != Errors.Success) || ((message as ExtendedBannerBus).RXDataLength != Convert.ToUInt16(CurrentBootloaderDefinition.Blocksize + 2)))
                                      select message;
                 if (lowSpeedErrors.ToArray().Length == 0)
                 {

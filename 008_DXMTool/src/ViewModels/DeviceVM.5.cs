@@ -1,14 +1,6 @@
-using DevExpress.Mvvm.ModuleInjection.Native;
-using DXMComms;
-using DXMComms.Common;
-using DXMComms.com;
-using DXMComms.Packets.Settings;
-using DXMTool.Config;
 using DXMXML;
-using DXMXML.RegisterFile;
-using DXMXML.UserFile;
+using static DXMXML.RegisterFile;
 using IntelHex;
-using LowLevelTestHarness;
 using Microsoft.Win32;
 using Sentry;
 using System;
@@ -123,8 +115,9 @@ namespace DXMTool.ViewModels
         }
         private void AddToLCDDisplayCollection(object obj)
         {
-            // Registers in the LRPCO_Inputs group, or in no group, are never added to the display.
-            if (obj is int && ConfigFile.RegisterFile.InRange((int)obj) != RegisterGroup.LRPCO_Inputs && ConfigFile.RegisterFile.InRange((int)obj) != RegisterGroup.NotDefined)
+            // Registers in no group are never added to the display (InRange gives no protocol
+            // conversion group of its own).
+            if (obj is int && ConfigFile.RegisterFile.InRange((int)obj) != RegisterGroup.None)
             {
                 int regid = (int)obj;
                 var reg = ConfigFile.RegisterFile.DisplayRegisterCollection.Where(x => x.LocalRegister == regid);
