@@ -67,5 +67,12 @@ namespace DXMTool.TabControlViews
             // The view model takes the selected entry from the tree it is handed.
             (DataContext as DeviceVM)?.SetLogging_SelectedItemChangedCommand.Execute(sender);
         }
+
+        private void Grid_AutoGeneratingColumn(object sender, DataGridAutoGeneratingColumnEventArgs e)
+        {
+            // A property the XAML already gives its own column (editor or item list) is not
+            // generated a second time.
+            e.Cancel = ((DataGrid)sender).Columns.Any(c => c.SortMemberPath == e.PropertyName);
+        }
     }
 }

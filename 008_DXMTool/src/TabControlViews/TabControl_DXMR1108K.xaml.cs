@@ -61,5 +61,12 @@ namespace DXMTool.TabControlViews
         {
             (DataContext as DeviceVM)?.ScriptFileSelect_ChangedCommand.Execute(null);
         }
+
+        private void Grid_AutoGeneratingColumn(object sender, DataGridAutoGeneratingColumnEventArgs e)
+        {
+            // A property the XAML already gives its own column (editor or item list) is not
+            // generated a second time.
+            e.Cancel = ((DataGrid)sender).Columns.Any(c => c.SortMemberPath == e.PropertyName);
+        }
     }
 }
