@@ -781,6 +781,7 @@ namespace DXMTool.ViewModels
             if(LaunchRS485ConsoleCommand != null)
             {
                 LaunchRS485ConsoleCommand.WatcherTitle = String.Format("RS-485 traffic on {0}", commPort);
+                LaunchRS485ConsoleCommand.ValidSerialConnection = true;
             }
             if (rs485Comms != null)
             {

@@ -185,7 +185,10 @@ namespace DXMTool.ViewModels
             // Either member may still be null if this is called before setup, so each is checked
             // separately. Sending and listening both use the same port.
             if (LaunchSingleWireConsoleCommand != null)
+            {
                 LaunchSingleWireConsoleCommand.WatcherTitle = String.Format("Single-Wire traffic on {0}", commPort);
+                LaunchSingleWireConsoleCommand.ValidSerialConnection = true;
+            }
             if (singleWireComms != null)
             {
                 singleWireComms.CommPort = commPort;
