@@ -1301,7 +1301,7 @@ namespace DXMXML
                 }
             }
             AddToAppWatcherAction?.Report("Add ordered display registers");
-            // Only slots holding a register whose LCD permission is not Readable are saved.
+            // Only slots holding a register whose LCD permission is not None are saved.
             // Distinct keeps the first slot that holds a given register, and the list is capped at
             // MaxNumberOfLCDRegisters. If nothing qualifies, any existing lcd_params element in
             // xmlSchema is left as it is.
