@@ -1047,8 +1047,8 @@ namespace CommsLibNetX
                             else
                             {
                                 // Without LinearBackOff, a receive timeout is retried at once with
-                                // no wait.
-                                currentMessage.RXStatus = Errors.None;
+                                // no wait. RXStatus keeps Timeout, so a message that is never answered
+                                // ends with it (the next try sets it afresh).
                                 currentMessage.TXStatus = Errors.None;
                                 AddToCommsBuffer("Timeout");
                             }
@@ -1333,6 +1333,7 @@ namespace CommsLibNetX
                                     // then Success.
                                     rxComplete = true;
                                     theMessage.RXStatus = Errors.None;
+                                    ExtendedBannerBus.ProgressReporter?.Report(1);
                                     string debugStr = string.Format("RX: {0}, at {1}:{2}", theMessage.RXMessage, System.DateTime.Now.Second, System.DateTime.Now.Millisecond);
                                     Debug.WriteLine(debugStr);
                                     AddToCommsBuffer(debugStr);

@@ -1,6 +1,4 @@
-using Comms;
 using DX80;
-using DXMComms;
 using DXMTool.CustomControlViews;
 using DXMTool.CustomControlViewModels;
 using DXMXML;
@@ -22,7 +20,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Net.Http;
 using protocols = Protocols;
-using x86UCT;
 using System.Xml;
 
 namespace DXMTool.ViewModels
@@ -263,6 +260,54 @@ namespace DXMTool.ViewModels
         #region Constructor/Destructor
 
         /// <summary>
+        /// Builds the configuration file, one device view model per model (keyed by its model name,
+        /// which PrelimDeviceModel selects), the start page as default and current view model, and
+        /// the window's commands.
+        /// </summary>
+        public MainWindowVM()
+        {
+            ConfigFile = new MainFile();
+            GUISetup();
+            AsyncDeviceCommand.CancellationAction = CancelCurrentCommsOperation;
+
+            foreach (DeviceVM vm in new DeviceVM[] { new DXM100VM(), new DXM1000VM(), new DXM100A1VM(), new DXM1200VM(), new DXM1200B2VM(),
+                new DXM1200X2VM(), new DXM150VM(), new DXM1500VM(), new DXM700VM(), new DXMR1108KVM(), new DXMR50VM(), new DXMR904KVM(),
+                new DXMR904MVM(), new DXMR90xVM(), new R70ERVM() })
+            {
+                TabControlDeviceVMs[vm.DeviceModelName] = vm;
+            }
+            TabControlDefaultVM = new DXMR50OnOrOfflineVM();
+            CurrentDeviceVM = TabControlDefaultVM;
+            DeviceModel = "Please Select";
+            PrelimDeviceModel = "Please Select";
+            SetupRegPanel();
+
+            UploadBootFileCommand = new AsyncDeviceCommand(UploadBootFileFunc);
+            ConfigureUDPWatcherCommand = new UdpWatcher(dxmComms)
+            {
+                ConnectOver = LaunchListenerSetupWindow.Medium.IP,
+                CommsBuffer = dxmComms.UDPBuffer,
+                Filter = FilterUDPControlMessages
+            };
+            TrafficWatcherCommand = new WatcherCommand() { WatcherTitle = "Traffic", TheSource = dxmComms.CommsBuffer };
+            AppWatcherCommand = new WatcherCommand() { WatcherTitle = "Application log", TheSource = ApplicationLog };
+            RebootCommand = new AsyncDeviceCommand(RebootFunc);
+            DisconnectCMD = new ActionCommand(DisconnectCMDImpl);
+            ReturnToModelSelectionCMD = new ActionCommand(ReturnToModelSelection);
+            NewFileCommand = new ActionCommand(NewFileAction);
+            OpenFileCommand = new ActionCommand(OpenFileAction);
+            SaveCommand = new ActionCommand(SaveAction);
+            SaveAsCommand = new ActionCommand(SaveAndAddFileNameAction);
+            ExitCommand = new ActionCommand(ExitAction);
+            EditRegisterSelectionChangedCommand = new ActionCommand(EditRegisterSelectionChanged);
+            ModifyMultipleRangeChangedCommand = new ActionCommand(ModifyMultipleRangeChanged);
+            LaunchHelpFileCommand = new ActionCommand(LaunchHelpFile);
+            OpenUpdateWindowCommand = new ActionCommand(OpenUpdateWindow);
+            Window_LoadedCommand = new ActionCommand(Window_Loaded);
+            Window_ClosingCommand = new ActionCommand(Window_Closing);
+        }
+
+        /// <summary>
         /// Disposes of this object.
         /// </summary>
         public void Dispose()
@@ -363,9 +408,9 @@ namespace DXMTool.ViewModels
                 {
                     // A separate device object is built from the current connection settings just
                     // to end the site survey.
-                    CommsInterface ci = new CommsInterface();
-                    ci.SerialPort = dxmComms.SerialPort;
-                    ci.Address = DeviceIP;
+                    CommsLibNetX.Comms ci = new CommsLibNetX.Comms();
+                    ci.CommPort = dxmComms.CommPort;
+                    ci.IPAddress = DeviceIP.ToString();
                     ci.BaudRate = dxmComms.BaudRate;
                     ci.Connection = CurrentConnectionType;
                     ci.PersistentComms = true;
@@ -872,7 +917,7 @@ namespace DXMTool.ViewModels
             // Modify the Constant/Counter value.
             ModifyMultipleConstantOrTimerChange = ChangeState.Unchanged;
             ModifyMultipleConstantOrCounterSelection = LocalRegister.ConstantOrCounter.Counter;
-            ModifyMultipleSelectedCounterValue = LocalRegister.CounterValues.Every6Minutes;
+            ModifyMultipleSelectedCounterValue = LocalRegister.CounterValues.onehundredms;
 
             // Modify the units.
             ModifyMultipleUnitsChange = ChangeState.Unchanged;
@@ -896,15 +941,15 @@ namespace DXMTool.ViewModels
 
             // Modify the LCD permissions of the registers. 
             ModifyMultipleLCDChange = ChangeState.Unchanged;
-            ModifyMultipleLCDPerms = LocalRegister.Perms.Default;
+            ModifyMultipleLCDPerms = LocalRegister.Perms.None;
 
             // Modify the cloud settings of the registers. 
             ModifyMultipleCloudSettingsChange = ChangeState.Unchanged;
-            ModifyMultipleCloudSettings = LocalRegister.CyclicPushAndPerms.Default;
+            ModifyMultipleCloudSettings = LocalRegister.CyclicPushAndPerms.None;
 
             // Modify the SD Logging of the registers.
             ModifyMultipleSDLoggingChange = ChangeState.Unchanged;
-            ModifyMultipleLogValues = LocalRegister.LogValue.Never;
+            ModifyMultipleLogValues = LocalRegister.LogValue.None;
 
             // Modify the ProtocolIO of the registers. 
             ModifyMultipleProtocolIOChange = ChangeState.Unchanged;
@@ -1102,19 +1147,19 @@ namespace DXMTool.ViewModels
                 // ConfigFile.RegisterFile.FirstIntRegister, so a Default change gives all
                 // registers in the range the same values.
                 LocalRegisterPresenter defaultReg = new LocalRegisterPresenter(ConfigFile.RegisterFile.FirstIntRegister);
-                LocalRegister.Perms defaultLCD = LocalRegister.Perms.Default;
+                LocalRegister.Perms defaultLCD = LocalRegister.Perms.None;
                 bool boolOne = false;
                 double doubleOne = 0.0;
                 double doubleTwo = 0.0;
                 int intOne = 0;
                 uint uintOne = 0;
-                LocalRegister.LogValue logValOne = LocalRegister.LogValue.Never;
-                LocalRegister.CyclicPushAndPerms cloudOne = LocalRegister.CyclicPushAndPerms.Default;
+                LocalRegister.LogValue logValOne = LocalRegister.LogValue.None;
+                LocalRegister.CyclicPushAndPerms cloudOne = LocalRegister.CyclicPushAndPerms.None;
                 LocalRegister.ProtocolIO pioOne = LocalRegister.ProtocolIO.None;
                 LocalRegister.ScaleOperation scaleOne = LocalRegister.ScaleOperation.None;
                 string str1 = "";
                 LocalRegister.ConstantOrCounter constOrCounterOne = LocalRegister.ConstantOrCounter.Constant;
-                LocalRegister.CounterValues counterOne = LocalRegister.CounterValues.Every6Minutes;
+                LocalRegister.CounterValues counterOne = LocalRegister.CounterValues.onehundredms;
                 // parse becomes true only when the branch for prop finds its inputs valid. While
                 // it stays false no register in the range is written.
                 bool parse = false;
@@ -1138,9 +1183,9 @@ namespace DXMTool.ViewModels
                         }
                         else if (   (howToChange == ChangeState.Set)
                             && (parms.Count >= 1) 
-                            && double.TryParse(parms[0], NumberStyles.Float, DXMConfigUtilities.ApplicationOutputCutlture.NumberFormat, out doubleOne))
+                            && double.TryParse(parms[0], NumberStyles.Float, DXMConfigUtilities.ApplicationOutputCulture.NumberFormat, out doubleOne))
                         {
-                            constOrCounterOne = LocalRegister.ConstantOrCounter.ConstantValue;
+                            constOrCounterOne = LocalRegister.ConstantOrCounter.Constant;
                             parse = true;
                             boolOne = true;
                         }
@@ -1178,9 +1223,9 @@ namespace DXMTool.ViewModels
                         }
                         else if (   (howToChange == ChangeState.Set)
                                  && (parms.Count >= 2)
-                                && double.TryParse(parms[0], NumberStyles.Float, DXMConfigUtilities.ApplicationOutputCutlture.NumberFormat, out doubleOne)
+                                && double.TryParse(parms[0], NumberStyles.Float, DXMConfigUtilities.ApplicationOutputCulture.NumberFormat, out doubleOne)
                                 && (doubleOne >= 0 && doubleOne <= 65535)
-                                && double.TryParse(parms[1], NumberStyles.Float, DXMConfigUtilities.ApplicationOutputCutlture.NumberFormat, out doubleTwo))
+                                && double.TryParse(parms[1], NumberStyles.Float, DXMConfigUtilities.ApplicationOutputCulture.NumberFormat, out doubleTwo))
                         {
                             parse = true;
                         }
@@ -1219,7 +1264,7 @@ namespace DXMTool.ViewModels
                             // output culture, so the start index must already be valid when it
                             // gets here. A bad increment flag in parms[1] is caught by TryParse
                             // and just leaves parse false.
-                            intOne = int.Parse(parms[2],NumberStyles.Integer,DXMConfigUtilities.ApplicationOutputCutlture.NumberFormat);
+                            intOne = int.Parse(parms[2],NumberStyles.Integer,DXMConfigUtilities.ApplicationOutputCulture.NumberFormat);
                         }
                         break;
                     case RegisterProps.Tag:
@@ -1262,8 +1307,8 @@ namespace DXMTool.ViewModels
                         else if ((howToChange == ChangeState.Set)
                                  && (parms.Count >= 3)
                                  && Enum.TryParse<LocalRegister.ScaleOperation>(parms[0], out scaleOne)
-                                 && double.TryParse(parms[1], NumberStyles.Float, DXMConfigUtilities.ApplicationOutputCutlture.NumberFormat, out doubleOne)
-                                 && double.TryParse(parms[2], NumberStyles.Float, DXMConfigUtilities.ApplicationOutputCutlture.NumberFormat, out doubleTwo))
+                                 && double.TryParse(parms[1], NumberStyles.Float, DXMConfigUtilities.ApplicationOutputCulture.NumberFormat, out doubleOne)
+                                 && double.TryParse(parms[2], NumberStyles.Float, DXMConfigUtilities.ApplicationOutputCulture.NumberFormat, out doubleTwo))
                         {
                             parse = true;
                         }
@@ -1398,17 +1443,17 @@ namespace DXMTool.ViewModels
                             case RegisterProps.Constant_Value:
                                 if (boolOne == true)
                                 {
-                                    reg.ConstOrCounter = LocalRegister.ConstantOrCounter.ConstantValue;
+                                    reg.ConstOrCounter = LocalRegister.ConstantOrCounter.Constant;
                                     // The mode is read back after it is assigned, and the constant
                                     // is written only when the register kept ConstantValue.
-                                    if (reg.ConstOrCounter == LocalRegister.ConstantOrCounter.ConstantValue)
+                                    if (reg.ConstOrCounter == LocalRegister.ConstantOrCounter.Constant)
                                     {
                                         reg.ConstantValue = doubleOne;
                                     }
                                 }
                                 else
                                 {
-                                    if (reg.ConstOrCounter == LocalRegister.ConstantOrCounter.ConstantValue)
+                                    if (reg.ConstOrCounter == LocalRegister.ConstantOrCounter.Constant)
                                     {
                                         reg.ConstOrCounter = constOrCounterOne;
                                     }
@@ -1449,7 +1494,7 @@ namespace DXMTool.ViewModels
                                 // off the display register list. The query yields reg itself for
                                 // each display entry that refers to its ID, and only the first
                                 // match goes to RemoveFromDisplayRegisterDelegate.
-                                if (defaultLCD == LocalRegister.Perms.Default)
+                                if (defaultLCD == LocalRegister.Perms.None)
                                 {
                                     IEnumerable<DXMXML.LocalRegisterPresenter> dispRegs = ConfigFile.RegisterFile.DisplayRegisterCollection
                                         .Where(register => register.LocalRegister == reg.ID)
