@@ -10,7 +10,7 @@ namespace DXMTool
         public CondStatePair()
         {
             Item1 = "Local Register";
-            Item2 = Threshold.CondState.Reg;
+            Item2 = Threshold.CondState.Register;
         }
 
         public string Item1 { get; set; }          // Description

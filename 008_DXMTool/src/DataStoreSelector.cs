@@ -23,7 +23,7 @@ namespace DXMTool
         /// IncludeNoneOption is set.
         /// </summary>
         private static readonly LocalRegisterPresenter zeroRegister = new LocalRegisterPresenter(0, "", false,
-            LocalRegisterPresenter.RegisterIs.FreeIDAvailable);
+            LocalRegisterPresenter.RegisterIs.Normal);
 
         public static readonly DependencyProperty MinContiguousRegNumProperty = DependencyProperty.Register(
             nameof(MinContiguousRegNum),
@@ -122,7 +122,7 @@ namespace DXMTool
                 List<LocalRegisterPresenter.RegAbstractionType> abstractionTypesToInclude = new List<LocalRegisterPresenter.RegAbstractionType>();
                 if (IncludeInputs) abstractionTypesToInclude.Add(LocalRegisterPresenter.RegAbstractionType.Input);
                 if (IncludeOutputs) abstractionTypesToInclude.Add(LocalRegisterPresenter.RegAbstractionType.Output);
-                if (IncludeStorage) abstractionTypesToInclude.Add(LocalRegisterPresenter.RegAbstractionType.Store);
+                if (IncludeStorage) abstractionTypesToInclude.Add(LocalRegisterPresenter.RegAbstractionType.Storage);
 
                 // The query is deferred, so the register file is read only when the combo box
                 // enumerates it, and BaseVM._configFile must be loaded by then. With no Include

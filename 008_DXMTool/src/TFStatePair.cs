@@ -10,7 +10,7 @@ namespace DXMTool
         public TFStatePair()
         {
             Item1 = "Local Register";
-            Item2 = Threshold.TFState.Reg;
+            Item2 = Threshold.TFState.Register;
         }
 
         public string Item1 { get; set; }          // Description

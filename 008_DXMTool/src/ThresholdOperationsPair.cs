@@ -10,7 +10,7 @@ namespace DXMTool
         public ThresholdOperationsPair()
         {
             Item1 = ">";
-            Item2 = DXMXML.Threshold.ThresholdOperations.GT;
+            Item2 = DXMXML.Threshold.ThresholdOperations.gt;
         }
 
         public string Item1 { get; set; }          // Description

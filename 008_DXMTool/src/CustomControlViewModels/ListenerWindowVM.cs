@@ -257,7 +257,7 @@ namespace DXMTool.CustomControlViewModels
             {
                 if (Comms != null && Comms.ListenerOpenForArbitraryComms)
                 {
-                    if (Comms.PassThruRunning || (Comms._CMDisConnected != global::Comms.ConnectionType.Ethernet && Comms._CMDisConnected != global::Comms.ConnectionType.IPRadio))
+                    if (Comms.PassThruRunning || (Comms.Connection != CommsLibNetX.Comms.ConnectionType.TCP && Comms.Connection != CommsLibNetX.Comms.ConnectionType.TCPOverVPN))
                     {
                         SendButtonText = "Executing";
                         commandHistory.Add(CommandText);

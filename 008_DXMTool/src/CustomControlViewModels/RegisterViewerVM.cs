@@ -247,7 +247,7 @@ namespace DXMTool.CustomControlViewModels
                                     // Only registers found in LocalRegisterFile that are signed or
                                     // carry a scale operation, with the matching option turned on,
                                     // are transformed. All others show their stored value.
-                                    if (LocalRegisterFile.ContainsKey(RegID) && ((LocalRegisterFile[RegID].Signed && UseSignedOperations) || (LocalRegisterFile[RegID].ScaleTypeEnum != LocalRegister.ScaleOperation.ScaleOperationNone && UseScaleOperations)))
+                                    if (LocalRegisterFile.ContainsKey(RegID) && ((LocalRegisterFile[RegID].Signed && UseSignedOperations) || (LocalRegisterFile[RegID].ScaleTypeEnum != LocalRegister.ScaleOperation.None && UseScaleOperations)))
                                     {
                                         // With scaling on, the value is also signed, whatever
                                         // UseSignedOperations says, because ApplyScaleOperation
@@ -285,11 +285,11 @@ namespace DXMTool.CustomControlViewModels
                         switch (ViewMode)
                         {
                             case DisplayMode.Hex:
-                                try { Value = UInt16.Parse(value, System.Globalization.NumberStyles.HexNumber, DXMConfigUtilities.ApplicationOutputCutlture.NumberFormat); }
+                                try { Value = UInt16.Parse(value, System.Globalization.NumberStyles.HexNumber, DXMConfigUtilities.ApplicationOutputCulture.NumberFormat); }
                                 catch (Exception) { throw new ArgumentException(string.Format("Enter an integer value between 0 and {0}, inclusive.", UInt16.MaxValue.ToString("X"))); }
                                 break;
                             default:
-                                try { Value = UInt16.Parse(value, System.Globalization.NumberStyles.Integer, DXMConfigUtilities.ApplicationOutputCutlture.NumberFormat); }
+                                try { Value = UInt16.Parse(value, System.Globalization.NumberStyles.Integer, DXMConfigUtilities.ApplicationOutputCulture.NumberFormat); }
                                 catch (Exception) { throw new ArgumentException(string.Format("Enter an integer value between 0 and {0}, inclusive.", UInt16.MaxValue.ToString())); }
                                 break;
                         }
@@ -303,9 +303,9 @@ namespace DXMTool.CustomControlViewModels
                                 // Value is assigned before the float check, so when the check
                                 // throws, Value already holds the double-precision entry and
                                 // listeners have been notified.
-                                Value = double.Parse(value, System.Globalization.NumberStyles.Float, DXMConfigUtilities.ApplicationOutputCutlture.NumberFormat);
+                                Value = double.Parse(value, System.Globalization.NumberStyles.Float, DXMConfigUtilities.ApplicationOutputCulture.NumberFormat);
                                 double testVal;
-                                testVal = float.Parse(value, System.Globalization.NumberStyles.Float, DXMConfigUtilities.ApplicationOutputCutlture.NumberFormat);
+                                testVal = float.Parse(value, System.Globalization.NumberStyles.Float, DXMConfigUtilities.ApplicationOutputCulture.NumberFormat);
 
                                 // The entry is accepted only if its single-precision value,
                                 // rounded to 6 places, equals the double parse. "0.1" passes,
@@ -330,7 +330,7 @@ namespace DXMTool.CustomControlViewModels
                                     {
                                         // NOTE: Hex mode is not properly supported by doubles, so we must handle
                                         // conversions internally to ensure that our values are properly reflected
-                                        try { Value = UInt32.Parse(value, System.Globalization.NumberStyles.HexNumber, DXMConfigUtilities.ApplicationOutputCutlture.NumberFormat); }
+                                        try { Value = UInt32.Parse(value, System.Globalization.NumberStyles.HexNumber, DXMConfigUtilities.ApplicationOutputCulture.NumberFormat); }
                                         catch (Exception) { throw new ArgumentException(string.Format("Enter an integer value between 0 and {0}, inclusive.", UInt32.MaxValue.ToString("X"))); }
                                         break;
                                     }
@@ -340,12 +340,12 @@ namespace DXMTool.CustomControlViewModels
                                         // conversions internally to ensure that our values are properly reflected
                                         if (UseSignedOperations && LocalRegisterFile.ContainsKey(RegID) && LocalRegisterFile[RegID].Signed)
                                         {
-                                            try { Value = Int32.Parse(value, System.Globalization.NumberStyles.Integer, DXMConfigUtilities.ApplicationOutputCutlture.NumberFormat); }
+                                            try { Value = Int32.Parse(value, System.Globalization.NumberStyles.Integer, DXMConfigUtilities.ApplicationOutputCulture.NumberFormat); }
                                             catch (Exception) { throw new ArgumentException(string.Format("Enter an integer value between {0} and {1}, inclusive.", Int32.MinValue, Int32.MaxValue)); }
                                         }
                                         else
                                         {
-                                            try { Value = UInt32.Parse(value, System.Globalization.NumberStyles.Integer, DXMConfigUtilities.ApplicationOutputCutlture.NumberFormat); }
+                                            try { Value = UInt32.Parse(value, System.Globalization.NumberStyles.Integer, DXMConfigUtilities.ApplicationOutputCulture.NumberFormat); }
                                             catch (Exception) { throw new ArgumentException(string.Format("Enter an integer value between 0 and {0}, inclusive.", UInt32.MaxValue.ToString())); }
                                         }
                                         break;
@@ -366,7 +366,7 @@ namespace DXMTool.CustomControlViewModels
                 // Sign things first.
                 double tval = ApplySignValue(RegID);
 
-                if (LocalRegisterFile.ContainsKey(RegID) && LocalRegisterFile[RegID].ScaleTypeEnum != LocalRegister.ScaleOperation.ScaleOperationNone)
+                if (LocalRegisterFile.ContainsKey(RegID) && LocalRegisterFile[RegID].ScaleTypeEnum != LocalRegister.ScaleOperation.None)
                 {
                     // This is the case where a replacing device uses the setting from a legacy device of ApplyOffsetBeforeScale = true. (COX44158 - Must support pre-Summit era configuration setting)
                     if (LocalRegisterFile[RegID].ApplyOffsetBeforeScale)
@@ -376,19 +376,19 @@ namespace DXMTool.CustomControlViewModels
                     // Infinity, or NaN when the value is also 0, and Modulo by 0 gives NaN.
                     switch (LocalRegisterFile[RegID].ScaleTypeEnum)
                     {
-                        case LocalRegister.ScaleOperation.ScaleOperationAdd:
+                        case LocalRegister.ScaleOperation.add:
                             tval += LocalRegisterFile[RegID].ScaleValue;
                             break;
-                        case LocalRegister.ScaleOperation.ScaleOperationDivide:
+                        case LocalRegister.ScaleOperation.divide:
                             tval /= LocalRegisterFile[RegID].ScaleValue;
                             break;
-                        case LocalRegister.ScaleOperation.ScaleOperationModulo:
+                        case LocalRegister.ScaleOperation.modulo:
                             tval = tval % LocalRegisterFile[RegID].ScaleValue;
                             break;
-                        case LocalRegister.ScaleOperation.ScaleOperationMultiply:
+                        case LocalRegister.ScaleOperation.multiply:
                             tval *= LocalRegisterFile[RegID].ScaleValue;
                             break;
-                        case LocalRegister.ScaleOperation.ScaleOperationSubtract:
+                        case LocalRegister.ScaleOperation.subtract:
                             tval -= LocalRegisterFile[RegID].ScaleValue;
                             break;
                         default:
