@@ -817,12 +817,12 @@ namespace CommsLibNetX
         public AsyncObservableCollection<string> UDPBuffer { get; set; }
 
         /// <summary>
-        /// True while the listener holds its serial port open and passes its traffic into
-        /// CommsBuffer.
+        /// True while a listener is open and passes its traffic in: the serial one (into
+        /// CommsBuffer) or the UDP one (into UDPBuffer).
         /// </summary>
         public bool PassThruRunning
         {
-            get { return _listenerPort != null && _listenerPort.IsOpen; }
+            get { return (_listenerPort != null && _listenerPort.IsOpen) || _udpListener != null; }
         }
 
         /// <summary>
@@ -900,12 +900,82 @@ namespace CommsLibNetX
             }
             try
             {
-                _listenerPort.Write(text + "\r");
-                AddToCommsBuffer(DateTime.Now.ToString("HH:mm:ss.fff") + " TX: " + text);
+                if (_listenerPort != null && _listenerPort.IsOpen)
+                {
+                    _listenerPort.Write(text + "\r");
+                    AddToCommsBuffer(DateTime.Now.ToString("HH:mm:ss.fff") + " TX: " + text);
+                }
+                else
+                {
+                    byte[] datagram = Encoding.ASCII.GetBytes(text + "\r");
+                    _udpListener.Send(datagram, datagram.Length, _udpListenerPeer);
+                    UDPBuffer.Add(DateTime.Now.ToString("HH:mm:ss.fff") + " TX: " + text);
+                }
             }
             catch (Exception ex)
             {
                 AddToCommsBuffer(ex.Message);
+            }
+        }
+
+        private UdpClient _udpListener;
+        private System.Net.IPAddress _udpListenerDevice;
+        private IPEndPoint _udpListenerPeer;
+
+        /// <summary>
+        /// Opens the UDP listener (the IP watcher): it takes the port, and what the device at address
+        /// sends to it (any sender for 0.0.0.0) goes to UDPBuffer. Text sent through
+        /// SendListenerTraffic goes to the device: to where it last sent from, else to address and
+        /// port. False, with the reason in UDPBuffer, when the port can't be had.
+        /// </summary>
+        public Task<bool> OpenUDPListener(string address, int port)
+        {
+            CloseUDPListener();
+            try
+            {
+                _udpListenerDevice = System.Net.IPAddress.Parse(address);
+                _udpListenerPeer = new IPEndPoint(_udpListenerDevice, port);
+                _udpListener = new UdpClient(port);
+                UDPBuffer.Add("Listening on UDP port " + port);
+                _ = UDPListen(_udpListener);
+                return Task.FromResult(true);
+            }
+            catch (Exception ex)
+            {
+                UDPBuffer.Add(ex.Message);
+                return Task.FromResult(false);
+            }
+        }
+
+        public void CloseUDPListener()
+        {
+            if (_udpListener != null)
+            {
+                _udpListener.Dispose();
+                _udpListener = null;
+                UDPBuffer.Add("UDP listener closed");
+            }
+        }
+
+        private async Task UDPListen(UdpClient listener)
+        {
+            while (true)
+            {
+                UdpReceiveResult received;
+                try
+                {
+                    received = await listener.ReceiveAsync();
+                }
+                catch (Exception)
+                {
+                    // Closed.
+                    return;
+                }
+                if (_udpListenerDevice.Equals(System.Net.IPAddress.Any) || received.RemoteEndPoint.Address.Equals(_udpListenerDevice))
+                {
+                    _udpListenerPeer = received.RemoteEndPoint;
+                    UDPBuffer.Add(DateTime.Now.ToString("HH:mm:ss.fff") + " RX: " + Encoding.ASCII.GetString(received.Buffer));
+                }
             }
         }
 
