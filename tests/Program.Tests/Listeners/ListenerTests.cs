@@ -22,10 +22,21 @@ namespace Program.Tests.Listeners
             return comms;
         }
 
-        static int FreeUdpPort()
+        /// <summary>
+        /// Opens the listener on a port that was free a moment ago; tests running beside this one
+        /// take ports too, so a port taken meanwhile is passed over.
+        /// </summary>
+        static async Task<int> OpenOnAFreePort(CommsLibNetX.Comms comms)
         {
-            using var probe = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
-            return ((IPEndPoint)probe.Client.LocalEndPoint).Port;
+            for (int tries = 0; tries < 10; tries++)
+            {
+                int port;
+                using (var probe = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+                    port = ((IPEndPoint)probe.Client.LocalEndPoint).Port;
+                if (await comms.OpenUDPListener("127.0.0.1", port))
+                    return port;
+            }
+            throw new InvalidOperationException("no free UDP port");
         }
 
         static bool Arrives(CommsLibNetX.AsyncObservableCollection<string> log, string text)
@@ -45,9 +56,7 @@ namespace Program.Tests.Listeners
         {
             using var standIn = new StandIn().Start();
             var comms = LinkTo(standIn);
-            int port = FreeUdpPort();
-
-            Assert.True(await comms.OpenUDPListener("127.0.0.1", port));
+            int port = await OpenOnAFreePort(comms);
             try
             {
                 standIn.PushToListener(port, "Node 3 input 1 = 42");
@@ -66,8 +75,7 @@ namespace Program.Tests.Listeners
         {
             using var standIn = new StandIn().Start();
             var comms = LinkTo(standIn);
-            int port = FreeUdpPort();
-            Assert.True(await comms.OpenUDPListener("127.0.0.1", port));
+            int port = await OpenOnAFreePort(comms);
             try
             {
                 standIn.PushToListener(port, "ready");
