@@ -232,7 +232,7 @@ namespace DXMTool
                 // neither flag is set.
                 if (IsHTTPHeader == true && IsPhoneNumber == false)
                 {
-                    if (DXMConfigUtilities.LegalCharacters(fieldTest, DXMConfigUtilities.CharactersToCheck.HTTP_HEADER) == false)
+                    if (DXMConfigUtilities.LegalCharacters(fieldTest, DXMConfigUtilities.CharactersToCheck.HTTPHeader) == false)
                         return new ValidationResult(false, "String contains illegal characters.");
                 }
                 if (IsPhoneNumber == false && IsHTTPHeader == false)
@@ -251,7 +251,7 @@ namespace DXMTool
                 {
                     return new ValidationResult(false, "Shorten entry.  Only 4096 characters allowed");
                 }
-                if (DXMConfigUtilities.LegalCharacters(fieldTest, DXMConfigUtilities.CharactersToCheck.XML) == false)
+                if (DXMConfigUtilities.LegalCharacters(fieldTest, DXMConfigUtilities.CharactersToCheck.Notes) == false)
                     return new ValidationResult(false, "String contains illegal characters.");
             }
             return new ValidationResult(true, null);
