@@ -287,7 +287,9 @@ namespace DXMTool.ViewModels
             {
                 ConnectOver = LaunchListenerSetupWindow.Medium.IP,
                 CommsBuffer = dxmComms.UDPBuffer,
-                Filter = FilterUDPControlMessages
+                Filter = FilterUDPControlMessages,
+                AsyncConfigureConnectionFunction = dxmComms.OpenUDPListener,
+                Unsubscribe = dxmComms.CloseUDPListener
             };
             TrafficWatcherCommand = new WatcherCommand() { WatcherTitle = "Traffic", TheSource = dxmComms.CommsBuffer };
             AppWatcherCommand = new WatcherCommand() { WatcherTitle = "Application log", TheSource = ApplicationLog };
