@@ -413,6 +413,7 @@ namespace DXMTool.ViewModels
                     CommsLibNetX.Comms ci = new CommsLibNetX.Comms();
                     ci.CommPort = dxmComms.CommPort;
                     ci.IPAddress = DeviceIP.ToString();
+                    ci.IPPort = dxmComms.IPPort;
                     ci.BaudRate = dxmComms.BaudRate;
                     ci.Connection = CurrentConnectionType;
                     ci.PersistentComms = true;
