@@ -299,9 +299,9 @@ namespace DXMTool.CustomControlViewModels
             // read the result from Connected.
             await ConnectionWrapper();
 
-            if (listenerSetupWindow != null && listenerSetupWindow is System.Windows.Window)
+            if (listenerSetupWindow != null && listenerSetupWindow is System.Windows.Window && (listenerSetupWindow as System.Windows.Window).IsVisible)
             {
-                // Close the window that generated the callback.
+                // Close the window that generated the callback (a cancelled attempt finds it closed already).
                 (listenerSetupWindow as System.Windows.Window).Close();
             }
         }
