@@ -49,11 +49,13 @@ public partial class MainWindow : Window
         }
 
         /// <summary>
-        /// A model chosen in the model selector reaches the current device view model.
+        /// A model the user picks in the model selector reaches the current device view model. A selection the view
+        /// models make themselves (PrelimDeviceModel set in code) is not handed back to them.
         /// </summary>
         private void DeviceModel_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (e.AddedItems.Count > 0)
+            ComboBox selector = sender as ComboBox;
+            if (e.AddedItems.Count > 0 && (selector.IsDropDownOpen || selector.IsKeyboardFocusWithin))
                 BaseVM.CurrentDeviceVM?.DeviceModelChangedCmd?.Execute(null);
         }
 
