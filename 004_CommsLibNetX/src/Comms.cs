@@ -835,37 +835,41 @@ namespace CommsLibNetX
         }
 
         /// <summary>
-        /// Setting it opens that serial port as the listener, with the link's baud rate and
-        /// parity; what arrives on it goes to CommsBuffer. A port the system does not list is
-        /// not opened.
+        /// The serial port the listener opens (OpenSerialListener). Setting it only names the port,
+        /// so several links may name the one the user picked before any of them opens it.
         /// </summary>
         public string SerialListenerPort
         {
             get { return _listenerPortName; }
-            set
+            set { _listenerPortName = value ?? ""; }
+        }
+
+        /// <summary>
+        /// Opens SerialListenerPort as the listener, with the link's baud rate and parity; what
+        /// arrives on it goes to CommsBuffer. A port the system does not list is not opened.
+        /// </summary>
+        public void OpenSerialListener()
+        {
+            CloseSerialListener();
+            if (!SerialPort.GetPortNames().Contains(_listenerPortName))
             {
+                AddToCommsBuffer("Listener: no port " + _listenerPortName);
+                return;
+            }
+            try
+            {
+                // The link's own port is given up to the listener.
+                if (_thePort != null && _thePort.IsOpen && _thePort.PortName == _listenerPortName)
+                    PersistentComms = false;
+                _listenerPort = new SerialPort(_listenerPortName, BaudRate, Parity);
+                _listenerPort.DataReceived += ListenerDataReceived;
+                _listenerPort.Open();
+                AddToCommsBuffer("Listening on " + _listenerPortName);
+            }
+            catch (Exception ex)
+            {
+                AddToCommsBuffer(ex.Message);
                 CloseSerialListener();
-                _listenerPortName = value ?? "";
-                if (!SerialPort.GetPortNames().Contains(_listenerPortName))
-                {
-                    AddToCommsBuffer("Listener: no port " + _listenerPortName);
-                    return;
-                }
-                try
-                {
-                    // The link's own port is given up to the listener.
-                    if (_thePort != null && _thePort.IsOpen && _thePort.PortName == _listenerPortName)
-                        PersistentComms = false;
-                    _listenerPort = new SerialPort(_listenerPortName, BaudRate, Parity);
-                    _listenerPort.DataReceived += ListenerDataReceived;
-                    _listenerPort.Open();
-                    AddToCommsBuffer("Listening on " + _listenerPortName);
-                }
-                catch (Exception ex)
-                {
-                    AddToCommsBuffer(ex.Message);
-                    CloseSerialListener();
-                }
             }
         }
 
@@ -892,7 +896,10 @@ namespace CommsLibNetX
         public void SendListenerTraffic(string text)
         {
             if (!PassThruRunning && Connection == ConnectionType.Serial)
+            {
                 SerialListenerPort = CommPort;
+                OpenSerialListener();
+            }
             if (!PassThruRunning)
             {
                 AddToCommsBuffer("Listener not open, not sent: " + text);

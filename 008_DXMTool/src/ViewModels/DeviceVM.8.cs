@@ -340,13 +340,13 @@ namespace DXMTool.ViewModels
             if (rs485Comms == null)
             {
                 rs485Comms = new CommsLibNetX.Comms() { Connection = CommsLibNetX.Comms.ConnectionType.Serial };
-                LaunchRS485ConsoleCommand = new SerialWatcherCommand(rs485Comms.SendListenerTraffic, () => rs485Comms.SerialListenerPort = rs485Comms.SerialListenerPort,
+                LaunchRS485ConsoleCommand = new SerialWatcherCommand(rs485Comms.SendListenerTraffic, rs485Comms.OpenSerialListener,
                     rs485Comms.CloseSerialListener, rs485Comms) { TheSource = rs485Comms.CommsBuffer };
             }
             if (singleWireComms == null)
             {
                 singleWireComms = new CommsLibNetX.Comms() { Connection = CommsLibNetX.Comms.ConnectionType.Serial };
-                LaunchSingleWireConsoleCommand = new SerialWatcherCommand(singleWireComms.SendListenerTraffic, () => singleWireComms.SerialListenerPort = singleWireComms.SerialListenerPort,
+                LaunchSingleWireConsoleCommand = new SerialWatcherCommand(singleWireComms.SendListenerTraffic, singleWireComms.OpenSerialListener,
                     singleWireComms.CloseSerialListener, singleWireComms) { TheSource = singleWireComms.CommsBuffer };
             }
             RebootWithBypassUsingRS485Command = new ActionCommand(RebootWithBypassUsingRS485);
