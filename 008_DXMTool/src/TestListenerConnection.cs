@@ -17,7 +17,7 @@ namespace DXMTool
         /// </summary>
         protected Func<object, Task> _ParamDelegate { get; set; }
         /// <summary>
-        /// Only derived classes can set this. When it is null, a repeated Execute does nothing.
+        /// Set by the constructor that takes it, or by derived classes. When it is null, a repeated Execute does nothing.
         /// </summary>
         public Action CancellationAction { get; protected set; }
         public Func<bool> CustomExecuteDelegate { get; set; }
