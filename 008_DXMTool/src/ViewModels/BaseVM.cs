@@ -2024,7 +2024,6 @@ namespace DXMTool.ViewModels
             SetupConnect();
             RefreshConnectionCommPortsCommand   = new ActionCommand(RefreshConnectionCommPorts);
             ConnectCommand                      = new ActionCommand(Connect);
-            // A console subscribes by setting the listener port again, which reopens the listener.
             ConfigureSerialWatcherCommand       = new SerialWatcherCommand(dxmComms.SendListenerTraffic, dxmComms.OpenSerialListener,
                                                       dxmComms.CloseSerialListener, dxmComms) { TheSource = dxmComms.CommsBuffer };
             DownloadBootFileCommand             = new AsyncDeviceCommand(DownloadBootFileFunc);

@@ -336,7 +336,6 @@ namespace DXMTool.ViewModels
             SendFactoryResetCommand = new ActionCommand(SendFactoryReset);
             ReformatSDCardCommand = new AsyncDeviceCommand(ReformatSDCardDelegate);
 
-            // A console subscribes by setting the listener port again, which reopens the listener.
             if (rs485Comms == null)
             {
                 rs485Comms = new CommsLibNetX.Comms() { Connection = CommsLibNetX.Comms.ConnectionType.Serial };
