@@ -23,9 +23,7 @@ namespace DXMXML
             FileName,
             FileNameAndExtension,
             HTTPHeader,
-            HTTP_HEADER,
             IPAddress,
-            XML,
             COMMON,
             DXMScript,
             DeviceFilesOnly,
@@ -71,11 +69,9 @@ namespace DXMXML
                 case CharactersToCheck.forNetworkName:
                     return value.All(c => char.IsAsciiLetterOrDigit(c) || c == '_' || c == '-' || c == ' ');
                 case CharactersToCheck.HTTPHeader:
-                case CharactersToCheck.HTTP_HEADER:
                     // Anything printable; a line break would end the header.
                     return value.All(c => c >= 0x20 && c <= 0x7E);
                 case CharactersToCheck.Notes:
-                case CharactersToCheck.XML:
                     return value.All(c => (c >= 0x20 && c <= 0x7E) || c == '\r' || c == '\n' || c == '\t');
                 case CharactersToCheck.ExtendedANSI:
                     return value.All(c => c >= 0x20 && c <= 0xFF && c != 0x7F);
