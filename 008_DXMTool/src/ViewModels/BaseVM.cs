@@ -1879,7 +1879,7 @@ namespace DXMTool.ViewModels
         private static int _mainProgBarMax;
         private static bool _mainProgBarIndeterminate;
 
-        public static IProgress<int> IntProgBarUpdater { get; set; }
+        public static IProgress<int> IntProgBarUpdater { get; set; } = new Progress<int>(IntProgressBarUpdater);
 
         /// <summary>
         /// Immediately after setting the determinate progress bar, some progress should be added to
