@@ -28,8 +28,7 @@ namespace DXMXML
             DXMScript,
             DeviceFilesOnly,
             ExtendedANSI,
-            FirmwareTransfer,
-            forNetworkName
+            FirmwareTransfer
         }
 
         /// <summary>
@@ -66,8 +65,6 @@ namespace DXMXML
                     return !value.Contains("..") && value.All(c => char.IsAsciiLetterOrDigit(c) || FileNameSymbols.Contains(c));
                 case CharactersToCheck.IPAddress:
                     return value.All(c => char.IsAsciiDigit(c) || c == '.');
-                case CharactersToCheck.forNetworkName:
-                    return value.All(c => char.IsAsciiLetterOrDigit(c) || c == '_' || c == '-' || c == ' ');
                 case CharactersToCheck.HTTPHeader:
                     // Anything printable; a line break would end the header.
                     return value.All(c => c >= 0x20 && c <= 0x7E);

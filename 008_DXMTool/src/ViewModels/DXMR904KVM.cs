@@ -324,7 +324,7 @@ namespace DXMTool.ViewModels
                 }
 
                 //verify legal characters
-                if (!DXMConfigUtilities.LegalCharacters(Path.GetFileName(fileName), DXMConfigUtilities.CharactersToCheck.forNetworkName))
+                if (!DXMConfigUtilities.LegalCharacters(Path.GetFileName(fileName), DXMConfigUtilities.CharactersToCheck.FirmwareTransfer))
                 {
                     MessageBox.Show("Selected file name contains illegal characters.", "Upload Failed", MessageBoxButton.OK, MessageBoxImage.Warning);
                     UploadingHexFile = false;
