@@ -738,8 +738,19 @@ namespace CommsLibNetX
                 _tcpClient.ReceiveTimeout = 1000;
                 // Connecting is limited to 1 s, and on timeout the client is disposed and nulled
                 // so the next call starts afresh. A failure within that second comes out of Wait
-                // as an AggregateException rather than a false result.
-                if (_tcpClient.ConnectAsync(IPAddress, IPPort).Wait(1000))
+                // as an AggregateException rather than a false result; the client is dropped first.
+                bool connected;
+                try
+                {
+                    connected = _tcpClient.ConnectAsync(IPAddress, IPPort).Wait(1000);
+                }
+                catch
+                {
+                    _tcpClient.Dispose();
+                    _tcpClient = null;
+                    throw;
+                }
+                if (connected)
                 {
                     _tcpClient.ReceiveTimeout = Timeout;
                     _tcpClient.SendTimeout = Timeout;

@@ -73,7 +73,7 @@ namespace Program.Tests.Comms
         }
 
         [Fact]
-        public void NothingListeningLeavesTheStatusUnsentWithoutThrowing()
+        public void NothingListeningLeavesTheStatusUnsentAndTheNextConnectWorks()
         {
             var free = new TcpListener(IPAddress.Loopback, 0);
             free.Start();
@@ -88,6 +88,11 @@ namespace Program.Tests.Comms
             Assert.Equal(CommsLibNetX.Comms.Errors.None, proto.TXStatus);
             Assert.Equal(CommsLibNetX.Comms.Errors.None, proto.RXStatus);
             Assert.NotEmpty(comms.CommsBuffer);
+
+            // The same link, pointed at a listening controller, connects.
+            using var device = new StandIn { FirmwareVersion = "03.14.15" }.Start();
+            comms.IPPort = device.Port;
+            Assert.Contains("03.14.15", Send(comms, 103).RXMessage);
         }
     }
 }
