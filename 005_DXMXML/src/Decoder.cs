@@ -185,7 +185,7 @@ namespace DXMXML
                         }
                         if (newBitCount > 0)
                         {
-                            _destinationStartingBit = outerLoop;
+                            DestinationStartingBit = outerLoop;
                             break;
                         }
                     }

@@ -93,7 +93,7 @@ namespace Program.Tests.DXMXML
             rules.DecoderRules[0].Name = "Bits";
             rules.DecoderRules[0].SourceRegister = 5;
             rules.DecoderRules[0].DestinationRegister = 23;
-            rules.DecoderRules[0].Mask = "00FF";
+            rules.DecoderRules[0].Mask = "0FF0";
 
             Assert.True(rules.ScalerRules.ConstrainedAddNewElement(rules.MAX_NUM_SCALER_RULES));
             rules.ScalerRules[0].Name = "Scale";
@@ -161,6 +161,7 @@ namespace Program.Tests.DXMXML
             Assert.Equal(("Pump runs", 6, 21), (lr.TrackerRules.Single().Name, lr.TrackerRules[0].TrackRegister, lr.TrackerRules[0].ResultRegister));
             Assert.Equal(("Gate", ControlGate.Gate.SRFlipFlop, 6, 7, 22), (lr.ControlRules.Single().Name, lr.ControlRules[0].Mode, lr.ControlRules[0].Input1, lr.ControlRules[0].Input2, lr.ControlRules[0].Q));
             Assert.Equal(("Bits", 5, 23, rules.DecoderRules[0].Mask, rules.DecoderRules[0].BitCount), (lr.DecoderRules.Single().Name, lr.DecoderRules[0].SourceRegister, lr.DecoderRules[0].DestinationRegister, lr.DecoderRules[0].Mask, lr.DecoderRules[0].BitCount));
+            Assert.Equal((rules.DecoderRules[0].Shift, (byte)4), (lr.DecoderRules[0].Shift, lr.DecoderRules[0].DestinationStartingBit));
             Assert.Equal(("Scale", 5, 4000.0, 24, 100.0), (lr.ScalerRules.Single().Name, lr.ScalerRules[0].SourceRegNum, lr.ScalerRules[0].SourceMaxValue, lr.ScalerRules[0].DestinationRegNum, lr.ScalerRules[0].DestinationMaxValue));
             Assert.Equal(("Delay", (int?)6, (int?)25, 15u), (lr.DelayRules.Single().Name, lr.DelayRules[0].SourceRegNum, lr.DelayRules[0].DestinationRegNum, lr.DelayRules[0].OnTime));
 
