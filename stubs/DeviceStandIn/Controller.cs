@@ -123,7 +123,6 @@ namespace DeviceStandIn
             Commands[140] = body => RadioType.ToString(CultureInfo.InvariantCulture);
             Commands[141] = body => RadioSLID.ToString(CultureInfo.InvariantCulture);
             Commands[142] = body => { RadioSLID = Number<int>(body); return ""; };
-            Commands[201] = body => "";
             Commands[202] = body =>
             {
                 if (!File.Exists(PathOf("SchedConfig.xml")))
@@ -195,7 +194,7 @@ namespace DeviceStandIn
                 DevicePassword = null;
                 return "";
             };
-            Commands[(int)DXMProtocol.Commands.IsPasswdSet] = body => Locked ? "1" : "0";
+            Commands[(int)DXMProtocol.Commands.IsPasswdSet] = body => DevicePassword != null ? "1" : "0";
 
             // File system
             Commands[(int)DXMProtocol.Commands.OpenFile] = body => { Unlocked(); return OpenFile(Fields(body)); };
@@ -222,7 +221,13 @@ namespace DeviceStandIn
             Commands[1008] = body => { Unlocked(); return "0" + Separator + Entries(body).Count.ToString(CultureInfo.InvariantCulture); };
             Commands[1009] = body => { Unlocked(); return Entry(Fields(body)).Name; };
             Commands[1010] = body => { Unlocked(); return EntryText(Entry(Fields(body))); };
-            Commands[1011] = body => { Unlocked(); return ""; };
+            Commands[1011] = body =>
+            {
+                Unlocked();
+                foreach (FileSystemInfo e in new DirectoryInfo(Folder).EnumerateFileSystemInfos())
+                    if (e is DirectoryInfo d) d.Delete(true); else e.Delete();
+                return "";
+            };
             Commands[1012] = body =>
             {
                 Unlocked();

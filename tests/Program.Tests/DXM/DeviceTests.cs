@@ -155,7 +155,7 @@ public class DeviceTests : IDisposable
     }
 
     [Fact]
-    public void Password_LocksTheController_UnlockTakesOnlyTheRightOne()
+    public void Password_LocksTheController_UnlockTakesOnlyTheRightOne_RemoveClearsIt()
     {
         var dev = new global::DXM.Device(_comms);
         Assert.False(dev.IsDeviceLocked());
@@ -167,6 +167,9 @@ public class DeviceTests : IDisposable
         Assert.False(dev.UnlockDevice("wrong"));
         Assert.True(dev.IsDeviceLocked());
         Assert.True(dev.UnlockDevice("s3cret"));
+        // Unlocked, the password is still set until it is removed.
+        Assert.True(dev.IsDeviceLocked());
+        Assert.True(dev.RemoveAdminPass());
         Assert.False(dev.IsDeviceLocked());
     }
 
@@ -239,6 +242,16 @@ public class DeviceTests : IDisposable
         Assert.Equal(("cert.pem", "iot/certs/"), (entry.Name, entry.AbsolutePath));
         Assert.Equal(FileSystemResult.Success, dev.DirectoryListingVerbose(out var root));
         Assert.True(Assert.Single(root).IsDirectory);
+    }
+
+    [Fact]
+    public void ReformatSDCard_EmptiesTheFileSystem()
+    {
+        Directory.CreateDirectory(Path.Combine(_folder, "BOOT"));
+        File.WriteAllText(Path.Combine(_folder, BootFile), "<configuration/>");
+
+        Assert.Equal(FileSystemResult.Success, new global::DXM.Device(_comms).ReformatSDCard());
+        Assert.Empty(Directory.EnumerateFileSystemEntries(_folder));
     }
 
     [Fact]
