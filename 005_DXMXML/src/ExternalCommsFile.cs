@@ -462,8 +462,8 @@ namespace DXMXML
                 xmlSchema.Email_Servers[0] = new ConfigurationElm.Email_ServerElm();
             }
             var thisemailserver = xmlSchema.Email_Servers[0];
-            // Trim needs the EMailServer strings to be non-null. Pwd carries the base64 password the
-            // loaders read back; the password also goes into Pass below.
+            // Trim needs the EMailServer strings to be non-null. Pwd is always written empty, and
+            // the password goes into Pass below.
             var newserver = new ConfigurationElm.Email_ServerElm.ServerElm()
             {
 
@@ -476,7 +476,7 @@ namespace DXMXML
                 Smtp = MainEmailServer.SMTPString.Trim(),
                 Sysrep = MainEmailServer.Sysrep,
                 User = MainEmailServer.SMTPUserBase64,
-                Pwd = MainEmailServer.POP3Password64,
+                Pwd = "",
                 Useauth = MainEmailServer.SMTPAuth.ToString()
             };
             thisemailserver.Server = newserver;
@@ -493,30 +493,6 @@ namespace DXMXML
                 xmlSchema.Email_Servers[0].Server.Encrypt = Convert.ToByte(MainEmailServer.EncryptionOption);
             }
 
-            AddToAppWatcherAction?.Report("Add email recipients");
-            // One entry per recipient slot, in slot order, the order the loaders read them back in.
-            if (xmlSchema.Email_Recipients.Count == 0)
-            {
-                xmlSchema.Email_Recipients.Add(new ConfigurationElm.Email_RecipientElm());
-            }
-            else
-            {
-                xmlSchema.Email_Recipients[0] = new ConfigurationElm.Email_RecipientElm();
-            }
-            foreach (EMailRecipient recipient in EmailRecipients)
-            {
-                xmlSchema.Email_Recipients[0].Mailtos.Add(new ConfigurationElm.Email_RecipientElm.MailtoElm()
-                {
-                    Recipient = new ConfigurationElm.Email_RecipientElm.MailtoElm.RecipientElm()
-                    {
-                        Addtext = recipient.AddText.ToString(DXMConfigUtilities.ApplicationOutputCulture.NumberFormat),
-                        Autogen = recipient.Autogen.ToString(DXMConfigUtilities.ApplicationOutputCulture.NumberFormat),
-                        Name = recipient.Name,
-                        Subject = recipient.Subject
-                    },
-                    Message = new XElement("message", recipient.Message ?? "")
-                });
-            }
 
             AddToAppWatcherAction?.Report("Add SMS recipients");
             //Check SMS Recipients
@@ -1623,7 +1599,7 @@ namespace DXMXML
                     if (server.User != null)
                         MainEmailServer.SMTPUserBase64 = server.User;
                     // The file's Pwd becomes the base64 POP3 password. On save, Pwd is written
-                    // from it and the password also goes into Pass.
+                    // empty and the password goes into Pass.
                     if (server.Pwd != null)
                         MainEmailServer.POP3Password64 = server.Pwd;
                     if (server.Useauth != null)

@@ -132,7 +132,6 @@ namespace Program.Tests.DXMXML
             var comms = file.ExternalCommsFile;
             comms.MainEmailServer.SMTPString = "smtp.example.com";
             comms.MainEmailServer.Port = 2525;
-            comms.MainEmailServer.POP3Password = "s3cret";
             comms.MainMQTT.Mqtt.Enabled = 1;
             comms.MainMQTT.Mqtt.Host = "broker.example.com";
             comms.MainMQTT.Mqtt.Port = 1884;
@@ -175,7 +174,6 @@ namespace Program.Tests.DXMXML
 
             var lcomms = loaded.ExternalCommsFile;
             Assert.Equal(2525, lcomms.MainEmailServer.Port);
-            Assert.Equal("s3cret", lcomms.MainEmailServer.POP3Password);
             // The mail server itself is a retired feature: every load removes it and says so.
             Assert.Equal("", lcomms.MainEmailServer.SMTPString);
             Assert.Contains("Notifications - Mail Server Settings", removed);
