@@ -692,7 +692,7 @@ namespace DXMXML
                     Int32 regID = Convert.ToInt32(reg.Num);
                     // The presenter is rebuilt rather than edited, and IsFloat comes from the
                     // entry it replaces. The kind is Reset if the ID is in the device's reset
-                    // list, Simple if it falls in the IO-Link range, and Normal otherwise. On
+                    // list, IOLink if it falls in the IO-Link range, and Normal otherwise. On
                     // devices without IO-Link bounds, the lifted comparison with null is false, so
                     // the kind falls to Normal.
                     LocalRegisterPresenter newReg = new LocalRegisterPresenter(regID,"", LocalRegSet[Convert.ToInt32(reg.Num)].IsFloat, ResetRegisterOptions[currentDeviceType.ToString()].Contains(regID) ? LocalRegisterPresenter.RegisterIs.Reset : ((regID >= FirstIOLinkRegisterOptions[currentDeviceType.ToString()]) && (regID <= LastIOLinkRegisterOptions[currentDeviceType.ToString()])) ? LocalRegisterPresenter.RegisterIs.IOLink : LocalRegisterPresenter.RegisterIs.Normal)
@@ -1534,10 +1534,10 @@ namespace DXMXML
                         if (!LocalRegSet.ContainsKey(i))
                         {
                             // Registers up to 1000 per IO-Link bus, plus the base thousand, and
-                            // everything from 10001 up are Simple; the rest are Normal. Example:
-                            // with 4 buses, 1..5000 and 10001..12000 are Simple and 5001..10000
-                            // are Normal. With the default of 0 buses, only 1..1000 are Simple.
-                            // The load path marks every ID in the IO-Link range Simple.
+                            // everything from 10001 up are IOLink; the rest are Normal. Example:
+                            // with 4 buses, 1..5000 and 10001..12000 are IOLink and 5001..10000
+                            // are Normal. With the default of 0 buses, only 1..1000 are IOLink.
+                            // The load path marks every ID in the IO-Link range IOLink.
                             Boolean onBoard = (i <= (1000 * (ioLinkBusCount + 1))) || (i >= 10001);
                             LocalRegSet.Add(i, new LocalRegisterPresenter(i, "", false, onBoard? LocalRegisterPresenter.RegisterIs.IOLink : LocalRegisterPresenter.RegisterIs.Normal));
                         }

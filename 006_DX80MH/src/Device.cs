@@ -78,7 +78,7 @@ namespace DX80_MH
                             }
                         }
                         // IsInATMode ends false when the wait was cancelled or the entry reply was
-                        // not ReceiveOK.
+                        // not Success.
                         IsInATMode = ret;
 
                         // Restored whether entry succeeded or not.
@@ -120,7 +120,7 @@ namespace DX80_MH
                                 ret = sc.First().RXStatus == Errors.Success;
                             }
                         }
-                        // The flag is only cleared when the exit command got a ReceiveOK reply.
+                        // The flag is only cleared when the exit command got a Success reply.
                         // Otherwise the device is still treated as in AT mode.
                         IsInATMode = !ret;
                     }

@@ -535,7 +535,7 @@ namespace DXMTool.ViewModels
 
         public void PacketFormatChanged()
         {
-            // Only the PostMethod format enables the certificate controls. Every other format
+            // Only the JSON format enables the certificate controls. Every other format
             // disables them.
             switch (ConfigFile.ExternalCommsFile.MainHTTPPush.VendorAsEnum)
             {
