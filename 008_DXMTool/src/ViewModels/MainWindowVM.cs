@@ -280,6 +280,7 @@ namespace DXMTool.ViewModels
             CurrentDeviceVM = TabControlDefaultVM;
             DeviceModel = "Please Select";
             PrelimDeviceModel = "Please Select";
+            ShowMenuBar = true;
             SetupRegPanel();
 
             UploadBootFileCommand = new AsyncDeviceCommand(UploadBootFileFunc);
