@@ -1332,8 +1332,8 @@ namespace DXMTool.ViewModels
             }
         }
 
-        public static readonly string[] _deviceModelOptionsInit     = { "Please Select", "DXMR50"};
-        public static readonly string[] _deviceModelOptionsSelected = { "DXMR50" };
+        public static readonly string[] _deviceModelOptionsInit     = { "Please Select", "DXM100", "DXM1000", "DXM100A1", "DXM1200", "DXM1200B2", "DXM1200X2", "DXM150", "DXM1500", "DXM700", "DXMR1108K", "DXMR50", "DXMR904K", "DXMR904M", "DXMR90x", "R70ER" };
+        public static readonly string[] _deviceModelOptionsSelected = { "DXM100", "DXM1000", "DXM100A1", "DXM1200", "DXM1200B2", "DXM1200X2", "DXM150", "DXM1500", "DXM700", "DXMR1108K", "DXMR50", "DXMR904K", "DXMR904M", "DXMR90x", "R70ER" };
 
         public static string[] _deviceModelOptions = _deviceModelOptionsInit;
         /// <summary>
