@@ -135,6 +135,7 @@ public class ConnectGrVM : DeviceVM
     }
     private void DXM700ConnectCmdImpl()
     {
+        BaseVM.PrelimDeviceModel = "DXM700";
         if (BaseVM.SerialChecked)
         {
             var tokenSource = new CancellationTokenSource();
