@@ -179,10 +179,17 @@ namespace DXMTool.ViewModels
                 // The new view model becomes both the tab default and the current device view
                 // model, so both refer to one instance. Unlike ReturnToModelSelection, this path
                 // keeps the stock configuration and the current file, and it sets DeviceModel to
-                // Disconnect.
+                // Disconnect. The link is closed and the status says so first; DeviceModelChanged
+                // then resets DeviceModel to Please Select, so the next pick is applied in full.
+                dxmComms.DisposeConnection();
+                dxmComms.Connection = CommsLibNetX.Comms.ConnectionType.None;
+                AsyncDeviceCommand.Connected = false;
+                IsConnected = false;
+                ConnectedString = "Not Connected";
                 BaseVM.TabControlDefaultVM = new DXMR50OnOrOfflineVM();
                 BaseVM.CurrentDeviceVM = BaseVM.TabControlDefaultVM;
                 BaseVM.DeviceModel = "Disconnect";
+                BaseVM.CurrentDeviceVM.DeviceModelChanged();
             }
         }
         /// <summary>
