@@ -380,7 +380,7 @@ namespace DXMTool.ViewModels
             ConnectButtonText   = "Connect";
             
             CurrentConnectionType = Comms.ConnectionType.Serial;
-            IPConnectionString = dxmComms.IPAddress;
+            IPConnectionString = $"{dxmComms.IPAddress}:{dxmComms.IPPort}";
 
             AvailableCommPorts = SerialPort.GetPortNames().Distinct().ToList();
             if (AvailableCommPorts.Count != 0)
