@@ -338,8 +338,8 @@ namespace DXMTool.ViewModels
         private void InitiateNormalSetup()
         {
             PasswordControlsEnabled = true;
-            // Password fields are editable only when the chosen password action is Set.
-            PasswordFieldsEnabled = (_PasswordAction == BaseVM.DevicePassword.Set);
+            // Password fields are editable for either password action, as both validate them.
+            PasswordFieldsEnabled = true;
         }
         #endregion Abstract
 

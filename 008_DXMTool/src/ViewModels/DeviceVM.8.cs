@@ -163,9 +163,9 @@ namespace DXMTool.ViewModels
             set
             {
                 _PasswordAction = value;
-                // Only the Set action enables the password fields. The action is also pushed to
-                // the change command so both agree.
-                PasswordFieldsEnabled = _PasswordAction == DevicePassword.Set;
+                // Both actions validate the password fields (VerifyPasswords), so they are
+                // editable for either. The action is also pushed to the change command so both agree.
+                PasswordFieldsEnabled = true;
                 if (DevicePasswordChangeCommand != null)
                 {
                     DevicePasswordChangeCommand.PassAction = value;
@@ -585,7 +585,7 @@ namespace DXMTool.ViewModels
             }
             else if (VerifyPasswords(PassValidation.Set))
             {
-                String pass = VerifyPass;
+                String pass = AdminPass;
                 if (await Task.Run(() => _mainDevice.SetAdminPassword(pass, token))) { success = true; }
                 else { _mainDevice.CommsBuffer.Add("Failed to set new admin pass."); }
             }
