@@ -313,7 +313,7 @@ namespace DXMTool.ViewModels
             var token = BaseVM._AppwideTokenSource.Token;
             // Only the Outputs panel is turned off during this write. Other panels keep their
             // current state.
-            IOBoardEnabled initialpanel = _CurrentlyEnabled & ~IOBoardEnabled.Outputs;
+            IOBoardEnabled initialpanel = _CurrentlyEnabled & ~IOBoardEnabled.AllOutputsEnabled;
             AnnounceIOBoardPanelsEnabledOrDisabled(initialpanel);
             // Persistent comms stay on for the whole detect-and-send sequence and are turned off
             // below.
@@ -398,8 +398,8 @@ namespace DXMTool.ViewModels
             BaseVM.AddToAppWatcher(finalupdate, DisplayStatus.Info);
             BaseVM._AppwideTokenSource = new CancellationTokenSource();
             var token = BaseVM._AppwideTokenSource.Token;
-            // Clears only the Disable flag from the current panel set.
-            IOBoardEnabled initialpanel = _CurrentlyEnabled & ~IOBoardEnabled.Disable;
+            // Locks only the I/O board context menu (board type and point commands).
+            IOBoardEnabled initialpanel = _CurrentlyEnabled & ~IOBoardEnabled.MHContextMenuEnabled;
             AnnounceIOBoardPanelsEnabledOrDisabled(initialpanel);
             BaseVM.dxmComms.PersistentComms = true;
             bool successfulprocedure = true;
@@ -478,8 +478,8 @@ namespace DXMTool.ViewModels
         {
             BaseVM._AppwideTokenSource = new CancellationTokenSource();
             var token = BaseVM._AppwideTokenSource.Token;
-            // Clears only the Disable flag from the current panel set.
-            IOBoardEnabled initialpanel = _CurrentlyEnabled & ~IOBoardEnabled.Disable;
+            // Locks only the I/O board context menu (board type and point commands).
+            IOBoardEnabled initialpanel = _CurrentlyEnabled & ~IOBoardEnabled.MHContextMenuEnabled;
             AnnounceIOBoardPanelsEnabledOrDisabled(initialpanel);
             BaseVM.dxmComms.PersistentComms = true;
             bool successfulprocedure = true;
@@ -555,8 +555,8 @@ namespace DXMTool.ViewModels
 
             BaseVM._AppwideTokenSource = new CancellationTokenSource();
             var token = BaseVM._AppwideTokenSource.Token;
-            // Clears only the Disable flag from the current panel set.
-            IOBoardEnabled initialpanel = _CurrentlyEnabled & ~IOBoardEnabled.Disable;
+            // Locks only the I/O board context menu (board type and point commands).
+            IOBoardEnabled initialpanel = _CurrentlyEnabled & ~IOBoardEnabled.MHContextMenuEnabled;
             AnnounceIOBoardPanelsEnabledOrDisabled(initialpanel);
             BaseVM.dxmComms.PersistentComms = true;
             bool successfulprocedure = true;

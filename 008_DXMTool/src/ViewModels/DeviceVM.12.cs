@@ -21,10 +21,10 @@ namespace DXMTool.ViewModels
             _AppwideTokenSource = new CancellationTokenSource();
             var token = _AppwideTokenSource.Token;
 
-            // Reading properties locks every panel whose values it may overwrite; AliasContents
-            // and Reset keep their current state.
-            var tcurrentlyenabled = _CurrentlyEnabled & ~(IOBoardEnabled.AliasRegisters | IOBoardEnabled.BoardType | IOBoardEnabled.Parameters
-                | IOBoardEnabled.IOPoints | IOBoardEnabled.IOPulses | IOBoardEnabled.Properties);
+            // Reading properties locks every panel whose values it may overwrite; the alias contents
+            // and restore panels keep their current state.
+            var tcurrentlyenabled = _CurrentlyEnabled & ~(IOBoardEnabled.RemapRegisterGrid | IOBoardEnabled.MHContextMenuEnabled | IOBoardEnabled.ParametersPanelEnabled
+                | IOBoardEnabled.AllInputsEnabled | IOBoardEnabled.AllOutputsEnabled | IOBoardEnabled.DeviceIDPanelEnabled);
             AnnounceIOBoardPanelsEnabledOrDisabled(tcurrentlyenabled);
 
             // Persistent comms is set only for the span of this operation and cleared before
@@ -79,7 +79,7 @@ namespace DXMTool.ViewModels
             _AppwideTokenSource = new CancellationTokenSource();
             var token = _AppwideTokenSource.Token;
 
-            var tcurrentlyenabled = _CurrentlyEnabled & ~(IOBoardEnabled.BoardType | IOBoardEnabled.IOPoints | IOBoardEnabled.IOPulses | IOBoardEnabled.Properties);
+            var tcurrentlyenabled = _CurrentlyEnabled & ~(IOBoardEnabled.MHContextMenuEnabled | IOBoardEnabled.AllInputsEnabled | IOBoardEnabled.AllOutputsEnabled | IOBoardEnabled.DeviceIDPanelEnabled);
             AnnounceIOBoardPanelsEnabledOrDisabled(tcurrentlyenabled);
 
             dxmComms.PersistentComms = true;
@@ -132,7 +132,7 @@ namespace DXMTool.ViewModels
             _AppwideTokenSource = new CancellationTokenSource();
             var token = _AppwideTokenSource.Token;
 
-            var tcurrentlyenabled = _CurrentlyEnabled & ~(IOBoardEnabled.BoardType | IOBoardEnabled.IOPoints | IOBoardEnabled.IOPulses | IOBoardEnabled.Properties);
+            var tcurrentlyenabled = _CurrentlyEnabled & ~(IOBoardEnabled.MHContextMenuEnabled | IOBoardEnabled.AllInputsEnabled | IOBoardEnabled.AllOutputsEnabled | IOBoardEnabled.DeviceIDPanelEnabled);
             AnnounceIOBoardPanelsEnabledOrDisabled(tcurrentlyenabled);
 
             dxmComms.PersistentComms = true;
@@ -179,7 +179,7 @@ namespace DXMTool.ViewModels
             _AppwideTokenSource = new CancellationTokenSource();
             var token = _AppwideTokenSource.Token;
 
-            var tcurrentlyenabled = _CurrentlyEnabled & ~(IOBoardEnabled.AliasRegisters | IOBoardEnabled.BoardType | IOBoardEnabled.Parameters | IOBoardEnabled.Properties);
+            var tcurrentlyenabled = _CurrentlyEnabled & ~(IOBoardEnabled.RemapRegisterGrid | IOBoardEnabled.MHContextMenuEnabled | IOBoardEnabled.ParametersPanelEnabled | IOBoardEnabled.DeviceIDPanelEnabled);
             AnnounceIOBoardPanelsEnabledOrDisabled(tcurrentlyenabled);
 
             dxmComms.PersistentComms = true;
@@ -234,7 +234,7 @@ namespace DXMTool.ViewModels
             _AppwideTokenSource = new CancellationTokenSource();
             var token = _AppwideTokenSource.Token;
 
-            var tcurrentlyenabled = _CurrentlyEnabled & ~(IOBoardEnabled.AliasRegisters | IOBoardEnabled.BoardType | IOBoardEnabled.Parameters | IOBoardEnabled.Properties);
+            var tcurrentlyenabled = _CurrentlyEnabled & ~(IOBoardEnabled.RemapRegisterGrid | IOBoardEnabled.MHContextMenuEnabled | IOBoardEnabled.ParametersPanelEnabled | IOBoardEnabled.DeviceIDPanelEnabled);
             AnnounceIOBoardPanelsEnabledOrDisabled(tcurrentlyenabled);
 
             dxmComms.PersistentComms = true;
@@ -305,7 +305,7 @@ namespace DXMTool.ViewModels
             var token = _AppwideTokenSource.Token;
 
             // The board type and reset panels are always locked while a restore runs.
-            var tcurrentlyenabled = _CurrentlyEnabled & ~(IOBoardEnabled.BoardType | IOBoardEnabled.Reset);
+            var tcurrentlyenabled = _CurrentlyEnabled & ~(IOBoardEnabled.MHContextMenuEnabled | IOBoardEnabled.DeviceRestoreEnabled);
             var resetoptions = Radio.ResetParameters.None;
 
             SetupDeterminateProgBar();
@@ -316,13 +316,13 @@ namespace DXMTool.ViewModels
             if (DefaultIO)
             {
                 resetoptions |= Radio.ResetParameters.DefaultIOConfig;
-                tcurrentlyenabled &= ~(IOBoardEnabled.IOPoints | IOBoardEnabled.IOPulses);
+                tcurrentlyenabled &= ~(IOBoardEnabled.AllInputsEnabled | IOBoardEnabled.AllOutputsEnabled);
             }
 
             if (DefaultSystem)
             {
                 resetoptions |= Radio.ResetParameters.DefaultSystemParams;
-                tcurrentlyenabled &= ~(IOBoardEnabled.Parameters | IOBoardEnabled.AliasRegisters);
+                tcurrentlyenabled &= ~(IOBoardEnabled.ParametersPanelEnabled | IOBoardEnabled.RemapRegisterGrid);
             }
 
             if (Reinitialize)
@@ -368,7 +368,7 @@ namespace DXMTool.ViewModels
 
         private async Task SendIOBoardAliasRegisters()
         {
-            var tcurrentlyenabled = _CurrentlyEnabled & ~(IOBoardEnabled.AliasRegisters | IOBoardEnabled.BoardType);
+            var tcurrentlyenabled = _CurrentlyEnabled & ~(IOBoardEnabled.RemapRegisterGrid | IOBoardEnabled.MHContextMenuEnabled);
             AnnounceIOBoardPanelsEnabledOrDisabled(tcurrentlyenabled);
 
             // Alias register assignments start at 601. The read and write below must use the same
@@ -381,7 +381,7 @@ namespace DXMTool.ViewModels
 
         private async Task GetIOBoardAliasRegisters()
         {
-            var tcurrentlyenabled = _CurrentlyEnabled & ~(IOBoardEnabled.AliasRegisters | IOBoardEnabled.BoardType);
+            var tcurrentlyenabled = _CurrentlyEnabled & ~(IOBoardEnabled.RemapRegisterGrid | IOBoardEnabled.MHContextMenuEnabled);
             AnnounceIOBoardPanelsEnabledOrDisabled(tcurrentlyenabled);
             ushort number_of_register = (ushort)NumberOfRemapRegisters;
             ushort start_register = 601;
@@ -402,7 +402,7 @@ namespace DXMTool.ViewModels
 
         private async Task SendIOBoardAliasRegisterContents()
         {
-            var tcurrentlyenabled = _CurrentlyEnabled & ~(IOBoardEnabled.AliasContents | IOBoardEnabled.BoardType);
+            var tcurrentlyenabled = _CurrentlyEnabled & ~(IOBoardEnabled.AliasContentsEnabled | IOBoardEnabled.MHContextMenuEnabled);
             AnnounceIOBoardPanelsEnabledOrDisabled(tcurrentlyenabled);
 
             // Alias register contents start at 101, matching the start used when reading them.
@@ -414,7 +414,7 @@ namespace DXMTool.ViewModels
 
         private async Task ReadIOBoardAliasRegisterContents()
         {
-            var tcurrentlyenabled = _CurrentlyEnabled & ~(IOBoardEnabled.AliasContents | IOBoardEnabled.BoardType);
+            var tcurrentlyenabled = _CurrentlyEnabled & ~(IOBoardEnabled.AliasContentsEnabled | IOBoardEnabled.MHContextMenuEnabled);
             AnnounceIOBoardPanelsEnabledOrDisabled(tcurrentlyenabled);
             ushort number_of_register = (ushort)NumberOfRemapRegisters;
             var rvals = await Task.Run(() => ReadRemoteRegisterWrapper(101, number_of_register, 200));

@@ -360,19 +360,7 @@ namespace DXMTool.ViewModels
             AllInputsEnabled        = (1 << 5),
             DeviceIDPanelEnabled    = (1 << 6),
             DeviceRestoreEnabled    = (1 << 7),
-            // Panel groups the I/O board operations lock while they run (a mask with a bit cleared
-            // keeps that group locked, and ~None sets every bit to unlock them all again).
-            AliasContents           = (1 << 8),
-            AliasRegisters          = (1 << 9),
-            BoardType               = (1 << 10),
-            Parameters              = (1 << 11),
-            IOPoints                = (1 << 12),
-            IOPulses                = (1 << 13),
-            Properties              = (1 << 14),
-            Reset                   = (1 << 15),
-            Outputs                 = (1 << 16),
-            Disable                 = (1 << 17),
-            All                     = (1 << 18) - 1
+            All                     = (1 << 8) - 1
         }
 
         /// <summary>
