@@ -386,14 +386,13 @@ namespace DXMTool.ViewModels
             ushort number_of_register = (ushort)NumberOfRemapRegisters;
             ushort start_register = 601;
             var rvals = await Task.Run(() => ReadRemoteRegisterWrapper((start_register), number_of_register, 200));
-            // The read returns one more value than requested, and the first is skipped. For
-            // example, with 8 alias registers, 9 values are expected and indices 1 to 8 are used.
-            // Any other count, or null, leaves the registers unchanged and reports nothing.
-            if (rvals != null && rvals.Count == NumberOfRemapRegisters + 1)
+            // The read returns the registers asked for, in order. Any other count, or null, leaves
+            // the registers unchanged and reports nothing.
+            if (rvals != null && rvals.Count == NumberOfRemapRegisters)
             {
                 for (int i = 0; i < NumberOfRemapRegisters; i++)
                 {
-                    IOBoard.RemapRegisters[i].Register = rvals[i + 1];
+                    IOBoard.RemapRegisters[i].Register = rvals[i];
                     IOBoard.RemapRegisters[i].FireAllProps();
                 }
             }
@@ -418,13 +417,13 @@ namespace DXMTool.ViewModels
             AnnounceIOBoardPanelsEnabledOrDisabled(tcurrentlyenabled);
             ushort number_of_register = (ushort)NumberOfRemapRegisters;
             var rvals = await Task.Run(() => ReadRemoteRegisterWrapper(101, number_of_register, 200));
-            // Same layout as the alias register read: one leading value is skipped, and a count
-            // other than NumberOfRemapRegisters + 1 updates nothing.
-            if (rvals != null && rvals.Count == NumberOfRemapRegisters + 1)
+            // Same layout as the alias register read: a count other than NumberOfRemapRegisters
+            // updates nothing.
+            if (rvals != null && rvals.Count == NumberOfRemapRegisters)
             {
                 for (int i = 0; i < NumberOfRemapRegisters; i++)
                 {
-                    RemapRegisterValues[i].Register = rvals[i + 1];
+                    RemapRegisterValues[i].Register = rvals[i];
                     RemapRegisterValues[i].FireAllProps();
                 }
             }
