@@ -16,8 +16,8 @@ namespace DXMTool.ViewModels
     {
         #region IOBoard
         /// <summary>
-        /// Builds the I/O board state, points the static read, write and preset delegates at this
-        /// instance, then calls BaseBoardTypeChanged. IOBoard must exist before that call, because
+        /// Builds the I/O board state, points the static read, write and preset delegates at the
+        /// selected model, then calls BaseBoardTypeChanged. IOBoard must exist before that call, because
         /// it walks IOBoard.Inputs to build the wrappers and per-point commands.
         /// </summary>
         private void SetupSettingsIOBoard()
@@ -34,10 +34,10 @@ namespace DXMTool.ViewModels
                 RemapRegisterValues.Add(new DX80_MH.Radio.RemapRegister(i + 101, true, DX80_MH.Radio.RemapRegisterLocations.SettingsOnMainboard));
             }
             // These delegates are set through the command types rather than an instance, so every
-            // read or write command routes to whichever DeviceVM ran this setup last.
-            AsyncReadWriteMHIOPointCommand.MHReadDelegate = ReadIOBoardIOPoint;
-            AsyncReadWriteMHIOPointCommand.MHWriteDelegate = WriteIOBoardIOPoint;
-            AsyncWriteCounterPresetCommand.PresetWriteDelegate = WritePresetValue;
+            // read or write command routes to the selected model's DeviceVM (the one on screen).
+            AsyncReadWriteMHIOPointCommand.MHReadDelegate = point => CurrentDeviceVM.ReadIOBoardIOPoint(point);
+            AsyncReadWriteMHIOPointCommand.MHWriteDelegate = point => CurrentDeviceVM.WriteIOBoardIOPoint(point);
+            AsyncWriteCounterPresetCommand.PresetWriteDelegate = (start, high, low, isuniversal) => CurrentDeviceVM.WritePresetValue(start, high, low, isuniversal);
             RestoreIOBoardCommand = new AsyncMHCommand(RestoreIOBoardToDefaults);
             SendIOBoardAliasRegistersCommand = new AsyncMHCommand(SendIOBoardAliasRegisters);
             GetIOBoardAliasRegistersCommand = new AsyncMHCommand(GetIOBoardAliasRegisters);
