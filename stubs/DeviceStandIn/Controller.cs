@@ -62,7 +62,8 @@ namespace DeviceStandIn
         public Dictionary<int, uint> LocalRegisters { get; } = new Dictionary<int, uint>();
 
         /// <summary>
-        /// Registers of the remote devices, by server ID and address.
+        /// Registers of the remote devices, by server ID and address; the I/O board's server ID
+        /// reaches the board's own registers (Multihop) instead.
         /// </summary>
         public Dictionary<(int server, int address), ushort> RemoteRegisters { get; } = new Dictionary<(int, int), ushort>();
 
@@ -141,13 +142,19 @@ namespace DeviceStandIn
             {
                 List<string> f = Fields(body);
                 int server = Number<int>(f.ElementAtOrDefault(2));
-                return ReadRegisters(f, (start, i) => RemoteRegisters.GetValueOrDefault((server, start + i)).ToString(CultureInfo.InvariantCulture), server.ToString(CultureInfo.InvariantCulture));
+                return ReadRegisters(f, (start, i) => (server == Multihop.SlaveID ? Multihop[start + i] : RemoteRegisters.GetValueOrDefault((server, start + i))).ToString(CultureInfo.InvariantCulture), server.ToString(CultureInfo.InvariantCulture));
             };
             Commands[311] = body =>
             {
                 List<string> f = Fields(body);
                 int server = Number<int>(f.ElementAtOrDefault(2));
-                return WriteRegisters(f, (start, i, value) => RemoteRegisters[(server, start + i)] = Number<ushort>(value));
+                return WriteRegisters(f, (start, i, value) =>
+                {
+                    if (server == Multihop.SlaveID)
+                        Multihop.Write(start + i, Number<ushort>(value));
+                    else
+                        RemoteRegisters[(server, start + i)] = Number<ushort>(value);
+                });
             };
             Commands[320] = body => ModbusServerID.ToString(CultureInfo.InvariantCulture);
             Commands[321] = body => { ModbusServerID = Number<int>(body); return ""; };

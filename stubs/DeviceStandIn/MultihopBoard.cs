@@ -1,6 +1,7 @@
 // DeviceStandIn: a multihop radio with its I/O board behind the controller, reached with Modbus RTU
 // frames at its slave ID (200 at start), through the master ping (250 + ping address, when it is
-// the master) or by its multihop address (251 + address high, low); and in AT mode with text. Not
+// the master) or by its multihop address (251 + address high, low); through the controller's remote
+// register commands at its slave ID; and in AT mode with text. Not
 // the board: it keeps its 1-based holding registers in memory (identity 4101-4123, restore request
 // 4151-4154, name 4201-4209, firmware 4301-4320, remap 601-616, radio and network 6001-7999, the
 // per-point input and output registers) and answers only from them. A read reply carries the
@@ -184,7 +185,7 @@ namespace DeviceStandIn
         /// <summary>
         /// One register written, and what the board does on it.
         /// </summary>
-        private void Write(int register, ushort value)
+        public void Write(int register, ushort value)
         {
             ushort before = this[register];
             this[register] = value;

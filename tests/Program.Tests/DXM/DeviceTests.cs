@@ -155,6 +155,20 @@ public class DeviceTests : IDisposable
     }
 
     [Fact]
+    public void RemoteRegisters_AtTheIOBoardsID_AreTheBoardsAliasRegisters()
+    {
+        // As DeviceVM.12 sends and gets the alias registers: 16 from 601 at server 200.
+        var dev = new global::DXM.Device(_comms);
+        _device.Multihop[616] = 4201;
+        var values = Enumerable.Range(1001, 15).Select(i => (ushort)i).ToList();
+
+        Assert.True(dev.WriteRemoteRegister(601, values, 200));
+        Assert.Equal((ushort)1015, _device.Multihop[615]);
+
+        Assert.Equal(values.Append((ushort)4201), dev.ReadRemoteRegister(601, 16, 200));
+    }
+
+    [Fact]
     public void Password_LocksTheController_UnlockTakesOnlyTheRightOne()
     {
         var dev = new global::DXM.Device(_comms);
