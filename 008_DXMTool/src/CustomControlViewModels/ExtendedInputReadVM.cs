@@ -19,7 +19,7 @@ namespace DXMTool.CustomControlViewModels
     /// <summary>
     /// View model for the Extended Input read control.
     /// </summary>
-    public class ExtendedInputReadVM : System.Windows.Controls.UserControl, INotifyPropertyChanged
+    public partial class ExtendedInputReadVM : System.Windows.Controls.UserControl, INotifyPropertyChanged
     {
         // input that this viewer was generated from
         private DX80_MH.Input input;
@@ -67,6 +67,7 @@ namespace DXMTool.CustomControlViewModels
         /// <param name="inputIn">The source input instance.</param>
         public ExtendedInputReadVM(DX80_MH.Input inputIn)
         {
+            InitializeComponent();
             input = inputIn;
             AvailableInputs = input.AvailableInputs;
 
