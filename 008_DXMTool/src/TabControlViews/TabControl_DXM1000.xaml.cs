@@ -62,6 +62,11 @@ namespace DXMTool.TabControlViews
             (DataContext as DeviceVM)?.ScriptFileSelect_ChangedCommand.Execute(null);
         }
 
+        private void cbIOBoardType_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            (DataContext as DeviceVM)?.BaseBoardTypeChangedCommand.Execute(null);
+        }
+
         private void tvSetLogging_SelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
         {
             // The view model takes the selected entry from the tree it is handed.
