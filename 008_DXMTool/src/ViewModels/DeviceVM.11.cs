@@ -16,8 +16,8 @@ namespace DXMTool.ViewModels
     {
         #region IOBoard
         /// <summary>
-        /// Builds the I/O board state, points the static read, write and preset delegates at this
-        /// instance, then calls BaseBoardTypeChanged. IOBoard must exist before that call, because
+        /// Builds the I/O board state, points the static read, write and preset delegates at the
+        /// selected model, then calls BaseBoardTypeChanged. IOBoard must exist before that call, because
         /// it walks IOBoard.Inputs to build the wrappers and per-point commands.
         /// </summary>
         private void SetupSettingsIOBoard()
@@ -34,10 +34,10 @@ namespace DXMTool.ViewModels
                 RemapRegisterValues.Add(new DX80_MH.Radio.RemapRegister(i + 101, true, DX80_MH.Radio.RemapRegisterLocations.SettingsOnMainboard));
             }
             // These delegates are set through the command types rather than an instance, so every
-            // read or write command routes to whichever DeviceVM ran this setup last.
-            AsyncReadWriteMHIOPointCommand.MHReadDelegate = ReadIOBoardIOPoint;
-            AsyncReadWriteMHIOPointCommand.MHWriteDelegate = WriteIOBoardIOPoint;
-            AsyncWriteCounterPresetCommand.PresetWriteDelegate = WritePresetValue;
+            // read or write command routes to the selected model's DeviceVM (the one on screen).
+            AsyncReadWriteMHIOPointCommand.MHReadDelegate = point => CurrentDeviceVM.ReadIOBoardIOPoint(point);
+            AsyncReadWriteMHIOPointCommand.MHWriteDelegate = point => CurrentDeviceVM.WriteIOBoardIOPoint(point);
+            AsyncWriteCounterPresetCommand.PresetWriteDelegate = (start, high, low, isuniversal) => CurrentDeviceVM.WritePresetValue(start, high, low, isuniversal);
             RestoreIOBoardCommand = new AsyncMHCommand(RestoreIOBoardToDefaults);
             SendIOBoardAliasRegistersCommand = new AsyncMHCommand(SendIOBoardAliasRegisters);
             GetIOBoardAliasRegistersCommand = new AsyncMHCommand(GetIOBoardAliasRegisters);
@@ -313,7 +313,7 @@ namespace DXMTool.ViewModels
             var token = BaseVM._AppwideTokenSource.Token;
             // Only the Outputs panel is turned off during this write. Other panels keep their
             // current state.
-            IOBoardEnabled initialpanel = _CurrentlyEnabled & ~IOBoardEnabled.Outputs;
+            IOBoardEnabled initialpanel = _CurrentlyEnabled & ~IOBoardEnabled.AllOutputsEnabled;
             AnnounceIOBoardPanelsEnabledOrDisabled(initialpanel);
             // Persistent comms stay on for the whole detect-and-send sequence and are turned off
             // below.
@@ -398,8 +398,8 @@ namespace DXMTool.ViewModels
             BaseVM.AddToAppWatcher(finalupdate, DisplayStatus.Info);
             BaseVM._AppwideTokenSource = new CancellationTokenSource();
             var token = BaseVM._AppwideTokenSource.Token;
-            // Clears only the Disable flag from the current panel set.
-            IOBoardEnabled initialpanel = _CurrentlyEnabled & ~IOBoardEnabled.Disable;
+            // Locks only the I/O board context menu (board type and point commands).
+            IOBoardEnabled initialpanel = _CurrentlyEnabled & ~IOBoardEnabled.MHContextMenuEnabled;
             AnnounceIOBoardPanelsEnabledOrDisabled(initialpanel);
             BaseVM.dxmComms.PersistentComms = true;
             bool successfulprocedure = true;
@@ -478,8 +478,8 @@ namespace DXMTool.ViewModels
         {
             BaseVM._AppwideTokenSource = new CancellationTokenSource();
             var token = BaseVM._AppwideTokenSource.Token;
-            // Clears only the Disable flag from the current panel set.
-            IOBoardEnabled initialpanel = _CurrentlyEnabled & ~IOBoardEnabled.Disable;
+            // Locks only the I/O board context menu (board type and point commands).
+            IOBoardEnabled initialpanel = _CurrentlyEnabled & ~IOBoardEnabled.MHContextMenuEnabled;
             AnnounceIOBoardPanelsEnabledOrDisabled(initialpanel);
             BaseVM.dxmComms.PersistentComms = true;
             bool successfulprocedure = true;
@@ -555,8 +555,8 @@ namespace DXMTool.ViewModels
 
             BaseVM._AppwideTokenSource = new CancellationTokenSource();
             var token = BaseVM._AppwideTokenSource.Token;
-            // Clears only the Disable flag from the current panel set.
-            IOBoardEnabled initialpanel = _CurrentlyEnabled & ~IOBoardEnabled.Disable;
+            // Locks only the I/O board context menu (board type and point commands).
+            IOBoardEnabled initialpanel = _CurrentlyEnabled & ~IOBoardEnabled.MHContextMenuEnabled;
             AnnounceIOBoardPanelsEnabledOrDisabled(initialpanel);
             BaseVM.dxmComms.PersistentComms = true;
             bool successfulprocedure = true;
