@@ -335,6 +335,8 @@ namespace DXMXML
             public string Host
             {
                 get => Convert.ToString(_hostIP);
+                // The socket grid edits the host as text; text that is not an address leaves it.
+                set { if (IPAddress.TryParse(value, out IPAddress ip)) { HostIP = ip; } }
             }
             public IPAddress HostIP//separate method and property for file read/write
             {

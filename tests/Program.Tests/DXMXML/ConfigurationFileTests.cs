@@ -361,6 +361,35 @@ namespace Program.Tests.DXMXML
         }
 
         [Fact]
+        public void ModbusTcpSocketHostTypedInTheGridIsSavedAndLoadedWithItsRule()
+        {
+            var file = NewConfiguration(FirmwareNotification.DXMPrefix.DXM700);
+            var tcp = file.RTUMapFile.ModbusTCPManager;
+            tcp.MainClientConfig.Enabled = true;
+            var socket = tcp.SocketCollection[0];
+            socket.Enabled = true;
+            socket.Host = "127.0.0.1";
+            socket.Host = "not an address";
+            Assert.Equal("127.0.0.1", socket.Host);
+
+            Assert.True(tcp.ModbusTCPReadRules.ConstrainedAddNewElement(250));
+            var rule = tcp.ModbusTCPReadRules[0];
+            rule.Name = "Remote flow";
+            rule.SocketInUse = socket.ID;
+            rule.LocalReg = 40;
+            rule.RemoteReg = 7;
+            string path = PathOf("tcp.xml");
+            Assert.Equal(XMLSaveLoadResult.Success, file.SaveXML(path));
+
+            var loaded = NewConfiguration(FirmwareNotification.DXMPrefix.DXM700);
+            Assert.Equal(XMLSaveLoadResult.Success, Load(loaded, path, out _));
+            var ltcp = loaded.RTUMapFile.ModbusTCPManager;
+            Assert.Equal(("127.0.0.1", true), (ltcp.SocketCollection[0].Host, ltcp.SocketCollection[0].Enabled));
+            var lrule = ltcp.ModbusTCPReadRules.Single();
+            Assert.Equal(("Remote flow", 1, 40, 7), (lrule.Name, lrule.SocketInUse, lrule.LocalReg, lrule.RemoteReg));
+        }
+
+        [Fact]
         public void SmsRecipientWithAnIllegalPhoneIsSkippedOnLoad()
         {
             var file = NewConfiguration(FirmwareNotification.DXMPrefix.DXM700);
