@@ -424,7 +424,7 @@ namespace DX80
                     else if (Math.IEEERemainder(warmupDurationInMilliseconds, divisor) != 0)
                     {
                         // make the evenly dividing
-                        warmupDurationInMilliseconds -= Math.IEEERemainder(warmupDurationInMilliseconds, divisor);
+                        warmupDurationInMilliseconds -= warmupDurationInMilliseconds % divisor;
                         warmupDurationInMilliseconds += divisor;
                     }
 
