@@ -93,7 +93,7 @@ public abstract class Radio : INotifyPropertyChanged
             }
             else
             {
-                _Name = "None";
+                _Name = "NONE";
                 WriteName = true;
             }
 
