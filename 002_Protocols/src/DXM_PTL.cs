@@ -387,6 +387,7 @@ namespace Protocols
                     // and then falls to the default case.
                     if(ushort.TryParse(parsed[0], out seqNumber) && Enum.TryParse(parsed[1], out command))
                     {
+                        this.RXStatus = Errors.BadData;
                         switch (command)
                         {
                             case Command.SensorChange:
@@ -434,8 +435,8 @@ namespace Protocols
                                         }
                                     }
 
-                                    // On failure no field or RXStatus is assigned, so values from
-                                    // an earlier message stay in place.
+                                    // On failure no field is assigned, so values from an earlier
+                                    // message stay in place and RXStatus stays BadData.
                                     if (success)
                                     {
 
