@@ -18,7 +18,7 @@ namespace CommsLibNetX
     {
         /// <summary>
         /// Static, so every DXMProtocol instance shares the Comms object given to the most recently
-        /// constructed one.
+        /// constructed one that was given one.
         /// </summary>
         static Comms _commsIfc;
         public string TXMessage
@@ -104,9 +104,9 @@ namespace CommsLibNetX
         public DXMProtocol(Comms curComms = null)
         {
 
-            // A null argument creates a new Comms. Transport is fixed here, and every connection
-            // type other than Serial maps to Ethernet.
-            _commsIfc = curComms == null ? new Comms() : curComms;
+            // A null argument reuses the shared Comms, creating one only if none exists yet.
+            // Transport is fixed here, and every connection type other than Serial maps to Ethernet.
+            _commsIfc = curComms == null ? (_commsIfc ?? new Comms()) : curComms;
             ExpectsResponse = true;
             if (_commsIfc.Connection == Comms.ConnectionType.Serial)
                 Transport = "Serial";
