@@ -17,7 +17,7 @@ namespace CommsLibNetX
     public class ModbusProto : ISynchronousComms
     {
         /// <summary>
-        /// Static, so all instances share the Comms object from the latest constructor call.
+        /// Static, so all instances share the Comms object from the latest constructor call that passed one.
         /// </summary>
         static Comms _commsIfc;
         List<byte> _rxMessageBin;
@@ -88,7 +88,7 @@ namespace CommsLibNetX
         public ModbusProto(Comms curComms = null)
         {
 
-            _commsIfc = curComms == null ? new Comms() : curComms;
+            _commsIfc = curComms ?? _commsIfc ?? new Comms();
             ExpectsResponse = true;
             if (_commsIfc.Connection == Comms.ConnectionType.TCP)
                 Transport = "Ethernet";
