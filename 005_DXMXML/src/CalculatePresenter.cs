@@ -103,7 +103,7 @@ namespace DXMXML
         }
         public LocalRegisterPresenter ResultRegisterPresenter
         {
-            get { return RegFile.LocalRegSet[this.ResultRegister]; }
+            get { return RegFile.LocalRegSet.ContainsKey(this.ResultRegister) ? RegFile.LocalRegSet[this.ResultRegister] : null; }
         }
         public new int SecondRegister
         {
