@@ -167,9 +167,12 @@ namespace DXMXML
                 OnPropertyChanged("DestReg");
                 OnPropertyChanged("DestRegNames");
                 // Assigning through the LastReg property reruns its full clear, verify and re-add
-                // cycle, and always collapses the range to one register; with DestReg 20 and
-                // LastReg 25, LastReg becomes 20.
-                LastReg = base.DestReg;
+                // cycle, and is done only when DestReg passes LastReg; with DestReg 30 and
+                // LastReg 25, LastReg becomes 30.
+                if (base.DestReg > LastReg)
+                {
+                    LastReg = base.DestReg;
+                }
 
                     
             }
@@ -217,8 +220,8 @@ namespace DXMXML
                 //If the new LastReg value is less than the DestReg value, change the DestReg value (and fix any associated errors)
                 if (DestReg > base.LastReg)
                 {
-                    // Assigning through the DestReg property sets LastReg back to this same value,
-                    // so the nested call sees DestReg equal to LastReg and the recursion stops;
+                    // Assigning through the DestReg property leaves LastReg alone, because DestReg
+                    // then equals LastReg, so the recursion stops;
                     // with DestReg 10 and a new LastReg of 8, both end at 8.
                     DestReg = base.LastReg;
                 }
@@ -262,7 +265,12 @@ namespace DXMXML
             {
                 
                 //Verify the source
-                VerifySource(base.SourceReg);
+                if (VerifySource(base.SourceReg))
+                {
+                    HasErrors = !(VerifyDestReg(DestReg) && VerifyLastReg(LastReg));
+                    RemoveFromRegRange();
+                    AddToRegRange();
+                }
             }
         }
 
