@@ -305,7 +305,7 @@ namespace DXMXML
 
             // Names containing ':' or '=', the "_asterisks_equals_" marker, or one of the listed
             // four-character codes belong to the main config file.
-            if (name.Contains(":") || name.Contains("=") || name.Contains("_asterisks_equals_") || OptionsWithUnknownPrefix.Contains(name.Substring(0, 4)))
+            if (name.Contains(":") || name.Contains("=") || name.Contains("_asterisks_equals_") || (name.Length >= 4 && OptionsWithUnknownPrefix.Contains(name.Substring(0, 4))))
             {
                 // These case-sensitive section markers also count the change against "Hex file to
                 // verify".
