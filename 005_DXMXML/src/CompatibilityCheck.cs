@@ -1820,9 +1820,9 @@ namespace DXMXML
 
                     break;
 
-                // DXM700, DXM1200B2 and DXM1200X2 take the configuration without checks.
+                // DXM700, DXM1200 and DXM1200X2 take the configuration without checks.
                 case FirmwareNotification.DXMPrefix.DXM700:
-                case FirmwareNotification.DXMPrefix.DXM1200B2:
+                case FirmwareNotification.DXMPrefix.DXM1200:
                 case FirmwareNotification.DXMPrefix.DXM1200X2:
                     break;
 
