@@ -1629,7 +1629,7 @@ namespace DXMXML
                 else
                 {
                     var returnCollection = resultCollection.ToList();
-                    returnCollection.Sort((x, y) => x.MinFirmwareVersion.CompareTo(y.MinFirmwareVersion));
+                    returnCollection.Sort((x, y) => y.MinFirmwareVersion.CompareTo(x.MinFirmwareVersion));
                     returnValue = returnCollection.FirstOrDefault().MinFirmwareVersion;
                 }
 
@@ -1664,7 +1664,7 @@ namespace DXMXML
                 else
                 {
                     var returnCollection = resultCollection.ToList();
-                    returnCollection.Sort((x, y) => x.MinFirmwareVersion.CompareTo(y.MinFirmwareVersion));
+                    returnCollection.Sort((x, y) => y.MinFirmwareVersion.CompareTo(x.MinFirmwareVersion));
                     returnValue = returnCollection.FirstOrDefault().SourceOfConcern;
                 }
 
@@ -1699,7 +1699,7 @@ namespace DXMXML
                 else
                 {
                     var returnCollection = resultCollection.ToList();
-                    returnCollection.Sort((x, y) => x.MinFirmwareVersion.CompareTo(y.MinFirmwareVersion));
+                    returnCollection.Sort((x, y) => y.MinFirmwareVersion.CompareTo(x.MinFirmwareVersion));
                     returnValue = returnCollection.FirstOrDefault().Verbiage;
                 }
 
