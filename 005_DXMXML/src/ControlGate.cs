@@ -440,14 +440,16 @@ namespace DXMXML
         /// <summary>
         /// Clock, Enable, Input2, QN, ActiveLow and the input labels all depend on Mode through
         /// their getters, so each gets a change event here. A new mode-dependent property needs its
-        /// own line. This setter does not touch the usage lists.
+        /// own line. This setter also moves the usage lists to the registers the new mode shows.
         /// </summary>
         public Gate Mode
         {
             get { return _Mode; }
             set 
             { 
+                ClearRegisterUsageLists();
                 _Mode = value;
+                AntiCleanup();
                 OnPropertyChanged(nameof(Mode));
                 OnPropertyChanged(nameof(HasClock));
                 OnPropertyChanged(nameof(HasEnable));
