@@ -59,6 +59,7 @@ namespace DXMXML
                 RemoveAllErrors();
                 ClearRegisterUsageLists(); // remove old one - no harm if not present
                 base.SourceRegister = value;
+                SourceRegisterIsValid(SourceRegister);
                 OnPropertyChanged(nameof(SourceRegister));
                 AntiCleanUp();
             }
@@ -127,6 +128,7 @@ namespace DXMXML
                 RemoveAllErrors();
                 ClearRegisterUsageLists(); // remove old one - no harm if not present
                 base.DestinationRegister = value;
+                DestinationRegisterIsValid(DestinationRegister);
                 AntiCleanUp();
                 OnPropertyChanged(nameof(DestinationRegisterPresenter));
                 OnPropertyChanged(nameof(DestinationRegister));
