@@ -253,10 +253,13 @@ namespace DXMXML
             get => _flags;
             set
             {
-                // Usage lists are updated only by the value setters, using whatever Flags holds at
-                // that moment. Assign Flags before the values it reinterprets.
+                // Usage lists are cleared under the old flags and rebuilt under the new ones, so
+                // the values they reinterpret are recorded against the right registers.
+                ClearRegisterUsageLists();
                 _flags = value;
                 OnPropertyChanged("Flags");
+
+                AntiCleanUp();
             }
         }
 
@@ -372,11 +375,11 @@ namespace DXMXML
                 }
             }
 
-            if (RegFile.VirtualRegisters.ContainsKey(DestinationRegNum ?? 0))
+            if (RegFile.LocalRegSet.ContainsKey(DestinationRegNum ?? 0))
             {
-                if (RegFile.VirtualRegisters[DestinationRegNum ?? 0].UsedInDelayRules.Contains(this))
+                if (RegFile.LocalRegSet[DestinationRegNum ?? 0].UsedInDelayRules.Contains(this))
                 {
-                    RegFile.VirtualRegisters[DestinationRegNum ?? 0]?.UsedInDelayRules?.Remove(this);
+                    RegFile.LocalRegSet[DestinationRegNum ?? 0]?.UsedInDelayRules?.Remove(this);
                 }
             }
 
