@@ -889,10 +889,13 @@ namespace DXMXML
                 // position at the end of the list and bit 0 of its flags, so nothing may be
                 // written after it.
                 uint groupVal = 0;
-                for (int i = 0; i < 32; i++)
+                if (MainMQTT.ApiPub.Group != 0)
                 {
-                    if (((1 << Convert.ToInt32(Math.Max(MainMQTT.ApiPub.Group - 1, 0))) & (1 << i)) > 0)
-                    { groupVal |= (uint)(1 << i); }
+                    for (int i = 0; i < 32; i++)
+                    {
+                        if (((1 << Convert.ToInt32(Math.Max(MainMQTT.ApiPub.Group - 1, 0))) & (1 << i)) > 0)
+                        { groupVal |= (uint)(1 << i); }
+                    }
                 }
                 xmlSchema.Iots[0].Pubs.Add(new ConfigurationElm.IotElm.PubElm()
                 {
@@ -2928,7 +2931,7 @@ namespace DXMXML
                     {
                         return x.MinFirmwareVersion.CompareTo(y.MinFirmwareVersion);
                     });
-                    retVal = versionSortedFeatures.FirstOrDefault().MinFirmwareVersion;
+                    retVal = versionSortedFeatures.LastOrDefault().MinFirmwareVersion;
                 }
 
                 return retVal;
@@ -2967,7 +2970,7 @@ namespace DXMXML
                     {
                         return x.MinFirmwareVersion.CompareTo(y.MinFirmwareVersion);
                     });
-                    retVal = versionSortedFeatures.FirstOrDefault().SourceOfConcern;
+                    retVal = versionSortedFeatures.LastOrDefault().SourceOfConcern;
                 }
                 return retVal;
 
@@ -3006,7 +3009,7 @@ namespace DXMXML
                     {
                         return x.MinFirmwareVersion.CompareTo(y.MinFirmwareVersion);
                     });
-                    retVal = versionSortedFeatures.FirstOrDefault().Verbiage;
+                    retVal = versionSortedFeatures.LastOrDefault().Verbiage;
                 }
                 return retVal;
             }
