@@ -255,7 +255,7 @@ namespace DXMXML
             {
                 LiquidXmlObjects.NGGatewayConfigSchemaR2.Ns.ConfigurationElm.File_InfoElm fi = xmlSchema.File_Infos[0];
 
-                if (fi.Info.Notes != null)
+                if ((fi.Info != null) && (fi.Info.Notes != null))
                 {
                     if (DXMConfigUtilities.LegalCharacters(fi.Info.Notes, DXMConfigUtilities.CharactersToCheck.Notes))
                     {
