@@ -192,7 +192,7 @@ namespace DXMXML
                 {
                     _poll = value;
                 }
-                OnPropertyChanged(nameof(PollTimeSpan));
+                OnPropertyChanged(nameof(Poll));
             }
         }
 
