@@ -442,8 +442,8 @@ namespace DXMXML
             get => _minCellPushInterval;
             set
             {
-                // Reassigning the current interval snaps it to the disabled entry if it is no
-                // longer offered under the new cell minimum.
+                // Reassigning the current interval snaps it to the largest offered rate below it if
+                // it is no longer offered under the new cell minimum.
                 _minCellPushInterval = value;
                 IntervalTimeSpan = _intervalTimeSpan;
                 OnStaticPropertyChanged(nameof(AvailablePushRates));
@@ -682,9 +682,9 @@ namespace DXMXML
 
                 OnStaticPropertyChanged(nameof(AvailablePushRates));
 
-                // After a change of push type, an interval not offered for the new type is snapped
-                // the same way as in the IntervalTimeSpan setter. Because the disabled entry comes
-                // first, it ends up as None. Example: a 5 minute interval after switching to Cell
+                // After a change of push type, an interval not offered for the new type is set to
+                // the first offered rate below it. Because the disabled entry comes first, it ends
+                // up as None. Example: a 5 minute interval after switching to Cell
                 // becomes None.
                 var validIntervals = from x in AvailablePushRates.Cast<Tuple<TimeSpan, string>>() select x.Item1;
                 if (!validIntervals.Contains(IntervalTimeSpan))
@@ -750,11 +750,10 @@ namespace DXMXML
                 }
                 else
                 {
-                    // The rate list is ascending and always starts with the disabled entry, so
-                    // First() with "x < value" returns that entry. Any unlisted value, for example
-                    // 7 minutes, turns the push off. If value is not above zero, nothing matches
-                    // and First() throws.
-                    _intervalTimeSpan = (from TimeSpan x in validIntervals.Cast<TimeSpan>() where x < value select x).First();
+                    // An unlisted value snaps to the largest offered rate below it, for example
+                    // 7 minutes becomes 5 minutes. If value is not above zero, nothing matches
+                    // and Max() throws.
+                    _intervalTimeSpan = (from TimeSpan x in validIntervals.Cast<TimeSpan>() where x < value select x).Max();
                 }
 
                 // A disabled push also zeroes the log rate, which keeps SampleCount at 1.
