@@ -75,11 +75,16 @@ namespace DXMXML
 
         public void ClearRegisterUsageLists()
         {
-            // Only the local register's list is checked here.
+            // The local register's list is checked first, then the virtual register's list.
             if(J1939CommsBase.RegFile.LocalRegSet != null && J1939CommsBase.RegFile.LocalRegSet.ContainsKey(this.Register) 
                 && J1939CommsBase.RegFile.LocalRegSet[this.Register].UsedInJ1939Write.Contains(this))
             {
                 J1939CommsBase.RegFile.LocalRegSet[this.Register].UsedInJ1939Write.Remove(this);
+            }
+            else if (J1939CommsBase.RegFile.VirtualRegisters != null && J1939CommsBase.RegFile.VirtualRegisters.ContainsKey(this.Register)
+                && J1939CommsBase.RegFile.VirtualRegisters[this.Register].UsedInJ1939Write.Contains(this))
+            {
+                J1939CommsBase.RegFile.VirtualRegisters[this.Register].UsedInJ1939Write.Remove(this);
             }
         }
     }
