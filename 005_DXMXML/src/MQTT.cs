@@ -22,7 +22,7 @@ namespace DXMXML
         private EventHandler fileChangedHandler;
         /// <summary>
         /// These elements forward their FileChanged events to FileChangedHandler. The list holds
-        /// this object, Mqtt, and every item added to Pubs or Subs. ApiPub is not in it.
+        /// this object, Mqtt, ApiPub, and every item added to Pubs or Subs.
         /// </summary>
         private System.Collections.Generic.List<IFileChanged> fileChangedCollection;
         private bool _hasDuplicatePubTopics;
@@ -56,9 +56,25 @@ namespace DXMXML
             }
             set
             {
-                // ApiPub is never listed in fileChangedCollection, so its own property changes do
-                // not reach FileChangedHandler.
+                // The assigned element replaces the previous one in fileChangedCollection and gets
+                // the current handler, so its own property changes reach FileChangedHandler.
+                if (this._apiPub != null)
+                {
+                    this.fileChangedCollection.Remove(this._apiPub);
+                    if (this.fileChangedHandler != null)
+                    {
+                        this._apiPub.FileChanged -= this.fileChangedHandler;
+                    }
+                }
                 this._apiPub = value;
+                if (value != null)
+                {
+                    this.fileChangedCollection.Add(value);
+                    if (this.fileChangedHandler != null)
+                    {
+                        value.FileChanged += this.fileChangedHandler;
+                    }
+                }
                 this.OnPropertyChanged("ApiPub");
             }
         }
@@ -140,9 +156,9 @@ namespace DXMXML
         /// </summary>
         public void Clear()
         {
-            // The new list drops the old elements. Items listed here get a handler only when
-            // FileChangedHandler is next assigned, because this method does not attach the current
-            // one.
+            // The new list drops the old elements. Items listed here, other than ApiPub, get a
+            // handler only when FileChangedHandler is next assigned, because this method does not
+            // attach the current one.
             fileChangedCollection = new System.Collections.Generic.List<IFileChanged>();
             fileChangedCollection.Add(this);
             this.Mqtt = new MQTT.MqttElement();
