@@ -770,7 +770,7 @@ namespace DXMXML
                     int local = 0;
                     if (RegFile.LocalRegSet.ContainsKey(LocalReg) || RegFile.VirtualRegisters.ContainsKey(LocalReg))
                     {
-                        if (RegFile.LocalRegSet[LocalReg].IsFloat)
+                        if (RegFile.LocalRegSet.ContainsKey(LocalReg) && RegFile.LocalRegSet[LocalReg].IsFloat)
                         {
                             // For a float, the span is Count / 2 registers, matching
                             // LocalRegisterCount.
