@@ -148,7 +148,7 @@ namespace DXMXML
                 // unchanged.
                 if (RegFile.LocalRegSet != null && RegFile.LocalRegSet.ContainsKey(value))
                 {
-                    if (RegFile.LocalRegSet[base.Reg].UsedInOneTimeEvents.Contains(this))
+                    if (RegFile.LocalRegSet.ContainsKey(base.Reg) && RegFile.LocalRegSet[base.Reg].UsedInOneTimeEvents.Contains(this))
                     {
                         RegFile.LocalRegSet[base.Reg].UsedInOneTimeEvents.Remove(this);
                     }
