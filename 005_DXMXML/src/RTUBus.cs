@@ -79,6 +79,8 @@ public class RTUBus : INotifyPropertyChanged, IMinFirmwareVersion, IFileChanged
         Port = port;
         if (CommTypes.Contains(hardCodedCommType))
             CommType = hardCodedCommType;
+        else
+            CommType = "4";
 
         UpdateLineSilence = updateLineSilence;
         // Clear ends by resetting ValidUARTData to false, which undoes the flag set by the Port
