@@ -230,6 +230,7 @@ public class RTUDevice : INotifyPropertyChanged, IMinFirmwareVersion, IFileChang
         Baud = rTUDevice.Baud;
         CommType = rTUDevice.CommType;
         DataBits = rTUDevice.DataBits;
+        FlowControl = rTUDevice.FlowControl;
         Parity = rTUDevice.Parity;
         StopBits = rTUDevice.StopBits;
         // Rate carries whole milliseconds, so a source rate of 0.0125 s arrives as 0.012 s.
