@@ -259,9 +259,8 @@ namespace DXMXML
                                     Remreg = Convert.ToUInt16(read.RemoteRegister),
                                 };
 
-                // On the three R50 device types, rules on unit 203 share one count. Only the rule
-                // at index 0 of rReads gets it, and only when that rule is itself on unit 203.
-                // Every other unit 203 rule is written with no Count.
+                // On the three R50 device types, rules on unit 203 share one count. Only the first
+                // unit 203 rule in rReads gets it. Every other unit 203 rule is written with no Count.
                 if (CurrentDeviceType == FirmwareNotification.DXMPrefix.DXMR50 || CurrentDeviceType == FirmwareNotification.DXMPrefix.DXMR50_1M || CurrentDeviceType == FirmwareNotification.DXMPrefix.DXMR50_2M)
                 {
                     if (read.Unit == 203)
@@ -269,7 +268,7 @@ namespace DXMXML
                         // The combined count is reads plus writes on unit 203, capped at 255 so it
                         // fits the byte field. For example, 200 reads and 100 writes on unit 203
                         // give min(300, 255) = 255.
-                        if(i == 0)
+                        if(i == rReads.FindIndex(readRule => readRule.Unit == 203))
                             currentRead.Count = Convert.ToByte(Math.Min(rReads.Where(readRule => readRule.Unit == 203).ToList().Count + rWrites.Where(writeRule => writeRule.Unit == 203).ToList().Count, 255));
 
                         //skip setting count for future maps.
@@ -335,11 +334,11 @@ namespace DXMXML
                 {
                     if (write.Unit == 203)
                     {
-                        // On R50 types, the write at index 0 carries the shared unit 203 count
-                        // only when no reads are saved. Otherwise the first read already carries
-                        // it. Both filters select unit 203 only, so the sum is the same total as
+                        // On R50 types, the first unit 203 write carries the shared unit 203 count
+                        // only when no unit 203 reads are saved. Otherwise the first unit 203 read
+                        // already carries it. Both filters select unit 203 only, so the sum is the same total as
                         // on the read side.
-                        if(i == 0 && rReads.Count == 0)
+                        if(i == rWrites.FindIndex(writeRule => writeRule.Unit == 203) && !rReads.Any(readRule => readRule.Unit == 203))
                             currentWrite.Count = Convert.ToByte(Math.Min(rReads.Where(writeRule => writeRule.Unit == 203).ToList().Count + rWrites.Where(writeRule => writeRule.Unit == 203).ToList().Count, 255));
 
                         //skip setting count for future maps.
@@ -543,17 +542,17 @@ namespace DXMXML
                         xmlSchema.Modbus_Tcps[0].Server.Port = ModbusTCPManager.MainModbusTCPServer.Port;
                 }
 
-                // These queries are lazy. They are evaluated at the ToList calls below, after the
-                // client loop, so they reflect the rules as they are at that point.
+                // These queries are lazy. They are evaluated each time they are used, so they
+                // reflect the rules as they are at that point.
                 IEnumerable<ModbusTCP.ModbusTCPReadRule> readRules = ModbusTCPManager.ModbusTCPReadRules.Where(x => x.InUse == true);
                 IEnumerable<ModbusTCP.ModbusTCPWriteRule> writeRules = ModbusTCPManager.ModbusTCPWriteRules.Where(x => x.InUse == true);
                 foreach (ModbusTCP.Client socket in ModbusTCPManager.SocketCollection)
                 {
-                    // The per-client count covers every rule pointing at this socket ID, in use or
-                    // not. The loaders compare the stored Rules value against the rules they load
+                    // The per-client count covers every in-use rule pointing at this socket ID,
+                    // the same rules that are saved. The loaders compare the stored Rules value against the rules they load
                     // and clear the client when the two differ.
-                    int socketReadRules = ModbusTCPManager.ModbusTCPReadRules.Where(x => x.SocketInUse == socket.ID).Count();
-                    int socketWriteRules = ModbusTCPManager.ModbusTCPWriteRules.Where(x => x.SocketInUse == socket.ID).Count();
+                    int socketReadRules = readRules.Where(x => x.SocketInUse == socket.ID).Count();
+                    int socketWriteRules = writeRules.Where(x => x.SocketInUse == socket.ID).Count();
                     // Saving also updates RulesUsingThisClient on the live socket objects, not
                     // just in the XML.
                     socket.RulesUsingThisClient = socketReadRules + socketWriteRules;
@@ -623,7 +622,7 @@ namespace DXMXML
             if (e != null)
             {
                 // Items are subscribed before the type check below. They are added to
-                // fileChangedCollection only when a handler is currently set.
+                // fileChangedCollection so that a handler assigned later also reaches them.
                 if (e.NewItems != null && e.NewItems.Count > 0)
                 {
                     foreach (var item in e.NewItems)
@@ -631,7 +630,7 @@ namespace DXMXML
                         //Assume an event is being setup
                         (item as IFileChanged).FileChanged += FileChangedHandler; //add 
 
-                        if (item is IFileChanged && FileChangedHandler != null)
+                        if (item is IFileChanged)
                         {
                             fileChangedCollection.Add(item as IFileChanged);
                         }
@@ -1856,12 +1855,12 @@ namespace DXMXML
                 Version baseVersion = new Version("1.0.0");
                 Version rtnVal;
                 List<IMinFirmwareVersion> fwList = new List<IMinFirmwareVersion>();
-                fwList.Concat(ReadMaps);
-                fwList.Concat(WriteMaps);
+                fwList.AddRange(ReadMaps);
+                fwList.AddRange(WriteMaps);
                 if (this.J1939Configuration.InUse || this.J1939ReadRules.Count > 0 || this.J1939WriteRules.Count > 0) //NOTE: This may not even matter, since the don't add an item to the counted list if it's not of interest
                 {
-                    fwList.Concat(J1939ReadRules);
-                    fwList.Concat(J1939WriteRules);
+                    fwList.AddRange(J1939ReadRules);
+                    fwList.AddRange(J1939WriteRules);
                     fwList.Add(this.J1939Configuration);
                 }
                 
@@ -1873,7 +1872,7 @@ namespace DXMXML
                 else
                 {
                     List<IMinFirmwareVersion> qList = q.ToList();
-                    qList.Sort((x, y) => x.MinFirmwareVersion.CompareTo(y.MinFirmwareVersion));
+                    qList.Sort((x, y) => y.MinFirmwareVersion.CompareTo(x.MinFirmwareVersion));
                     rtnVal = qList.FirstOrDefault().MinFirmwareVersion;
                 }
                     
@@ -1890,12 +1889,12 @@ namespace DXMXML
                 FirmwareNotification.Reason rtnVal;
 
                 List<IMinFirmwareVersion> fwList = new List<IMinFirmwareVersion>();
-                fwList.Concat(ReadMaps);
-                fwList.Concat(WriteMaps);
+                fwList.AddRange(ReadMaps);
+                fwList.AddRange(WriteMaps);
                 if (this.J1939Configuration.InUse || this.J1939ReadRules.Count > 0 || this.J1939WriteRules.Count > 0) //NOTE: This may not even matter, since the don't add an item to the counted list if it's not of interest
                 {
-                    fwList.Concat(J1939ReadRules);
-                    fwList.Concat(J1939WriteRules);
+                    fwList.AddRange(J1939ReadRules);
+                    fwList.AddRange(J1939WriteRules);
                     fwList.Add(this.J1939Configuration);
                 }
                 
@@ -1911,7 +1910,7 @@ namespace DXMXML
                 else
                 {
                     List<IMinFirmwareVersion> qList = q.ToList();
-                    qList.Sort((x, y) => x.MinFirmwareVersion.CompareTo(y.MinFirmwareVersion));
+                    qList.Sort((x, y) => y.MinFirmwareVersion.CompareTo(x.MinFirmwareVersion));
                     rtnVal = qList.FirstOrDefault().SourceOfConcern;
                 }
 
@@ -1926,12 +1925,12 @@ namespace DXMXML
                 List<string> rtnVal = new List<string>();
                 
                 List<IMinFirmwareVersion> fwList = new List<IMinFirmwareVersion>();
-                fwList.Concat(ReadMaps);
-                fwList.Concat(WriteMaps);
+                fwList.AddRange(ReadMaps);
+                fwList.AddRange(WriteMaps);
                 if (this.J1939Configuration.InUse || this.J1939ReadRules.Count > 0 || this.J1939WriteRules.Count > 0) //NOTE: This may not even matter, since the don't add an item to the counted list if it's not of interest
                 {
-                    fwList.Concat(J1939ReadRules);
-                    fwList.Concat(J1939WriteRules);
+                    fwList.AddRange(J1939ReadRules);
+                    fwList.AddRange(J1939WriteRules);
                     fwList.Add(this.J1939Configuration);
                 }
                 
@@ -1945,7 +1944,7 @@ namespace DXMXML
                     else
                     {
                         List<IMinFirmwareVersion> qList = q.ToList();
-                        qList.Sort((x, y) => x.MinFirmwareVersion.CompareTo(y.MinFirmwareVersion));
+                        qList.Sort((x, y) => y.MinFirmwareVersion.CompareTo(x.MinFirmwareVersion));
                         rtnVal = qList.FirstOrDefault().Verbiage;
                     }
 
@@ -1969,12 +1968,12 @@ namespace DXMXML
 
 
                 List<IMinFirmwareVersion> fwList = new List<IMinFirmwareVersion>();
-                fwList.Concat(ReadMaps);
-                fwList.Concat(WriteMaps);
+                fwList.AddRange(ReadMaps);
+                fwList.AddRange(WriteMaps);
                 if (this.J1939Configuration.InUse || this.J1939ReadRules.Count > 0 || this.J1939WriteRules.Count > 0) //NOTE: This may not even matter, since the don't add an item to the counted list if it's not of interest
                 {
-                    fwList.Concat(J1939ReadRules);
-                    fwList.Concat(J1939WriteRules);
+                    fwList.AddRange(J1939ReadRules);
+                    fwList.AddRange(J1939WriteRules);
                     fwList.Add(this.J1939Configuration);
                 }
 
