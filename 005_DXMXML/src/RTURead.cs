@@ -381,8 +381,8 @@ namespace DXMXML
                 }
 
                 // Passing LocalReg as the upper register leaves the counting loop empty, so Count
-                // resets to 1. This assigns RTUBase.Count, because RTURead.Count hides it rather
-                // than overriding it, so no even-count rule or validation runs here.
+                // resets to 1. For a read rule this goes through RTURead.Count, so its even-count
+                // rule, usage lists and validation apply.
                 UpperLocalRegister = LocalReg;
 
                 OnPropertyChanged("LocalReg");
@@ -431,7 +431,15 @@ namespace DXMXML
                     }
                 }
 
-                Count = newCount;
+                RTURead readRule = this as RTURead;
+                if (readRule != null)
+                {
+                    readRule.Count = newCount;
+                }
+                else
+                {
+                    Count = newCount;
+                }
 
                 OnPropertyChanged("UpperLocalRegister");
             }
@@ -968,9 +976,9 @@ namespace DXMXML
 
                 // Float local registers need an even remote count. An odd value moves in the
                 // direction of the edit: with Count at 4, setting 5 gives 6; with Count at 6,
-                // setting 5 gives 4. LocalReg must be a key of LocalRegSet here, because the
-                // indexer is read directly.
-                if (RegFile.LocalRegSet[LocalReg].IsFloat && value % 2 != 0)
+                // setting 5 gives 4. A LocalReg that is not a key of LocalRegSet is treated as
+                // not float.
+                if (RegFile.LocalRegSet.ContainsKey(LocalReg) && RegFile.LocalRegSet[LocalReg].IsFloat && value % 2 != 0)
                 {
                     if(value >= base.Count)
                     {
@@ -1203,6 +1211,10 @@ namespace DXMXML
                 if (RegFile.LocalRegSet.ContainsKey(EventReg) && !RegFile.LocalRegSet[EventReg].UsedInRTUReadMaps.Contains(this))
                 {
                     RegFile.LocalRegSet[EventReg].UsedInRTUReadMaps.Add(this);
+                }
+                else if (RegFile.VirtualRegisters != null && RegFile.VirtualRegisters.ContainsKey(EventReg) && !RegFile.VirtualRegisters[EventReg].UsedInRTUReadMaps.Contains(this))
+                {
+                    RegFile.VirtualRegisters[EventReg].UsedInRTUReadMaps.Add(this);
                 }
             }
         }
