@@ -1719,7 +1719,7 @@ namespace DXMXML
 
         #region Min Firmware
         /// <summary>
-        /// Among registers that need more than 1.0.0, the version sorted first is taken. The 2.0.0
+        /// Among registers that need more than 1.0.0, the highest version is taken. The 2.0.0
         /// floor for display ordering applies only when no register raised the version above 1.0.0.
         /// </summary>
         public Version MinFirmwareVersion
@@ -1738,7 +1738,7 @@ namespace DXMXML
                     List<LocalRegisterPresenter> listr = exceptionalRegs.ToList();
                     listr.Sort(delegate (LocalRegisterPresenter x, LocalRegisterPresenter y) { return x.MinFirmwareVersion.CompareTo(y.MinFirmwareVersion); });
 
-                    minFirmwareVersion = listr.FirstOrDefault().MinFirmwareVersion;
+                    minFirmwareVersion = listr.LastOrDefault().MinFirmwareVersion;
 
                 }
                 if ((minFirmwareVersion == defaultVersion) && (DisplayRegistersInUse))
@@ -1768,7 +1768,7 @@ namespace DXMXML
 
                     listr.Sort(delegate (LocalRegisterPresenter x, LocalRegisterPresenter y) { return x.MinFirmwareVersion.CompareTo(y.MinFirmwareVersion); });
 
-                    concern = listr.FirstOrDefault().SourceOfConcern;
+                    concern = listr.LastOrDefault().SourceOfConcern;
                 }
                 // Display ordering reports Value unless a register's concern is already Attribute.
                 if ((concern != FirmwareNotification.Reason.Attribute) && (DisplayRegistersInUse))
@@ -1796,7 +1796,7 @@ namespace DXMXML
 
                     listr.Sort(delegate (LocalRegisterPresenter x, LocalRegisterPresenter y) { return x.MinFirmwareVersion.CompareTo(y.MinFirmwareVersion); });
 
-                    verbiage = listr.FirstOrDefault().Verbiage;
+                    verbiage = listr.LastOrDefault().Verbiage;
                 }
                 // The display-ordering note is added whenever any display slot is saved, whatever
                 // the register versions are.
@@ -2091,7 +2091,7 @@ namespace DXMXML
                     }
                     else
                     {
-                        newID = registerList.Last();
+                        newID = registerList.First();
                     }
                 }
                 else
@@ -2107,7 +2107,7 @@ namespace DXMXML
 
                 if (virtRegisterList.Take(virtRegListIdx).Count() >= totalRegs)
                 {
-                    newID = virtRegisterList.Take(virtRegListIdx).Reverse().Skip(totalRegs).First();
+                    newID = virtRegisterList.Take(virtRegListIdx).Reverse().Skip(totalRegs - 1).First();
                 }
                 else if (totalRegs - 1 < registerList.Count())
                 {
