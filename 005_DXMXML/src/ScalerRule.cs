@@ -283,11 +283,11 @@ namespace DXMXML
                 }
             }
 
-            if (RegFile.VirtualRegisters.ContainsKey(DestinationRegNum))
+            if (RegFile.LocalRegSet.ContainsKey(DestinationRegNum))
             {
-                if (RegFile.VirtualRegisters[DestinationRegNum].UsedInScalerRules.Contains(this))
+                if (RegFile.LocalRegSet[DestinationRegNum].UsedInScalerRules.Contains(this))
                 {
-                    RegFile.VirtualRegisters[DestinationRegNum]?.UsedInScalerRules?.Remove(this);
+                    RegFile.LocalRegSet[DestinationRegNum]?.UsedInScalerRules?.Remove(this);
                 }
             }
         }
