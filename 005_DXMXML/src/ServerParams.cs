@@ -517,6 +517,7 @@ namespace DXMXML
                 if (Enum.TryParse<CSFlagParameters>(value.ToString(System.Globalization.CultureInfo.InvariantCulture.NumberFormat), out tempFlags))
                 {
                     _CSFlags = tempFlags;
+                    OnPropertyChanged("CSFlags");
                 }
             }
         }
