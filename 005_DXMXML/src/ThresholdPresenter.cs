@@ -544,11 +544,12 @@ namespace DXMXML
             }
             set
             {                
-                // The field is assigned before the branch because the ResultReg getter returns 0
-                // while UseResult is false. Adding ResultReg below needs the stored register.
-                _UseResult = value;
+                // When turning on, the field is assigned first because the ResultReg getter returns
+                // 0 while UseResult is false. Adding ResultReg below needs the stored register.
+                // When turning off, the registers in use are compared before and after clearing it.
                 if (value)
                 {
+                    _UseResult = value;
                     AddToRegisterThresholdList(ResultReg);
 
                     if (_trueState == TFState.Register)
@@ -573,18 +574,21 @@ namespace DXMXML
                 }
                 else
                 {
-                    RemoveFromRegisterThresholdList(base.ResultReg);
-
-                    if (_trueState == TFState.Register) 
+                    // The result, true and false slots read 0 once the field is cleared. A register
+                    // they held is released unless a slot that stays active still holds it; the
+                    // false slot often holds the result register too, so the count of one that
+                    // RemoveFromRegisterThresholdList needs can't be used here.
+                    int[] regsBefore = RegsInUse;
+                    _UseResult = value;
+                    foreach (int reg in regsBefore.Where(x => x != 0 && !RegsInUse.Contains(x)).Distinct())
                     {
-                        RemoveFromRegisterThresholdList(base.TrueReg);
-                        OnPropertyChanged("TrueRegisterPresenter");
+                        if (RegFile.LocalRegSet.ContainsKey(reg))
+                            RegFile.LocalRegSet[reg].UsedInThresholds.Remove(this);
+                        if (RegFile.VirtualRegisters.ContainsKey(reg))
+                            RegFile.VirtualRegisters[reg].UsedInThresholds.Remove(this);
                     }
-                    if (_UseFalseCase && _falseState == TFState.Register)
-                    {
-                        RemoveFromRegisterThresholdList(base.FalseReg);
-                        OnPropertyChanged("FalseRegisterPresenter");
-                    }
+                    OnPropertyChanged("TrueRegisterPresenter");
+                    OnPropertyChanged("FalseRegisterPresenter");
                 }
                 OnPropertyChanged("UseResult");
                 OnPropertyChanged("ResultReg");
