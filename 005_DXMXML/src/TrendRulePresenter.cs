@@ -477,6 +477,15 @@ namespace DXMXML
             {
                 RegFile.LocalRegSet[Track].UsedInTrendRules.Remove(this);
             }
+            else if (RegFile.VirtualRegisters.ContainsKey(Track))
+            {
+                RegFile.VirtualRegisters[Track].UsedInTrendRules.Remove(this);
+            }
+            // remove from filter reg lists
+            if (RegFile.LocalRegSet.ContainsKey(FilterReg))
+            {
+                RegFile.LocalRegSet[FilterReg].UsedInTrendRules.Remove(this);
+            }
             // remove from min reg lists
             if (RegFile.LocalRegSet.ContainsKey(Min))
             {
@@ -498,6 +507,10 @@ namespace DXMXML
             if (RegFile.LocalRegSet.ContainsKey(SwitchReg))
             {
                 RegFile.LocalRegSet[SwitchReg].UsedInTrendRules.Remove(this);
+            }
+            else if (RegFile.VirtualRegisters.ContainsKey(SwitchReg))
+            {
+                RegFile.VirtualRegisters[SwitchReg].UsedInTrendRules.Remove(this);
             }
         }
 
