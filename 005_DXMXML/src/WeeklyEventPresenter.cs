@@ -705,7 +705,7 @@ namespace DXMXML
             {
                 if (RegFile.LocalRegSet.ContainsKey(value))
                 {
-                    if (RegFile.LocalRegSet[base.Reg].UsedInWeeklyEvents.Contains(this))
+                    if (RegFile.LocalRegSet.ContainsKey(base.Reg) && RegFile.LocalRegSet[base.Reg].UsedInWeeklyEvents.Contains(this))
                     {
                         RegFile.LocalRegSet[base.Reg].UsedInWeeklyEvents.Remove(this);
                     }
