@@ -37,6 +37,7 @@ namespace DX80_MH
         /// </summary>
         public InputBase()
         {
+            _TimeSlice = TimeSlice.Fortyms;
             _BaseIOSettings = new Dictionary<InputOffset, ushort?>();
             foreach (InputOffset val in Enum.GetValues(typeof(InputOffset)))
             {
