@@ -236,10 +236,10 @@ namespace DXMTool.CustomControlViewModels
             int activeStartInd = -1;
             int activeEndInd = 0;
 
-            for(int i = 0; i < 128; i++)
+            for(int i = 0; i <= 128; i++)
             {
                 bool isActive = (i < 64) && (((LowBitField >> i) & 1ul) == 1) || 
-                                (i > 63) && (i < 127) && (((HighBitField >> (i - 64)) & 1ul) == 1);
+                                (i > 63) && (i < 128) && (((HighBitField >> (i - 64)) & 1ul) == 1);
                 if (isActive)
                 {
                     // Only the first set bit of a run fixes its start. Later set bits only move
@@ -250,7 +250,6 @@ namespace DXMTool.CustomControlViewModels
                 }
                 else
                 {
-                    if (i == 127) { activeEndInd = 127; }
 
                     // A clear bit closes any open run, which is added as one pulse in
                     // milliseconds.
@@ -324,7 +323,7 @@ namespace DXMTool.CustomControlViewModels
                 // Snaps to the time step in the direction of the change. Example from a start of
                 // 20: 23 becomes 30, and 17 becomes 10.
                 if (value > _startTime)
-                    value += vmRef.TimeStepMS - (value % vmRef.TimeStepMS);
+                    value += (vmRef.TimeStepMS - (value % vmRef.TimeStepMS)) % vmRef.TimeStepMS;
                 else
                     value -= value % vmRef.TimeStepMS;
 
@@ -349,7 +348,7 @@ namespace DXMTool.CustomControlViewModels
             set 
             {
                 if (value > _endTime)
-                    value += vmRef.TimeStepMS - (value % vmRef.TimeStepMS);
+                    value += (vmRef.TimeStepMS - (value % vmRef.TimeStepMS)) % vmRef.TimeStepMS;
                 else
                     value -= value % vmRef.TimeStepMS;
 
