@@ -446,7 +446,7 @@ namespace DXMTool.CustomControlViewModels
         #region Auto Scroll
         /// <summary>
         /// outputListBox is set by AutoScrollChecked before the timer starts. The ScrollViewer is
-        /// searched for only when the first visual child is not a Border.
+        /// searched for only when the first visual child is a FrameworkElement.
         /// </summary>
         private void ScrollTimerTick(object sender, EventArgs e)
         {
@@ -454,7 +454,7 @@ namespace DXMTool.CustomControlViewModels
             if (VisualTreeHelper.GetChildrenCount(outputListBox) > 0)
             {
                 DependencyObject child = VisualTreeHelper.GetChild(outputListBox, 0);
-                if (child is not Border && child is FrameworkElement)
+                if (child is FrameworkElement)
                 {
                     descendent = GetDescendantByType(outputListBox, typeof(ScrollViewer));
                     if (descendent == null)
