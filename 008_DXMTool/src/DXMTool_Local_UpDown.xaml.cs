@@ -56,6 +56,7 @@ namespace DXMTool
             }
             else if (BaseVM._configFile.RegisterFile.ForceRegisterIDIntoValidRange(tmp) != tmp)
             {
+                tmp = BaseVM._configFile.RegisterFile.ForceRegisterIDIntoValidRange(tmp);
                 Value = tmp;
             }
 
