@@ -46,16 +46,30 @@ namespace DXMTool
         protected override void OnTextChanged(string previousValue, string currentValue)
         {
             String[] timeInput = currentValue.Split(new[] { ':' }, StringSplitOptions.RemoveEmptyEntries);
+            if (timeInput.Length == 0)
+            {
+                base.OnTextChanged(previousValue, currentValue);
+                return;
+            }
             if (timeInput.Length == 1)
             {
                 // A single part is read by where the colon sits: ":30" becomes hours "00" and
                 // minutes "30", while "12" becomes "12" and "00".
                 timeInput = currentValue.IndexOf(':') == 0 ? new[] { "00", (timeInput[0]) } : new[] { (timeInput[0]), "00" };
             }
-            // Each part keeps at most its first two digits and is capped at the matching component
-            // of Maximum. For example, "123" with Maximum 8h becomes "12" and then 8.
-            string hr = Math.Min(Maximum.Value.Hours, Convert.ToInt32(timeInput[0].Substring(0, Math.Min(timeInput[0].Length, 2)))).ToString();
-            string min = Math.Min(Maximum.Value.Minutes, Convert.ToInt32(timeInput[1].Substring(0, Math.Min(timeInput[1].Length, 2)))).ToString();
+            // Each part keeps at most its first two digits and the resulting time is capped at
+            // Maximum. For example, "123" with Maximum 8h becomes "12" and then 8.
+            if (!int.TryParse(timeInput[0].Substring(0, Math.Min(timeInput[0].Length, 2)), out int hours)
+                || !int.TryParse(timeInput[1].Substring(0, Math.Min(timeInput[1].Length, 2)), out int minutes))
+            {
+                base.OnTextChanged(previousValue, currentValue);
+                return;
+            }
+            TimeSpan entered = new TimeSpan(hours, minutes, 0);
+            if (entered > Maximum)
+                entered = Maximum.Value;
+            string hr = ((int)entered.TotalHours).ToString();
+            string min = entered.Minutes.ToString();
             if (hr.Length == 2)
                 this.CurrentDateTimePart = DateTimePart.Minute;
             // Seconds are dropped, so the base class only ever sees "h:m".
