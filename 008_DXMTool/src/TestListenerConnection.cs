@@ -71,16 +71,22 @@ namespace DXMTool
                     tcast.Content = "Acquiring resources";
                 }
 
-                if (null != this._ParamDelegate)
-                    await this._ParamDelegate(parameter);
-                else
-                    await this._Delegate();
+                // A failed run leaves the command ready for the next call.
+                try
+                {
+                    if (null != this._ParamDelegate)
+                        await this._ParamDelegate(parameter);
+                    else
+                        await this._Delegate();
+                }
+                finally
+                {
+                    if( null != tcast )
+                        tcast.Content = prevContent;
 
-                if( null != tcast )
-                    tcast.Content = prevContent;
-
-                Executing = false;
-                System.Windows.Input.CommandManager.InvalidateRequerySuggested();
+                    Executing = false;
+                    System.Windows.Input.CommandManager.InvalidateRequerySuggested();
+                }
             }
             else
             {
