@@ -880,7 +880,7 @@ namespace DXMTool.ViewModels
                                     string response = new string((Encoding.ASCII.GetChars(receiveBytes.Buffer)).ToArray());
 
                                     //verify the response
-                                    if (response.Substring(0, 8) != "iVu+RESP")
+                                    if (response.Length < 12 || response.Substring(0, 8) != "iVu+RESP")
                                         continue;
 
                                     response = response.Substring(12);
@@ -2063,7 +2063,8 @@ namespace DXMTool.ViewModels
                 {
                     details.Add("DXMTool_Version", Assembly.GetExecutingAssembly().GetName().Version.ToString());
                     details.Add("Configuration_Mode", "Singular");
-                    details.Add("Selected_Device_Model", (CurrentDeviceVM != null && CurrentDeviceVM.DeviceModelName != null) ? CurrentDeviceVM.DeviceModelName : "Unassigned");
+                    if (!details.ContainsKey("Selected_Device_Model"))
+                        details.Add("Selected_Device_Model", (CurrentDeviceVM != null && CurrentDeviceVM.DeviceModelName != null) ? CurrentDeviceVM.DeviceModelName : "Unassigned");
                     Sentry.HasTagsExtensions.SetTags(sentryEvent, details);
                 }
                 Sentry.SentrySdk.CaptureEvent(sentryEvent);
