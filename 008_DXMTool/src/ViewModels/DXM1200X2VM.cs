@@ -129,6 +129,11 @@ namespace DXMTool.ViewModels
 			this.DeviceRebooting = false;
 			// The upload runs off the UI thread, and the timer is created only after it finishes.
 			await Task.Run(() => DoHexUpload(_currentBootloadFileName));
+			if (!ReferenceEquals(this._curBootloadWindow, win))
+			{
+				this.UploadingFW = false;
+				return;
+			}
 			// Ticks on a thread-pool thread: the first after 100 ms, then every 1000 ms.
 			_currentBLTimer = new Timer(TimerHandler, 1, 100, 1000);
 			this.UploadingFW = false;
@@ -206,6 +211,7 @@ namespace DXMTool.ViewModels
 
 		void DXM1200X2BLWindowClosedCMDImpl()
 		{
+			_curBootloadWindow = null;
 			if (_currentBLTimer != null)
 			{
 				// Disables the timer before it is disposed, so no further ticks are scheduled.
