@@ -133,6 +133,12 @@ namespace DXMTool.ViewModels
             // The upload runs on a worker thread so the window stays responsive. The reboot
             // countdown begins only after it returns.
             await Task.Run(() => DoHexUpload(_currentBootloadFileName));
+            if (_curBootloadWindow == null)
+            {
+                // The window was closed during the upload, so no countdown is started.
+                this.UploadingFW = false;
+                return;
+            }
             // State argument 1 is not read by the handler. Due 100 ms, then repeated every second
             // on a thread-pool thread.
             _currentBLTimer = new Timer(TimerHandler, 1, 100, 1000);
@@ -200,6 +206,7 @@ namespace DXMTool.ViewModels
 
         void DXM700BLWindowClosedCMDImpl()
         {
+            _curBootloadWindow = null;
             if(_currentBLTimer != null)
             {
                 // Stops further ticks before the timer is disposed.
