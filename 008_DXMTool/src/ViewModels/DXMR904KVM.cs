@@ -32,6 +32,7 @@ namespace DXMTool.ViewModels
         private string _dxmR904kTimerText;
         private System.Threading.Timer _currentBLTimer;
         private bool _allFinished;
+        private int _timerBusy;
 
         private Comms dirComms;
         private DXMProtocol dXMProto;
@@ -96,12 +97,21 @@ namespace DXMTool.ViewModels
             DeviceRebooting = false;
             // The upload is awaited in full before the timer starts, so the countdown only covers
             // the reboot.
-            await Task.Run(() => DoDXMR904kUpload(_currentBootloadFileName));
+            string uploadResult = await Task.Run(() => DoDXMR904kUpload(_currentBootloadFileName));
+            if (string.IsNullOrEmpty(uploadResult))
+            {
+                UploadingFW = false;
+                CloseWindow();
+                return;
+            }
 
             Object state = 1;
             // First tick after 100 ms, then every second, on a thread-pool thread rather than the
             // UI thread.
-            _currentBLTimer = new System.Threading.Timer(TimerHandler, state, 100, 1000);
+            if (_curBootloadWindow != null)
+            {
+                _currentBLTimer = new System.Threading.Timer(TimerHandler, state, 100, 1000);
+            }
             UploadingFW = false;
             DeviceRebooting = true;
             debugStrs.Add("DXMR90x Reboot after Upload");
@@ -127,6 +137,10 @@ namespace DXMTool.ViewModels
         /// </summary>
         private void TimerHandler(Object timerstate)
         {
+            if (Interlocked.Exchange(ref _timerBusy, 1) == 1)
+            {
+                return;
+            }
             _countDownTime--;
             // Minutes and zero-padded seconds, for example 65 becomes "1:05".
             DXMR904kTimerText = String.Format("{0}:{1:D2}", _countDownTime / 60, _countDownTime % 60);
@@ -179,6 +193,7 @@ namespace DXMTool.ViewModels
 
                 string message2 = $"Elapsed time: {sw.ElapsedMilliseconds}, Result: {txrslt + ";" + rxrslt}, CountdownVal: {_countDownTime}";
             }
+            Interlocked.Exchange(ref _timerBusy, 0);
         }
 
         private void CloseWindow()
@@ -195,7 +210,9 @@ namespace DXMTool.ViewModels
                 // -1 for both arguments means no further callbacks. This is done before Dispose.
                 _currentBLTimer.Change(-1, -1);
                 _currentBLTimer.Dispose();
+                _currentBLTimer = null;
             }
+            _curBootloadWindow = null;
         }
 
         public override void SetAsSelectedDeviceModel(bool firstSelection = false)
@@ -296,7 +313,7 @@ namespace DXMTool.ViewModels
         }
 
         /// <summary>
-        /// Always returns an empty string. Each early exit resets UploadingHexFile and the button
+        /// Returns an empty string unless the upload succeeded. Each early exit resets UploadingHexFile and the button
         /// text so the upload can be started again.
         /// </summary>
         private async Task<string> DoDXMR904kUpload(string fileName)
@@ -425,6 +442,7 @@ namespace DXMTool.ViewModels
                     {
                         hr = $"Upload bootloader file success.";
                         finalstatus = BaseVM.DisplayStatus.Success;
+                        retval = hr;
                     }
                     else if (uploadResult == FileSystemResult.FailInvalidFileLength)
                     {
