@@ -59,6 +59,8 @@ namespace DXMTool.ViewModels
         private int _countDownTime;
         private string _dxmR904kTimerText;
         private Timer _currentBLTimer;
+        private bool _blWindowClosed;
+        private int _blTimerBusy;
         private bool _allFinished = false;
         private Comms dirComms;
         private DXMProtocol dXMProto;
@@ -80,6 +82,7 @@ namespace DXMTool.ViewModels
         private async void DXMR904MBLWindowLoadedCMDImpl(object window)
         {
             AllFinished = false;
+            _blWindowClosed = false;
             // 540 seconds gives a 9:00 countdown. The text format is minutes then two-digit
             // seconds, so 540 shows "9:00" and 65 shows "1:05".
             _countDownTime = 540;
@@ -93,11 +96,20 @@ namespace DXMTool.ViewModels
 
             // The countdown timer is created only after this await returns, so the device is not
             // polled while the file is still uploading.
-            await Task.Run(() => DoDXMR904mUpload(_currentBootloadFileName));
+            string uploadResult = await Task.Run(() => DoDXMR904mUpload(_currentBootloadFileName));
+            if (string.IsNullOrEmpty(uploadResult))
+            {
+                UploadingFW = false;
+                CloseWindow();
+                return;
+            }
 
             // First tick after 100 ms, then one per second. Callbacks run on thread-pool threads,
             // so anything touching the window must go through its Dispatcher.
-            _currentBLTimer = new Timer(TimerHandler, 1, 100, 1000);
+            if (!_blWindowClosed)
+            {
+                _currentBLTimer = new Timer(TimerHandler, 1, 100, 1000);
+            }
 
             UploadingFW = false;
             DeviceRebooting = true;
@@ -124,6 +136,10 @@ namespace DXMTool.ViewModels
         /// </summary>
         private void TimerHandler(Object timerState)
         {
+            if (Interlocked.CompareExchange(ref _blTimerBusy, 1, 0) != 0)
+            {
+                return;
+            }
             _countDownTime--;
             DXMR904MTimerText = string.Format("{0}:{1:D2}", _countDownTime / 60, _countDownTime % 60);
 
@@ -178,6 +194,7 @@ namespace DXMTool.ViewModels
                     string debug1 = String.Format("Elapsed time: {0}, Result: {1}, CountdownVal: {2}", stopWatch.ElapsedMilliseconds, TXMsg + ";" + RXMsg, _countDownTime);
                 }
             }
+            Interlocked.Exchange(ref _blTimerBusy, 0);
         }
 
         void CloseWindow()
@@ -189,10 +206,12 @@ namespace DXMTool.ViewModels
         {
             // The timer is still null if the window closes before the upload returns. Change(-1,
             // -1) stops further callbacks before disposal.
+            _blWindowClosed = true;
             if (_currentBLTimer != null)
             {
                 _currentBLTimer.Change(-1, -1);
                 _currentBLTimer.Dispose();
+                _currentBLTimer = null;
             }
         }
 
@@ -382,6 +401,7 @@ namespace DXMTool.ViewModels
                             {
                                 result = @"Upload bootloader file success.";
                                 finalstatus = DisplayStatus.Success;
+                                returnString = result;
                             }
                             else if (ex2 == FileSystemResult.FailInvalidFileLength)
                             { result = "Failure: Selected bootloader file is empty."; }
