@@ -39,6 +39,8 @@ namespace DXMTool.ViewModels
         private string _dxm90xTimerText;
         private System.Threading.Timer _currentBLTimer;
         private bool _allFinished;
+        private bool _blWindowClosed;
+        private int _timerBusy;
 
         private Comms dirComms;                           // directional Comms
         private DXMProtocol dXMProto;
@@ -139,6 +141,7 @@ namespace DXMTool.ViewModels
         private async void DXM90xBLWindowLoadedCMDImpl(object window)
         {
             AllFinished = false;
+            _blWindowClosed = false;
             // 540 s is 9:00 on screen; the polling below starts at 0:55.
             _countDownTime = 540;
             _curBootloadWindow = (Window)window;
@@ -152,11 +155,21 @@ namespace DXMTool.ViewModels
             DeviceRebooting = false;
             string result = await Task.Run(() => DoDXM90xUpload(_currentBootloadFileName));
 
+            if (result != FileSystemResult.Success.ToString())
+            {
+                UploadingFW = false;
+                AllFinished = true;
+                return;
+            }
+
             object timerState = 1;
             // Starts after the upload finishes, so the countdown shows 9:00 for the whole upload.
             // The first tick comes after 100 ms and then one every second, while RebootDevice runs
             // alongside.
-            _currentBLTimer = new System.Threading.Timer(TimerHandler, timerState, 100, 1000);
+            if (!_blWindowClosed)
+            {
+                _currentBLTimer = new System.Threading.Timer(TimerHandler, timerState, 100, 1000);
+            }
 
             //Update flags and	start reboot poller
             UploadingFW = false;
@@ -185,6 +198,10 @@ namespace DXMTool.ViewModels
         {
             // Runs on a thread-pool thread from System.Threading.Timer, so the window must be
             // closed through its Dispatcher.
+            if (Interlocked.Exchange(ref _timerBusy, 1) == 1)
+            {
+                return;
+            }
             _countDownTime--;
             DXM90xTimerText = string.Format("{0}:{1:D2}", _countDownTime / 60, _countDownTime % 60);
 
@@ -230,6 +247,7 @@ namespace DXMTool.ViewModels
 
                 var dummy = string.Format("Elapsed time: {0}, Result: {1}, CountdownVal: {2}", sw2.ElapsedMilliseconds, statsMsg + ";" + statsMsg2, _countDownTime);
             }
+            Interlocked.Exchange(ref _timerBusy, 0);
         }
 
         private void CloseWindow()
@@ -238,12 +256,14 @@ namespace DXMTool.ViewModels
         }
         private void DXM90xBLWindowClosedCMDImpl()
         {
+            _blWindowClosed = true;
             if (_currentBLTimer != null)
             {
                 // Stops further callbacks before disposing. It is null if the window closed before
                 // the upload returned.
                 _currentBLTimer.Change(-1, -1);
                 _currentBLTimer.Dispose();
+                _currentBLTimer = null;
             }
         }
 
@@ -395,7 +415,10 @@ namespace DXMTool.ViewModels
                         FirmwareFilePN = PNSelectedFile.ToString();
                         // Major version is the sixth character as written; the seventh and eighth
                         // go through Base36.Decode.
-                        FirmwareFileVersion = string.Format("{0}.{1}.{2}", FileNameWithoutExtension[5], Base36.Decode(FileNameWithoutExtension[6].ToString()), Base36.Decode(FileNameWithoutExtension[7].ToString()));
+                        if (isValidFileName)
+                        {
+                            FirmwareFileVersion = string.Format("{0}.{1}.{2}", FileNameWithoutExtension[5], Base36.Decode(FileNameWithoutExtension[6].ToString()), Base36.Decode(FileNameWithoutExtension[7].ToString()));
+                        }
                         // Checks run in this order: name format, then the part number (only when
                         // EnableVersionCheck is set), then whether the device read succeeded.
                         if (isValidFileName == false)
@@ -439,6 +462,7 @@ namespace DXMTool.ViewModels
                                     // the transfer.
                                     SetupDeterminateProgBar();
                                     result = await Task.Run(() => _mainDevice.GenericFileUpload(fileName, Path.GetFileName(fileName), "", token, IntProgBarUpdater));
+                                    retval = result.ToString();
                                     CleanupDeterminateProgBar();
 
                                     if (result == FileSystemResult.Success)   //upload OK
