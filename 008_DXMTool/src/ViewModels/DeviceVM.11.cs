@@ -296,6 +296,7 @@ namespace DXMTool.ViewModels
                 else
                 {
                     AddToAppWatcher("I/O board ID fail", DisplayStatus.Error, AppwatcherDisplay.Inform);
+                    retval = false;
                 }
             }
             return retval;
