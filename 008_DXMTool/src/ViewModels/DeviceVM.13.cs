@@ -428,6 +428,7 @@ public partial class DeviceVM : BaseVM
                 // just update the main progress bar to inform status
                 IntProgBarUpdater?.Report(1);
             }
+            else fsr = FileSystemResult.Cancelled;
 
             // handle return scenarios
             switch (fsr)
