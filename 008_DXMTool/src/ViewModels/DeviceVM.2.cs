@@ -57,11 +57,14 @@ namespace DXMTool.ViewModels
         private void CloneControlRule (ControlGate ruleToClone)
         {
             // Nothing is copied, and the view is not refreshed, if the add is refused.
-            if (DXMConfigUtilities.ConstrainedAddNewElement<ControlGate>(BaseVM.ConfigFile.ActionRuleFile.ControlRules, BaseVM.ConfigFile.ActionRuleFile.MAX_NUM_CONTROL_RULES, null))
+            if ((ruleToClone != null ||
+                 ((ControlRuleSelectedIndex > -1) &&
+                  (ControlRuleSelectedIndex < BaseVM.ConfigFile.ActionRuleFile.ControlRules.Count))) &&
+                DXMConfigUtilities.ConstrainedAddNewElement<ControlGate>(BaseVM.ConfigFile.ActionRuleFile.ControlRules, BaseVM.ConfigFile.ActionRuleFile.MAX_NUM_CONTROL_RULES, null))
             {
                 // The source is looked up after the add. With no argument,
-                // ControlRuleSelectedIndex must already be in range, because the new element
-                // exists by the time the indexer runs. The code treats Last as the copy, so it
+                // ControlRuleSelectedIndex is checked against the range before the add, because
+                // the new element exists by the time the indexer runs. The code treats Last as the copy, so it
                 // relies on the add appending; an appended element leaves the selected index
                 // pointing at the same rule.
                 ControlGate rule = ruleToClone ?? BaseVM.ConfigFile.ActionRuleFile.ControlRules[ControlRuleSelectedIndex];
