@@ -295,6 +295,10 @@ namespace DXMTool.ViewModels
         {
             // The copy is appended first. In the full-list case the selected index still points at
             // the source after the append.
+            if (RTUReadSelectedIndex < 0)
+            {
+                return;
+            }
             AddNewReadRule();
             RTURead sourceRule = Convert.ToBoolean(indexIsFromFilteredList) ? ConfigFile.RTUMapFile.FilteredRTUReadRules[RTUReadSelectedIndex] : ConfigFile.RTUMapFile.ReadMaps[RTUReadSelectedIndex];
             RTURead newCloneRule = ConfigFile.RTUMapFile.ReadMaps.Last();
@@ -361,7 +365,7 @@ namespace DXMTool.ViewModels
         private void MoveDownSelectedRead(object indexIsFromFilteredList = null)
         {
             int idx = RTUReadSelectedIndex;
-            if (idx > -1 && idx < ConfigFile.RTUMapFile.ReadMaps.Count - 1)
+            if (idx > -1 && idx < (Convert.ToBoolean(indexIsFromFilteredList) ? ConfigFile.RTUMapFile.FilteredRTUReadRules.Count : ConfigFile.RTUMapFile.ReadMaps.Count) - 1)
             {
                 int moveIdx, fromIdx;
                 RTURead moveBefore, fromAfter;
@@ -429,6 +433,10 @@ namespace DXMTool.ViewModels
         }
         private void CloneSelectedWriteRule(object indexIsFromFilteredList = null)
         {
+            if (RTUWriteSelectedIndex < 0)
+            {
+                return;
+            }
             AddNewWriteRule();
             RTUWrite sourceRule = Convert.ToBoolean(indexIsFromFilteredList) ? ConfigFile.RTUMapFile.FilteredRTUWriteRules[RTUWriteSelectedIndex] : ConfigFile.RTUMapFile.WriteMaps[RTUWriteSelectedIndex];
             RTUWrite newCloneRule = ConfigFile.RTUMapFile.WriteMaps.Last();
@@ -492,7 +500,7 @@ namespace DXMTool.ViewModels
         private void MoveDownSelectedWrite(object indexIsFromFilteredList = null)
         {
             int idx = RTUWriteSelectedIndex;
-            if (idx > -1 && idx < ConfigFile.RTUMapFile.WriteMaps.Count - 1)
+            if (idx > -1 && idx < (Convert.ToBoolean(indexIsFromFilteredList) ? ConfigFile.RTUMapFile.FilteredRTUWriteRules.Count : ConfigFile.RTUMapFile.WriteMaps.Count) - 1)
             {
                 int moveIdx, fromIdx;
                 RTUWrite moveBefore, fromAfter;
