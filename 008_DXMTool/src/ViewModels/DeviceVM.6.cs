@@ -30,7 +30,12 @@ namespace DXMTool.ViewModels
             // The new row is added before the source row is read. The clone is taken to be the
             // last element, so this relies on the add appending at the end, which leaves the
             // selected index pointing at the same source row.
+            if (J1939ReadSelectedIndex < 0)
+                return;
+            var countBeforeAdd = ConfigFile.RTUMapFile.J1939ReadRules.Count;
             AddNewJ1939Read();
+            if (ConfigFile.RTUMapFile.J1939ReadRules.Count == countBeforeAdd)
+                return;
             var copyJ1939Read = ConfigFile.RTUMapFile.J1939ReadRules[J1939ReadSelectedIndex];
             var cloneJ1939Read = ConfigFile.RTUMapFile.J1939ReadRules.Last();
             cloneJ1939Read.Name = "Copy of " + copyJ1939Read.Name;
@@ -97,6 +102,8 @@ namespace DXMTool.ViewModels
         {
             // Same order as the read clone: add first, then treat the last row as the copy. Rate
             // is copied here as well, because only the write rule carries it.
+            if (J1939WriteSelectedIndex < 0)
+                return;
             AddNewJ1939Write();
             var copyJ1939Write = ConfigFile.RTUMapFile.J1939WriteRules[J1939WriteSelectedIndex];
             var cloneJ1939Write = ConfigFile.RTUMapFile.J1939WriteRules.Last();
@@ -333,13 +340,16 @@ namespace DXMTool.ViewModels
         private void RemoveSelectedModbusTCPRead()
         {
             // Remove from Complete Objects
-            DXMConfigUtilities.DeleteBusinessObject(ConfigFile.RTUMapFile.ModbusTCPManager.ModbusTCPReadRules, ConfigFile.RTUMapFile.ModbusTCPManager.ModbusTCPReadRules[ModbusTCPReadSelectedIndex]);
+            if (ModbusTCPReadSelectedIndex > -1)
+                DXMConfigUtilities.DeleteBusinessObject(ConfigFile.RTUMapFile.ModbusTCPManager.ModbusTCPReadRules, ConfigFile.RTUMapFile.ModbusTCPManager.ModbusTCPReadRules[ModbusTCPReadSelectedIndex]);
         }
 
         private void CloneSelectedModbusTCPRead()
         {
             // The copy target is the row at Count - 1, so this relies on the add appending at the
             // end. The selected index is read after the add and still refers to the source row.
+            if (ModbusTCPReadSelectedIndex < 0)
+                return;
             AddNewModbusTCPRead();
 
             var clone = ConfigFile.RTUMapFile.ModbusTCPManager.ModbusTCPReadRules[ModbusTCPReadSelectedIndex];
@@ -392,13 +402,16 @@ namespace DXMTool.ViewModels
         private void RemoveSelectedModbusTCPWrite()
         {
             // Remove from Complete Objects
-            DXMConfigUtilities.DeleteBusinessObject(ConfigFile.RTUMapFile.ModbusTCPManager.ModbusTCPWriteRules, ConfigFile.RTUMapFile.ModbusTCPManager.ModbusTCPWriteRules[ModbusTCPWriteSelectedIndex]);
+            if (ModbusTCPWriteSelectedIndex > -1)
+                DXMConfigUtilities.DeleteBusinessObject(ConfigFile.RTUMapFile.ModbusTCPManager.ModbusTCPWriteRules, ConfigFile.RTUMapFile.ModbusTCPManager.ModbusTCPWriteRules[ModbusTCPWriteSelectedIndex]);
         }
 
         private void CloneSelectedModbusTCPWrite()
         {
-            // Adds first, then fills the row at Count - 1 from the selected row. The selected
-            // index must be a valid row, because it is used without a range check.
+            // Adds first, then fills the row at Count - 1 from the selected row. Nothing is
+            // added when no row is selected.
+            if (ModbusTCPWriteSelectedIndex < 0)
+                return;
             AddNewModbusTCPWrite();
 
             var clone = ConfigFile.RTUMapFile.ModbusTCPManager.ModbusTCPWriteRules[ModbusTCPWriteSelectedIndex];
