@@ -575,8 +575,11 @@ namespace DXMTool.ViewModels
         private void SchedHolidayDeleteSelected()
         {
 
-            // The selected index is used without a range check, so a holiday row must be selected
-            // before this command runs.
+            // Nothing is deleted while no holiday row is selected.
+            if (HolidaySelectedIndex < 0)
+            {
+                return;
+            }
             ConfigFile.ScheduleFile.DeleteHoliday(ConfigFile.ScheduleFile.Holidays[HolidaySelectedIndex]);
         }
 
