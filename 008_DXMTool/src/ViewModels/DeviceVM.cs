@@ -264,7 +264,8 @@ namespace DXMTool.ViewModels
 
         private void CloneThresholdRule(ThresholdPresenter ruleToClone)
         {
-            if (DXMConfigUtilities.ConstrainedAddNewElement<ThresholdPresenter>(ConfigFile.ActionRuleFile.ThresholdRules, ConfigFile.ActionRuleFile.MAX_NUM_THRESH_OPS, null))
+            if ((ruleToClone != null || (ThresholdRuleSelectedIndex > -1 && ThresholdRuleSelectedIndex < ConfigFile.ActionRuleFile.ThresholdRules.Count)) &&
+                DXMConfigUtilities.ConstrainedAddNewElement<ThresholdPresenter>(ConfigFile.ActionRuleFile.ThresholdRules, ConfigFile.ActionRuleFile.MAX_NUM_THRESH_OPS, null))
             {
                 // With no argument the source is the selected rule. It is read only after the add
                 // succeeded, and the selected index still points at the original, because the new
@@ -423,7 +424,8 @@ namespace DXMTool.ViewModels
 
         private void CloneCopyRule(CascadePresenter rule)
         {
-            if (DXMConfigUtilities.ConstrainedAddNewElement<CascadePresenter>(ConfigFile.ActionRuleFile.CopyRules, ConfigFile.ActionRuleFile.MAX_NUM_COPY_OPS, null))
+            if ((rule != null || (CopyRuleSelectedIndex > -1 && CopyRuleSelectedIndex < ConfigFile.ActionRuleFile.CopyRules.Count)) &&
+                DXMConfigUtilities.ConstrainedAddNewElement<CascadePresenter>(ConfigFile.ActionRuleFile.CopyRules, ConfigFile.ActionRuleFile.MAX_NUM_COPY_OPS, null))
             {
                 // With no argument the source is the selected copy rule. The clone is the element
                 // just appended at the end of CopyRules.
@@ -514,7 +516,8 @@ namespace DXMTool.ViewModels
 
         private void CloneMathRule(CalculatePresenter rule)
         {
-            if (DXMConfigUtilities.ConstrainedAddNewElement<CalculatePresenter>(ConfigFile.ActionRuleFile.MathLogicRules, ConfigFile.ActionRuleFile.MAX_NUM_MATHLOGIC_OPS, null))
+            if ((rule != null || (MathRuleSelectedIndex > -1 && MathRuleSelectedIndex < ConfigFile.ActionRuleFile.MathLogicRules.Count)) &&
+                DXMConfigUtilities.ConstrainedAddNewElement<CalculatePresenter>(ConfigFile.ActionRuleFile.MathLogicRules, ConfigFile.ActionRuleFile.MAX_NUM_MATHLOGIC_OPS, null))
             {
                 // With no argument the source is the selected math rule. The clone is the element
                 // just appended, and the add is capped at MAX_NUM_MATHLOGIC_OPS.
