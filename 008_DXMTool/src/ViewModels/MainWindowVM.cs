@@ -401,6 +401,21 @@ namespace DXMTool.ViewModels
         /// </summary>
         private async void Window_Closing()
         {
+            // Unsaved changes are saved on close without a confirmation prompt. The flags are
+            // tested separately, so Named alone does not cause a save.
+            if (ConfigFileStatus.HasFlag(ConfigFileState.UnSaved))
+            {
+                if (ConfigFileStatus.HasFlag(ConfigFileState.Named))
+                {
+                    // Save with the saved name as parameter.
+                    SaveAction(true);
+                }
+                else
+                {
+                    // Save and add a name if it isn't currently set.
+                    SaveAndAddFileNameAction(true);
+                }
+            }
             // The site survey is ended only while the app-wide token source exists and has not
             // been cancelled. The source is disposed without a Cancel call, and any exception from
             // Dispose is ignored.
@@ -429,27 +444,11 @@ namespace DXMTool.ViewModels
 
                     // Runs on the thread pool so the device call does not block the UI thread.
                     // Because this handler is async void, its caller regains control at this
-                    // await. The code after it, including the save, runs only after the handler
-                    // has already returned.
+                    // await, so the save above runs first.
                     await Task.Run(() =>
                         {
                             return dx80Device.EndSiteSurvey();
                         });
-                }
-            }
-            // Unsaved changes are saved on close without a confirmation prompt. The flags are
-            // tested separately, so Named alone does not cause a save.
-            if (ConfigFileStatus.HasFlag(ConfigFileState.UnSaved))
-            {
-                if (ConfigFileStatus.HasFlag(ConfigFileState.Named))
-                {
-                    // Save with the saved name as parameter.
-                    SaveAction(true);
-                }
-                else
-                {
-                    // Save and add a name if it isn't currently set.
-                    SaveAndAddFileNameAction(true);
                 }
             }
         }
