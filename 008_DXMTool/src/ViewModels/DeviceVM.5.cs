@@ -299,7 +299,12 @@ namespace DXMTool.ViewModels
             {
                 return;
             }
+            var countBeforeAdd = ConfigFile.RTUMapFile.ReadMaps.Count;
             AddNewReadRule();
+            if (ConfigFile.RTUMapFile.ReadMaps.Count == countBeforeAdd)
+            {
+                return;
+            }
             RTURead sourceRule = Convert.ToBoolean(indexIsFromFilteredList) ? ConfigFile.RTUMapFile.FilteredRTUReadRules[RTUReadSelectedIndex] : ConfigFile.RTUMapFile.ReadMaps[RTUReadSelectedIndex];
             RTURead newCloneRule = ConfigFile.RTUMapFile.ReadMaps.Last();
 
@@ -437,7 +442,12 @@ namespace DXMTool.ViewModels
             {
                 return;
             }
+            var countBeforeAdd = ConfigFile.RTUMapFile.WriteMaps.Count;
             AddNewWriteRule();
+            if (ConfigFile.RTUMapFile.WriteMaps.Count == countBeforeAdd)
+            {
+                return;
+            }
             RTUWrite sourceRule = Convert.ToBoolean(indexIsFromFilteredList) ? ConfigFile.RTUMapFile.FilteredRTUWriteRules[RTUWriteSelectedIndex] : ConfigFile.RTUMapFile.WriteMaps[RTUWriteSelectedIndex];
             RTUWrite newCloneRule = ConfigFile.RTUMapFile.WriteMaps.Last();
 

@@ -104,7 +104,10 @@ namespace DXMTool.ViewModels
             // is copied here as well, because only the write rule carries it.
             if (J1939WriteSelectedIndex < 0)
                 return;
+            var countBeforeAdd = ConfigFile.RTUMapFile.J1939WriteRules.Count;
             AddNewJ1939Write();
+            if (ConfigFile.RTUMapFile.J1939WriteRules.Count == countBeforeAdd)
+                return;
             var copyJ1939Write = ConfigFile.RTUMapFile.J1939WriteRules[J1939WriteSelectedIndex];
             var cloneJ1939Write = ConfigFile.RTUMapFile.J1939WriteRules.Last();
             cloneJ1939Write.Name = "Copy of " + copyJ1939Write.Name;
@@ -350,7 +353,10 @@ namespace DXMTool.ViewModels
             // end. The selected index is read after the add and still refers to the source row.
             if (ModbusTCPReadSelectedIndex < 0)
                 return;
+            var countBeforeAdd = ConfigFile.RTUMapFile.ModbusTCPManager.ModbusTCPReadRules.Count;
             AddNewModbusTCPRead();
+            if (ConfigFile.RTUMapFile.ModbusTCPManager.ModbusTCPReadRules.Count == countBeforeAdd)
+                return;
 
             var clone = ConfigFile.RTUMapFile.ModbusTCPManager.ModbusTCPReadRules[ModbusTCPReadSelectedIndex];
             var newPage = ConfigFile.RTUMapFile.ModbusTCPManager.ModbusTCPReadRules[ConfigFile.RTUMapFile.ModbusTCPManager.ModbusTCPReadRules.Count - 1];
@@ -412,7 +418,10 @@ namespace DXMTool.ViewModels
             // added when no row is selected.
             if (ModbusTCPWriteSelectedIndex < 0)
                 return;
+            var countBeforeAdd = ConfigFile.RTUMapFile.ModbusTCPManager.ModbusTCPWriteRules.Count;
             AddNewModbusTCPWrite();
+            if (ConfigFile.RTUMapFile.ModbusTCPManager.ModbusTCPWriteRules.Count == countBeforeAdd)
+                return;
 
             var clone = ConfigFile.RTUMapFile.ModbusTCPManager.ModbusTCPWriteRules[ModbusTCPWriteSelectedIndex];
             var newPage = ConfigFile.RTUMapFile.ModbusTCPManager.ModbusTCPWriteRules[ConfigFile.RTUMapFile.ModbusTCPManager.ModbusTCPWriteRules.Count - 1];
