@@ -739,6 +739,10 @@ namespace DXMTool.ViewModels
         {
             // Expects ActionRuleSelectedIndex to point into AllActionRules. The rule's runtime
             // type picks the clone method, and a type not listed clones nothing.
+            if (ActionRuleSelectedIndex < 0)
+            {
+                return;
+            }
             UsesDataStoreBase selectedRule = ConfigFile.ActionRuleFile.AllActionRules.ElementAt(ActionRuleSelectedIndex);
             if (selectedRule is ThresholdPresenter)
             {

@@ -16,7 +16,7 @@ namespace DXMTool.ViewModels
         /// </summary>
         void SchedHolidayCloneSelected()
         {
-            if( SchedHolidayAddNew() )
+            if( HolidaySelectedIndex > -1 && SchedHolidayAddNew() )
             {
                 DXMXML.Holiday cp = ConfigFile.ScheduleFile.Holidays[HolidaySelectedIndex];
                 DXMXML.Holiday nw = ConfigFile.ScheduleFile.Holidays.Last(); //We just added it, so it is the last one.
@@ -61,7 +61,7 @@ namespace DXMTool.ViewModels
         /// </summary>
         private void SchedOneTimeCloneSelected()
         {
-            if (SchedOneTimeAddNew())
+            if (OneTimeSelectedIndex > -1 && SchedOneTimeAddNew())
             {
                 DXMXML.OneTimeEventPresenter cp = ConfigFile.ScheduleFile.OneTimeEvents[OneTimeSelectedIndex];
                 DXMXML.OneTimeEventPresenter nw = ConfigFile.ScheduleFile.OneTimeEvents.Last(); //We just added it, so it is the last one.
@@ -106,7 +106,7 @@ namespace DXMTool.ViewModels
         /// </summary>
         private void SchedWeeklyCloneSelected()
         {
-            if (SchedWeeklyAddNew())
+            if (WeeklySelectedIndex > -1 && SchedWeeklyAddNew())
             {
                 DXMXML.WeeklyEventPresenter cp = ConfigFile.ScheduleFile.WeeklyEvents[WeeklySelectedIndex];
                 DXMXML.WeeklyEventPresenter nw = ConfigFile.ScheduleFile.WeeklyEvents.Last(); //We just added it, so it is the last one.
