@@ -177,6 +177,11 @@ namespace DXMTool.ViewModels
                 // returns, and ticks first after 100 ms, then every 1000 ms.
                 return DoHexUpload(_currentBootloadFileName);
             });
+            if (!ReferenceEquals(_curBootloadWindow, win))
+            {
+                UploadingFW = false;
+                return;
+            }
 
             //Create timer callback...
             _currentBLTimer = new System.Threading.Timer(TimerHandler, 1, 100, 1000);
@@ -272,6 +277,7 @@ namespace DXMTool.ViewModels
         /// </summary>
         private void DXM1200B2BLWindowClosedCMDImpl()
         {
+            _curBootloadWindow = null;
             //Stop timer...
             _currentBLTimer?.Change(Timeout.Infinite, Timeout.Infinite);
             _currentBLTimer?.Dispose();

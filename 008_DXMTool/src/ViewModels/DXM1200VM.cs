@@ -127,6 +127,11 @@ namespace DXMTool.ViewModels
 			// The upload runs on a worker thread. The countdown timer starts only after the upload
 			// returns.
 			await Task.Run(() => DoHexUpload(_currentBootloadFileName));
+			if (!ReferenceEquals(this._curBootloadWindow, win))
+			{
+				this.UploadingFW = false;
+				return;
+			}
 			// First tick after 100 ms, then one tick per second on a thread-pool thread.
 			_currentBLTimer = new Timer(TimerHandler, 1, 100, 1000);
 			this.UploadingFW = false;
@@ -190,6 +195,7 @@ namespace DXMTool.ViewModels
 
 		void DXM1200BLWindowClosedCMDImpl()
 		{
+			_curBootloadWindow = null;
 			if (_currentBLTimer != null)
 			{
 				// Stops further ticks before the timer is disposed.

@@ -153,7 +153,10 @@ namespace DXMTool.ViewModels
 			// The first tick comes after 100 ms and then every second on a thread-pool thread.
 			// This means the countdown keeps running while RebootDevice below is still in
 			// progress.
-			_currentBLTimer = new Timer(TimerHandler, counter, 100, 1000);
+			if (ReferenceEquals(_curBootloadWindow, window))
+			{
+				_currentBLTimer = new Timer(TimerHandler, counter, 100, 1000);
+			}
 			UploadingFW = false;
 			DeviceRebooting = true;
 			debugStrs.Add("DXMR50 Reboot after Upload");
@@ -229,6 +232,7 @@ namespace DXMTool.ViewModels
 
 		private void DXMR50BLWindowClosedCMDImpl()
 		{
+			_curBootloadWindow = null;
 			if (_currentBLTimer != null)
 			{
 				// This stops further ticks before disposing. A tick already queued on the thread
