@@ -13,7 +13,7 @@ namespace CommsLibNetX
     public class GregBusProto : ISynchronousComms
     {
         /// <summary>
-        /// Static, so all instances share the Comms object from the latest constructor call.
+        /// Static, so all instances share the Comms object from the latest constructor call that passed one.
         /// </summary>
         static Comms _commsIfc;
         List<byte> _rxMessageBin;
@@ -134,7 +134,7 @@ namespace CommsLibNetX
         public GregBusProto(Comms curComms = null)
         {
 
-            _commsIfc = curComms == null ? new Comms() : curComms;
+            _commsIfc = curComms ?? _commsIfc ?? new Comms();
             ExpectsResponse = true;
             // Every connection type other than TCP maps to Serial.
             if (_commsIfc.Connection == Comms.ConnectionType.TCP)
