@@ -3417,19 +3417,26 @@ namespace DXMTool.ViewModels
 
 
                     SetupProgBar?.Invoke();
-                    await _Delegate();
-                    CleanupProgBar?.Invoke();
+                    // A failed run leaves the command ready for the next call.
+                    try
+                    {
+                        await _Delegate();
+                    }
+                    finally
+                    {
+                        CleanupProgBar?.Invoke();
 
-                    if (tcast != null)
-                    {
-                        tcast.Content = prevContent;
+                        if (tcast != null)
+                        {
+                            tcast.Content = prevContent;
+                        }
+                        else if (titem != null)
+                        {
+                            titem.Header = prevContent;
+                        }
+                        Caller = null;
+                        CommandManager.InvalidateRequerySuggested();
                     }
-                    else if (titem != null)
-                    {
-                        titem.Header = prevContent;
-                    }
-                    Caller = null;
-                    CommandManager.InvalidateRequerySuggested();
                 }
                 else if (Caller == this)
                 {
@@ -3510,41 +3517,45 @@ namespace DXMTool.ViewModels
                         tcast.Content = CancelVerbiage;
                     }
 
-                    await GetLockStatus();
-
-
-                    if (Proceed)
+                    // A failed run leaves the command ready for the next call.
+                    try
                     {
-                        switch (PassAction)
+                        await GetLockStatus();
+
+
+                        if (Proceed)
                         {
-                            case DevicePassword.Remove:
-                                if (DeviceIsLocked)
-                                {
-                                    await DeletePass();
-                                }
-                                break;
-                            default:
-                                if (DeviceIsLocked)
-                                {
-                                    await ChangePass();
-                                }
-                                else
-                                {
-                                    await SetPass();
-                                }
-                                break;
+                            switch (PassAction)
+                            {
+                                case DevicePassword.Remove:
+                                    if (DeviceIsLocked)
+                                    {
+                                        await DeletePass();
+                                    }
+                                    break;
+                                default:
+                                    if (DeviceIsLocked)
+                                    {
+                                        await ChangePass();
+                                    }
+                                    else
+                                    {
+                                        await SetPass();
+                                    }
+                                    break;
+                            }
                         }
                     }
-                    
-
-
-                    if (tcast != null)
+                    finally
                     {
-                        tcast.Content = prevContent;
+                        if (tcast != null)
+                        {
+                            tcast.Content = prevContent;
+                        }
+                        Caller = null;
+                        EnableView();
+                        CommandManager.InvalidateRequerySuggested();
                     }
-                    Caller = null;
-                    EnableView();
-                    CommandManager.InvalidateRequerySuggested();
                 }
                 else if (Caller == this)
                 {
