@@ -50,6 +50,19 @@ namespace Program.Tests.Comms
         }
 
         [Fact]
+        public void MalformedSensorReplyIsBadDataEvenAfterAGoodOne()
+        {
+            var received = new DXM_PTL { RXMessage = "\x02" + "5,20,20,7,0,01020042,123456" + "\x03" };
+            Assert.Equal(CommsLibNetX.Comms.Errors.Success, received.RXStatus);
+
+            // As the link does it: the status is set to Success before the reply is handed in.
+            received.RXStatus = CommsLibNetX.Comms.Errors.Success;
+            received.RXMessage = "\x02" + "6,20,20,x,0,01020042" + "\x03";
+
+            Assert.Equal(CommsLibNetX.Comms.Errors.BadData, received.RXStatus);
+        }
+
+        [Fact]
         public void NetworkHealthTakesTheSequenceNumberFromTheFirstField()
         {
             var received = new DXM_PTL { RXMessage = "\x02" + "9,31,3,12,80" + "\x03" };

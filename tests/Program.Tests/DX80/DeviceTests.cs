@@ -46,6 +46,7 @@ namespace Program.Tests.DX80
             input.Units = InputUnits.ZeroTo10V;
             input.Threshold = 5m;
             input.SampleRate = 32;
+            input.SupplyWarmup = TimeSpan.FromMilliseconds(100);
             var output = node.OutputPoints[0];
             output.Units = OutputUnits.FourTo20ma;
             output.DefaultValue = 12m;
@@ -66,6 +67,8 @@ namespace Program.Tests.DX80
             Assert.Equal(InputUnits.ZeroTo10V, readBack.InputPoints[0].Units);
             Assert.Equal(5.0, (double)readBack.InputPoints[0].Threshold, 3);
             Assert.Equal((ushort)32, readBack.InputPoints[0].SampleRate);
+            // 100 ms is not a whole count of 62.5 ms, so it goes up to the next: 125 ms.
+            Assert.Equal(125.0, readBack.InputPoints[0].SupplyWarmup.TotalMilliseconds);
             Assert.Equal(OutputUnits.FourTo20ma, readBack.OutputPoints[0].Units);
             Assert.Equal(12.0, (double)readBack.OutputPoints[0].DefaultValue, 3);
         }

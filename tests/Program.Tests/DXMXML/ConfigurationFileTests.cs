@@ -378,6 +378,12 @@ namespace Program.Tests.DXMXML
             rule.SocketInUse = socket.ID;
             rule.LocalReg = 40;
             rule.RemoteReg = 7;
+            // A rule on the same socket that is not in use is not saved, and neither is it counted.
+            Assert.True(tcp.ModbusTCPReadRules.ConstrainedAddNewElement(250));
+            tcp.ModbusTCPReadRules[1].SocketInUse = socket.ID;
+            tcp.ModbusTCPReadRules[1].RemoteReg = 65500;
+            tcp.ModbusTCPReadRules[1].Count = 40;
+            Assert.False(tcp.ModbusTCPReadRules[1].InUse);
             string path = PathOf("tcp.xml");
             Assert.Equal(XMLSaveLoadResult.Success, file.SaveXML(path));
 
@@ -387,6 +393,58 @@ namespace Program.Tests.DXMXML
             Assert.Equal(("127.0.0.1", true), (ltcp.SocketCollection[0].Host, ltcp.SocketCollection[0].Enabled));
             var lrule = ltcp.ModbusTCPReadRules.Single();
             Assert.Equal(("Remote flow", 1, 40, 7), (lrule.Name, lrule.SocketInUse, lrule.LocalReg, lrule.RemoteReg));
+        }
+
+        [Fact]
+        public void CopyRuleKeepsItsLastRegisterWhenItsFirstMovesWithinTheRange()
+        {
+            var file = NewConfiguration(FirmwareNotification.DXMPrefix.DXM700);
+            var rules = file.ActionRuleFile;
+            Assert.True(rules.CopyRules.ConstrainedAddNewElement(rules.MAX_NUM_COPY_OPS));
+            var copy = rules.CopyRules[0];
+            copy.SourceReg = 5;
+            copy.DestReg = 10;
+            copy.LastReg = 15;
+            copy.DestReg = 12;
+            Assert.Equal((12, 15), (copy.DestReg, copy.LastReg));
+            // Past the last register, the range moves up to one register.
+            copy.DestReg = 20;
+            Assert.Equal((20, 20), (copy.DestReg, copy.LastReg));
+        }
+
+        [Fact]
+        public void ConfigurationMovesToACompatibleModelWithItsRegisters()
+        {
+            var file = NewConfiguration(FirmwareNotification.DXMPrefix.DXM1200B2);
+            file.RegisterFile.LocalRegisters[5].Name = "Kept";
+
+            file.CurrentDeviceType = FirmwareNotification.DXMPrefix.DXM1200;
+
+            Assert.Equal("Kept", file.RegisterFile.LocalRegisters[5].Name);
+        }
+
+        [Fact]
+        public void MqttApiPublicationWithoutAGroupSavesAndLoads()
+        {
+            var file = NewConfiguration(FirmwareNotification.DXMPrefix.DXM700);
+            file.ExternalCommsFile.MainMQTT.IncludeApiPub = true;
+            file.ExternalCommsFile.MainMQTT.ApiPub.Group = 0;
+            string path = PathOf("api.xml");
+            Assert.Equal(XMLSaveLoadResult.Success, file.SaveXML(path));
+
+            var loaded = NewConfiguration(FirmwareNotification.DXMPrefix.DXM700);
+            Assert.Equal(XMLSaveLoadResult.Success, Load(loaded, path, out _));
+            Assert.True(loaded.ExternalCommsFile.MainMQTT.IncludeApiPub);
+            Assert.Equal(0u, loaded.ExternalCommsFile.MainMQTT.ApiPub.Group);
+        }
+
+        [Fact]
+        public void MinimumFirmwareIsTheHighestThatAPartNeeds()
+        {
+            var comms = NewConfiguration(FirmwareNotification.DXMPrefix.DXM700).ExternalCommsFile;
+            comms.MainUDPConsole.ConsoleElementPresent = true;
+
+            Assert.Equal(new Version("2.0.0"), comms.MinFirmwareVersion);
         }
 
         [Fact]
