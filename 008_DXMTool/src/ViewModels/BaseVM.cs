@@ -880,7 +880,7 @@ namespace DXMTool.ViewModels
                                     string response = new string((Encoding.ASCII.GetChars(receiveBytes.Buffer)).ToArray());
 
                                     //verify the response
-                                    if (response.Substring(0, 8) != "iVu+RESP")
+                                    if (response.Length < 12 || response.Substring(0, 8) != "iVu+RESP")
                                         continue;
 
                                     response = response.Substring(12);
@@ -2063,7 +2063,8 @@ namespace DXMTool.ViewModels
                 {
                     details.Add("DXMTool_Version", Assembly.GetExecutingAssembly().GetName().Version.ToString());
                     details.Add("Configuration_Mode", "Singular");
-                    details.Add("Selected_Device_Model", (CurrentDeviceVM != null && CurrentDeviceVM.DeviceModelName != null) ? CurrentDeviceVM.DeviceModelName : "Unassigned");
+                    if (!details.ContainsKey("Selected_Device_Model"))
+                        details.Add("Selected_Device_Model", (CurrentDeviceVM != null && CurrentDeviceVM.DeviceModelName != null) ? CurrentDeviceVM.DeviceModelName : "Unassigned");
                     Sentry.HasTagsExtensions.SetTags(sentryEvent, details);
                 }
                 Sentry.SentrySdk.CaptureEvent(sentryEvent);
@@ -3416,19 +3417,26 @@ namespace DXMTool.ViewModels
 
 
                     SetupProgBar?.Invoke();
-                    await _Delegate();
-                    CleanupProgBar?.Invoke();
+                    // A failed run leaves the command ready for the next call.
+                    try
+                    {
+                        await _Delegate();
+                    }
+                    finally
+                    {
+                        CleanupProgBar?.Invoke();
 
-                    if (tcast != null)
-                    {
-                        tcast.Content = prevContent;
+                        if (tcast != null)
+                        {
+                            tcast.Content = prevContent;
+                        }
+                        else if (titem != null)
+                        {
+                            titem.Header = prevContent;
+                        }
+                        Caller = null;
+                        CommandManager.InvalidateRequerySuggested();
                     }
-                    else if (titem != null)
-                    {
-                        titem.Header = prevContent;
-                    }
-                    Caller = null;
-                    CommandManager.InvalidateRequerySuggested();
                 }
                 else if (Caller == this)
                 {
@@ -3509,41 +3517,45 @@ namespace DXMTool.ViewModels
                         tcast.Content = CancelVerbiage;
                     }
 
-                    await GetLockStatus();
-
-
-                    if (Proceed)
+                    // A failed run leaves the command ready for the next call.
+                    try
                     {
-                        switch (PassAction)
+                        await GetLockStatus();
+
+
+                        if (Proceed)
                         {
-                            case DevicePassword.Remove:
-                                if (DeviceIsLocked)
-                                {
-                                    await DeletePass();
-                                }
-                                break;
-                            default:
-                                if (DeviceIsLocked)
-                                {
-                                    await ChangePass();
-                                }
-                                else
-                                {
-                                    await SetPass();
-                                }
-                                break;
+                            switch (PassAction)
+                            {
+                                case DevicePassword.Remove:
+                                    if (DeviceIsLocked)
+                                    {
+                                        await DeletePass();
+                                    }
+                                    break;
+                                default:
+                                    if (DeviceIsLocked)
+                                    {
+                                        await ChangePass();
+                                    }
+                                    else
+                                    {
+                                        await SetPass();
+                                    }
+                                    break;
+                            }
                         }
                     }
-                    
-
-
-                    if (tcast != null)
+                    finally
                     {
-                        tcast.Content = prevContent;
+                        if (tcast != null)
+                        {
+                            tcast.Content = prevContent;
+                        }
+                        Caller = null;
+                        EnableView();
+                        CommandManager.InvalidateRequerySuggested();
                     }
-                    Caller = null;
-                    EnableView();
-                    CommandManager.InvalidateRequerySuggested();
                 }
                 else if (Caller == this)
                 {

@@ -295,7 +295,16 @@ namespace DXMTool.ViewModels
         {
             // The copy is appended first. In the full-list case the selected index still points at
             // the source after the append.
+            if (RTUReadSelectedIndex < 0)
+            {
+                return;
+            }
+            var countBeforeAdd = ConfigFile.RTUMapFile.ReadMaps.Count;
             AddNewReadRule();
+            if (ConfigFile.RTUMapFile.ReadMaps.Count == countBeforeAdd)
+            {
+                return;
+            }
             RTURead sourceRule = Convert.ToBoolean(indexIsFromFilteredList) ? ConfigFile.RTUMapFile.FilteredRTUReadRules[RTUReadSelectedIndex] : ConfigFile.RTUMapFile.ReadMaps[RTUReadSelectedIndex];
             RTURead newCloneRule = ConfigFile.RTUMapFile.ReadMaps.Last();
 
@@ -361,7 +370,7 @@ namespace DXMTool.ViewModels
         private void MoveDownSelectedRead(object indexIsFromFilteredList = null)
         {
             int idx = RTUReadSelectedIndex;
-            if (idx > -1 && idx < ConfigFile.RTUMapFile.ReadMaps.Count - 1)
+            if (idx > -1 && idx < (Convert.ToBoolean(indexIsFromFilteredList) ? ConfigFile.RTUMapFile.FilteredRTUReadRules.Count : ConfigFile.RTUMapFile.ReadMaps.Count) - 1)
             {
                 int moveIdx, fromIdx;
                 RTURead moveBefore, fromAfter;
@@ -429,7 +438,16 @@ namespace DXMTool.ViewModels
         }
         private void CloneSelectedWriteRule(object indexIsFromFilteredList = null)
         {
+            if (RTUWriteSelectedIndex < 0)
+            {
+                return;
+            }
+            var countBeforeAdd = ConfigFile.RTUMapFile.WriteMaps.Count;
             AddNewWriteRule();
+            if (ConfigFile.RTUMapFile.WriteMaps.Count == countBeforeAdd)
+            {
+                return;
+            }
             RTUWrite sourceRule = Convert.ToBoolean(indexIsFromFilteredList) ? ConfigFile.RTUMapFile.FilteredRTUWriteRules[RTUWriteSelectedIndex] : ConfigFile.RTUMapFile.WriteMaps[RTUWriteSelectedIndex];
             RTUWrite newCloneRule = ConfigFile.RTUMapFile.WriteMaps.Last();
 
@@ -492,7 +510,7 @@ namespace DXMTool.ViewModels
         private void MoveDownSelectedWrite(object indexIsFromFilteredList = null)
         {
             int idx = RTUWriteSelectedIndex;
-            if (idx > -1 && idx < ConfigFile.RTUMapFile.WriteMaps.Count - 1)
+            if (idx > -1 && idx < (Convert.ToBoolean(indexIsFromFilteredList) ? ConfigFile.RTUMapFile.FilteredRTUWriteRules.Count : ConfigFile.RTUMapFile.WriteMaps.Count) - 1)
             {
                 int moveIdx, fromIdx;
                 RTUWrite moveBefore, fromAfter;
