@@ -9,7 +9,7 @@ using static CommsLibNetX.Comms;
 namespace Program.Tests.Bootload
 {
     /// <summary>
-    /// The chip bootload over the bus as DeviceVM.4 runs it (reset into the bootloader, chip ID
+    /// The chip bootload over the bus as DeviceVM.TabsSubtypeAndChipBootload runs it (reset into the bootloader, chip ID
     /// read, the definitions 008 ships looked up by it, the .hex read into blocks, one batch of
     /// block writes, one batch of block reads compared), with 004's messages on a Comms pointed at
     /// the stand-in over TCP on loopback.

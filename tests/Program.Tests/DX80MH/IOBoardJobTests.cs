@@ -7,7 +7,7 @@ using Protocols;
 namespace Program.Tests.DX80MH
 {
     /// <summary>
-    /// The I/O board jobs as the tool runs them (DeviceVM.10-12: new DX80_MH.Device(comms, 40, 2000)
+    /// The I/O board jobs as the tool runs them (DeviceVM.SettingsGeneral, .IOBoard and .IOBoardOperationsAndLogFiles: new DX80_MH.Device(comms, 40, 2000)
     /// at slave ID 200), against the stand-in's multihop board over TCP.
     /// </summary>
     // The board that owns the points is static on Input and Output, so these tests do not run alongside each other.

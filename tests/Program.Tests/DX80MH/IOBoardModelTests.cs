@@ -4,7 +4,7 @@ namespace Program.Tests.DX80MH
 {
     /// <summary>
     /// The I/O board model on its own: a configuration file saved and loaded back as the tool does
-    /// it (DeviceVM.11 Save/LoadIOBoardConfig), and the conversions the register values rest on.
+    /// it (DeviceVM.IOBoard Save/LoadIOBoardConfig), and the conversions the register values rest on.
     /// </summary>
     // The board that owns the points is static on Input and Output, so these tests do not run alongside each other.
     [Collection("DX80MH board")]

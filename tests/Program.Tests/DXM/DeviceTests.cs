@@ -157,7 +157,7 @@ public class DeviceTests : IDisposable
     [Fact]
     public void RemoteRegisters_AtTheIOBoardsID_AreTheBoardsAliasRegisters()
     {
-        // As DeviceVM.12 sends and gets the alias registers: 16 from 601 at server 200.
+        // As DeviceVM.IOBoardOperationsAndLogFiles sends and gets the alias registers: 16 from 601 at server 200.
         var dev = new global::DXM.Device(_comms);
         _device.Multihop[616] = 4201;
         var values = Enumerable.Range(1001, 15).Select(i => (ushort)i).ToList();
