@@ -331,7 +331,7 @@ namespace DX80
 
 				// readData holds whatever the last call left in it, which after a failure can be a
 				// partial range; it is logged either way.
-				stringbuilder.Append(((IEnumerable<byte>)readData).Cast<byte>().Select(x => (char)x).ToArray());
+				stringbuilder.Append(readData.Select(x => (char)x).ToArray());
 				CommsBuffer.Add($"Read {stringbuilder.ToString()}");
 
 				columnStart = 27;
@@ -361,7 +361,7 @@ namespace DX80
 				}
 
 				stringbuilder.Clear();
-				stringbuilder.Append(((IEnumerable<byte>)readData).Cast<byte>().Select(x => (char)x).ToArray());
+				stringbuilder.Append(readData.Select(x => (char)x).ToArray());
 				CommsBuffer.Add($"Read {stringbuilder.ToString()}");
 
 				columnStart = 0;
@@ -388,7 +388,7 @@ namespace DX80
 				}
 
 				stringbuilder.Clear();
-				stringbuilder.Append(((IEnumerable<byte>)readData).Cast<byte>().Select(x => (char)x).ToArray());
+				stringbuilder.Append(readData.Select(x => (char)x).ToArray());
 				CommsBuffer.Add($"Read {stringbuilder.ToString()}");
 
 				CommsBuffer.Add($"Read RF hex PN, device {deviceIDeeprom}");
@@ -412,7 +412,7 @@ namespace DX80
 				}
 
 				stringbuilder.Clear();
-				stringbuilder.Append(((IEnumerable<byte>)readData).Cast<byte>().Select(x => (char)x).ToArray());
+				stringbuilder.Append(readData.Select(x => (char)x).ToArray());
 				CommsBuffer.Add($"Read {stringbuilder.ToString()}");
 
 				columnStart = 0;
@@ -437,7 +437,7 @@ namespace DX80
 				}
 
 				stringbuilder.Clear();
-				stringbuilder.Append(((IEnumerable<byte>)readData).Cast<byte>().Select(x => (char)x).ToArray());
+				stringbuilder.Append(readData.Select(x => (char)x).ToArray());
 				CommsBuffer.Add($"Read {stringbuilder.ToString()}");
 
 				columnStart = 6;
@@ -462,7 +462,7 @@ namespace DX80
 				}
 
 				stringbuilder.Clear();
-				stringbuilder.Append(((IEnumerable<byte>)readData).Cast<byte>().Select(x => (char)x).ToArray());
+				stringbuilder.Append(readData.Select(x => (char)x).ToArray());
 				CommsBuffer.Add($"Read {stringbuilder.ToString()}");
 
 				columnStart = 12;
@@ -487,7 +487,7 @@ namespace DX80
 				}
 
 				stringbuilder.Clear();
-				stringbuilder.Append(((IEnumerable<byte>)readData).Cast<byte>().Select(x => (char)x).ToArray());
+				stringbuilder.Append(readData.Select(x => (char)x).ToArray());
 				CommsBuffer.Add($"Read {stringbuilder.ToString()}");
 
 				// LCD EEPROM fields are read only from the gateway; nodes get the placeholder
@@ -517,7 +517,7 @@ namespace DX80
 					}
 
 					stringbuilder.Clear();
-					stringbuilder.Append(((IEnumerable<byte>)readData).Cast<byte>().Select(x => (char)x).ToArray());
+					stringbuilder.Append(readData.Select(x => (char)x).ToArray());
 					CommsBuffer.Add($"Read {stringbuilder.ToString()}");
 
 					columnStart = 29;
@@ -539,7 +539,7 @@ namespace DX80
 					}
 
 					stringbuilder.Clear();
-					stringbuilder.Append(((IEnumerable<byte>)readData).Cast<byte>().Select(x => (char)x).ToArray());
+					stringbuilder.Append(readData.Select(x => (char)x).ToArray());
 					CommsBuffer.Add($"Read {stringbuilder.ToString()}");
 				}
 				else
@@ -572,7 +572,7 @@ namespace DX80
 				}
 
 				stringbuilder.Clear();
-				stringbuilder.Append(((IEnumerable<byte>)readData).Cast<byte>().Select(x => (char)x).ToArray());
+				stringbuilder.Append(readData.Select(x => (char)x).ToArray());
 				CommsBuffer.Add($"Read {stringbuilder.ToString()}");
 
 				columnStart = 0;
@@ -596,7 +596,7 @@ namespace DX80
 				}
 
 				stringbuilder.Clear();
-				stringbuilder.Append(((IEnumerable<byte>)readData).Cast<byte>().Select(x => (char)x).ToArray());
+				stringbuilder.Append(readData.Select(x => (char)x).ToArray());
 				CommsBuffer.Add($"Read {stringbuilder.ToString()}");
 			}
 
@@ -883,7 +883,7 @@ namespace DX80
 
 			CommsBuffer.Add("Read gateway server id");
 			progress?.Report(1);
-			ushort? SlaveID = ExtendedIORead(0, (ExtendedControlCodes)180, 32, GatewayID, false, ct, progress);
+			ushort? SlaveID = ExtendedIORead(0, ExtendedControlCodes.ReadGatewayLCDParameter, 32, GatewayID, false, ct, progress);
 			_commsInterface.PersistentComms = persistentCommsPreviousValue;
 
 			if (SlaveID != null)
@@ -942,7 +942,7 @@ namespace DX80
 
 			CommsBuffer.Add("Read gateway baude rate");
 			progress?.Report(1);
-			ushort? x = ExtendedIORead(0, (ExtendedControlCodes)180, 33, GatewayID, false, ct, progress);
+			ushort? x = ExtendedIORead(0, ExtendedControlCodes.ReadGatewayLCDParameter, 33, GatewayID, false, ct, progress);
 			_commsInterface.PersistentComms = persistentCommsPreviousValue;
 			return (x != null) ? x ?? -1 : -1;
 		}
@@ -1036,7 +1036,7 @@ namespace DX80
 
 			progress?.Report(1);
 			CommsBuffer.Add("Read gateway parity");
-			ushort? tempvalue = ExtendedIORead(0, (ExtendedControlCodes)180, 36, GatewayID, false, ct, progress);
+			ushort? tempvalue = ExtendedIORead(0, ExtendedControlCodes.ReadGatewayLCDParameter, 36, GatewayID, false, ct, progress);
 			_commsInterface.PersistentComms = persistentCommsPreviousValue;
 			if (tempvalue != null)
 			{
@@ -1082,7 +1082,7 @@ namespace DX80
 						_commsInterface.PersistentComms = true;
 
 					progress?.Report(3);
-					ushort? x = ExtendedIORead(0, (ExtendedControlCodes)180, 36, GatewayID, false, ct, progress);
+					ushort? x = ExtendedIORead(0, ExtendedControlCodes.ReadGatewayLCDParameter, 36, GatewayID, false, ct, progress);
 					// Persistent comms is restored right after the read, so the write and the
 					// confirmation run with the caller's setting.
 					_commsInterface.PersistentComms = persistentCommsPreviousValue;
@@ -1192,13 +1192,13 @@ namespace DX80
 
 			progress?.Report(3);
 			// Reads in the order 48, 47, 46; a failure stops the remaining reads.
-			ushort? x = ExtendedIORead(0, (ExtendedControlCodes)177, 48, GatewayID, false, ct, progress);
+			ushort? x = ExtendedIORead(0, ExtendedControlCodes.ReadBindingCode, 48, GatewayID, false, ct, progress);
 			if (x != null)
 			{
-				tempY = ExtendedIORead(0, (ExtendedControlCodes)177, 47, GatewayID, false, ct, progress);
+				tempY = ExtendedIORead(0, ExtendedControlCodes.ReadBindingCode, 47, GatewayID, false, ct, progress);
 				if (tempY != null)
 				{
-					tempX = ExtendedIORead(0, (ExtendedControlCodes)177, 46, GatewayID, false, ct, progress);
+					tempX = ExtendedIORead(0, ExtendedControlCodes.ReadBindingCode, 46, GatewayID, false, ct, progress);
 				}
 			}
 			_commsInterface.PersistentComms = persistentCommsPreviousValue;
@@ -1257,21 +1257,21 @@ namespace DX80
 				// Three passes, each writing 48, 47 and 46 in turn: first all "11", then all "99",
 				// then the code. A pass runs only if every write before it succeeded, so a failure
 				// part-way can leave the registers holding a mix of passes.
-				bool nullWritten = ExtendedIOWrite(0, nullCode, (ExtendedControlCodes)145, 48, GatewayID, false, false, ct, progress) &&
-										ExtendedIOWrite(0, nullCode, (ExtendedControlCodes)145, 47, GatewayID, false, false, ct, progress) &&
-										ExtendedIOWrite(0, nullCode, (ExtendedControlCodes)145, 46, GatewayID, false, false, ct, progress);
+				bool nullWritten = ExtendedIOWrite(0, nullCode, ExtendedControlCodes.WriteBindingCode, 48, GatewayID, false, false, ct, progress) &&
+										ExtendedIOWrite(0, nullCode, ExtendedControlCodes.WriteBindingCode, 47, GatewayID, false, false, ct, progress) &&
+										ExtendedIOWrite(0, nullCode, ExtendedControlCodes.WriteBindingCode, 46, GatewayID, false, false, ct, progress);
 
 				bool unknownWritten = nullWritten &&
-				(ExtendedIOWrite(0, unknownCode, (ExtendedControlCodes)145, 48, GatewayID, false, false, ct, progress) &&
-						ExtendedIOWrite(0, unknownCode, (ExtendedControlCodes)145, 47, GatewayID, false, false, ct, progress) &&
-						ExtendedIOWrite(0, unknownCode, (ExtendedControlCodes)145, 46, GatewayID, false, false, ct, progress));
+				(ExtendedIOWrite(0, unknownCode, ExtendedControlCodes.WriteBindingCode, 48, GatewayID, false, false, ct, progress) &&
+						ExtendedIOWrite(0, unknownCode, ExtendedControlCodes.WriteBindingCode, 47, GatewayID, false, false, ct, progress) &&
+						ExtendedIOWrite(0, unknownCode, ExtendedControlCodes.WriteBindingCode, 46, GatewayID, false, false, ct, progress));
 
 				// The group digits go to 48 and the first pair to 46. Reading 46, 47, 48 therefore
 				// returns the digits in their original order.
 				writtenValue = nullWritten && unknownWritten &&
-						(ExtendedIOWrite(0, networkIDGroup, (ExtendedControlCodes)145, 48, GatewayID, false, false, ct, progress) &&
-						ExtendedIOWrite(0, networkID2, (ExtendedControlCodes)145, 47, GatewayID, false, false, ct, progress) &&
-						ExtendedIOWrite(0, networkID1, (ExtendedControlCodes)145, 46, GatewayID, false, false, ct, progress));
+						(ExtendedIOWrite(0, networkIDGroup, ExtendedControlCodes.WriteBindingCode, 48, GatewayID, false, false, ct, progress) &&
+						ExtendedIOWrite(0, networkID2, ExtendedControlCodes.WriteBindingCode, 47, GatewayID, false, false, ct, progress) &&
+						ExtendedIOWrite(0, networkID1, ExtendedControlCodes.WriteBindingCode, 46, GatewayID, false, false, ct, progress));
 
 				_commsInterface.PersistentComms = persistentCommsPreviousValue;
 			}
@@ -2758,7 +2758,7 @@ namespace DX80
 						if ((theRadio as Node).DeviceParameters.ContainsKey(sysParam))
 						{
 							// Convert.ToByte throws for enum values above 255.
-							ushort? result = ExtendedIORead(theRadio.ID, (ExtendedControlCodes)0xB2, Convert.ToByte(sysParam), GatewayID, false, ct, progress);
+							ushort? result = ExtendedIORead(theRadio.ID, ExtendedControlCodes.ReadNodeParameter, Convert.ToByte(sysParam), GatewayID, false, ct, progress);
 							if (result != null)
 							{
 								value = true;
@@ -2789,7 +2789,7 @@ namespace DX80
 						}
 						if ((theRadio as Gateway).DeviceParameters.ContainsKey(sysParam))
 						{
-							ushort? result = ExtendedIORead(theRadio.ID, (ExtendedControlCodes)0xB3, Convert.ToByte(sysParam), GatewayID, false, ct, progress);
+							ushort? result = ExtendedIORead(theRadio.ID, ExtendedControlCodes.ReadGatewayParameter, Convert.ToByte(sysParam), GatewayID, false, ct, progress);
 							if (result != null)
 							{
 								value = true;
@@ -2821,7 +2821,7 @@ namespace DX80
 							}
 							if ((theRadio as Gateway).SystemParameters.ContainsKey(sysParam))
 							{
-								ushort? result = ExtendedIORead(theRadio.ID, (ExtendedControlCodes)0xB4, Convert.ToByte(sysParam), GatewayID, false, ct, progress);
+								ushort? result = ExtendedIORead(theRadio.ID, ExtendedControlCodes.ReadGatewayLCDParameter, Convert.ToByte(sysParam), GatewayID, false, ct, progress);
 								if (result != null)
 								{
 									value = true;
@@ -2855,7 +2855,7 @@ namespace DX80
             if (nodeID >= 1 && nodeID <= 47)
             {
                 progress?.Report(1);
-                InSiteSurvey = ExtendedIOWrite(0, 0, (ExtendedControlCodes)0x20, Convert.ToByte(nodeID), GatewayID, false, true, ct, progress);
+                InSiteSurvey = ExtendedIOWrite(0, 0, ExtendedControlCodes.SiteSurvey, Convert.ToByte(nodeID), GatewayID, false, true, ct, progress);
                 retVal = InSiteSurvey;
                 OnPropertyChanged(nameof(InSiteSurvey));
 
@@ -2912,7 +2912,7 @@ namespace DX80
 		{
 			bool retVal = false;
 			progress?.Report(1);
-			retVal = ExtendedIOWrite(0, 0, (ExtendedControlCodes)0x20, 0, GatewayID, false, true, null, progress);
+			retVal = ExtendedIOWrite(0, 0, ExtendedControlCodes.SiteSurvey, 0, GatewayID, false, true, null, progress);
 
 			if (InSiteSurvey && retVal)
             {
@@ -3371,7 +3371,7 @@ namespace DX80
 							{
 								if ((!MinimizeTraffic || (MinimizeTraffic && (theRadio as Node).DeviceParametersToWrite[param])))
 								{
-									result = ExtendedIOWrite(theRadio.ID, (ushort)(theRadio as Node).DeviceParameters[param], (ExtendedControlCodes)0x92, Convert.ToByte(param), GatewayID, verifyWrite, false, ct, progress);
+									result = ExtendedIOWrite(theRadio.ID, (ushort)(theRadio as Node).DeviceParameters[param], ExtendedControlCodes.WriteNodeParameter, Convert.ToByte(param), GatewayID, verifyWrite, false, ct, progress);
 									(theRadio as Node).DeviceParametersToWrite[param] = !result;
 									if (result)
 									{
@@ -3406,7 +3406,7 @@ namespace DX80
 							{
 								if ((!MinimizeTraffic || (MinimizeTraffic && (theRadio as Gateway).DeviceParametersToWrite[param])))
 								{
-									result2 = ExtendedIOWrite(theRadio.ID, (ushort)(theRadio as Gateway).DeviceParameters[param], (ExtendedControlCodes)0x93, Convert.ToByte(param), GatewayID, verifyWrite, false, ct, progress);
+									result2 = ExtendedIOWrite(theRadio.ID, (ushort)(theRadio as Gateway).DeviceParameters[param], ExtendedControlCodes.WriteGatewayParameter, Convert.ToByte(param), GatewayID, verifyWrite, false, ct, progress);
 									(theRadio as Gateway).DeviceParametersToWrite[param] = !result2;
 									if (!result2)
 									{
@@ -3441,7 +3441,7 @@ namespace DX80
 								{
 									if ((!MinimizeTraffic || (MinimizeTraffic && (theRadio as Gateway).SystemParametersToWrite[param])))
 									{
-										result3 = ExtendedIOWrite(theRadio.ID, (ushort)(theRadio as Gateway).SystemParameters[param], (ExtendedControlCodes)0x94, Convert.ToByte(param), GatewayID, verifyWrite, false, ct, progress);
+										result3 = ExtendedIOWrite(theRadio.ID, (ushort)(theRadio as Gateway).SystemParameters[param], ExtendedControlCodes.WriteGatewayLCDParameter, Convert.ToByte(param), GatewayID, verifyWrite, false, ct, progress);
 										(theRadio as Gateway).SystemParametersToWrite[param] = !result3;
 										if (!result3)
 										{

@@ -508,47 +508,47 @@ namespace DX80
                         b = Convert.ToUInt16(val);
                         break;
                     case InputUnits.ZeroTo20ma:
-                        if (val > new decimal((double)((double)20)))
-                            val = new decimal((double)((double)20));
+                        if (val > new decimal((double)20))
+                            val = new decimal((double)20);
                         else
                             if (val < 0)
                                 val = 0;
                         // Convert.ToUInt16 rounds half to even. For example, 10 mA gives 32767.5,
                         // which is stored as 32768.
-                        b = Convert.ToUInt16((val / Convert.ToDecimal(20)) * new decimal((double)((double)65535)));
+                        b = Convert.ToUInt16((val / Convert.ToDecimal(20)) * new decimal((double)65535));
                         break;
                     case InputUnits.FourTo20ma:
                         if (IsThreshold)
                         {
-                            if (val > new decimal((double)((double)20)))
-                                val = new decimal((double)((double)20));
+                            if (val > new decimal((double)20))
+                                val = new decimal((double)20);
                             else
-                                if (val < new decimal((double)((double)4)))
-                                    val = new decimal((double)((double)4));
+                                if (val < new decimal((double)4))
+                                    val = new decimal((double)4);
                             // The level is offset from 4 mA before scaling. For example, 12 mA
                             // gives (12-4)/16*65535 = 32767.5, stored as 32768.
                             val = val - Convert.ToDecimal(4);
-                            b = Convert.ToUInt16((val / Convert.ToDecimal(16)) * new decimal((double)((double)65535)));
+                            b = Convert.ToUInt16((val / Convert.ToDecimal(16)) * new decimal((double)65535));
                         }
                         else
                         {
-                            if (val > new decimal((double)((double)16)))
-                                val = new decimal((double)((double)16));
+                            if (val > new decimal((double)16))
+                                val = new decimal((double)16);
                             else
                                 if (val < 0)
                                     val = 0;
                             // A difference path with no offset. It is clamped to the 16 mA span,
                             // so 8 mA also stores 32768.
-                            b = Convert.ToUInt16((val / Convert.ToDecimal(16)) * new decimal((double)((double)65535)));
+                            b = Convert.ToUInt16((val / Convert.ToDecimal(16)) * new decimal((double)65535));
                         }
                         break;
                     case InputUnits.ZeroTo10V:
-                        if (val > new decimal((double)((double)10)))
-                            val = new decimal((double)((double)10));
+                        if (val > new decimal((double)10))
+                            val = new decimal((double)10);
                         else
                             if (val < 0)
                                 val = 0;
-                        b = Convert.ToUInt16((val / Convert.ToDecimal(10)) * new decimal((double)((double)65535)));
+                        b = Convert.ToUInt16((val / Convert.ToDecimal(10)) * new decimal((double)65535));
                         break;
                     case InputUnits.TempC:
                     case InputUnits.TempF:
@@ -562,10 +562,10 @@ namespace DX80
                                     val = -1638.3m;
 
                             decimal d = (val / 0.05m);
-                            if (d > new decimal((double)((double)32767)))
-                                d = new decimal((double)((double)32767));
-                            if (d < new decimal((double)((double)-32768)))
-                                d = new decimal((double)((double)-32768));
+                            if (d > new decimal((double)32767))
+                                d = new decimal((double)32767);
+                            if (d < new decimal((double)-32768))
+                                d = new decimal((double)-32768);
                             // The cast to int truncates toward zero. For example, 21.37 gives
                             // 427.4, stored as 427, which reads back as 21.35; -0.07 gives -1.
                             // Negative counts are stored as their two's-complement ushort.
@@ -575,31 +575,31 @@ namespace DX80
                     case InputUnits.LowResTempC:
                     case InputUnits.LowResTempF:
                         {
-                            if (val > new decimal((double)((double)16384)))
-                                val = new decimal((double)((double)16384));
+                            if (val > new decimal((double)16384))
+                                val = new decimal((double)16384);
                             else
-                                if (val < new decimal((double)((double)-16383)))
-                                    val = new decimal((double)((double)-16383));
+                                if (val < new decimal((double)-16383))
+                                    val = new decimal((double)-16383);
 
                             // 0.5 degree per count. For example, 21.7 gives 43.4, stored as 43,
                             // which reads back as 21.5.
                             decimal d = (val / 0.5m);
-                            if (d > new decimal((double)((double)32767)))
-                                d = new decimal((double)((double)32767));
-                            if (d < new decimal((double)((double)-32768)))
-                                d = new decimal((double)((double)-32768));
+                            if (d > new decimal((double)32767))
+                                d = new decimal((double)32767);
+                            if (d < new decimal((double)-32768))
+                                d = new decimal((double)-32768);
 
                             b = BitConverter.ToUInt16(BitConverter.GetBytes(Convert.ToInt16((int)d)), 0);
                             break;
                         }
                     case InputUnits.Humidity:
-                        if (val > new decimal((double)((double)100)))
-                            val = new decimal((double)((double)100));
+                        if (val > new decimal((double)100))
+                            val = new decimal((double)100);
                         else
                             if (val < 0)
                                 val = 0;
                         // Stored in hundredths of a percent, so 45.5% gives 4550.
-                        b = Convert.ToUInt16((val / new decimal((double)((double)100))) * new decimal((double)((double)10000)));
+                        b = Convert.ToUInt16((val / new decimal((double)100)) * new decimal((double)10000));
                         break;
                     case InputUnits.Raw:
                     case InputUnits.AsyncCounter16:
