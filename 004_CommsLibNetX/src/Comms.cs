@@ -87,7 +87,7 @@ namespace CommsLibNetX
         private int _timeOut;
         private List<int> _rxTimeouts;
         private Parity _parity;
-        private ConnectionType _isConnected;
+        private ConnectionType _connectionType;
         private int _retries;
         private SerialPort _thePort;
 
@@ -234,7 +234,7 @@ namespace CommsLibNetX
             {
                 lock (_PropLock)
                 {
-                    return _isConnected;
+                    return _connectionType;
                 }
             }
             set
@@ -246,7 +246,7 @@ namespace CommsLibNetX
                         _VPNTimer.Stop();
                     }
                     // On conn change, set persistance to FALSE.
-                    if (value != _isConnected && PersistentComms == true)
+                    if (value != _connectionType && PersistentComms == true)
                         PersistentComms = false;
                     // Persistence was switched off while Connection still held the old type, so a
                     // persistent serial port is closed before the type changes. Reaching
@@ -258,10 +258,10 @@ namespace CommsLibNetX
                         case (ConnectionType.Serial):
                         case (ConnectionType.TCP):
                         case (ConnectionType.TCPOverVPN):
-                            _isConnected = value;
+                            _connectionType = value;
                             break;
                         default:
-                            _isConnected = ConnectionType.None;
+                            _connectionType = ConnectionType.None;
                             break;
                     }
                 }
@@ -453,7 +453,7 @@ namespace CommsLibNetX
             _commPort = "";
             _baudRate = 19200;
             _parity = Parity.None;
-            _isConnected = ConnectionType.Serial;
+            _connectionType = ConnectionType.Serial;
             _timeOut = SERIAL_TIMEOUT;
             _retries = 4;
             _Persistent = false;
@@ -553,7 +553,7 @@ namespace CommsLibNetX
         /// </summary>
         public void DXMTransmitRecSync(IEnumerable<ISynchronousComms> messageList, int delayTime)
         {
-            if ((_isConnected == ConnectionType.Serial) && (SerialPort.GetPortNames().Contains(_commPort)))
+            if ((_connectionType == ConnectionType.Serial) && (SerialPort.GetPortNames().Contains(_commPort)))
             {
                 if (_thePort != null && _thePort.IsOpen)
                 {
@@ -590,7 +590,7 @@ namespace CommsLibNetX
                     AddToCommsBuffer("Serial port closed");
                 }
             }
-            else if (_isConnected == ConnectionType.TCP)
+            else if (_connectionType == ConnectionType.TCP)
             {
                 if (_tcpClient.Connected)
                 {
@@ -611,7 +611,7 @@ namespace CommsLibNetX
                     }
                 }
             }
-            else if (_isConnected == ConnectionType.None)
+            else if (_connectionType == ConnectionType.None)
             {
                 AddToCommsBuffer("Not connected to a device yet.");
             }
@@ -637,7 +637,7 @@ namespace CommsLibNetX
         {
             if (ct.HasValue)
                 StopTraffic = ct.Value;
-            if ((_isConnected == ConnectionType.Serial) && (SerialPort.GetPortNames().Contains(_commPort)))
+            if ((_connectionType == ConnectionType.Serial) && (SerialPort.GetPortNames().Contains(_commPort)))
             {
                 _SendData = SerialTX;
                 _ReceiveData = SerialReceive;
@@ -666,7 +666,7 @@ namespace CommsLibNetX
                     }
                 }
             }
-            else if (_isConnected == ConnectionType.TCP || _isConnected == ConnectionType.TCPOverVPN)
+            else if (_connectionType == ConnectionType.TCP || _connectionType == ConnectionType.TCPOverVPN)
             {
                 // Opened for this call and closed afterwards; TCP never becomes persistent.
                 _SendData = TcpTX;
@@ -674,7 +674,7 @@ namespace CommsLibNetX
                 bool connected = false;
                 try
                 {
-                    connected = SetupConnection(_isConnected);
+                    connected = SetupConnection(_connectionType);
                 }
                 catch (Exception ex)
                 {
@@ -687,7 +687,7 @@ namespace CommsLibNetX
                     AddToCommsBuffer(String.Format("Failed to connect to {0} on port {1}", IPAddress, IPPort));
                 DisposeTcpConn();
             }
-            else if (_isConnected == ConnectionType.None)
+            else if (_connectionType == ConnectionType.None)
             {
                 AddToCommsBuffer("Connect to a device first!");
             }
