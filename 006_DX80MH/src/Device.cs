@@ -776,7 +776,7 @@ namespace DX80_MH
                 start--; //For some reason, register counting starts from 0 on these radios, but the pulled registers are normally quoted as starting with 1.
 
             //Check for broadcast messages
-            if ((slid >= 1 && slid <= 247) || (slid == 250 || slid == 251))
+            if ((slid >= 1 && slid <= 247) || (slid == DX80MH_ModbusMessage.MasterPing || slid == DX80MH_ModbusMessage.MHAddress))
             {
                 if (start >= 0 && start <= 0xFFFF)
                 {

@@ -936,7 +936,7 @@ public class Input : InputBase, IMultihopParameters
             ushort value = 0;
             if (HasCounter)
             {
-                value = (ushort)(_TypeToRegisterStart[_InType] + 3);
+                value = (ushort)(_TypeToRegisterStart[_InType] + (ushort)CounterOffset.SetPresetValue);
             }
             return value;
         }
@@ -1162,7 +1162,7 @@ public class Input : InputBase, IMultihopParameters
             ushort value = 0;
             if (HasDigital)
             {
-                value = (ushort)(_TypeToRegisterStart[_InType] + 15);
+                value = (ushort)(_TypeToRegisterStart[_InType] + (ushort)DiscreteOffset.HighRegForCounter);
             }
             return value;
         }
