@@ -886,12 +886,12 @@ namespace DXM
 
             List<DXMMessage> txMessages = new List<DXMMessage>();
 
-            DXMMessage txClear = new DXMMessage()
+            DXMMessage txStats = new DXMMessage()
             {
                 TXCommandEnum = DXMMessage.APICommand.PRT_Get_Stats,
             };
 
-            txMessages.Add(txClear);
+            txMessages.Add(txStats);
 
             DXMMessage.ProgressReporter = progress;
             if (progress != null) { progress.Report(1); }
@@ -902,31 +902,31 @@ namespace DXM
             {
                 // All four statistics need a reply of at least four fields. Each unparsable field
                 // becomes -1 independently.
-                if (txClear.RXPayload != null &&
-                    txClear.RXPayload.Count >= 4 &&
-                    txClear.RXStatus == Errors.Success)
+                if (txStats.RXPayload != null &&
+                    txStats.RXPayload.Count >= 4 &&
+                    txStats.RXStatus == Errors.Success)
                 {
                     CommsBuffer.Add("Parsing J1939 name statistics.");
 
-                    if (!int.TryParse(txClear.RXPayload[0], out name))
+                    if (!int.TryParse(txStats.RXPayload[0], out name))
                     {
                         CommsBuffer.Add("Failed parsing name count");
                         name = -1;
                     }
 
-                    if (!int.TryParse(txClear.RXPayload[1], out addresses))
+                    if (!int.TryParse(txStats.RXPayload[1], out addresses))
                     {
                         CommsBuffer.Add("Failed parsing address count");
                         addresses = -1;
                     }
 
-                    if (!int.TryParse(txClear.RXPayload[2], out addressFails))
+                    if (!int.TryParse(txStats.RXPayload[2], out addressFails))
                     {
                         CommsBuffer.Add("Failed parsing address fail count");
                         addressFails = -1;
                     }
 
-                    if (!int.TryParse(txClear.RXPayload[3], out overrides))
+                    if (!int.TryParse(txStats.RXPayload[3], out overrides))
                     {
                         CommsBuffer.Add("Failed parsing override count");
                         overrides = -1;
@@ -1350,7 +1350,7 @@ namespace DXM
         public bool IsDeviceLocked(CancellationToken? ct = null, IProgress<int>? progress = null)
         {
             bool returnvalue = false;
-            bool goodrsp = false;
+            bool unknownError = false;
             List<DXMMessage> txMessages = new List<DXMMessage>();
             DXMMessage txDev = new DXMMessage()
             {
@@ -1366,7 +1366,7 @@ namespace DXM
             DXMMessage.ProgressReporter = null;
 
             // Only a good reply of exactly 1 means locked. A 0, any other text, a bad status or a
-            // missing payload all return false. goodrsp marks the error cases so the unknown-error
+            // missing payload all return false. unknownError marks the error cases so the unknown-error
             // line is logged.
             if ((txMessages != null) &&
                 (txMessages.Count >= 1) &&
@@ -1387,20 +1387,20 @@ namespace DXM
                     }
                     else
                     {
-                        goodrsp = true;
+                        unknownError = true;
                     }
                 }
                 else
                 {
-                    goodrsp = true;
+                    unknownError = true;
                 }
             }
             else
             {
-                goodrsp = true;
+                unknownError = true;
             }
 
-            if (goodrsp)
+            if (unknownError)
             {
                 CommsBuffer.Add("Comms: Unknown error when detecting admin password. Command not supported?");
                 returnvalue = false;
@@ -1416,7 +1416,7 @@ namespace DXM
         public bool RemoveAdminPass(CancellationToken? ct = null, IProgress<int>? progress = null)
         {
             bool returnvalue = false;
-            bool goodrsp = false;
+            bool unknownError = false;
             List<DXMMessage> txMessages = new List<DXMMessage>();
             DXMMessage txDev = new DXMMessage()
             {
@@ -1444,15 +1444,15 @@ namespace DXM
                 {
                     CommsBuffer.Add("Comms: Failed to remove admin password. ");
                     returnvalue = false;
-                    goodrsp = true;
+                    unknownError = true;
                 }
             }
             else
             {
-                goodrsp = true;
+                unknownError = true;
             }
 
-            if (goodrsp)
+            if (unknownError)
             {
                 CommsBuffer.Add("Comms: Unknown error when removing admin password. Command not supported?");
                 returnvalue = false;
@@ -2110,19 +2110,16 @@ namespace DXM
                         }
                         else
                         {
-                            String retryLog = "Invalid directory entry";
                             // A malformed entry is requested again up to three more times by
                             // stepping i back. On the fourth bad reply that index is skipped.
                             // failcounter resets after each good entry and after a skip, so the
                             // retry budget applies per index.
                             if(failcounter < 3)
                             {
-                                retryLog += " retry";
                                 failcounter++;
                                 i--;
                             } else {
                                 failcounter = 0;
-                                retryLog += " skipping file number " + i;
                             } 
                         }
                     }
@@ -3340,14 +3337,14 @@ namespace DXM
 
 
             /* check path and filename length */
-            bool destFilePathChecked = ((destfile.Length + destpath.Length) > MaxLengthOfFSTransaction);
-            if (destFileChecked && destFilePathChecked)
+            bool destPathTooLong = ((destfile.Length + destpath.Length) > MaxLengthOfFSTransaction);
+            if (destFileChecked && destPathTooLong)
             {
                 CommsBuffer.Add(string.Format("\tPath too long.  Only {0} characters allowed in filesystem transactions.", MaxLengthOfFSTransaction));
                 returnvalue = FileSystemResult.FailPathTooLong;
             }
 
-            if (destFileChecked && !destFilePathChecked)
+            if (destFileChecked && !destPathTooLong)
             {
                 returnvalue = InitializeFileSystemOperation();
             }
@@ -3402,14 +3399,14 @@ namespace DXM
             }
 
             /* check path and filename length */
-            bool destFilePathChecked = ((destfile.Length + destpath.Length) > MaxLengthOfFSTransaction);
-            if (destFileChecked && destFilePathChecked)
+            bool destPathTooLong = ((destfile.Length + destpath.Length) > MaxLengthOfFSTransaction);
+            if (destFileChecked && destPathTooLong)
             {
                 CommsBuffer.Add(string.Format("\tPath too long.  Only {0} characters allowed in filesystem transactions.", MaxLengthOfFSTransaction));
                 returnvalue = FileSystemResult.FailPathTooLong;
             }
 
-            if (destFileChecked && !destFilePathChecked)
+            if (destFileChecked && !destPathTooLong)
             {
                 returnvalue = InitializeFileSystemOperation();
             }
@@ -3645,11 +3642,11 @@ namespace DXM
         public List<float> ReadLocalFloatingPointRegister(int start, int qty, CancellationToken? ct = null, int timeout = 16000, IProgress<int>? progress = null)
         {
             List<float> retList = new List<float>();
-            List<uint> revist = LocalRegisterRead(start, qty, ct, timeout, progress, 2);
+            List<uint> rawValues = LocalRegisterRead(start, qty, ct, timeout, progress, 2);
             // All qty values must arrive. A short list gives an empty result.
-            if (!(ct.HasValue && ct.Value.IsCancellationRequested) && revist != null && revist.Count == qty)
+            if (!(ct.HasValue && ct.Value.IsCancellationRequested) && rawValues != null && rawValues.Count == qty)
             {
-                foreach (uint setting in revist)
+                foreach (uint setting in rawValues)
                 {
                     // The register's 32 bits are reinterpreted as a single-precision float in
                     // machine byte order, the same conversion WriteLocalFloatRegister uses in
@@ -3720,7 +3717,7 @@ namespace DXM
 
             if (progress != null) { progress.Report(txMessages.Count); }
 
-            List<uint> unleashTheBeastOrder12 = new List<uint>();
+            List<uint> registerValues = new List<uint>();
             bool txSuccess = false;
             try
             {
@@ -3751,14 +3748,14 @@ namespace DXM
                         {
                             if (uint.TryParse(registerValue, System.Globalization.NumberStyles.Integer, Utilities.ApplicationOutputCulture.NumberFormat, out uint retval))
                             {
-                                unleashTheBeastOrder12.Add(retval);
+                                registerValues.Add(retval);
                             }
                             else
                             {
                                 CommsBuffer.Add("Device: Error parsing register value" + txm);
                                 // One unparsable value clears everything gathered so far,
                                 // including values from earlier chunks.
-                                unleashTheBeastOrder12.Clear();
+                                registerValues.Clear();
                                 abortTX = true;
                             }
                             if (abortTX)
@@ -3767,7 +3764,7 @@ namespace DXM
                     }
                     else
                     {
-                        unleashTheBeastOrder12.Clear();
+                        registerValues.Clear();
                         CommsBuffer.Add("Device: error parsing register read response");
                         abortTX = true;
                     }
@@ -3777,11 +3774,11 @@ namespace DXM
             }
             else
             {
-                unleashTheBeastOrder12.Clear();
+                registerValues.Clear();
                 CommsBuffer.Add("Failed integer register read, clear buffer");
             }
 
-            return unleashTheBeastOrder12;
+            return registerValues;
         }
 
         /// <summary>
@@ -3795,7 +3792,7 @@ namespace DXM
         public List<ushort> ReadRemoteRegister(ushort start, ushort qty, ushort slaveID, ushort extendedID = 0, CancellationToken? ct = null, ushort timeout = 16000, IProgress<int>? progress = null)
         {
             List<ushort> returnValue = new List<ushort>();
-            List<Tuple<int, int>> justMyAmericanReadPls = new List<Tuple<int, int>>();
+            List<Tuple<int, int>> readChunks = new List<Tuple<int, int>>();
 
             bool outOfRange = false;
             do
@@ -3809,19 +3806,19 @@ namespace DXM
                     outOfRange = true;
                 }
 
-                justMyAmericanReadPls.Add(new Tuple<int, int>(start, sendCount));
+                readChunks.Add(new Tuple<int, int>(start, sendCount));
 
                 start += (ushort)sendCount;
                 qty -= (ushort)sendCount;
             } while (qty != 0 && !outOfRange);
 
-            if (progress != null) { progress.Report(justMyAmericanReadPls.Count); }
+            if (progress != null) { progress.Report(readChunks.Count); }
 
             bool oldPersistance_Flag = _commsInterface.PersistentComms;
             _commsInterface.PersistentComms = true;
 
             bool abortTx = false;
-            foreach (Tuple<int, int> strtQtyCombo in justMyAmericanReadPls)
+            foreach (Tuple<int, int> strtQtyCombo in readChunks)
             {
                 if (abortTx)
                     break;
@@ -3978,16 +3975,16 @@ namespace DXM
         /// <returns>True on success</returns>
         public bool WriteLocalFloatRegister(int start, List<double> values, CancellationToken? ct = null, int timeout = 16000, IProgress<int>? progress = null)
         {
-            List<uint> unleashTheBeastOrder12 = new List<uint>();
+            List<uint> floatBits = new List<uint>();
             foreach (double currentnum in values)
             {
                 float fltval = 0;
                 float.TryParse(currentnum.ToString(), System.Globalization.NumberStyles.Float, Utilities.ApplicationOutputCulture.NumberFormat, out fltval);
                 // Each value is narrowed to float and its bit pattern sent as one uint. A float
                 // takes two register addresses, hence step 2.
-                unleashTheBeastOrder12.Add(BitConverter.ToUInt32(BitConverter.GetBytes(fltval), 0));
+                floatBits.Add(BitConverter.ToUInt32(BitConverter.GetBytes(fltval), 0));
             }
-            return LocalRegisterWrite(start, unleashTheBeastOrder12, 2, ct, timeout, progress);
+            return LocalRegisterWrite(start, floatBits, 2, ct, timeout, progress);
         }
 
         /// <summary>
@@ -4057,17 +4054,17 @@ namespace DXM
                     ushort tempstart = start;
                     // The chunk count is the ceiling of values / 40. 90 values give 3 chunks,
                     // starting at start, start + 40 and start + 80.
-                    int justMyAmericanReadPls = values.Count / MAX_REGISTER_READ;
+                    int chunkCount = values.Count / MAX_REGISTER_READ;
 
                     if (values.Count % MAX_REGISTER_READ != 0)
                     {
-                        justMyAmericanReadPls++;
+                        chunkCount++;
                     }
 
-                    if (progress != null) { progress.Report(justMyAmericanReadPls); }
+                    if (progress != null) { progress.Report(chunkCount); }
 
                     int i = 0;
-                    while (justMyAmericanReadPls != i)
+                    while (chunkCount != i)
                     {
                         if (tempstart <= 65535 && tempstart >= 0 && slaveID >= 0 && slaveID <= 255)
                         {
@@ -4142,13 +4139,13 @@ namespace DXM
                         writeRegisterArgs.Add(val.ToString(Utilities.ApplicationOutputCulture.NumberFormat));
                     }
 
-                    DXMMessage readRegister = new DXMMessage()
+                    DXMMessage writeRegister = new DXMMessage()
                     {
                         TXCommandEnum = Protocols.DXMMessage.APICommand.Remote_Register_Write,
                         TXPayload = writeRegisterArgs
                     };
 
-                    txMessages.Add(readRegister);
+                    txMessages.Add(writeRegister);
 
                     _commsInterface.SynchronousTXRX(txMessages, ct);
 
