@@ -554,7 +554,7 @@ namespace DXMXML
 
                     // Only registers in use are checked. PushAtUTCZero and its write variant block
                     // the move.
-                    foreach (var local in registerFile.LocalRegisters.Values.Cast<LocalRegisterPresenter>().Where(x => x.InUse))
+                    foreach (var local in registerFile.LocalRegisters.Values.Where(x => x.InUse))
                     {
                         if (local.CloudSettings == LocalRegister.CyclicPushAndPerms.PushAtUTCZero
                             || local.CloudSettings == LocalRegister.CyclicPushAndPerms.PushAtUTCZero_Write)
@@ -595,7 +595,7 @@ namespace DXMXML
 
                     // A display register counts as used when it names a nonzero local register and
                     // has a positive DisplayOrder.
-                    if (registerFile.DisplayRegisterCollection.Cast<RegisterFile.DisplayRegister>().Where(x => (x.LocalRegister != 0 && x.DisplayOrder > 0)).Count() > 0)
+                    if (registerFile.DisplayRegisterCollection.Where(x => (x.LocalRegister != 0 && x.DisplayOrder > 0)).Count() > 0)
                     {
                         return false;
                     }
@@ -663,7 +663,7 @@ namespace DXMXML
 
                     // Each in-use register must fall in the target ranges loaded by IsCompatible,
                     // and its CloudSettings and LCDPermsEnum must both be the enum's zero value.
-                    foreach (var local in registerFile.LocalRegisters.Values.Cast<LocalRegisterPresenter>().Where(x => x.InUse))
+                    foreach (var local in registerFile.LocalRegisters.Values.Where(x => x.InUse))
                     {
                         if (!ValidRegID(local.ID))
                         {
@@ -795,7 +795,7 @@ namespace DXMXML
                     }
 
                     // Only in-use registers are checked, and their IDs must fit the target.
-                    foreach (var local in registerFile.LocalRegisters.Values.Cast<LocalRegisterPresenter>().Where(x => x.InUse))
+                    foreach (var local in registerFile.LocalRegisters.Values.Where(x => x.InUse))
                     {
                         if (!ValidRegID(local.ID))
                         {
@@ -845,7 +845,7 @@ namespace DXMXML
                 // DXM100 target: register and timing checks only, with Modbus TCP rules included
                 // and no feature checks.
                 case FirmwareNotification.DXMPrefix.DXM100:
-                    foreach (var local in registerFile.LocalRegisters.Values.Cast<LocalRegisterPresenter>().Where(x => x.InUse))
+                    foreach (var local in registerFile.LocalRegisters.Values.Where(x => x.InUse))
                     {
                         if (!ValidRegID(local.ID))
                         {
@@ -906,7 +906,7 @@ namespace DXMXML
                     
                 // DXM150 target: the DXM100 checks plus no J1939 rules.
                 case FirmwareNotification.DXMPrefix.DXM150:
-                    foreach (var local in registerFile.LocalRegisters.Values.Cast<LocalRegisterPresenter>().Where(x => x.InUse))
+                    foreach (var local in registerFile.LocalRegisters.Values.Where(x => x.InUse))
                     {
                         if (!ValidRegID(local.ID))
                         {
@@ -1020,7 +1020,7 @@ namespace DXMXML
                         }
                     }
 
-                    foreach (var local in registerFile.LocalRegisters.Values.Cast<LocalRegisterPresenter>().Where(x => x.InUse))
+                    foreach (var local in registerFile.LocalRegisters.Values.Where(x => x.InUse))
                     {
                         if (local.CloudSettings == LocalRegister.CyclicPushAndPerms.PushAtUTCZero
                             || local.CloudSettings == LocalRegister.CyclicPushAndPerms.PushAtUTCZero_Write)
@@ -1055,7 +1055,7 @@ namespace DXMXML
                         return false;
                     }
 
-                    if (registerFile.DisplayRegisterCollection.Cast<RegisterFile.DisplayRegister>().Where(x => (x.LocalRegister != 0 && x.DisplayOrder > 0)).Count() > 0)
+                    if (registerFile.DisplayRegisterCollection.Where(x => (x.LocalRegister != 0 && x.DisplayOrder > 0)).Count() > 0)
                     {
                         return false;
                     }
@@ -1113,7 +1113,7 @@ namespace DXMXML
 
                     // The register IDs must fit the target, and both cloud and LCD settings must
                     // be the zero enum value.
-                    foreach (var local in registerFile.LocalRegisters.Values.Cast<LocalRegisterPresenter>().Where(x => x.InUse))
+                    foreach (var local in registerFile.LocalRegisters.Values.Where(x => x.InUse))
                     {
                         if (!ValidRegID(local.ID))
                         {
@@ -1281,7 +1281,7 @@ namespace DXMXML
                     }
 
                     // IDs are checked against the DXMR904M limits loaded by IsCompatible.
-                    foreach (var local in registerFile.LocalRegisters.Values.Cast<LocalRegisterPresenter>().Where(x => x.InUse))
+                    foreach (var local in registerFile.LocalRegisters.Values.Where(x => x.InUse))
                     {
                         if (!ValidRegID(local.ID))
                         {
@@ -1353,7 +1353,7 @@ namespace DXMXML
                     }
 
                     // Only in-use registers are checked against the DXM100A1 ranges.
-                    foreach (var local in registerFile.LocalRegisters.Values.Cast<LocalRegisterPresenter>().Where(x => x.InUse))
+                    foreach (var local in registerFile.LocalRegisters.Values.Where(x => x.InUse))
                     {
                         if (!ValidRegID(local.ID))
                         {
@@ -1402,7 +1402,7 @@ namespace DXMXML
                 // rules.
                 case FirmwareNotification.DXMPrefix.DXM100:
                 case FirmwareNotification.DXMPrefix.DXM150:
-                    foreach (var local in registerFile.LocalRegisters.Values.Cast<LocalRegisterPresenter>().Where(x => x.InUse))
+                    foreach (var local in registerFile.LocalRegisters.Values.Where(x => x.InUse))
                     {
                         if (!ValidRegID(local.ID))
                         {
@@ -1520,7 +1520,7 @@ namespace DXMXML
                         }
                     }
 
-                    foreach (var local in registerFile.LocalRegisters.Values.Cast<LocalRegisterPresenter>().Where(x => x.InUse))
+                    foreach (var local in registerFile.LocalRegisters.Values.Where(x => x.InUse))
                     {
                         if (local.CloudSettings == LocalRegister.CyclicPushAndPerms.PushAtUTCZero
                             || local.CloudSettings == LocalRegister.CyclicPushAndPerms.PushAtUTCZero_Write)
@@ -1555,7 +1555,7 @@ namespace DXMXML
                         return false;
                     }
 
-                    if (registerFile.DisplayRegisterCollection.Cast<RegisterFile.DisplayRegister>().Where(x => (x.LocalRegister != 0 && x.DisplayOrder > 0)).Count() > 0)
+                    if (registerFile.DisplayRegisterCollection.Where(x => (x.LocalRegister != 0 && x.DisplayOrder > 0)).Count() > 0)
                     {
                         return false;
                     }
@@ -1605,7 +1605,7 @@ namespace DXMXML
                         return false;
                     }
 
-                    foreach (var local in registerFile.LocalRegisters.Values.Cast<LocalRegisterPresenter>().Where(x => x.InUse))
+                    foreach (var local in registerFile.LocalRegisters.Values.Where(x => x.InUse))
                     {
                         if (!ValidRegID(local.ID))
                         {
@@ -1716,7 +1716,7 @@ namespace DXMXML
                     }
 
                     // Only in-use registers are checked.
-                    foreach (var local in registerFile.LocalRegisters.Values.Cast<LocalRegisterPresenter>().Where(x => x.InUse))
+                    foreach (var local in registerFile.LocalRegisters.Values.Where(x => x.InUse))
                     {
                         if (!ValidRegID(local.ID))
                         {
@@ -1762,7 +1762,7 @@ namespace DXMXML
                 // rules.
                 case FirmwareNotification.DXMPrefix.DXM100:
                 case FirmwareNotification.DXMPrefix.DXM150:
-                    foreach (var local in registerFile.LocalRegisters.Values.Cast<LocalRegisterPresenter>().Where(x => x.InUse))
+                    foreach (var local in registerFile.LocalRegisters.Values.Where(x => x.InUse))
                     {
                         if (!ValidRegID(local.ID))
                         {
@@ -1877,7 +1877,7 @@ namespace DXMXML
                         }
                     }
 
-                    foreach (var local in registerFile.LocalRegisters.Values.Cast<LocalRegisterPresenter>().Where(x => x.InUse))
+                    foreach (var local in registerFile.LocalRegisters.Values.Where(x => x.InUse))
                     {
                         if (local.CloudSettings == LocalRegister.CyclicPushAndPerms.PushAtUTCZero
                             || local.CloudSettings == LocalRegister.CyclicPushAndPerms.PushAtUTCZero_Write)
@@ -1911,7 +1911,7 @@ namespace DXMXML
                         return false;
                     }
 
-                    if (registerFile.DisplayRegisterCollection.Cast<RegisterFile.DisplayRegister>().Where(x => (x.LocalRegister != 0 && x.DisplayOrder > 0)).Count() > 0)
+                    if (registerFile.DisplayRegisterCollection.Where(x => (x.LocalRegister != 0 && x.DisplayOrder > 0)).Count() > 0)
                     {
                         return false;
                     }
@@ -1961,7 +1961,7 @@ namespace DXMXML
                     }
 
                     // IDs are checked against the DXMR904M limits loaded by IsCompatible.
-                    foreach (var local in registerFile.LocalRegisters.Values.Cast<LocalRegisterPresenter>().Where(x => x.InUse))
+                    foreach (var local in registerFile.LocalRegisters.Values.Where(x => x.InUse))
                     {
                         if (!ValidRegID(local.ID))
                         {
@@ -2072,7 +2072,7 @@ namespace DXMXML
                         return false;
                     }
 
-                    foreach (var local in registerFile.LocalRegisters.Values.Cast<LocalRegisterPresenter>().Where(x => x.InUse))
+                    foreach (var local in registerFile.LocalRegisters.Values.Where(x => x.InUse))
                     {
                         if (!ValidRegID(local.ID))
                         {
@@ -2122,7 +2122,7 @@ namespace DXMXML
                 // TCP rules.
                 case FirmwareNotification.DXMPrefix.DXM100:
                 case FirmwareNotification.DXMPrefix.DXM150:
-                    foreach (var local in registerFile.LocalRegisters.Values.Cast<LocalRegisterPresenter>().Where(x => x.InUse))
+                    foreach (var local in registerFile.LocalRegisters.Values.Where(x => x.InUse))
                     {
                         if (!ValidRegID(local.ID))
                         {
@@ -2252,7 +2252,7 @@ namespace DXMXML
                         }
                     }
 
-                    foreach (var local in registerFile.LocalRegisters.Values.Cast<LocalRegisterPresenter>().Where(x => x.InUse))
+                    foreach (var local in registerFile.LocalRegisters.Values.Where(x => x.InUse))
                     {
                         if (local.CloudSettings == LocalRegister.CyclicPushAndPerms.PushAtUTCZero
                             || local.CloudSettings == LocalRegister.CyclicPushAndPerms.PushAtUTCZero_Write)
@@ -2287,7 +2287,7 @@ namespace DXMXML
                         return false;
                     }
 
-                    if (registerFile.DisplayRegisterCollection.Cast<RegisterFile.DisplayRegister>().Where(x => (x.LocalRegister != 0 && x.DisplayOrder > 0)).Count() > 0)
+                    if (registerFile.DisplayRegisterCollection.Where(x => (x.LocalRegister != 0 && x.DisplayOrder > 0)).Count() > 0)
                     {
                         return false;
                     }
@@ -2349,7 +2349,7 @@ namespace DXMXML
 
                     // The register IDs must fit the target, and both cloud and LCD settings must
                     // be the zero enum value.
-                    foreach (var local in registerFile.LocalRegisters.Values.Cast<LocalRegisterPresenter>().Where(x => x.InUse))
+                    foreach (var local in registerFile.LocalRegisters.Values.Where(x => x.InUse))
                     {
                         if (!ValidRegID(local.ID))
                         {
@@ -2531,7 +2531,7 @@ namespace DXMXML
                         }
                     }
 
-                    foreach (var local in registerFile.LocalRegisters.Values.Cast<LocalRegisterPresenter>().Where(x => x.InUse))
+                    foreach (var local in registerFile.LocalRegisters.Values.Where(x => x.InUse))
                     {
                         if (local.CloudSettings == LocalRegister.CyclicPushAndPerms.PushAtUTCZero
                             || local.CloudSettings == LocalRegister.CyclicPushAndPerms.PushAtUTCZero_Write)
@@ -2566,7 +2566,7 @@ namespace DXMXML
                         return false;
                     }
 
-                    if (registerFile.DisplayRegisterCollection.Cast<RegisterFile.DisplayRegister>().Where(x => (x.LocalRegister != 0 && x.DisplayOrder > 0)).Count() > 0)
+                    if (registerFile.DisplayRegisterCollection.Where(x => (x.LocalRegister != 0 && x.DisplayOrder > 0)).Count() > 0)
                     {
                         return false;
                     }
@@ -2623,7 +2623,7 @@ namespace DXMXML
                     }
 
                     // IDs are checked against the DXMR904M limits loaded by IsCompatible.
-                    foreach (var local in registerFile.LocalRegisters.Values.Cast<LocalRegisterPresenter>().Where(x => x.InUse))
+                    foreach (var local in registerFile.LocalRegisters.Values.Where(x => x.InUse))
                     {
                         if (!ValidRegID(local.ID))
                         {
@@ -2737,7 +2737,7 @@ namespace DXMXML
                         return false;
                     }
 
-                    foreach (var local in registerFile.LocalRegisters.Values.Cast<LocalRegisterPresenter>().Where(x => x.InUse))
+                    foreach (var local in registerFile.LocalRegisters.Values.Where(x => x.InUse))
                     {
                         if (!ValidRegID(local.ID))
                         {
@@ -2783,7 +2783,7 @@ namespace DXMXML
                 // rules.
                 case FirmwareNotification.DXMPrefix.DXM100:
                 case FirmwareNotification.DXMPrefix.DXM150:
-                    foreach (var local in registerFile.LocalRegisters.Values.Cast<LocalRegisterPresenter>().Where(x => x.InUse))
+                    foreach (var local in registerFile.LocalRegisters.Values.Where(x => x.InUse))
                     {
                         if (!ValidRegID(local.ID))
                         {
@@ -2879,7 +2879,7 @@ namespace DXMXML
                         }
                     }
 
-                    foreach (var local in registerFile.LocalRegisters.Values.Cast<LocalRegisterPresenter>().Where(x => x.InUse))
+                    foreach (var local in registerFile.LocalRegisters.Values.Where(x => x.InUse))
                     {
                         if (local.CloudSettings == LocalRegister.CyclicPushAndPerms.PushAtUTCZero
                             || local.CloudSettings == LocalRegister.CyclicPushAndPerms.PushAtUTCZero_Write)
@@ -2914,7 +2914,7 @@ namespace DXMXML
                         return false;
                     }
 
-                    if (registerFile.DisplayRegisterCollection.Cast<RegisterFile.DisplayRegister>().Where(x => (x.LocalRegister != 0 && x.DisplayOrder > 0)).Count() > 0)
+                    if (registerFile.DisplayRegisterCollection.Where(x => (x.LocalRegister != 0 && x.DisplayOrder > 0)).Count() > 0)
                     {
                         return false;
                     }
@@ -2964,7 +2964,7 @@ namespace DXMXML
                     }
 
                     // IDs are checked against the DXMR904M limits loaded by IsCompatible.
-                    foreach (var local in registerFile.LocalRegisters.Values.Cast<LocalRegisterPresenter>().Where(x => x.InUse))
+                    foreach (var local in registerFile.LocalRegisters.Values.Where(x => x.InUse))
                     {
                         if (!ValidRegID(local.ID))
                         {
@@ -3073,7 +3073,7 @@ namespace DXMXML
                         return false;
                     }
 
-                    foreach (var local in registerFile.LocalRegisters.Values.Cast<LocalRegisterPresenter>().Where(x => x.InUse))
+                    foreach (var local in registerFile.LocalRegisters.Values.Where(x => x.InUse))
                     {
                         if (!ValidRegID(local.ID))
                         {
@@ -3119,7 +3119,7 @@ namespace DXMXML
                 // rules.
                 case FirmwareNotification.DXMPrefix.DXM100:
                 case FirmwareNotification.DXMPrefix.DXM150:
-                    foreach (var local in registerFile.LocalRegisters.Values.Cast<LocalRegisterPresenter>().Where(x => x.InUse))
+                    foreach (var local in registerFile.LocalRegisters.Values.Where(x => x.InUse))
                     {
                         if (!ValidRegID(local.ID))
                         {
@@ -3234,7 +3234,7 @@ namespace DXMXML
                         }
                     }
 
-                    foreach (var local in registerFile.LocalRegisters.Values.Cast<LocalRegisterPresenter>().Where(x => x.InUse))
+                    foreach (var local in registerFile.LocalRegisters.Values.Where(x => x.InUse))
                     {
                         if (local.CloudSettings == LocalRegister.CyclicPushAndPerms.PushAtUTCZero
                             || local.CloudSettings == LocalRegister.CyclicPushAndPerms.PushAtUTCZero_Write)
@@ -3269,7 +3269,7 @@ namespace DXMXML
                         return false;
                     }
 
-                    if (registerFile.DisplayRegisterCollection.Cast<RegisterFile.DisplayRegister>().Where(x => (x.LocalRegister != 0 && x.DisplayOrder > 0)).Count() > 0)
+                    if (registerFile.DisplayRegisterCollection.Where(x => (x.LocalRegister != 0 && x.DisplayOrder > 0)).Count() > 0)
                     {
                         return false;
                     }
@@ -3318,7 +3318,7 @@ namespace DXMXML
                     }
 
                     // IDs are checked against the DXMR904M limits loaded by IsCompatible.
-                    foreach (var local in registerFile.LocalRegisters.Values.Cast<LocalRegisterPresenter>().Where(x => x.InUse))
+                    foreach (var local in registerFile.LocalRegisters.Values.Where(x => x.InUse))
                     {
                         if (!ValidRegID(local.ID))
                         {
@@ -3493,7 +3493,7 @@ namespace DXMXML
                 // checked for this source.
                 case FirmwareNotification.DXMPrefix.DXM100:
                 case FirmwareNotification.DXMPrefix.DXM150:
-                    foreach (var local in registerFile.LocalRegisters.Values.Cast<LocalRegisterPresenter>().Where(x => x.InUse))
+                    foreach (var local in registerFile.LocalRegisters.Values.Where(x => x.InUse))
                     {
                         if (!ValidRegID(local.ID))
                         {
@@ -3581,7 +3581,7 @@ namespace DXMXML
                     }
 
                     // IDs are checked against the DXMR904M limits loaded by IsCompatible.
-                    foreach (var local in registerFile.LocalRegisters.Values.Cast<LocalRegisterPresenter>().Where(x => x.InUse))
+                    foreach (var local in registerFile.LocalRegisters.Values.Where(x => x.InUse))
                     {
                         if (!ValidRegID(local.ID))
                         {
@@ -3676,7 +3676,7 @@ namespace DXMXML
                 case FirmwareNotification.DXMPrefix.DXM100:
                 case FirmwareNotification.DXMPrefix.DXM100A1:
                 case FirmwareNotification.DXMPrefix.DXM150:
-                    foreach (var local in registerFile.LocalRegisters.Values.Cast<LocalRegisterPresenter>().Where(x => x.InUse))
+                    foreach (var local in registerFile.LocalRegisters.Values.Where(x => x.InUse))
                     {
                         if (!ValidRegID(local.ID))
                         {
@@ -3821,7 +3821,7 @@ namespace DXMXML
                 // first bus's port.
                 case FirmwareNotification.DXMPrefix.DXM100:
                 case FirmwareNotification.DXMPrefix.DXM150:
-                    foreach (var local in registerFile.LocalRegisters.Values.Cast<LocalRegisterPresenter>().Where(x => x.InUse))
+                    foreach (var local in registerFile.LocalRegisters.Values.Where(x => x.InUse))
                     {
                         if (!ValidRegID(local.ID))
                         {
@@ -3923,7 +3923,7 @@ namespace DXMXML
 
                     // Only registers in use are checked; PushAtUTCZero and its write variant block
                     // the move.
-                    foreach (var local in registerFile.LocalRegisters.Values.Cast<LocalRegisterPresenter>().Where(x => x.InUse))
+                    foreach (var local in registerFile.LocalRegisters.Values.Where(x => x.InUse))
                     {
                         if (local.CloudSettings == LocalRegister.CyclicPushAndPerms.PushAtUTCZero
                             || local.CloudSettings == LocalRegister.CyclicPushAndPerms.PushAtUTCZero_Write)
@@ -3983,7 +3983,7 @@ namespace DXMXML
                         }
                     }
 
-                    foreach (var local in registerFile.LocalRegisters.Values.Cast<LocalRegisterPresenter>().Where(x => x.InUse))
+                    foreach (var local in registerFile.LocalRegisters.Values.Where(x => x.InUse))
                     {
                         if (!ValidRegID(local.ID))
                         {
