@@ -266,7 +266,7 @@ namespace DXMXML
         /// <summary>
         /// True for every mode except Disabled.
         /// </summary>
-        public bool InUse { get => (ushort)Mode != 0; }
+        public bool InUse { get => Mode != DelayRuleMode.Disabled; }
 
         /// <summary>
         /// Apply Register Numbers of assigned data stores to this object

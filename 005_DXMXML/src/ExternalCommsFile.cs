@@ -1887,7 +1887,7 @@ namespace DXMXML
                     // already stops before it. Example with MAX_PUBS of 10: five elements with the
                     // last one flagged give four regular pubs plus the API pub, and twelve
                     // elements give the first ten as regular pubs plus the twelfth as the API pub.
-                    if ((pubIn.Flags & 0x01) == 1)  // emit api flag bit
+                    if ((pubIn.Flags & (int)MQTT.PubElement.PubFlags.APIPublisher) == 1)  // emit api flag bit
                     {
                         if (xmlSchema.Iots[0].Pubs.Count <= MainMQTT.MAX_PUBS)
                             i--;
@@ -1956,7 +1956,7 @@ namespace DXMXML
                             if (pub.Group == 0)
                             {
                                 // checks for Edge Node data store topic
-                                string[] topicVerySplit = tempTopicStr.Split(new string[] { "spBv1.0/", (string)spPubTopicStrEnd }, StringSplitOptions.RemoveEmptyEntries);
+                                string[] topicVerySplit = tempTopicStr.Split(new string[] { "spBv1.0/", spPubTopicStrEnd }, StringSplitOptions.RemoveEmptyEntries);
                                 if (topicVerySplit.Length == 1)  // there is a group name
                                 {
                                     // set group name since that's the only place to store it
@@ -2762,7 +2762,7 @@ namespace DXMXML
                     var pubIn = xmlSchema.Iots[0].Pubs.Last();
                     // The API pub is the last element, marked by bit 0 of its flags; i drops by
                     // one only when the list fits within MAX_PUBS.
-                    if ((pubIn.Flags & 0x01) == 1)  // emit api flag bit
+                    if ((pubIn.Flags & (int)MQTT.PubElement.PubFlags.APIPublisher) == 1)  // emit api flag bit
                     {
                         if (xmlSchema.Iots[0].Pubs.Count <= MainMQTT.MAX_PUBS)
                             i--;
@@ -2821,7 +2821,7 @@ namespace DXMXML
                             if (pub.Group == 0)
                             {
                                 // checks for Edge Node data store topic
-                                string[] topicVerySplit = tempTopicStr.Split(new string[] { "spBv1.0/", (string)spPubTopicStrEnd }, StringSplitOptions.RemoveEmptyEntries);
+                                string[] topicVerySplit = tempTopicStr.Split(new string[] { "spBv1.0/", spPubTopicStrEnd }, StringSplitOptions.RemoveEmptyEntries);
                                 if (topicVerySplit.Length == 1)  // there is a group name
                                 {
                                     // set group name since that's the only place to store it
@@ -3038,8 +3038,8 @@ namespace DXMXML
                 // The result is then the shortest such list, taken whole. Example: with four
                 // prefixes in all and features listing three and two, the two-entry list is
                 // returned.
-                var versionLowerThanCurrentPackage = featureList.Where(x => x.FWPartNumberCompatibility.Count < compatibilityOut.Count);
-                var incompatibilities = from x in versionLowerThanCurrentPackage
+                var restrictedFeatures = featureList.Where(x => x.FWPartNumberCompatibility.Count < compatibilityOut.Count);
+                var incompatibilities = from x in restrictedFeatures
                                         select x.FWPartNumberCompatibility;
 
                 retVal = compatibilityOut;

@@ -145,7 +145,7 @@ namespace DXMXML
         /// </summary>
         public string Poll
         {
-            get => Enabled == (int)GPSType.None ? "00:00:00" : ((TimeSpan)_poll).ToString("hh\\:mm\\:ss");
+            get => Enabled == (int)GPSType.None ? "00:00:00" : _poll.ToString("hh\\:mm\\:ss");
             set
             {
                 TimeSpan ts = new TimeSpan();

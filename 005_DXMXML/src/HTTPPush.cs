@@ -343,9 +343,9 @@ namespace DXMXML
                     new Tuple<TimeSpan, string>(new TimeSpan(23, 59, 59), "24 hours")
                 };
 
-                // _enabled is static, so the offered rates follow the push type last set on any
+                // _pushType is static, so the offered rates follow the push type last set on any
                 // instance.
-                if (_enabled == PushType.Cell)
+                if (_pushType == PushType.Cell)
                 {
                     // Cell keeps None plus rates of at least MinCellPushInterval, which is 10
                     // minutes by default.
@@ -648,12 +648,12 @@ namespace DXMXML
         /// <summary>
         /// Indicates if the device is configured to push data through cell radio or Ethernet
         /// </summary>
-        static PushType _enabled;
+        static PushType _pushType;
 
         /// <summary>Indicates if the device is configured to push data through cell radio or Ethernet</summary>
         public int Enabled
         {
-            get => (int)_enabled;
+            get => (int)_pushType;
             set
             {
                 // Any value other than 1 or 2 falls back to Ethernet. The stored type is static
@@ -661,17 +661,17 @@ namespace DXMXML
                 switch (value)
                 {
                     case (int)PushType.Ethernet:
-                        _enabled = PushType.Ethernet;
+                        _pushType = PushType.Ethernet;
                         _minPushInterval = MinEthernetPushInterval;
                         break;
 
                     case (int)PushType.Cell:
-                        _enabled = PushType.Cell;
+                        _pushType = PushType.Cell;
                         _minPushInterval = MinCellPushInterval;
                         break;
 
                     default:
-                        _enabled = PushType.Ethernet;
+                        _pushType = PushType.Ethernet;
                         _minPushInterval = MinEthernetPushInterval;
                         break;
                 }
@@ -696,12 +696,12 @@ namespace DXMXML
         }
 
         /// <summary>Check if the established push type is Ethernet</summary>
-        public bool EthernetPush => _enabled == PushType.Ethernet;
+        public bool EthernetPush => _pushType == PushType.Ethernet;
 
         /// <summary>Gets or sets the established push type</summary>
         public PushType EnabledPT
         {
-            get => _enabled;
+            get => _pushType;
             set
             {
                 // Convert.ToInt32 yields the enum's number (1 or 2), so Enabled's switch maps it

@@ -334,7 +334,7 @@ namespace DXMXML
                     CloudIO = 0;
                 else
                     CloudIO = 1;
-                _webPerms = (Perms)value;
+                _webPerms = value;
                 OnPropertyChanged();
                 OnPropertyChanged("WebPerms");
             }
@@ -516,7 +516,7 @@ namespace DXMXML
                 // with PushAtBootTime is 0x41; with CloudIO at 1 this returns 0x49 (73).
                 if (CloudIO != 0)
                 {
-                    retVal |= (uint)1 << 3;
+                    retVal |= (uint)LogValue.HTTP;
                 }
                 return retVal;
             }

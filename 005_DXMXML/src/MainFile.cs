@@ -36,7 +36,7 @@ namespace DXMXML
 
         public MainFile(ActionRuleConfig? actionRulecfg = null, RTUMapConfig? rtuMapcfg = null, ScheduleConfig? schedCfg = null, IProgress<string>? progress = null)
         {
-            //We set this as empty currently due to xmlland crashes if set to null
+            //We set this as empty currently because the XML serializer fails if set to null
             CurrentSaveFile = string.Empty;
             ScheduleElementSaveFile = string.Empty;
             this.FileInfo = new FileInfo("WLConfig.xml", null, FirmwareNotification.DXMPrefix.DXM100);

@@ -1147,9 +1147,9 @@ namespace DXMXML
                             // Modes 1 and 2 pick read and write. Any other defined mode builds a
                             // base rule, which fits neither collection, so it is filled in and
                             // then dropped.
-                            if((int)rule.Mode == 1) //Read
+                            if((int)rule.Mode == (int)ModbusTCP.ModbusTCPRule.RuleMode.Read)
                                 tempRule = new ModbusTCP.ModbusTCPReadRule();
-                            else if((int)rule.Mode == 2) //write
+                            else if((int)rule.Mode == (int)ModbusTCP.ModbusTCPRule.RuleMode.Write)
                                 tempRule = new ModbusTCP.ModbusTCPWriteRule();
                             else //none value
                                 tempRule = new ModbusTCP.ModbusTCPRule();                                
@@ -1672,9 +1672,9 @@ namespace DXMXML
                     {
                         if (Enum.IsDefined(typeof(ModbusTCP.ModbusTCPRule.RuleMode), Convert.ToInt32(rule.Mode)))
                         {
-                            if ((int)rule.Mode == 1) //Read
+                            if ((int)rule.Mode == (int)ModbusTCP.ModbusTCPRule.RuleMode.Read)
                                 tempRule = new ModbusTCP.ModbusTCPReadRule();
-                            else if ((int)rule.Mode == 2) //write
+                            else if ((int)rule.Mode == (int)ModbusTCP.ModbusTCPRule.RuleMode.Write)
                                 tempRule = new ModbusTCP.ModbusTCPWriteRule();
                             else //none value
                                 tempRule = new ModbusTCP.ModbusTCPRule();
@@ -1841,8 +1841,7 @@ namespace DXMXML
         public event EventHandler? FileChanged;
         public void OnFileChanged(EventArgs e)
         {
-            EventHandler handler = FileChanged;
-            handler?.Invoke(this, e);
+            FileChanged?.Invoke(this, e);
         }
         #endregion
 

@@ -62,13 +62,13 @@ namespace DXMXML
                 {
                     // Only the DynamicEnabled bit changes. A notification is raised even when the
                     // value is the same.
-                    ControlFlags flags = (ControlFlags)this._Flag;
+                    ControlFlags flags = this._Flag;
                     flags |= ControlFlags.DynamicEnabled;
                     this._Flag = flags;
                 }
                 else
                 {
-                    ControlFlags flags = (ControlFlags)this._Flag;
+                    ControlFlags flags = this._Flag;
                     flags &= ~ControlFlags.DynamicEnabled;
                     this._Flag = flags;
                 }
@@ -114,7 +114,7 @@ namespace DXMXML
         /// <summary>
         /// Any set bit, named or not, counts as in use.
         /// </summary>
-        public bool InUse { get { return (uint)_Flag != 0; } }
+        public bool InUse { get { return _Flag != ControlFlags.None; } }
         #endregion
         #region INotifyPropertyChanged, IFileChanged Members
         public event PropertyChangedEventHandler PropertyChanged;

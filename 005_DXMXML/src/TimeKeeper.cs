@@ -104,7 +104,7 @@ namespace DXMXML
                value.ToLower() == "network"
            )
           {
-            _name = (string)value.ToLower();
+            _name = value.ToLower();
           }
         }
       }

@@ -480,10 +480,10 @@ namespace DXMXML
         {
             get
             {
-                var possConv = new List<FirmwareNotification.DXMPrefix>();
+                var compatibleModels = new List<FirmwareNotification.DXMPrefix>();
                 // A new list holding every DXMPrefix value is built on each call.
-                possConv.AddRange(Enum.GetValues(typeof(FirmwareNotification.DXMPrefix)) as FirmwareNotification.DXMPrefix[]);
-                return possConv;
+                compatibleModels.AddRange(Enum.GetValues(typeof(FirmwareNotification.DXMPrefix)) as FirmwareNotification.DXMPrefix[]);
+                return compatibleModels;
             }
         }
     }

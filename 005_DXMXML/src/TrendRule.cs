@@ -340,9 +340,9 @@ namespace DXMXML
         {
             get
             {
-                var possConv = new List<FirmwareNotification.DXMPrefix>();
-                possConv.AddRange(Enum.GetValues(typeof(FirmwareNotification.DXMPrefix)) as FirmwareNotification.DXMPrefix[]);
-                return possConv;
+                var compatibleModels = new List<FirmwareNotification.DXMPrefix>();
+                compatibleModels.AddRange(Enum.GetValues(typeof(FirmwareNotification.DXMPrefix)) as FirmwareNotification.DXMPrefix[]);
+                return compatibleModels;
             }
         }
 
