@@ -1337,7 +1337,7 @@ namespace DXMTool.ViewModels
 
         public static string[] _deviceModelOptions = _deviceModelOptionsInit;
         /// <summary>
-        /// COR 2.7.0 3.4 Requirement
+        /// View model of the selected device model. Setting it also refreshes ConnectStatusText.
         /// </summary>
         public static DeviceVM CurrentDeviceVM
         {
@@ -2166,7 +2166,7 @@ namespace DXMTool.ViewModels
         {
             get
             {
-                // ENG-881 Soft Clearing File
+                // Soft Clearing File
                 ConfigFileState cfstate = ConfigFileState.Defaults;
                 if (!string.IsNullOrWhiteSpace(ConfigFile.CurrentSaveFile))
                 {
@@ -2320,7 +2320,7 @@ namespace DXMTool.ViewModels
         }
 
         /// <summary>
-        /// Xml_Elements_Reqs 2.6.1.2
+        /// Whether Modify Multiple sets, defaults or leaves unchanged the units of the registers.
         /// </summary>
         public static ChangeState ModifyMultipleUnitsChange
         {
@@ -2333,7 +2333,7 @@ namespace DXMTool.ViewModels
         }
 
         /// <summary>
-        /// DCS-315 Request
+        /// Whether Modify Multiple sets, defaults or leaves unchanged the sign type of the registers.
         /// </summary>
         public static ChangeState ModifyMultipleSignChange
         {
@@ -2345,7 +2345,7 @@ namespace DXMTool.ViewModels
             }
         }
         /// <summary>
-        /// DCS-316 Request
+        /// Whether Modify Multiple sets, defaults or leaves unchanged the scaling of the registers.
         /// </summary>
         public static ChangeState ModifyMultipleScalingChange
         {
@@ -2357,7 +2357,7 @@ namespace DXMTool.ViewModels
             }
         }
         /// <summary>
-        /// DCS-308 Request
+        /// Whether Modify Multiple sets, defaults or leaves unchanged the LCD permissions of the registers.
         /// </summary>
         public static ChangeState ModifyMultipleLCDChange
         {
@@ -2370,7 +2370,7 @@ namespace DXMTool.ViewModels
         }
 
         /// <summary>
-        /// DCS-307 Request
+        /// Whether Modify Multiple sets, defaults or leaves unchanged the cloud settings of the registers.
         /// </summary>
         public static ChangeState ModifyMultipleCloudSettingsChange
         {
@@ -2382,7 +2382,7 @@ namespace DXMTool.ViewModels
             }
         }
         /// <summary>
-        /// DCS-317 Request
+        /// Whether Modify Multiple sets, defaults or leaves unchanged the SD card logging of the registers.
         /// </summary>
         public static ChangeState ModifyMultipleSDLoggingChange
         {
@@ -2405,7 +2405,7 @@ namespace DXMTool.ViewModels
         }
 
         /// <summary>
-        /// DCS-307 Request
+        /// Whether Modify Multiple sets, defaults or leaves unchanged the Push MQTT setting of the registers.
         /// </summary>
         public ChangeState ModifyMultiplePushMQTTChange
         {
@@ -2463,8 +2463,7 @@ namespace DXMTool.ViewModels
         private static ChangeState _modifyMultiplePublishOnChangeMQTTChange;
         // Name
         /// <summary>
-        /// Xml_Elements_Reqs 3.2
-        /// DCS-316 Request
+        /// Name Modify Multiple gives the registers. Illegal characters add a validation error.
         /// </summary>
         public static string ModifyMultipleName
         {
@@ -2569,7 +2568,7 @@ namespace DXMTool.ViewModels
         }
         // Units
         /// <summary>
-        /// Xml_Elements_Reqs 2.6.1.2
+        /// Units Modify Multiple gives the registers. Illegal characters add a validation error.
         /// </summary>
         public static string ModifyMultipleUnits
         {
@@ -2604,7 +2603,7 @@ namespace DXMTool.ViewModels
 
         // Sign Selections
         /// <summary>
-        /// DCS-315 Request
+        /// Sign type index Modify Multiple gives the registers.
         /// </summary>
         public static int ModifyMultipleSignTypeIndex
         {
@@ -2619,7 +2618,7 @@ namespace DXMTool.ViewModels
 
         // Scaling
         /// <summary>
-        /// DCS-316 Request
+        /// Scale operation Modify Multiple gives the registers, with ModifyMultipleScaleValue and ModifyMultipleScaleOffset.
         /// </summary>
         public static LocalRegister.ScaleOperation ModifyMultipleScaleOperation
         {
@@ -2651,7 +2650,7 @@ namespace DXMTool.ViewModels
 
         // LCD Perms
         /// <summary>
-        /// DCS-308 Request
+        /// LCD permissions Modify Multiple gives the registers.
         /// </summary>
         public static LocalRegister.Perms ModifyMultipleLCDPerms
         {
@@ -2665,7 +2664,7 @@ namespace DXMTool.ViewModels
 
         // Cloud Perms
         /// <summary>
-        /// DCS-307 Request
+        /// Cloud settings Modify Multiple gives the registers.
         /// </summary>
         public static LocalRegister.CyclicPushAndPerms ModifyMultipleCloudSettings
         {
@@ -2679,7 +2678,7 @@ namespace DXMTool.ViewModels
 
         // SD Logging
         /// <summary>
-        /// DCS-317 Request
+        /// SD card logging setting Modify Multiple gives the registers.
         /// </summary>
         public static LocalRegister.LogValue ModifyMultipleLogValues
         {
@@ -2702,7 +2701,7 @@ namespace DXMTool.ViewModels
         }
 
         /// <summary>
-        /// COR V1.4 Section 3.3.2.1
+        /// Result message of the last Modify Multiple action. Setting it also restarts the status text timer, if any, with the long interval.
         /// </summary>
         public static string ModifyMultipleStatusString
         {
@@ -4450,7 +4449,6 @@ namespace DXMTool.ViewModels
 
         public static XMLSaveLoadResult LoadXMLHandleDeprecation(string pathandfilename, IProgress<string> prog = null, bool IsScheduleUpdateFile = false, System.Xml.Linq.XDocument configDoc = null, string configString = null, List<Tuple<string, int>> inputAbstractions = null, List<Tuple<string, int>> outputAbstractions = null, int? storageAbstractionCount = null)
         {
-            string _ = string.Empty;
             return LoadXMLHandleDeprecation(pathandfilename, out _, prog, IsScheduleUpdateFile, configDoc, configString, null, null, null);
         }
         public static XMLSaveLoadResult LoadXMLHandleDeprecation(string pathandfilename, out string xmlDeviceModelName, IProgress<string> prog = null, bool IsScheduleUpdateFile = false, System.Xml.Linq.XDocument configDoc = null, string configString = null, List<Tuple<string, int>> inputAbstractions = null, List<Tuple<string, int>> outputAbstractions = null, int? storageAbstractionCount = null)
