@@ -227,13 +227,13 @@ namespace DXMTool.ViewModels
                                             Parity.None,
                                             token,
                                             BaseVM.dxmComms.IPAddress,
-                                            (int)BaseVM.dxmComms.IPPort);
+                                            BaseVM.dxmComms.IPPort);
 
                 dXMProto = new CommsLibNetX.DXMProtocol(dirComms);
                 sendList = new List<ISynchronousComms>();
 
                 dXMProto.MessageFormat = Comms.PacketFormat.ASCII;
-                dXMProto.TXCommand = 0x67;
+                dXMProto.TXCommand = (ushort)DXMProtocol.Commands.GetFWVers;
                 sendList.Add(dXMProto);
 
                 dXMProto.Send(sendList);

@@ -72,7 +72,7 @@ namespace DXMTool.ViewModels
 			SetUpRegisterCollections();
 
 			if(firstSelection)
-				this.MainTabIndex = 1;
+				this.MainTabIndex = (int)MainTabPages.Config;
 
 			this.SupportedIOBoards = new List<DX80_MH.Radio.MHRadioType>();
 		}
@@ -149,12 +149,12 @@ namespace DXMTool.ViewModels
 				CancellationTokenSource source = new CancellationTokenSource();
 				CancellationToken localToken = source.Token;
 				dirComms = new Comms();
-				dirComms.ConfigureCommsWEth(Comms.TimeoutPolicy.TimeoutPerMessage, 20, "COM2", Comms.ConnectionType.TCP, 0, 19200, new List<int> { 500 }, Parity.None, localToken, BaseVM.dxmComms.IPAddress, (int)BaseVM.dxmComms.IPPort);
+				dirComms.ConfigureCommsWEth(Comms.TimeoutPolicy.TimeoutPerMessage, 20, "COM2", Comms.ConnectionType.TCP, 0, 19200, new List<int> { 500 }, Parity.None, localToken, BaseVM.dxmComms.IPAddress, BaseVM.dxmComms.IPPort);
 				dXMProto = new DXMProtocol(dirComms);
 				sendList = new List<ISynchronousComms>();
 
 				dXMProto.MessageFormat = Comms.PacketFormat.ASCII;
-				dXMProto.TXCommand = 103;
+				dXMProto.TXCommand = (ushort)DXMProtocol.Commands.GetFWVers;
 				sendList.Add(dXMProto);
 				dXMProto.Send(sendList);
 

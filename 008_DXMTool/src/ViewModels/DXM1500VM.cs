@@ -23,7 +23,7 @@ namespace DXMTool.ViewModels
 			SetUpRegisterCollections();
 
 			if(firstSelection)
-				this.MainTabIndex = 1;
+				this.MainTabIndex = (int)MainTabPages.Config;
 
 			// Only these two I/O boards are offered for this model. The list is rebuilt on every
 			// selection.

@@ -23,7 +23,7 @@ namespace DXMTool.ViewModels
 			SetUpRegisterCollections();
 
 			if(firstSelection)
-				this.MainTabIndex = 1;
+				this.MainTabIndex = (int)MainTabPages.Config;
 			// Only these two I/O boards are offered. The main tab is switched only on the first
 			// selection, so later selections keep the current tab.
 			this.SupportedIOBoards = new List<MHRadioType>() { MHRadioType.DX80DR9M_P, MHRadioType.DX80DR24C_P };

@@ -29,7 +29,7 @@ namespace DXMTool.ViewModels
 
 			if(firstSelection)
 			{
-				this.MainTabIndex = 1;
+				this.MainTabIndex = (int)MainTabPages.Config;
 			}
 
 			this.SupportedIOBoards = new List<DX80_MH.Radio.MHRadioType>();

@@ -184,12 +184,12 @@ public class DXMR50OnOrOfflineVM : DeviceVM
             // do a tryconnect
             dirComms = new Comms();
             dirComms.ConfigureCommsWEth(Comms.TimeoutPolicy.TimeoutPerMessage, 20, ttyPort, Comms.ConnectionType.Serial, 0, 19200, new List<int> { 500 }, Parity.None,
-                token, BaseVM.dxmComms.IPAddress, (int)BaseVM.dxmComms.IPPort);
+                token, BaseVM.dxmComms.IPAddress, BaseVM.dxmComms.IPPort);
             dXMProto = new DXMProtocol(dirComms);
             sendList = new List<ISynchronousComms>();
             //Get FW Version
             dXMProto.MessageFormat = Comms.PacketFormat.ASCII;
-            dXMProto.TXCommand = 103;
+            dXMProto.TXCommand = (ushort)DXMProtocol.Commands.GetFWVers;
             sendList.Add(dXMProto);
             dXMProto.Send_wDelay(sendList, 30);
             txStatusStr = dXMProto.TXStatus == Comms.Errors.Success ? "TXSuccess" : "TXFail";

@@ -192,7 +192,7 @@ namespace DXMTool.ViewModels
 				dirComms = new CommsLibNetX.Comms();
 				// A new connection is built for each probe, addressed by the shared dxmComms
 				// address and port, with 20 retries and a 500 ms timeout.
-				dirComms.ConfigureCommsWEth(CommsLibNetX.Comms.TimeoutPolicy.TimeoutPerMessage, 20, "COM2", CommsLibNetX.Comms.ConnectionType.TCP, 0, 19200, new List<int> { 500 }, Parity.None, _myToken, DeviceVM.dxmComms.IPAddress, (int)DeviceVM.dxmComms.IPPort);
+				dirComms.ConfigureCommsWEth(CommsLibNetX.Comms.TimeoutPolicy.TimeoutPerMessage, 20, "COM2", CommsLibNetX.Comms.ConnectionType.TCP, 0, 19200, new List<int> { 500 }, Parity.None, _myToken, DeviceVM.dxmComms.IPAddress, DeviceVM.dxmComms.IPPort);
 				dXMProto = new DXMProtocol(dirComms);
 				sendList = new List<ISynchronousComms>();
 
@@ -254,7 +254,7 @@ namespace DXMTool.ViewModels
                 System.Threading.CancellationTokenSource _tokenSource = new CancellationTokenSource();
                 var _myToken = _tokenSource.Token;
                 var comms = new CommsLibNetX.Comms();
-                comms.ConfigureCommsWEth(CommsLibNetX.Comms.TimeoutPolicy.TimeoutPerMessage, 20, DeviceVM.dxmComms.CommPort, CommsLibNetX.Comms.ConnectionType.Serial, 0, 19200, new List<int> { 500 }, Parity.None, _myToken, DeviceVM.dxmComms.IPAddress, (int)DeviceVM.dxmComms.IPPort);
+                comms.ConfigureCommsWEth(CommsLibNetX.Comms.TimeoutPolicy.TimeoutPerMessage, 20, DeviceVM.dxmComms.CommPort, CommsLibNetX.Comms.ConnectionType.Serial, 0, 19200, new List<int> { 500 }, Parity.None, _myToken, DeviceVM.dxmComms.IPAddress, DeviceVM.dxmComms.IPPort);
                 var proto = new DXMProtocol(comms);
                 var SendList = new List<ISynchronousComms>();
 

@@ -160,7 +160,7 @@ namespace DXMTool.ViewModels
                 sendList = new List<ISynchronousComms>();
 
                 dXMProto.MessageFormat = Comms.PacketFormat.ASCII;
-                dXMProto.TXCommand = 0x67;
+                dXMProto.TXCommand = (ushort)DXMProtocol.Commands.GetFWVers;
 
                 sendList.Add(dXMProto);
                 dXMProto.Send(sendList);
@@ -253,7 +253,7 @@ namespace DXMTool.ViewModels
                 List<ISynchronousComms> sendList = new List<ISynchronousComms>();
 
                 dXMProto.MessageFormat = Comms.PacketFormat.ASCII;
-                dXMProto.TXCommand = 0x67;
+                dXMProto.TXCommand = (ushort)DXMProtocol.Commands.GetFWVers;
 
                 sendList.Add(dXMProto);
                 dXMProto.Send(sendList);

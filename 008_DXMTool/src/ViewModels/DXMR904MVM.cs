@@ -157,16 +157,16 @@ namespace DXMTool.ViewModels
                     dirComms = new Comms();
                     // Each probe builds a new network connection to the device's current address
                     // and port, with 20 retries.
-                    dirComms.ConfigureCommsWEth((Comms.TimeoutPolicy)(int)Comms.TimeoutPolicy.TimeoutPerMessage, 20 /* numRetries */
+                    dirComms.ConfigureCommsWEth(Comms.TimeoutPolicy.TimeoutPerMessage, 20 /* numRetries */
                         , "COM2"
                         , ConnectionType.TCP, 0, baud: 19200, new List<Int32> { 500 /* delayBetwPorts */ }, Parity.None, cancelToken
-                        , ipAddr: DeviceVM.dxmComms.IPAddress, ipPort: (int)DeviceVM.dxmComms.IPPort);
+                        , ipAddr: DeviceVM.dxmComms.IPAddress, ipPort: DeviceVM.dxmComms.IPPort);
 
                     dXMProto = new DXMProtocol(dirComms);
                     sendList = new List<ISynchronousComms>();
 
                     dXMProto.MessageFormat = PacketFormat.ASCII;
-                    dXMProto.TXCommand = 103;
+                    dXMProto.TXCommand = (ushort)DXMProtocol.Commands.GetFWVers;
                     sendList.Add(dXMProto);
                     dXMProto.Send(sendList);
 
@@ -228,16 +228,16 @@ namespace DXMTool.ViewModels
                 CancellationToken cancelToken = MessageTimeout.Token;
 
                 Comms dirComms = new Comms();
-                dirComms.ConfigureCommsWEth((Comms.TimeoutPolicy)(int)Comms.TimeoutPolicy.TimeoutPerMessage, 20 /* numRetries */
+                dirComms.ConfigureCommsWEth(Comms.TimeoutPolicy.TimeoutPerMessage, 20 /* numRetries */
                     , DeviceVM.dxmComms.CommPort
                     , ConnectionType.Serial, 0, baud: 19200, new List<Int32> { 500 /* delayBetwPorts */ }, Parity.None, cancelToken
-                    , ipAddr: DeviceVM.dxmComms.IPAddress, ipPort: (int)DeviceVM.dxmComms.IPPort);
+                    , ipAddr: DeviceVM.dxmComms.IPAddress, ipPort: DeviceVM.dxmComms.IPPort);
 
                 DXMProtocol dXMProto = new DXMProtocol(dirComms);
                 List<ISynchronousComms> sendList = new List<ISynchronousComms>();
 
                 dXMProto.MessageFormat = PacketFormat.ASCII;
-                dXMProto.TXCommand = 103;
+                dXMProto.TXCommand = (ushort)DXMProtocol.Commands.GetFWVers;
                 sendList.Add(dXMProto);
                 dXMProto.Send(sendList);
 
@@ -383,7 +383,7 @@ namespace DXMTool.ViewModels
                     {
                         string result = string.Empty;
                         DisplayStatus finalstatus = DisplayStatus.Error;
-                        FileSystemResult ex2;
+                        FileSystemResult uploadResult;
 
                         try
                         {
@@ -392,20 +392,20 @@ namespace DXMTool.ViewModels
                             dxmComms.PersistentComms = true;
                             _lastBootloaderFile = fileName;
                             SetupDeterminateProgBar();
-                            ex2 = await Task.Run(() => _mainDevice.GenericFileUpload(fileName, Path.GetFileName(fileName), "", cancelToken, IntProgBarUpdater));
+                            uploadResult = await Task.Run(() => _mainDevice.GenericFileUpload(fileName, Path.GetFileName(fileName), "", cancelToken, IntProgBarUpdater));
 
                             CleanupDeterminateProgBar();
                             // Only Success changes the status; every other outcome is logged as
                             // Error.
-                            if (ex2 == FileSystemResult.Success)
+                            if (uploadResult == FileSystemResult.Success)
                             {
                                 result = @"Upload bootloader file success.";
                                 finalstatus = DisplayStatus.Success;
                                 returnString = result;
                             }
-                            else if (ex2 == FileSystemResult.FailInvalidFileLength)
+                            else if (uploadResult == FileSystemResult.FailInvalidFileLength)
                             { result = "Failure: Selected bootloader file is empty."; }
-                            else if (ex2 == FileSystemResult.FailDeviceLocked)
+                            else if (uploadResult == FileSystemResult.FailDeviceLocked)
                             { result = "Device locked."; }
                             else
                             {
@@ -419,7 +419,7 @@ namespace DXMTool.ViewModels
                         {
                             SendSentryException(ex,
                                 new Dictionary<string, string> { { "ExcDetails", "Major error uploading bootloader file to device." } });
-                            result = "Settings - Upload bootloader file. Exception occured: " + ex.Message.ToString();
+                            result = "Settings - Upload bootloader file. Exception occured: " + ex.Message;
                         }
                         // A fresh token source is created for each upload, so disposing this one
                         // does not affect the next run.
@@ -442,7 +442,7 @@ namespace DXMTool.ViewModels
             SetUpRegisterCollections();
             if (firstSelection)
             {
-                MainTabIndex = 1;
+                MainTabIndex = (int)MainTabPages.Config;
             }
             SupportedIOBoards = [];
             CurrentConnectionType = ConnectionType.TCP;

@@ -222,7 +222,7 @@ namespace DXMTool.ViewModels
                 sendList = new List<ISynchronousComms>();
                 //Common info
                 dXMProto.MessageFormat = Comms.PacketFormat.ASCII;
-                dXMProto.TXCommand = 103;
+                dXMProto.TXCommand = (ushort)DXMProtocol.Commands.GetFWVers;
                 sendList.Add(dXMProto);
                 dXMProto.Send(sendList);
                 string statsMsg = dXMProto.TXStatus == Comms.Errors.Success ? "TXSuccess" : "TXFail";
@@ -277,7 +277,7 @@ namespace DXMTool.ViewModels
             //Set the main tab to the page with the selected tab in it.
             if (firstSelection == true)
             {
-                MainTabIndex = 1;
+                MainTabIndex = (int)MainTabPages.Config;
             }
 
             SupportedIOBoards = new List<MHRadioType>();
@@ -309,7 +309,7 @@ namespace DXMTool.ViewModels
                 List<ISynchronousComms> sendList = new List<ISynchronousComms>();
                 //Common info
                 dXMProto.MessageFormat = Comms.PacketFormat.ASCII;
-                dXMProto.TXCommand = 103;
+                dXMProto.TXCommand = (ushort)DXMProtocol.Commands.GetFWVers;
                 sendList.Add(dXMProto);
                 dXMProto.Send(sendList);
                 long a2 = sw2.ElapsedMilliseconds;
@@ -495,7 +495,7 @@ namespace DXMTool.ViewModels
                                             { "ExcDetails", "Major error uploading bootloader file to device." }
                                         };
                                     SendSentryException(ex, extras);
-                                    message = "Settings - Upload bootloader file. Exception occured: " + ex.Message.ToString();
+                                    message = "Settings - Upload bootloader file. Exception occured: " + ex.Message;
                                 }
 
                                 //cleanup

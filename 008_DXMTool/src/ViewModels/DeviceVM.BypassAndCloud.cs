@@ -744,7 +744,7 @@ namespace DXMTool.ViewModels
                 catch (Exception x)
                 {
                     SendSentryException(x, new Dictionary<string, string> { { "ExcDetails", "Log selection error - Failed to read log file list." } });
-                    _mainDevice.CommsBuffer.Add("Settings - Check for certificates. Exception occured: " + x.Message.ToString());
+                    _mainDevice.CommsBuffer.Add("Settings - Check for certificates. Exception occured: " + x.Message);
                     AddToAppWatcher("Check for certificates failure.", DisplayStatus.Error, AppwatcherDisplay.ShowOnMain);
                 }
                 CheckForCertificatesResult = resultText;
@@ -810,7 +810,7 @@ namespace DXMTool.ViewModels
                 {
                     SendSentryException(ex, new Dictionary<string, string> { { "ExcDetails", "Generic file upload error - " + (string)fileType } });
                     // Only this exception type is also written to the device comms buffer.
-                    _mainDevice.CommsBuffer.Add("Settings - " + fileType + ". Exception occured: " + ex.Message.ToString());
+                    _mainDevice.CommsBuffer.Add("Settings - " + fileType + ". Exception occured: " + ex.Message);
                     AddToAppWatcher("Transmit cloud certificate file failure.", DisplayStatus.Error, AppwatcherDisplay.ShowOnMain);
                     MessageBox.Show("Content was not sent.  Please try again.", "Failed to Send Content");
                 }

@@ -339,10 +339,10 @@ namespace DXMTool.ViewModels
             if (successfulprocedure && !typechanged)
             {
                 Dictionary<ushort, ushort> parameterstowrite = IOBoard.GetConfigurationData();
-                bool succcessfulread = await Task.Run(() => { return BaseVM.DX80_MHDevice.SendConfiguration(200, parameterstowrite, progress: BaseVM.IntProgBarUpdater, ct: token); });
+                bool writeSucceeded = await Task.Run(() => { return BaseVM.DX80_MHDevice.SendConfiguration(200, parameterstowrite, progress: BaseVM.IntProgBarUpdater, ct: token); });
                 // Cancellation is checked after the send. A cancelled run reports failure even if
                 // the send returned true.
-                if (!BaseVM._AppwideTokenSource.IsCancellationRequested && succcessfulread)
+                if (!BaseVM._AppwideTokenSource.IsCancellationRequested && writeSucceeded)
                 {
                     finalupdate = "Wrote all I/O board properties";
                     finalstatus = DisplayStatus.Success;
@@ -502,8 +502,8 @@ namespace DXMTool.ViewModels
                 IOBoard.GetAllIOPointsConfiguration();
                 // start and the high/low words go to the board as given. isuniversal chooses
                 // between the universal counter preset and the input counter preset.
-                bool succcessfulread = await Task.Run(() => { return BaseVM.DX80_MHDevice.SendPresetCounterValue(200, start, presetHigh, presetLow, isUniversal: isuniversal, ct: token); });
-                if (!BaseVM._AppwideTokenSource.IsCancellationRequested && succcessfulread)
+                bool writeSucceeded = await Task.Run(() => { return BaseVM.DX80_MHDevice.SendPresetCounterValue(200, start, presetHigh, presetLow, isUniversal: isuniversal, ct: token); });
+                if (!BaseVM._AppwideTokenSource.IsCancellationRequested && writeSucceeded)
                 {
                     finalupdate = "Wrote preset counter";
                     finalstatus = DisplayStatus.Success;
@@ -597,10 +597,10 @@ namespace DXMTool.ViewModels
             {
                 // Only this point's registers are sent, not the whole board configuration.
                 Dictionary<ushort, ushort> parameterstowrite = pointtowrite.GetConfigurationData();
-                bool succcessfulread = await Task.Run(() => { return BaseVM.DX80_MHDevice.SendConfiguration(200, parameterstowrite, progress: BaseVM.IntProgBarUpdater, ct: token); });
+                bool writeSucceeded = await Task.Run(() => { return BaseVM.DX80_MHDevice.SendConfiguration(200, parameterstowrite, progress: BaseVM.IntProgBarUpdater, ct: token); });
                 // Cancellation is checked after the send. A cancelled run reports failure even if
                 // the send returned true.
-                if (!BaseVM._AppwideTokenSource.IsCancellationRequested && succcessfulread)
+                if (!BaseVM._AppwideTokenSource.IsCancellationRequested && writeSucceeded)
                 {
                     finalupdate = "Wrote I/O board I/O point";
                     finalstatus = DisplayStatus.Success;

@@ -373,7 +373,7 @@ namespace DXMTool.ViewModels
 
             // Alias register assignments start at 601. The read and write below must use the same
             // start.
-            ushort start_register = 601;
+            ushort start_register = Radio.RemapRegisterStart;
             var regstowrite = IOBoard.RemapRegisters.Select(x => (ushort)x.Register);
             await Task.Run(() => WriteRemoteRegisterWrapper((start_register), regstowrite.ToList(), 200));
             AnnounceIOBoardPanelsEnabledOrDisabled(~IOBoardEnabled.None);
@@ -384,7 +384,7 @@ namespace DXMTool.ViewModels
             var tcurrentlyenabled = _CurrentlyEnabled & ~(IOBoardEnabled.RemapRegisterGrid | IOBoardEnabled.MHContextMenuEnabled);
             AnnounceIOBoardPanelsEnabledOrDisabled(tcurrentlyenabled);
             ushort number_of_register = (ushort)NumberOfRemapRegisters;
-            ushort start_register = 601;
+            ushort start_register = Radio.RemapRegisterStart;
             var rvals = await Task.Run(() => ReadRemoteRegisterWrapper((start_register), number_of_register, 200));
             // The read returns the registers asked for, in order. Any other count, or null, leaves
             // the registers unchanged and reports nothing.

@@ -336,8 +336,8 @@ namespace DXMTool.ViewModels
 
         private void AddNewModbusTCPRead()
         {
-            // Read rules are capped at 250 here, while write rules use a named constant.
-            DXMConfigUtilities.ConstrainedAddNewElement<ModbusTCPReadRule>(ConfigFile.RTUMapFile.ModbusTCPManager.ModbusTCPReadRules, 250);
+            // Read rules are capped at MAX_NUMBER_TCPREADS, as write rules are at MAX_NUMBER_TCPWRITES.
+            DXMConfigUtilities.ConstrainedAddNewElement<ModbusTCPReadRule>(ConfigFile.RTUMapFile.ModbusTCPManager.ModbusTCPReadRules, MAX_NUMBER_TCPREADS);
         }
 
         private void RemoveSelectedModbusTCPRead()

@@ -113,7 +113,7 @@ public partial class DeviceVM : BaseVM
                                 { "ExcDetails", "Log selection error - Failed to read log file list." }
                             });
 
-                _mainDevice.CommsBuffer.Add("Settings - Read log file list. Exception occured: " + Exc.Message.ToString());
+                _mainDevice.CommsBuffer.Add("Settings - Read log file list. Exception occured: " + Exc.Message);
                 AddToAppWatcher("Read log files failure.", DisplayStatus.Error, AppwatcherDisplay.ShowOnMain);
             }
 

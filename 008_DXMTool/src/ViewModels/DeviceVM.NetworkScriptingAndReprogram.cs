@@ -598,7 +598,7 @@ namespace DXMTool.ViewModels
                             catch (Exception exc)
                             {
                                 SendSentryException(exc, new Dictionary<string, string> { { "ExcDetails", "Major error uploading bootloader file to device." } });
-                                outmessage = "Settings - Upload bootloader file. Exception occured: " + exc.Message.ToString();
+                                outmessage = "Settings - Upload bootloader file. Exception occured: " + exc.Message;
                             }
 
                             _AppwideTokenSource.Dispose();

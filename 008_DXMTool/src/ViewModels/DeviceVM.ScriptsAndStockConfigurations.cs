@@ -251,7 +251,7 @@ namespace DXMTool.ViewModels
             catch (Exception exc)
             {
                 SendSentryException(exc, new Dictionary<string, string>() { { "ExcDetails", "Major error uploading script file to device." } });
-                message = "Settings - Upload script file. Exception occured: " + exc.Message.ToString();
+                message = "Settings - Upload script file. Exception occured: " + exc.Message;
             }
 
 

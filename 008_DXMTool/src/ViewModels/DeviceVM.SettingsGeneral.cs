@@ -571,7 +571,7 @@ namespace DXMTool.ViewModels
 		/// <summary>
 		/// Fixed at 16 registers.
 		/// </summary>
-		public int NumberOfRemapRegisters { get { return 16; } }
+		public int NumberOfRemapRegisters { get { return Radio.NumberOfRemapRegisters; } }
 
 		public DX80_MH.Radio IOBoard { get; private set; }
 		//remap register values for 3.0.8 boards

@@ -423,14 +423,14 @@ namespace DXMTool.ViewModels
                     }
                     catch (Exception e)
                     {
-                        _mainDevice.CommsBuffer.Add("Reprogram - Write Hex file to device exception: " + e.Message.ToString());
+                        _mainDevice.CommsBuffer.Add("Reprogram - Write Hex file to device exception: " + e.Message);
                         BaseVM.CleanupDeterminateProgBar();
                     }
                 }
             }
             catch (Exception e)
             {
-                _mainDevice.CommsBuffer.Add("Reprogram - Write Hex file to device exception: " + e.Message.ToString());
+                _mainDevice.CommsBuffer.Add("Reprogram - Write Hex file to device exception: " + e.Message);
                 BaseVM.CleanupDeterminateProgBar();
             }
 

@@ -550,7 +550,7 @@ namespace DXMTool.ViewModels
                 // Any failure, whether network, HTTP status or feed format, is reported to Sentry
                 // and the app watcher and counts as no update.
                 SendSentryException(ex, new Dictionary<string, string>() { { "ExcDetails", "Error checking for updates." } });
-                AddToAppWatcher(string.Format("Failed to check for application update {0}", ex.Message.ToString()),
+                AddToAppWatcher(string.Format("Failed to check for application update {0}", ex.Message),
                     DisplayStatus.Error, AppwatcherDisplay.ShowOnMain);
                 retval = false;
             }
