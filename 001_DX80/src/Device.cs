@@ -713,7 +713,8 @@ namespace DX80
 				if (temp.First() == 'v' || temp.First() == 'V')
 					temp = new string(temp.Skip(1).ToArray());
 
-				Version.TryParse(temp, out ver);
+				if (!Version.TryParse(temp, out ver))
+					ver = new Version("0.0.0");
 			}
 			return ver;
 		}
@@ -1836,7 +1837,7 @@ namespace DX80
 			{
 				int retryCount = 0;
 				retVal = true;
-				for (int i = 0; i < bytesToWrite.Count(); i++)
+				for (int i = 0; i < bytesToWrite.Count() || retryCount != 0; i++)
 				{
 					// After a failed attempt retryCount is non-zero, and i is stepped back so the
 					// same column is tried again. A success resets retryCount to 0.

@@ -388,8 +388,11 @@ public class Gateway : Radio
             SystemParametersToWrite[value] = false;
         }
 
-        // This runs SetHeartBeat, which stores GatewayHeartbeat as 0 and flags it for writing.
+        // This runs SetHeartBeat, which stores GatewayHeartbeat as 0 and flags it for writing, so
+        // both are cleared again after it.
         NodeHeartbeatMisses = 0;
+        DeviceParameters[GatewaySystemParameters.GatewayHeartbeat] = null;
+        DeviceParametersToWrite[GatewaySystemParameters.GatewayHeartbeat] = false;
 
         Name = DefaultName;
         WriteName = false;

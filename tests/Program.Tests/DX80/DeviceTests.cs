@@ -263,6 +263,20 @@ namespace Program.Tests.DX80
             Assert.False(device.RebootRadio(9));
             Assert.False(device.ReadSystemParameters(new Node(9)));
             Assert.True(device.RebootRadio(0));
+
+            // Only the last column of the parameter range is flagged, and its read-back fails.
+            var node = new Node(9);
+            node.DeviceParameters[NodeSystemParameters.NumberOfParameters] = 12;
+            node.DeviceParametersToWrite[NodeSystemParameters.NumberOfParameters] = true;
+            Assert.False(device.WriteSystemParameters(node, verifyWrite: true, UseLegacyCommands: true));
+        }
+
+        [Fact]
+        public void ControllerFirmwareThatDoesNotParseGivesNoSLID()
+        {
+            using var standIn = new StandIn { FirmwareVersion = "build-x" }.Start();
+
+            Assert.Equal(-1, DeviceOn(standIn).DXM_GetRFSlid());
         }
     }
 }

@@ -36,6 +36,9 @@ namespace Program.Tests.DX80
             Assert.Equal(new[] { GatewayLCDParameters.HostTimeout, GatewayLCDParameters.AutoRecovery }, gateway.SystemParameters.Keys.OrderBy(k => k));
             Assert.All(gateway.SystemParameters.Values, Assert.Null);
             Assert.Equal(gateway.SystemParameters.Keys, gateway.SystemParametersToWrite.Keys);
+            // Nothing is left set or waiting to be written.
+            Assert.False(gateway.InUse);
+            Assert.DoesNotContain(true, gateway.DeviceParametersToWrite.Values);
         }
     }
 }
