@@ -547,7 +547,8 @@ namespace CommsLibNetX
         /// <summary>
         /// On serial, CommPort must be listed by GetPortNames and the port must already be open;
         /// nothing is opened here. Each serial message is tried up to Retries times, with no wait
-        /// between tries, until RXStatus is Success. Each TCP message gets one send and one read,
+        /// between tries, until RXStatus is Success, or until it is sent when it expects no reply.
+        /// Each TCP message gets one send and one read,
         /// and SetupConnection(TCP) must have run first. A cancellation ends the current message's
         /// tries, and each remaining message then stops at its first check.
         /// </summary>
@@ -579,6 +580,8 @@ namespace CommsLibNetX
                                 if (message.RXStatus == Errors.Success)
                                     messageOK = true;
                             }
+                            else if (message.TXStatus == Errors.Success)
+                                messageOK = true;
                             Debug.WriteLine("Modbus DXMTransmitRecSync took: {0}ms for sending {1}", sw.ElapsedMilliseconds, message.TXMessage);
                             sw.Stop();
                             sw = null;
@@ -592,7 +595,7 @@ namespace CommsLibNetX
             }
             else if (_connectionType == ConnectionType.TCP)
             {
-                if (_tcpClient.Connected)
+                if (_tcpClient != null && _tcpClient.Connected)
                 {
                     foreach (ISynchronousComms message in messageList)
                     {

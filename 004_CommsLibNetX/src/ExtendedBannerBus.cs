@@ -41,7 +41,8 @@ namespace CommsLibNetX
         };
 
         /// <summary>
-        /// Static, so all instances share the Comms object from the latest constructor call.
+        /// Static, so all instances share the Comms object from the latest constructor call that
+        /// names one.
         /// </summary>
         static Comms _commsIfc;
         private List<byte> _TXbinaryCommand;
@@ -69,7 +70,7 @@ namespace CommsLibNetX
         public ExtendedBannerBus(Comms curComms = null, bool useLegacyFormat = false)
         {
             if (curComms == null)
-                _commsIfc = new Comms();
+                _commsIfc ??= new Comms();
             else
                 _commsIfc = curComms;
             _TXbinaryCommand = new List<byte>();

@@ -88,6 +88,8 @@ namespace Program.Tests.Comms
             Assert.Equal(CommsLibNetX.Comms.Errors.None, proto.TXStatus);
             Assert.Equal(CommsLibNetX.Comms.Errors.None, proto.RXStatus);
             Assert.NotEmpty(comms.CommsBuffer);
+            comms.SyncTXRX_DXM(new List<ISynchronousComms> { proto });
+            Assert.Equal(CommsLibNetX.Comms.Errors.None, proto.TXStatus);
 
             // The same link, pointed at a listening controller, connects.
             using var device = new StandIn { FirmwareVersion = "03.14.15" }.Start();

@@ -32,6 +32,15 @@ namespace Program.Tests.Comms
         }
 
         [Fact]
+        public void BusFrameWithoutALinkUsesTheLinkGivenBefore()
+        {
+            var tcp = new CommsLibNetX.Comms { Connection = CommsLibNetX.Comms.ConnectionType.TCP };
+            Assert.Equal("Ethernet", new ExtendedBannerBus(tcp).Transport);
+
+            Assert.Equal("Ethernet", new ExtendedBannerBus().Transport);
+        }
+
+        [Fact]
         public void SensorChangeParsedPrintsBackAsAFrameThatParsesTheSame()
         {
             var received = new DXM_PTL { RXMessage = "\x02" + "5,20,20,7,0,01020042,123456" + "\x03" };
