@@ -24,7 +24,7 @@ namespace DXMXML
         private const string SecondLFirst = "Second register must be greater than or equal to first register";
         private const string ResultInput = "Result register must be less than first register or greater than second register";
         private const string CrossingRegisterBoundaries = "Crossing register boundaries not allowed";
-        public event PropertyChangedEventHandler PropertyChanged;
+        public new event PropertyChangedEventHandler PropertyChanged { add => base.PropertyChanged += value; remove => base.PropertyChanged -= value; }
         /// <summary>
         /// RegFile must be set before construction. With an empty LocalRegSet the rule starts with
         /// no input presenters and is not attached to any register.

@@ -224,7 +224,7 @@ namespace DXMXML
         }
         #endregion
         #region INotifyPropertyChanged
-        public event PropertyChangedEventHandler PropertyChanged;
+        public new event PropertyChangedEventHandler PropertyChanged { add => base.PropertyChanged += value; remove => base.PropertyChanged -= value; }
         #endregion
     }
 }

@@ -333,7 +333,7 @@ namespace DXMXML
                 }
                 else if (OnType == SCHTrigger.Absolute)
                 {
-                    val.Append(string.Format("{0}:00", StartDateTime.ToString("HH:mm")));
+                    val.Append(string.Format("{0}:00", StartDateTime.ToString("HH:mm", DXMConfigUtilities.ApplicationOutputCulture)));
                 }
                 return val.ToString();
             }
@@ -429,7 +429,7 @@ namespace DXMXML
                     }
                     else if (OffType == SCHTrigger.Absolute)
                     {
-                        val.Append(EndDateTime.ToString("HH:mm") + ":00");
+                        val.Append(EndDateTime.ToString("HH:mm", DXMConfigUtilities.ApplicationOutputCulture) + ":00");
                     }
                 }
                 return val.ToString();

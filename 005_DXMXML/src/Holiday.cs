@@ -52,7 +52,7 @@ namespace DXMXML
         public override string Start
         {
             // Always a clock time. Holidays ignore OnType.
-            get => _startDateTime.ToString("HH:mm") + ":00";
+            get => _startDateTime.ToString("HH:mm", DXMConfigUtilities.ApplicationOutputCulture) + ":00";
             set
             {
                 if (!string.IsNullOrWhiteSpace(value))
@@ -73,7 +73,7 @@ namespace DXMXML
 
         public override string End
         {
-            get => EndDateTime.ToString("HH:mm") + ":00";
+            get => EndDateTime.ToString("HH:mm", DXMConfigUtilities.ApplicationOutputCulture) + ":00";
             set
             {
                 if (!string.IsNullOrWhiteSpace(value))
@@ -90,7 +90,7 @@ namespace DXMXML
 
         public string StartDay
         {
-            get => StartDateTime.ToString("MM/dd/yyyy");
+            get => StartDateTime.ToString("MM/dd/yyyy", DXMConfigUtilities.ApplicationOutputCulture);
             set
             {
                 if (!string.IsNullOrWhiteSpace(value))
@@ -108,7 +108,7 @@ namespace DXMXML
 
         public string EndDay
         {
-            get => EndDateTime.ToString("MM/dd/yyyy");
+            get => EndDateTime.ToString("MM/dd/yyyy", DXMConfigUtilities.ApplicationOutputCulture);
             set
             {
                 if (!string.IsNullOrWhiteSpace(value))

@@ -264,7 +264,7 @@ namespace DXMXML
         {
             get
             {
-                return StartDateTime.ToString(@"MM/dd/yyyy");
+                return StartDateTime.ToString(@"MM/dd/yyyy", DXMConfigUtilities.ApplicationOutputCulture);
             }
             set
             {
@@ -287,7 +287,7 @@ namespace DXMXML
         {
             get
             {
-                return EndDateTime.ToString(@"MM/dd/yyyy");
+                return EndDateTime.ToString(@"MM/dd/yyyy", DXMConfigUtilities.ApplicationOutputCulture);
             }
             set
             {

@@ -1,3 +1,5 @@
+using System.ComponentModel;
+using System.Globalization;
 using DXMXML;
 using LiquidTechnologies.XmlObjects;
 using Ns = LiquidXmlObjects.NGGatewayConfigSchema.Ns;
@@ -358,6 +360,59 @@ namespace Program.Tests.DXMXML
             file.RegisterFile.LocalRegisters[5].Name = "Edited";
 
             Assert.Equal(FileStatus.Changed, file.IsChanged);
+        }
+
+        [Fact]
+        public void RuleEditsReachTheViewsBoundToTheRules()
+        {
+            var rules = NewConfiguration(FirmwareNotification.DXMPrefix.DXM700).ActionRuleFile;
+            Assert.True(rules.CopyRules.ConstrainedAddNewElement(rules.MAX_NUM_COPY_OPS));
+            Assert.True(rules.MathLogicRules.ConstrainedAddNewElement(rules.MAX_NUM_MATHLOGIC_OPS));
+            Assert.True(rules.DecoderRules.ConstrainedAddNewElement(rules.MAX_NUM_DECODER_RULES));
+            var announced = new List<string>();
+            // A view subscribes through the interface.
+            foreach (INotifyPropertyChanged rule in new INotifyPropertyChanged[] { rules.CopyRules[0], rules.MathLogicRules[0], rules.DecoderRules[0] })
+                rule.PropertyChanged += (sender, e) => announced.Add(sender.GetType().Name + "." + e.PropertyName);
+
+            rules.CopyRules[0].Name = "Copy";
+            rules.MathLogicRules[0].Name = "Sum";
+            rules.DecoderRules[0].Name = "Bits";
+
+            Assert.Equal(new[] { "CascadePresenter.Name", "CalculatePresenter.Name", "DecoderPresenter.Name" }, announced.Where(name => name.EndsWith(".Name")));
+        }
+
+        [Fact]
+        public void ScheduleDatesSavedUnderAnotherCalendarLoadBackTheSame()
+        {
+            var culture = CultureInfo.CurrentCulture;
+            // This culture counts years in the Buddhist era.
+            CultureInfo.CurrentCulture = new CultureInfo("th-TH");
+            try
+            {
+                var file = NewConfiguration(FirmwareNotification.DXMPrefix.DXM700);
+                var schedule = file.ScheduleFile;
+                Assert.True(schedule.AddHoliday());
+                schedule.Holidays[0].StartDay = "12/24/2026";
+                schedule.Holidays[0].EndDay = "12/26/2026";
+                Assert.True(schedule.OneTimeEvents.ConstrainedAddNewElement(schedule.MAX_NUM_ONETIME));
+                schedule.OneTimeEvents[0].Reg = 9;
+                schedule.OneTimeEvents[0].StartDate = "03/04/2027";
+                schedule.OneTimeEvents[0].EndDate = "03/05/2027";
+                string path = PathOf("dates.xml");
+                Assert.Equal(XMLSaveLoadResult.Success, file.SaveXML(path));
+
+                var loaded = NewConfiguration(FirmwareNotification.DXMPrefix.DXM700);
+                Assert.Equal(XMLSaveLoadResult.Success, Load(loaded, path, out _));
+
+                var holiday = loaded.ScheduleFile.Holidays.Single();
+                var oneTime = loaded.ScheduleFile.OneTimeEvents.Single();
+                Assert.Equal((new DateTime(2026, 12, 24), new DateTime(2026, 12, 26)), (holiday.StartDateTime.Date, holiday.EndDateTime.Date));
+                Assert.Equal((new DateTime(2027, 3, 4), new DateTime(2027, 3, 5)), (oneTime.StartDateTime.Date, oneTime.EndDateTime.Date));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]
