@@ -1156,7 +1156,8 @@ namespace DX80_MH
                                         verstr = new string(verstr.Skip(1).ToArray());
                                     }
 
-                                    Version.TryParse(verstr, out ret);
+                                    if (!Version.TryParse(verstr, out ret))
+                                        ret = new Version("0.0.0");
                                 }
                             }
                         }

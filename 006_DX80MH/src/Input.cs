@@ -3222,7 +3222,7 @@ public class Input : InputBase, IMultihopParameters
     {
         get
         {
-            return ((_InType == InputType.Universal1) || (_InType == InputType.Universal2) || (_InType == InputType.Universal3) || (_InType == InputType.Universal4) || (_InType == InputType.Universal5) || (_InType == InputType.Universal6) || (_InType == InputType.Universal7) || (_InType == InputType.Universal8));
+            return ((_InType == InputType.Universal1) || (_InType == InputType.Universal2) || (_InType == InputType.Universal3) || (_InType == InputType.Universal4) || (_InType == InputType.Universal5) || (_InType == InputType.Universal6) || (_InType == InputType.Universal7) || (_InType == InputType.Universal8) || (_InType == InputType.Universal9));
         }
     }
 

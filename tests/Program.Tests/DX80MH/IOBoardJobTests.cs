@@ -31,6 +31,14 @@ namespace Program.Tests.DX80MH
         }
 
         [Fact]
+        public void ControllerFirmwareThatDoesNotParseGivesNoSLID()
+        {
+            using var standIn = new StandIn { FirmwareVersion = "build-x" }.Start();
+
+            Assert.Equal(-1, BoardDevice(standIn).DXM_GetRFSlid(CancellationToken.None));
+        }
+
+        [Fact]
         public void ConfigurationIsReadChangedSentAndReadBack()
         {
             using var standIn = new StandIn().Start();

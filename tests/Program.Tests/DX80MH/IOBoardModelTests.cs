@@ -47,6 +47,14 @@ namespace Program.Tests.DX80MH
         }
 
         [Fact]
+        public void EveryUniversalInputReadsItsInputTypeRegister()
+        {
+            var input = new Input { InType = Input.InputType.Universal9 };
+
+            Assert.Contains((ushort)(3460 + (ushort)Input.UniversalOffset.InputType), input.RegistersToRead());
+        }
+
+        [Fact]
         public void TextRegistersDecodeToWhatWasEncoded()
         {
             var regs = MultihopUtilities.StringToRegisters("ABCDEF");
