@@ -155,10 +155,10 @@ namespace DXM
                     bool goodValues = true;
 
                     IPAddress tmpIP = new IPAddress(0);
-                    if ((txMessages[0].RXStatus == Errors.Success) &&
+                    if (!((txMessages[0].RXStatus == Errors.Success) &&
                          (txMessages[0].RXPayload != null) &&
                          (txMessages[0].RXPayload.Count >= 1) &&
-                         (!IPAddress.TryParse(txMessages[0].RXPayload[0], out tmpIP)))
+                         (IPAddress.TryParse(txMessages[0].RXPayload[0], out tmpIP))))
                     {
                         tmpIP = new IPAddress(0);
                         goodValues = false;
@@ -170,10 +170,10 @@ namespace DXM
                     }
 
                     IPAddress tmpSubnet = new IPAddress(0);
-                    if ((txMessages[1].RXStatus == Errors.Success) &&
+                    if (!((txMessages[1].RXStatus == Errors.Success) &&
                          (txMessages[1].RXPayload != null) &&
                          (txMessages[1].RXPayload.Count >= 1) &&
-                         (!IPAddress.TryParse(txMessages[1].RXPayload[0], out tmpSubnet)))
+                         (IPAddress.TryParse(txMessages[1].RXPayload[0], out tmpSubnet))))
                     {
                         tmpSubnet = new IPAddress(0);
                         goodValues = false;
@@ -185,10 +185,10 @@ namespace DXM
                     }
 
                     IPAddress tmpGateway = new IPAddress(0);
-                    if ((txMessages[2].RXStatus == Errors.Success) &&
+                    if (!((txMessages[2].RXStatus == Errors.Success) &&
                          (txMessages[2].RXPayload != null) &&
                          (txMessages[2].RXPayload.Count >= 1) &&
-                         (!IPAddress.TryParse(txMessages[2].RXPayload[0], out tmpGateway)))
+                         (IPAddress.TryParse(txMessages[2].RXPayload[0], out tmpGateway))))
                     {
                         tmpGateway = new IPAddress(0);
                         goodValues = false;
@@ -3979,7 +3979,7 @@ namespace DXM
             foreach (double currentnum in values)
             {
                 float fltval = 0;
-                float.TryParse(currentnum.ToString(), System.Globalization.NumberStyles.Float, Utilities.ApplicationOutputCulture.NumberFormat, out fltval);
+                float.TryParse(currentnum.ToString(Utilities.ApplicationOutputCulture.NumberFormat), System.Globalization.NumberStyles.Float, Utilities.ApplicationOutputCulture.NumberFormat, out fltval);
                 // Each value is narrowed to float and its bit pattern sent as one uint. A float
                 // takes two register addresses, hence step 2.
                 floatBits.Add(BitConverter.ToUInt32(BitConverter.GetBytes(fltval), 0));

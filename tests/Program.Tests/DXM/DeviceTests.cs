@@ -102,6 +102,11 @@ public class DeviceTests : IDisposable
 
         Assert.Equal(Tuple.Create(IPAddress.Parse("127.0.0.9"), IPAddress.Parse("255.255.0.0"), IPAddress.Parse("127.0.0.1"), "02:11:22:33:44:55", true), settings);
         Assert.Equal(IPAddress.Parse("127.0.0.9"), dev.GetDeviceIP());
+
+        // An empty answer to the IP request is no address.
+        _device.DeviceIP = "";
+        var empty = dev.GetAllNetworkSettingsAndMAC();
+        Assert.Equal((new IPAddress(0), false), (empty.Item1, empty.Item5));
     }
 
     [Fact]
@@ -140,6 +145,13 @@ public class DeviceTests : IDisposable
         Assert.Equal(ints, dev.ReadLocalIntegerRegister(1, 50));
         Assert.Equal(floats.Select(f => (float)f), dev.ReadLocalFloatingPointRegister(1001, 3));
         Assert.Equal(7u + 45000, _device.LocalRegisters[46]);
+
+        // Under a culture that writes a decimal comma, the value written is still the one given.
+        var culture = System.Globalization.CultureInfo.CurrentCulture;
+        System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+        try { Assert.True(dev.WriteLocalFloatRegister(1011, new List<double> { 2.5 })); }
+        finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
+        Assert.Equal(new[] { 2.5f }, dev.ReadLocalFloatingPointRegister(1011, 1));
     }
 
     [Fact]
