@@ -348,11 +348,11 @@ namespace DXMTool.ViewModels
                         filePN = Convert.ToInt32(fileBasename);
                     }
 
-                    if (AutoBootMode)
+                    if (AutoBootMode && versions.Item4.Length >= 8)
                     {
                         // This takes characters 2–7 of the device part number, so "AB123456" gives
-                        // 123456. Item4 must hold at least eight characters or Substring throws.
-                        // If parsing fails, dxmFirmwarePN stays 0.
+                        // 123456. A shorter Item4, such as the 000000 of a failed read, or a
+                        // failed parse leaves dxmFirmwarePN at 0.
                         Int32.TryParse(versions.Item4.Substring(2, 6), out dxmFirmwarePN);
                     }
 

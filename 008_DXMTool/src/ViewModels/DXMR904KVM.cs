@@ -365,9 +365,9 @@ namespace DXMTool.ViewModels
                 string fileNameSansExtension = Path.GetFileNameWithoutExtension(fileName);
                 // The length check comes first so the indexes 5 to 7 below cannot fail. The first
                 // five characters are read as hex, for example "0ABCD" gives 43981. The sixth must
-                // be a digit, and the seventh and eighth a letter or digit. pn must be at least 8
-                // characters for Substring(2, 6).
-                bool legalLoadedPNAndVersion = ((fileNameSansExtension.Length == 8) &&
+                // be a digit, and the seventh and eighth a letter or digit. A pn shorter than 8
+                // characters is refused before Substring(2, 6).
+                bool legalLoadedPNAndVersion = ((fileNameSansExtension.Length == 8) && (pn.Length >= 8) &&
                                                 (int.TryParse(pn.Substring(2, 6), out deviceFirmwarePartNum)) &&
                                                 (int.TryParse(fileNameSansExtension.Substring(0, 5), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out loadedFirmwarePartNum)) &&
                                                 (Char.IsDigit(fileNameSansExtension[5])) &&

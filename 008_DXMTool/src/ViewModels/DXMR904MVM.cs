@@ -346,6 +346,7 @@ namespace DXMTool.ViewModels
                     // parsed as hex. For example, device "XX123456" gives 123456, which is
                     // 0x1E240, so a matching file name starts with "1E240".
                     bool validFileNameFormat = (fileNameWithoutExtension.Length == 8)
+                                                    && firmwareInfo.Item4.Length >= 8
                                                     && Int32.TryParse(firmwareInfo.Item4.Substring(2, 6), out currentDevicePN)
                                                     && Int32.TryParse(fileNameWithoutExtension.Substring(0, 5), NumberStyles.HexNumber, null, out newFilePN)
                                                     && Char.IsDigit(fileNameWithoutExtension[5])

@@ -405,7 +405,7 @@ namespace DXMTool.ViewModels
                         // Substring calls in range. The first five are read as hex for the file
                         // part number and the sixth must be a digit. The device part number is the
                         // six characters from index 2 of Item4, read as decimal.
-                        bool isValidFileName = FileNameWithoutExtension.Length == 8 && int.TryParse(DataFromDevice.Item4.Substring(2, 6), out DevicePN) &&
+                        bool isValidFileName = FileNameWithoutExtension.Length == 8 && DataFromDevice.Item4.Length >= 8 && int.TryParse(DataFromDevice.Item4.Substring(2, 6), out DevicePN) &&
                             int.TryParse(FileNameWithoutExtension.Substring(0, 5), NumberStyles.HexNumber, null, out PNSelectedFile) &&
                             Char.IsDigit(FileNameWithoutExtension[5]) && char.IsLetterOrDigit(FileNameWithoutExtension[6]) && char.IsLetterOrDigit(FileNameWithoutExtension[7]);
                         // Both numbers start at 0, so this only means something when both parses

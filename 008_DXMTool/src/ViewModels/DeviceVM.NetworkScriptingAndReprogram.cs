@@ -341,11 +341,11 @@ namespace DXMTool.ViewModels
                 string hexFileVersion = Path.GetFileNameWithoutExtension(tpath);
                 // The file name must be exactly eight characters: five hex digits that form the
                 // part number, a digit, then two letters or digits. The device part number is read
-                // as decimal from characters 2 to 7 of Item4, so Item4 needs at least eight
-                // characters or Substring throws. Because && short-circuits, a name of the wrong
-                // length leaves both numbers at 0. For example, "3039D" parses as 197533 and
+                // as decimal from characters 2 to 7 of Item4, and a shorter Item4 is refused
+                // first. Because && short-circuits, a name of the wrong length leaves both
+                // numbers at 0. For example, "3039D" parses as 197533 and
                 // matches a part number whose characters 2 to 7 are "197533".
-                bool hexFileNameVerify = hexFileVersion.Length == 8 && int.TryParse(DeviceVersionInfo.Item4.Substring(2, 6), out deviceHexInt) && int.TryParse(hexFileVersion.Substring(0, 5), System.Globalization.NumberStyles.HexNumber, null, out fileHexInt) && Char.IsDigit(hexFileVersion[5]) && Char.IsLetterOrDigit(hexFileVersion[6]) && Char.IsLetterOrDigit(hexFileVersion[7]);
+                bool hexFileNameVerify = hexFileVersion.Length == 8 && DeviceVersionInfo.Item4.Length >= 8 && int.TryParse(DeviceVersionInfo.Item4.Substring(2, 6), out deviceHexInt) && int.TryParse(hexFileVersion.Substring(0, 5), System.Globalization.NumberStyles.HexNumber, null, out fileHexInt) && Char.IsDigit(hexFileVersion[5]) && Char.IsLetterOrDigit(hexFileVersion[6]) && Char.IsLetterOrDigit(hexFileVersion[7]);
                 bool FWNumbersMatch = deviceHexInt == fileHexInt;
                 if (!token.IsCancellationRequested && hexFileNameVerify && (FWNumbersMatch || !EnableVersionCheck))
                 {
@@ -530,9 +530,9 @@ namespace DXMTool.ViewModels
                         int fileHexInt = 0;
                         string hexFileVersion = Path.GetFileNameWithoutExtension(dlg.FileName);
                         // This is the same name rule as in DoHexUpload. The part number is parsed
-                        // before Item5 is checked, so Item4 must have eight characters even when
-                        // the read failed.
-                        bool hexFileNameVerify = hexFileVersion.Length == 8 && int.TryParse(DeviceVersionInfo.Item4.Substring(2, 6), out deviceHexInt) && int.TryParse(hexFileVersion.Substring(0, 5), System.Globalization.NumberStyles.HexNumber, null, out fileHexInt) && Char.IsDigit(hexFileVersion[5]) && Char.IsLetterOrDigit(hexFileVersion[6]) && Char.IsLetterOrDigit(hexFileVersion[7]);
+                        // before Item5 is checked, so a failed read's short Item4 is refused
+                        // before Substring.
+                        bool hexFileNameVerify = hexFileVersion.Length == 8 && DeviceVersionInfo.Item4.Length >= 8 && int.TryParse(DeviceVersionInfo.Item4.Substring(2, 6), out deviceHexInt) && int.TryParse(hexFileVersion.Substring(0, 5), System.Globalization.NumberStyles.HexNumber, null, out fileHexInt) && Char.IsDigit(hexFileVersion[5]) && Char.IsLetterOrDigit(hexFileVersion[6]) && Char.IsLetterOrDigit(hexFileVersion[7]);
                         bool FWNumbersMatch = deviceHexInt == fileHexInt;
                         // Checks run in this order: name format, part number (only with
                         // EnableVersionCheck on), version read, then cancellation.

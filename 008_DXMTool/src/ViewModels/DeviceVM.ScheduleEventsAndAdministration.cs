@@ -547,7 +547,7 @@ namespace DXMTool.ViewModels
             }
             else
             {
-                String pass = "";
+                String pass = AdminPass;
                 if (VerifyPasswords(PassValidation.Set))
                 {
                     if (await Task.Run(() => _mainDevice.SetAdminPassword(pass,token)))
