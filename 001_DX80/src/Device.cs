@@ -1001,6 +1001,15 @@ namespace DX80
 							}
 						}
 					}
+					else
+					{
+						//no answer at the new baud rate
+						writtenAndVerified = false;
+						if (resetInterface)
+						{
+							(_commsInterface as ISerialMedia).BaudRate = oldBaud;
+						}
+					}
 					progress?.Report(1);
 				}
 				else
@@ -1147,6 +1156,15 @@ namespace DX80
 									{
 										(_commsInterface as ISerialMedia).Parity = oldParity;
 									}
+								}
+							}
+							else
+							{
+								//no answer at the new parity
+								writtenAndVerified = false;
+								if (resetInterface)
+								{
+									(_commsInterface as ISerialMedia).Parity = oldParity;
 								}
 							}
 							progress?.Report(1);

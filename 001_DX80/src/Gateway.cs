@@ -422,7 +422,7 @@ public class Gateway : Radio
     /// </summary>
     private string NiceTimeRepresentation(ushort missCount)
     {
-        var pollingSeconds = double.Parse(Protocols.Utilities.GetDescriptionFromEnumValue(PollingInterval));
+        var pollingSeconds = double.Parse(Protocols.Utilities.GetDescriptionFromEnumValue(PollingInterval), System.Globalization.CultureInfo.InvariantCulture);
 
         var timespanVal = new TimeSpan(Convert.ToInt64((pollingSeconds * missCount) * TimeSpan.TicksPerSecond));
         
@@ -459,10 +459,10 @@ public class Gateway : Radio
         var powerOf2 = (int)TDMA & 0xF;
 
         // In the same example, 4 × 3 + 0 + 40 = 52. Convert.ToUInt16 rounds, and a result above
-        // 65535 throws OverflowException.
+        // 65535 is stored as 65535.
         double timecalc = Math.Pow(2, powerOf2) * NodeHeartbeatMisses + factor + NodeHeartbeat;
 
-        GatewayHeartbeat = Convert.ToUInt16(timecalc);
+        GatewayHeartbeat = Convert.ToUInt16(Math.Min(timecalc, ushort.MaxValue));
     }
 
     /// <summary>

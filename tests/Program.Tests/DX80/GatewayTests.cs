@@ -23,6 +23,28 @@ namespace Program.Tests.DX80
             gateway.NodeHeartbeat = 80;
             gateway.NotifyAll();
             Assert.Equal(10, gateway.NodeHeartbeatMisses);
+
+            // A miss count the setter takes can reach past 16 bits: the heartbeat stops at its largest value.
+            gateway.TDMA = (TDMASettings)1;
+            gateway.NodeHeartbeatMisses = 40000;
+            Assert.Equal("02:16:31.875", gateway.HeartbeatTimeout);
+        }
+
+        [Fact]
+        public void PollCountsShowAsTheSameTimesUnderACommaCulture()
+        {
+            var culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                var gateway = new Gateway { PollingInterval = PollingIntervals.FiveHundredms, RelinkCount = 20 };
+
+                Assert.Equal("00:00:10.000", gateway.RelinkTime);
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]
