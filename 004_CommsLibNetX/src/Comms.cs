@@ -290,8 +290,10 @@ namespace CommsLibNetX
                                 case (ConnectionType.Serial):
                                     {
                                         // A fresh SerialPort is created so the settings are
-                                        // applied to a closed object. _Persistent becomes true
-                                        // only if the port opened.
+                                        // applied to a closed object; a port left open before is
+                                        // closed first. _Persistent becomes true only if the port
+                                        // opened.
+                                        _thePort?.Dispose();
                                         _thePort = new();
                                         // if the init fails, don't change value of _Persistent, and don't alter comms
                                         SetupSerialPort();
@@ -812,7 +814,7 @@ namespace CommsLibNetX
 
         public void DisposeTcpConn()
         {
-            if (_tcpClient != null && _tcpClient.Connected)
+            if (_tcpClient != null)
             {
                 _tcpClient.Close();
                 _tcpClient = null;
@@ -1351,6 +1353,7 @@ namespace CommsLibNetX
                 int totalBytesExpected = 0;
                 int currentBytesRead = 0;
                 bool rxComplete = false;
+                theMessage.RXMessageBin = new List<byte>();
                 Stopwatch sw = new Stopwatch();
                 sw = Stopwatch.StartNew();
                 Debug.WriteLine("Entering SerialRX timeout loop. Elapsed time: {0}; Timeout: {1}", sw.ElapsedMilliseconds, _timeOut);
@@ -1387,8 +1390,8 @@ namespace CommsLibNetX
                             currentBytesRead += bytesRead;
                             bytesToRead = 0;
 
-                            // RXMessageBin is appended to and not cleared here. Indexes 3 and 4
-                            // point into this reply only if the list starts empty.
+                            // RXMessageBin starts empty for each try, so indexes 3 and 4 point
+                            // into this reply.
                             theMessage.RXMessageBin.AddRange(rxIn);
                             //once we're at at least 5bytes, Check for complete packet
                             if ((!theMessage.LegacyMessage && currentBytesRead >= 5) ||

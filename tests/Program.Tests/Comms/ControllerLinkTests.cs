@@ -91,6 +91,25 @@ namespace Program.Tests.Comms
             comms.SyncTXRX_DXM(new List<ISynchronousComms> { proto });
             Assert.Equal(CommsLibNetX.Comms.Errors.None, proto.TXStatus);
 
+            // A controller that drops the link unanswered leaves nothing behind that blocks the next connect.
+            var dropping = new TcpListener(IPAddress.Loopback, 0);
+            dropping.Start();
+            comms.IPPort = ((IPEndPoint)dropping.LocalEndpoint).Port;
+            // Long enough for the drop to come while the link waits for the answer.
+            comms.Timeout = 5000;
+            var drop = new Thread(() =>
+            {
+                var client = dropping.AcceptTcpClient();
+                client.GetStream().Read(new byte[64]);
+                client.Client.Close(0);
+            });
+            drop.Start();
+            var unanswered = new DXMProtocol(comms) { MessageFormat = CommsLibNetX.Comms.PacketFormat.ASCII, TXCommand = 103 };
+            unanswered.Send(new List<ISynchronousComms> { unanswered });
+            drop.Join();
+            dropping.Stop();
+            Assert.NotEqual(CommsLibNetX.Comms.Errors.Success, unanswered.RXStatus);
+
             // The same link, pointed at a listening controller, connects.
             using var device = new StandIn { FirmwareVersion = "03.14.15" }.Start();
             comms.IPPort = device.Port;
