@@ -297,7 +297,7 @@ namespace DXMXML
                 var newConfigName = value.Replace("\r", "").Replace("\n", "");
                 if(!string.IsNullOrWhiteSpace(NotesConfigName))
                 {
-                    Notes = _Notes.Replace(NotesConfigName, newConfigName);
+                    Notes = newConfigName + _Notes.Substring(NotesConfigName.Length);
                 }
                 else
                 {
@@ -326,7 +326,7 @@ namespace DXMXML
             {
                 if (!string.IsNullOrWhiteSpace(NotesConfigDescription))
                 {
-                    Notes = _Notes.Replace(NotesConfigDescription, value);
+                    Notes = _Notes.Substring(0, _Notes.Length - NotesConfigDescription.Length) + value;
                 }
                 else
                 {
@@ -581,6 +581,7 @@ namespace DXMXML
                     if (!CompatibilityCheck.IsCompatible(loaded_registerFile, loaded_actionRuleFile, loaded_rtuMapFile, loaded_configManager,
                     loaded_scheduleFile, loaded_externalCommsFile, xmlDeviceModelEnum, CurrentDeviceType))
                     {
+                        EventBase.RegFile = this.RegisterFile;
                         return XMLSaveLoadResult.Fail_DeviceModelMismatch;
                     }
                 }
@@ -597,12 +598,13 @@ namespace DXMXML
 
                 // The live RegisterFile is replaced with a new instance here. Every holder of the
                 // old instance must be pointed at the new one before anything that uses it loads:
-                // the presenter delegates, LogFile, EventBase, and the RegFile of the action rule
-                // and RTU map files below.
+                // the range check and presenter delegates, LogFile, EventBase, and the RegFile of
+                // the action rule and RTU map files below.
                 this.RegisterFile = new RegisterFile(prog, false);
                 //This MUST stay when LoadElementsFromNewSchema is called, so the RegisterFile is loaded to the correct default set of registers before loading values to registers
                 this.RegisterFile.ChangeRegisterFile(xmlDeviceModelEnum, false, inputAbstractions, outputAbstractions, storageAbstractionCount); 
                 this.RegisterFile.LoadElementsFromNewSchema(xmlSchema, prog);
+                XMLUtilities.RegisterInRangeDelegate = this.RegisterFile.InRange;
                 LocalRegisterPresenter.NonVolatileDelegate = this.RegisterFile.IsNonVolatile;
                 LocalRegisterPresenter.SupportsValueTypeOptionsDelegate = this.RegisterFile.SupportsValueTypeOptions;
                 LogFile.RegFile = this.RegisterFile;
@@ -688,6 +690,7 @@ namespace DXMXML
                 //This MUST stay when LoadElementsFromOldSchema is called, so the RegisterFile is loaded to the correct default set of registers before loading values to registers
                 this.RegisterFile.ChangeRegisterFile(FirmwareNotification.DXMPrefix.DXM100, false); 
                 this.RegisterFile.LoadElementsFromOldSchema(xmlSchema, prog);
+                XMLUtilities.RegisterInRangeDelegate = this.RegisterFile.InRange;
                 LocalRegisterPresenter.NonVolatileDelegate = this.RegisterFile.IsNonVolatile;
                 LocalRegisterPresenter.SupportsValueTypeOptionsDelegate = this.RegisterFile.SupportsValueTypeOptions;
                 LogFile.RegFile = this.RegisterFile;
@@ -1099,9 +1102,8 @@ namespace DXMXML
                 foreach (var locReg in registerFileLocTags)
                 {
                     // The number after "DSID" is the data store ID, so the tag "DSID12" links to
-                    // data store 12. Text after "DSID" that is not a number makes Convert.ToInt32
-                    // throw.
-                    int dataStoreID = Convert.ToInt32(locReg.Tag.Split("DSID")[1] ?? "-1"); //Default to invalid ID
+                    // data store 12. Text after "DSID" that is not a number gives -1.
+                    int dataStoreID = int.TryParse(locReg.Tag.Split("DSID")[1], out int parsedID) ? parsedID : -1; //Default to invalid ID
 
                     if (dataStoreID >= 0)
                     {

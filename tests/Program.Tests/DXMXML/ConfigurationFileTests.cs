@@ -240,6 +240,10 @@ namespace Program.Tests.DXMXML
             Assert.Equal("DXM700", model);
             Assert.Equal("Mine", file.RegisterFile.LocalRegisters[5].Name);
             Assert.Equal(FirmwareNotification.DXMPrefix.DXM100A1, file.CurrentDeviceType);
+            // Its schedule still finds its registers in its own register file.
+            Assert.True(file.ScheduleFile.WeeklyEvents.ConstrainedAddNewElement(file.ScheduleFile.MAX_NUM_WEEKLY));
+            file.ScheduleFile.WeeklyEvents[0].Reg = 5;
+            Assert.Equal("Mine", file.ScheduleFile.WeeklyEvents[0].RegisterPresenter.Name);
         }
 
         [Fact]
@@ -283,6 +287,28 @@ namespace Program.Tests.DXMXML
         }
 
         [Fact]
+        public void ScheduleLoadedAfterALoadAndAModelChangeKeepsItsFloatRegister()
+        {
+            var source = NewConfiguration(FirmwareNotification.DXMPrefix.DXM700);
+            Assert.True(source.ScheduleFile.WeeklyEvents.ConstrainedAddNewElement(source.ScheduleFile.MAX_NUM_WEEKLY));
+            source.ScheduleFile.WeeklyEvents[0].Reg = 3001;
+            source.ScheduleFile.WeeklyEvents[0].Monday = true;
+            string schedulePath = PathOf("float-schedule.xml");
+            Assert.Equal(XMLSaveLoadResult.Success, source.SaveXML(schedulePath, null, null, true));
+            var file = NewConfiguration(FirmwareNotification.DXMPrefix.DXM100);
+            string path = PathOf("dxm100.xml");
+            Assert.Equal(XMLSaveLoadResult.Success, file.SaveXML(path));
+            Assert.Equal(XMLSaveLoadResult.Success, Load(file, path, out _));
+
+            // Register 3001 is a float register of the DXM700, past the DXM100's last one.
+            file.CurrentDeviceType = FirmwareNotification.DXMPrefix.DXM700;
+            var removed = new List<string>();
+            Assert.Equal(XMLSaveLoadResult.Success, file.LoadXML(schedulePath, ref removed, new ListProgress(progress), true));
+
+            Assert.Equal(3001, file.ScheduleFile.WeeklyEvents.Single().Reg);
+        }
+
+        [Fact]
         public void FileWithoutScheduleElementsIsNoScheduleFile()
         {
             string path = PathOf("noschedule.xml");
@@ -320,6 +346,12 @@ namespace Program.Tests.DXMXML
         public void ReadConfigFileNotesReadsTheNotes()
         {
             var file = NewConfiguration(FirmwareNotification.DXMPrefix.DXM700);
+            // Renaming the configuration or its description changes only that part of the notes.
+            file.Notes = "Pump\nPump house north";
+            file.NotesConfigName = "Tank";
+            file.NotesConfigDescription = "Tank";
+            file.NotesConfigDescription = "North";
+            Assert.Equal("Tank\nNorth", file.Notes);
             file.Notes = "Line one\nLine two";
             string path = PathOf("notes.xml");
             Assert.Equal(XMLSaveLoadResult.Success, file.SaveXML(path));
@@ -476,6 +508,20 @@ namespace Program.Tests.DXMXML
             file.CurrentDeviceType = FirmwareNotification.DXMPrefix.DXM1200;
 
             Assert.Equal("Kept", file.RegisterFile.LocalRegisters[5].Name);
+        }
+
+        [Fact]
+        public void RegisterTaggedDSIDWithoutANumberLoads()
+        {
+            var file = NewConfiguration(FirmwareNotification.DXMPrefix.DXMR50);
+            file.RegisterFile.LocalRegisters[5].Tag = "DSID spare";
+            string path = PathOf("dsid.xml");
+            Assert.Equal(XMLSaveLoadResult.Success, file.SaveXML(path));
+
+            var loaded = NewConfiguration(FirmwareNotification.DXMPrefix.DXMR50);
+            Assert.Equal(XMLSaveLoadResult.Success, Load(loaded, path, out _));
+            Assert.Equal("DSID spare", loaded.RegisterFile.LocalRegisters[5].Tag);
+            Assert.False(loaded.LoadingXML);
         }
 
         [Fact]
