@@ -3586,8 +3586,8 @@ namespace DXM
 
                 // When the close is not acknowledged, wait one full comms timeout and close again.
                 // The wait can be interrupted through the token if one was given and not yet
-                // cancelled. The status of this second close replaces whatever result was decided
-                // above, including Cancelled.
+                // cancelled. The status of this second close replaces only a Success decided above;
+                // a failed or cancelled upload keeps its result.
                 if (txCF == null || txCF.RXStatus != Errors.Success)
                 {
                     CommsBuffer.Add("Waiting for file close ACK, sleep for " + (_commsInterface.Timeout / 1000.0).ToString(Utilities.ApplicationOutputCulture.NumberFormat) + " seconds");
@@ -3601,7 +3601,8 @@ namespace DXM
                         Thread.Sleep(_commsInterface.Timeout);
                     }
 
-                    returnvalue = FileCloseWithStatus();
+                    FileSystemResult closeResult = FileCloseWithStatus();
+                    if (returnvalue == FileSystemResult.Success) { returnvalue = closeResult; }
                 }
             }
 

@@ -240,6 +240,15 @@ public class DeviceTests : IDisposable
         Assert.Equal(FileSystemResult.FileDoesntExist, dev.DoesFileExistOnDevice("script1.sb"));
         Assert.Equal(FileSystemResult.FailFileTransfer, dev.GenericFileDownload("script1.sb", Local("gone.sb")));
         Assert.Equal(FileSystemResult.FailDelete, dev.DeleteFile(BootFile));
+
+        // A refused line fails the upload. The close after it is refused on both its tries (the
+        // first close clears the way before the open), and only the close sent after the wait is acknowledged.
+        var close = _device.Commands[(int)CommsLibNetX.DXMProtocol.Commands.CloseFile];
+        int closes = 0;
+        _device.Commands[(int)CommsLibNetX.DXMProtocol.Commands.SendFile] = body => throw new StandIn.Refused("BAD_CRC");
+        _device.Commands[(int)CommsLibNetX.DXMProtocol.Commands.CloseFile] = body => ++closes is 2 or 3 ? throw new StandIn.Refused("BUSY") : close(body);
+        Assert.Equal(FileSystemResult.FailFileTransfer, dev.GenericFileUpload(Local("up.sb"), "script2.sb"));
+        Assert.Equal(4, closes);
     }
 
     [Fact]
