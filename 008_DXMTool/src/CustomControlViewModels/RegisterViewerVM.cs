@@ -340,7 +340,8 @@ namespace DXMTool.CustomControlViewModels
                                         // conversions internally to ensure that our values are properly reflected
                                         if (UseSignedOperations && LocalRegisterFile.ContainsKey(RegID) && LocalRegisterFile[RegID].Signed)
                                         {
-                                            try { Value = Int32.Parse(value, System.Globalization.NumberStyles.Integer, DXMConfigUtilities.ApplicationOutputCulture.NumberFormat); }
+                                            // Stored as the register's unsigned two's complement, as a read returns it.
+                                            try { Value = unchecked((uint)Int32.Parse(value, System.Globalization.NumberStyles.Integer, DXMConfigUtilities.ApplicationOutputCulture.NumberFormat)); }
                                             catch (Exception) { throw new ArgumentException(string.Format("Enter an integer value between {0} and {1}, inclusive.", Int32.MinValue, Int32.MaxValue)); }
                                         }
                                         else
@@ -1920,12 +1921,17 @@ namespace DXMTool.CustomControlViewModels
             SetupProgBar();
             ReadButtonText = DXMTool.ViewModels.BaseVM.CancelVerbiage;
 
-            await ReadAction();
+            try
+            {
+                await ReadAction();
+            }
+            finally
+            {
+                ReadButtonText = _OneShotReadText;
+                CleanupProgBar();
 
-            ReadButtonText = _OneShotReadText;
-            CleanupProgBar();
-
-            EnableElements();
+                EnableElements();
+            }
         }
 
         public Func<int, int, int, List<double>> LocalReadFunction { get; set; }
@@ -1943,26 +1949,31 @@ namespace DXMTool.CustomControlViewModels
             SetupProgBar();
 
             int iTimeout = Timeout * 1000;
-            switch (_regsterSetIs)
+            try
             {
-                case RegisterManager.RegisterSet.Remote:
-                    {
-                        int iAdd = Address;
-                        // Every row of the write grid is sent from StartReg onward, each rounded
-                        // to ushort.
-                        await Task.Run(() => this.RemoteWriteFunction(Convert.ToUInt16(RMWriteRegs.StartReg), RMWriteRegs.ValuesUInt16, Convert.ToUInt16(iAdd), PortForRemoteOperations, Convert.ToUInt16(iTimeout), IsMHAddress));
-                        break;
-                    }
-                default:
-                    {
-                        await Task.Run(() => this.LocalWriteFunction(RMWriteRegs.StartReg, RMWriteRegs.ValuesSingle, iTimeout));
-                        break;
-                    }
+                switch (_regsterSetIs)
+                {
+                    case RegisterManager.RegisterSet.Remote:
+                        {
+                            int iAdd = Address;
+                            // Every row of the write grid is sent from StartReg onward, each rounded
+                            // to ushort.
+                            await Task.Run(() => this.RemoteWriteFunction(Convert.ToUInt16(RMWriteRegs.StartReg), RMWriteRegs.ValuesUInt16, Convert.ToUInt16(iAdd), PortForRemoteOperations, Convert.ToUInt16(iTimeout), IsMHAddress));
+                            break;
+                        }
+                    default:
+                        {
+                            await Task.Run(() => this.LocalWriteFunction(RMWriteRegs.StartReg, RMWriteRegs.ValuesSingle, iTimeout));
+                            break;
+                        }
+                }
             }
+            finally
+            {
+                CleanupProgBar();
 
-            CleanupProgBar();
-
-            EnableElements();
+                EnableElements();
+            }
         }
 
         public Func<int, List<double>, int, bool> LocalWriteFunction { get; set; }

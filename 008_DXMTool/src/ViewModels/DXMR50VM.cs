@@ -303,6 +303,8 @@ namespace DXMTool.ViewModels
                 {
 	                BaseVM._AppwideTokenSource.Cancel();
                 }
+                // The running upload resets the flag and the button when it ends.
+                return retval;
             }
             else
             {
@@ -476,8 +478,8 @@ namespace DXMTool.ViewModels
                 }
             }
 
-            // This is reached on every path, including validation failures and cancellation, so
-            // the upload button always returns to its idle state.
+            // This is reached on every path of the upload, including validation failures and
+            // cancellation, so the upload button always returns to its idle state.
             UploadingHexFile = false;
 
             BootloaderUploadButtonText = "Upload bootloader file";

@@ -324,6 +324,8 @@ namespace DXMTool.ViewModels
             if (UploadingHexFile)
             {
                 if (BaseVM._AppwideTokenSource != null) { BaseVM._AppwideTokenSource.Cancel(); }
+                // The running upload resets the flag and the button when it ends.
+                return retval;
             }
             else
             {

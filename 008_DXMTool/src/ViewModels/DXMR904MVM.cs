@@ -310,6 +310,8 @@ namespace DXMTool.ViewModels
                 {
                     _AppwideTokenSource.Cancel();
                 }
+                // The running upload resets the flag and the button when it ends.
+                return returnString;
             }
             else
             {
@@ -430,8 +432,8 @@ namespace DXMTool.ViewModels
                     }
                 }
             }
-            // Reached on every path, including validation failures and cancel, so the button text
-            // and the busy flag always reset.
+            // Reached on every path of the upload, including validation failures and cancel, so
+            // the button text and the busy flag always reset.
             UploadingHexFile = false;
             BootloaderUploadButtonText = "Upload bootloader file";
             return returnString;

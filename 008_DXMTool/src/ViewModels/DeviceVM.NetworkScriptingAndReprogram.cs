@@ -493,6 +493,8 @@ namespace DXMTool.ViewModels
                 {
                     _AppwideTokenSource.Cancel();
                 }
+                // The running upload resets the flag and the button when it ends.
+                return;
             } else
             {
                 UploadingHexFile = true;

@@ -144,10 +144,11 @@ namespace DXMTool.ViewModels
             }
             else if (index > -1 && index < ConfigFile.ScheduleFile.WeeklyEvents.Count)
             {
-                // The lambda looks the event up by index when the command runs, not when it is
-                // assigned, so it acts on whatever element sits at that position at that moment.
-                ConfigFile.ScheduleFile.WeeklyEvents[index].AddHoliday = new ActionCommand(x => ConfigFile.ScheduleFile.WeeklyEvents[index]._AddHoliday(x), x => x != null);
-                ConfigFile.ScheduleFile.WeeklyEvents[index].RemoveHoliday = new ActionCommand(x => ConfigFile.ScheduleFile.WeeklyEvents[index]._RemoveHoliday(x), x => x != null);
+                // The event is taken when the commands are assigned, so they stay bound to it when
+                // other events are removed and it moves to another position.
+                var weeklyEvent = ConfigFile.ScheduleFile.WeeklyEvents[index];
+                weeklyEvent.AddHoliday = new ActionCommand(x => weeklyEvent._AddHoliday(x), x => x != null);
+                weeklyEvent.RemoveHoliday = new ActionCommand(x => weeklyEvent._RemoveHoliday(x), x => x != null);
                 return true;
             }
             else { return false; }
@@ -511,7 +512,7 @@ namespace DXMTool.ViewModels
             }
             else
             {
-                AddToAppWatcher("Clear admin password success.", DisplayStatus.Success, AppwatcherDisplay.ShowOnMain);
+                AddToAppWatcher("Clear admin password failure.", DisplayStatus.Error, AppwatcherDisplay.ShowOnMain);
             }
         }
 
